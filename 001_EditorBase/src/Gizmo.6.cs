@@ -1,0 +1,234 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using Engine;
+using Engine.MathEx;
+using Engine.Renderer;
+
+
+namespace EditorBase
+{
+	public abstract partial class Gizmo
+	{
+		private partial class TransformHandle : GizmoPart
+		{
+			internal struct AxisMask
+			{
+				public bool FlagA;
+				public bool FlagB;
+				public bool FlagC;
+
+				public AxisMask(bool x, bool y, bool z)
+				{
+					FlagA = x;
+					FlagB = y;
+					FlagC = z;
+				}
+
+				public int CountSetFlags()
+				{
+					return (FlagA ? 1 : 0) + (FlagB ? 1 : 0) + (FlagC ? 1 : 0);
+				}
+			}
+
+			/////////////////////////////////////////
+
+			struct HandleEntry
+			{
+				public Vec3 Origin;
+				public Vec3 Direction;
+			}
+		}
+
+		/// <summary>
+		/// Represents a rotation gizmo.
+		/// </summary>
+		private partial class TransformHandle2 : GizmoPart
+		{
+			Vec2 DragStartMouse;
+			List<HandleSnapshot> SavedTransforms;
+
+			Vec3 Anchor;
+
+			DragAxis ActiveAxis;
+			DragAxis HoverHandle = DragAxis.AxisZ;
+
+			DragAxis PickHandle()
+			{
+				// The caller must ensure at least one object is selected.
+				Trace.Assert(Gizmo.Instance.Objects.Count != 0);
+				Vec3 origin = Gizmo.Instance.GetObjectsCenter();
+
+				//calculate coef
+				float coef = GetScale();
+				// A zero screen scale means there are no rings to pick.
+				if (coef == 0)
+					return DragAxis.None;
+				float radius = coef * .75f;
+				float distance = DistanceToCamera(origin);
+
+				Camera camera = RendererWorld.Instance.DefaultCamera;
+				Vec3 side = Vec3.Cross(camera.Direction, camera.Up);
+				Vec3 lastPoint = Vec3.Zero;
+				Quat rotation = GetHandleRotation();
+				float step = MathFunctions.PI / 16;
+
+				//x axis
+				for (float angle = 0; angle <= MathFunctions.PI * 2 + step; angle += step)
+				{
+					Vec3 circlePoint = new Vec3(0, MathFunctions.Sin(angle), MathFunctions.Cos(angle)) * radius;
+					Vec3 point = origin + rotation * circlePoint;
+					// Each ring is tested one segment at a time, from the previous point to this
+					// one. The angle 0 point only seeds lastPoint, and points farther from the
+					// camera than the centre are skipped, so only the near half of a ring can be
+					// picked.
+					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
+						return DragAxis.Axis;
+					lastPoint = point;
+				}
+
+				//y axis
+				for (float angle = 0; angle <= MathFunctions.PI * 2 + step; angle += step)
+				{
+					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), 0, MathFunctions.Cos(angle)) * radius;
+					Vec3 point = origin + rotation * circlePoint;
+					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
+						return DragAxis.AxisY;
+					lastPoint = point;
+				}
+
+				//z axis
+				for (float angle = 0; angle <= MathFunctions.PI * 2 + step; angle += step)
+				{
+					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), MathFunctions.Cos(angle), 0) * radius;
+					Vec3 point = origin + rotation * circlePoint;
+					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
+						return DragAxis.AxisZ;
+					lastPoint = point;
+				}
+
+				//circle facing the camera
+				for (float angle = 0; angle <= MathFunctions.PI * 2 + step; angle += step)
+				{
+					Vec3 point = origin + side * MathFunctions.Cos(angle) * coef;
+					point = point + camera.Up * MathFunctions.Sin(angle) * coef;
+					if (angle != 0 && IsNearAxis(lastPoint, point))
+						return DragAxis.View;
+					lastPoint = point;
+				}
+
+				//center on screen
+				Vec2 mouse = EngineApp.Instance.MousePosition;
+				Vec2 screenOrigin = camera.ProjectToScreenCoordinates(origin);
+				// A projected coordinate of 0 is taken to mean the centre is off screen, so
+				// nothing is picked.
+				if (screenOrigin.X == 0 || screenOrigin.Y == 0)
+					return DragAxis.None;
+
+				float size = Gizmo.Instance.Size * .75f + Gizmo.Instance.SelectionPadding;
+				// Turns the pixel radius into a fraction of the screen on each axis, to match the
+				// mouse and projected coordinates. For example, size 150 on a 1500 px wide screen
+				// gives 0.1.
+				Vec2 screenSize = new Vec2(size / EngineApp.Instance.VideoMode.Size.X,
+					size / EngineApp.Instance.VideoMode.Size.Y);
+				if (((mouse - screenOrigin) / screenSize).Length() <= 1)
+					return DragAxis.Selected;
+
+				return DragAxis.None;
+			}
+
+			float GetScale()
+			{
+				return GetScreenScale(Gizmo.Instance.Size);
+			}
+
+			float DistanceToCamera(Vec3 a)
+			{
+				Camera camera = RendererWorld.Instance.DefaultCamera;
+				Vec3 viewFrom = camera.Position;
+				return (viewFrom - a).Length();
+			}
+
+			protected override bool CanBeginModify()
+			{
+				if (Gizmo.Instance.AnyObjectAllowsRotate() == false)
+					return false;
+
+				DragAxis axis = PickHandle();
+
+				// A ring hit stores the previous ActiveAxis in HoverHandle before ActiveAxis
+				// changes, so HoverHandle trails by one pick.
+				if (axis == DragAxis.Axis || axis == DragAxis.AxisY ||
+					axis == DragAxis.AxisZ)
+					this.HoverHandle = ActiveAxis;
+
+				ActiveAxis = axis;
+
+				// With no handle under the mouse, the drag falls back to HoverHandle.
+				if (ActiveAxis == DragAxis.None)
+					ActiveAxis = HoverHandle;
+
+				GizmoObject obj = Gizmo.Instance.GetActiveObject();
+				if (obj != null || axis != DragAxis.None)
+				{
+					Anchor = Gizmo.Instance.GetObjectsCenter();
+
+					Camera camera = RendererWorld.Instance.DefaultCamera;
+					Vec2 ssOrigin = camera.ProjectToScreenCoordinates(Anchor);
+
+					if (ssOrigin.X != 0 && ssOrigin.Y != 0)
+					{
+						// Kept relative to the projected centre, so the drag measures mouse
+						// movement around the pivot.
+						DragStartMouse = EngineApp.Instance.MousePosition - ssOrigin;
+
+						// A snapshot is taken for every selected object, in list order, so that
+						// cancelling can restore each one by index.
+						if (SavedTransforms == null)
+							SavedTransforms = new List<HandleSnapshot>();
+						else
+							SavedTransforms.Clear();
+
+						foreach (GizmoObject gizmoObject in Gizmo.Instance.Objects)
+						{
+							HandleSnapshot q = new HandleSnapshot();
+							q.Position3 = gizmoObject.Position;
+							q.Rotation2 = gizmoObject.Rotation;
+							SavedTransforms.Add(q);
+						}
+
+						return true;
+					}
+				}
+				return base.CanBeginModify();
+			}
+
+			protected override void ReleaseCapture()
+			{
+				base.ReleaseCapture();
+				SavedTransforms.Clear();
+			}
+
+			protected internal override void CancelModify()
+			{
+				base.CancelModify();
+
+				ApplySavedTransforms();
+
+				SavedTransforms.Clear();
+			}
+
+			void ApplySavedTransforms()
+			{
+				for (int n = 0; n < Gizmo.Instance.Objects.Count; n++)
+				{
+					// Reads the objects through Gizmo.Empty2 while the loop bound comes from
+					// Gizmo.Instance; entry n of SavedTransforms matches object n only while both
+					// lists keep the order they had when the drag began.
+					Gizmo.Empty2.Objects[n].Position = SavedTransforms[n].Position3;
+					Gizmo.Empty2.Objects[n].Rotation = SavedTransforms[n].Rotation2;
+				}
+			}
+		}
+
+	}
+}

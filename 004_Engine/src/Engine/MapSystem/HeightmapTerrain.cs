@@ -1,0 +1,650 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Collections.Generic;
+using System.Drawing.Design;
+using System.Windows.Forms.Design;
+using System.IO;
+using Engine.EntitySystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.PhysicsSystem;
+using Engine.FileSystem;
+using Engine.Utils;
+using ContentType = Engine.FileSystem.VirtualDirectory.ContentType;
+
+namespace Engine.MapSystem
+{
+	/// <summary>
+	/// Represents a terrain for the <see cref="Engine.MapSystem.Map"/>.
+	/// </summary>
+	public partial class HeightmapTerrain : MapGeneralObject
+	{
+		public Vec2i GetCellIndexByPosition( Vec2 pos )
+		{
+			Vec2 p = ( pos - EA3oGFTvOZ.Minimum.ToVec2() ) * ZkloXqkP0H;
+			return new Vec2i( (int)p.X, (int)p.Y );
+		}
+
+		public Vec2i GetMaskIndexByPosition( Vec2 pos )
+		{
+			Vec2 p = ( pos - EA3oGFTvOZ.Minimum.ToVec2() ) * xuYof5ovso;
+			return new Vec2i( (int)p.X, (int)p.Y );
+		}
+
+		void ClampCellObjectIndex( ref Vec2i index )
+		{
+			if( index.X < 0 )
+				index.X = 0;
+			if( index.X >= LixoqXNCar )
+				index.X = LixoqXNCar - 1;
+			if( index.Y < 0 )
+				index.Y = 0;
+			if( index.Y >= LixoqXNCar )
+				index.Y = LixoqXNCar - 1;
+		}
+
+		void ClampTileIndex( ref Vec2i index )
+		{
+			if( index.X < 0 )
+				index.X = 0;
+			if( index.X >= NBq4PRQOYs )
+				index.X = NBq4PRQOYs - 1;
+			if( index.Y < 0 )
+				index.Y = 0;
+			if( index.Y >= NBq4PRQOYs )
+				index.Y = NBq4PRQOYs - 1;
+		}
+
+		public void ClampMaskIndex( ref Vec2i maskIndex )
+		{
+			if( maskIndex.X < 0 )
+				maskIndex.X = 0;
+			if( maskIndex.X >= W7goxBtYgm )
+				maskIndex.X = W7goxBtYgm - 1;
+			if( maskIndex.Y < 0 )
+				maskIndex.Y = 0;
+			if( maskIndex.Y >= W7goxBtYgm )
+				maskIndex.Y = W7goxBtYgm - 1;
+		}
+
+		Vec2i TilesInCellsIndex( Vec2i v )
+		{
+			return v / MkloprSE3Z;
+		}
+
+		internal Vec2i CellToTileIndex( Vec2i cellIndex )
+		{
+			return cellIndex / TkmoyAoUjq;
+		}
+
+		Vec2i CellMaskIndex( Vec2i index )
+		{
+			return index * LixoqXNCar / W7goxBtYgm;
+		}
+
+		Vec2i MaskToCellIndex( Vec2i index )
+		{
+			return index * W7goxBtYgm / mH5oO6aG4a;
+		}
+
+		Vec2i TileMaskIndex( Vec2i index )
+		{
+			return index / mh14IBgSmb;
+		}
+
+		public void SetHeightCoefficient( Vec2i index, float coef )
+		{
+			float c = coef * 65535 + .5f;
+			y9pos5Jly1[ mH5oO6aG4a - 1 - index.Y ][ index.X ] = (ushort)c;
+
+			if( UL24jKkpPm != null )
+			{
+				ClearFromGridHeightCache();
+				rebuildChangedCells2( delegate ( Cell cell )
+				{
+					cell.UpdateVerticesGeometryBuffers( true, true );
+				} );
+				UpdateCollision( false );
+			}
+		}
+
+		Vec3 GetHeightData( Vec2i index )
+		{
+			float h = GetHeight( index );
+			Vec3 min = EA3oGFTvOZ.Minimum;
+			return new Vec3( min.X + index.X * W6ioKFT5CT,
+				EA3oGFTvOZ.Minimum.Y + index.Y * W6ioKFT5CT, h );
+		}
+
+		public Vec2 GetPositionXY( Vec2i index )
+		{
+			return EA3oGFTvOZ.Minimum.ToVec2() + new Vec2( index.X * W6ioKFT5CT,
+				index.Y * W6ioKFT5CT );
+		}
+
+		public Vec2 GetPositionXYByMaskIndex( Vec2i index )
+		{
+			return EA3oGFTvOZ.Minimum.ToVec2() + new Vec2( index.X * fa7oBuIfl9, index.Y * fa7oBuIfl9 );
+		}
+
+		Vec3 GetHeightDataClampIndex( Vec2i index )
+		{
+			ClampCellIndex( ref index );
+			return GetHeightData( index );
+		}
+
+		public float GetHeight( Vec2 pos )
+		{
+			Vec2i cell = GetCellIndexByPosition( pos );
+			Vec3 v0 = GetHeightDataClampIndex( cell );
+
+			bool dir = pos.X - v0.X > pos.Y - v0.Y;
+
+			Vec3 v1 = new Vec3( v0.X + W6ioKFT5CT, v0.Y + W6ioKFT5CT,
+				getHeightClampIndex( new Vec2i( cell.X + 1, cell.Y + 1 ) ) );
+
+			Vec3 v2, v3;
+			if( dir )
+			{
+				v2 = new Vec3( v0.X + W6ioKFT5CT, v0.Y,
+								getHeightClampIndex( new Vec2i( cell.X + 1, cell.Y ) ) );
+				v3 = v1;
+			}
+			else
+			{
+				v2 = v1;
+				v3 = new Vec3( v0.X, v0.Y + W6ioKFT5CT,
+					getHeightClampIndex( new Vec2i( cell.X, cell.Y + 1 ) ) );
+			}
+
+			Ray ray = new Ray( new Vec3( pos.X, pos.Y, xdOoc0Xb5C.Z + cCToZhlH50 + .5f ),
+				new Vec3( 0, 0, -cCToZhlH50 - 1 ) );
+
+			//triangle intersect inline
+			Vec3 v10 = v2 - v0;
+			Vec3 v20 = v3 - v0;
+			Vec3 pvecdd = Vec3.Cross( ray.Direction, v20 );
+			float detddd = Vec3.Dot( v10, pvecdd );
+
+			Vec3 tvecdd = ray.Origin - v0;
+			Vec3 qvecdd = Vec3.Cross( tvecdd, v10 );
+			float recipdd = 1.0f / detddd;
+			float ddd = Vec3.Dot( v20, qvecdd ) * recipdd;
+
+			return ray.Direction.Z *ddd + ray.Origin.Z;
+		}
+
+		protected internal override void OnRender( Camera camera )
+		{
+			base.OnRender( camera );
+
+			if( cXwo6sTfi9 )
+			{
+				if( ZwQoDSMnSx != null )
+					rebuildAllCells();
+
+				updateCastShadows();
+
+				clampCellArea( Vec2i.Zero, new Vec2i( W7goxBtYgm - 1, W7goxBtYgm - 1 ) );
+				cXwo6sTfi9 = false;
+			}
+
+			if( q6GonEyAqZ || bn )
+			{
+				if( !QabozvBbDP )
+				{
+					bool clear = !q6GonEyAqZ;
+					readData( clear );
+				}
+			}
+		}
+
+		Vec3 getNormalByIndex( Vec2i cell )
+		{
+			Vec3 normal = YbyoS3YOpc[ cell.Y ][ cell.X ];
+			if( float.IsNaN( normal.X ) )
+			{
+				int startX = cell.X;
+				int startY = cell.Y;
+
+				normal = Vec3.Zero;
+				if( startX - 1 >= 0 && startY - 1 >= 0 )
+					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX - 1, startY ) ),
+										GetHeightData( new Vec2i( startX - 1, startY - 1 ) ),
+										GetHeightData( new Vec2i( startX, startY - 1 ) ) ).Normal;
+
+				if( startX + 1 < mH5oO6aG4a && startY - 1 >= 0 )
+					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX, startY - 1 ) ),
+										GetHeightData( new Vec2i( startX + 1, startY - 1 ) ),
+										GetHeightData( new Vec2i( startX + 1, startY ) ) ).Normal;
+
+				if( startX + 1 < mH5oO6aG4a && startY + 1 < mH5oO6aG4a )
+					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX + 1, startY ) ),
+										GetHeightData( new Vec2i( startX + 1, startY + 1 ) ),
+										GetHeightData( new Vec2i( startX, startY + 1 ) ) ).Normal;
+
+				if( startX - 1 >= 0 && startY + 1 < mH5oO6aG4a )
+					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX, startY + 1 ) ),
+										GetHeightData( new Vec2i( startX - 1, startY + 1 ) ),
+										GetHeightData( new Vec2i( startX - 1, startY ) ) ).Normal;
+
+				normal.Normalize();
+
+				YbyoS3YOpc[ cell.Y ][ cell.X ] = normal;
+			}
+			return normal;
+		}
+
+		Vec2 getMaskPositionByIndexInCell( Cell cell, Vec2i index )
+		{
+			if( TkmoyAoUjq == 0 )
+				calculateTileSize();
+
+			Vec2i tilePos = cell.GetTexturePosition() + ( MaskToCellIndex( index ) - cell.GetTilesPosition() );
+			Vec2 pos = tilePos.ToVec2() + new Vec2( .5f, .5f );
+			return pos * bm;
+		}
+
+		Cell createCell( Vec2i cellIndex )
+		{
+			Cell cell = new Cell( this, cellIndex );
+
+			//bounds
+			Bounds bounds = Bounds.Cleared;
+
+			for( int cy = cell.LODBackIndex.Y; cy <= cell.MaxCellIndex.Y; cy++ )
+			{
+				for( int cx = cell.LODBackIndex.X; cx <= cell.MaxCellIndex.X; cx++ )
+					bounds.Add( GetHeightData( new Vec2i( cx, cy ) ) );
+			}
+			cell.CellObject = Map.Instance.CreateStaticMeshObject( bounds, Vec3.Zero, Quat.Identity, new Vec3( 1, 1, 1 ) );
+			cell.CellObject.UserData = cell;
+			cell.CellObject.AddToRenderQueue += cell_AddToRenderQueue;
+
+			if( ac2otlkEil != LODMethodTypes.TextureBlending )
+			{
+				cell.ShadowObject = Map.Instance.CreateStaticMeshObject( bounds, Vec3.Zero, Quat.Identity, new Vec3( 1, 1, 1 ) );
+				cell.ShadowObject.UserData = cell;
+				cell.ShadowObject.AddToRenderQueue += shadowObject_AddToRenderQueue;
+			}
+
+			cell.CellObject.CastShadows = J2VoNAfNhl;
+			if( cell.ShadowObject != null )
+				cell.ShadowObject.CastShadows = J2VoNAfNhl;
+
+			cell.calculateTilesPosition();
+			createGeometry( cell, false );
+			cell.CalculateMaskTileSize();
+			return cell;
+		}
+
+		void destroyCell( Cell cell )
+		{
+			if( cell.CellObject.VertexData != null )
+				cell.CellObject.VertexData.Dispose();
+			if( cell.CellObject.IndexData != null )
+				cell.CellObject.IndexData.Dispose();
+
+			foreach( Cell.Level level in cell.Levels )
+			{
+				if( level.IndexBuffer != null )
+				{
+					level.IndexBuffer.Dispose();
+					level.IndexBuffer = null;
+				}
+			}
+			cell.Levels.Clear();
+			cell.CellObject.AddToRenderQueue -= cell_AddToRenderQueue;
+			Map.Instance.DestroyStaticMeshObject( cell.CellObject );
+
+			if( cell.ShadowObject != null )
+			{
+				cell.ShadowObject.AddToRenderQueue -= shadowObject_AddToRenderQueue;
+				Map.Instance.DestroyStaticMeshObject( cell.ShadowObject );
+			}
+
+			destroyData( cell );
+		}
+
+		void destroyData( Cell cell )
+		{
+			foreach( Cell.Tile tile in cell.Tiles )
+			{
+				tile.maskVertexBuffer.Dispose();
+				tile.maskIndexBuffer.Dispose();
+			}
+			cell.Tiles.Clear();
+		}
+
+		void calculateCoefficients()
+		{
+			W6ioKFT5CT = PsKoWM06bb / mH5oO6aG4a;
+			ZkloXqkP0H = 1 / W6ioKFT5CT;
+			fa7oBuIfl9 = PsKoWM06bb / W7goxBtYgm;
+			xuYof5ovso = 1 / fa7oBuIfl9;
+			EA3oGFTvOZ = xdOoc0Xb5C + new Bounds( new Vec3( -PsKoWM06bb * .5f, -PsKoWM06bb * .5f, 0 ),
+				new Vec3( PsKoWM06bb * .5f, PsKoWM06bb * .5f, cCToZhlH50 ) );
+
+			Ks2oFoetLy = 1;
+			for( int n = 1; n < MkloprSE3Z; n *= 2 )
+				Ks2oFoetLy++;
+			if( Ks2oFoetLy > o5co8ukmFj + 1 )
+				Ks2oFoetLy = (byte)( o5co8ukmFj + 1 );
+			if( ac2otlkEil == LODMethodTypes.TextureBlending )
+				Ks2oFoetLy = 1;
+
+			YbyoS3YOpc = new Vec3[ mH5oO6aG4a ][];
+			for( int y = 0; y < mH5oO6aG4a; y++ )
+			{
+				YbyoS3YOpc[ y ] = new Vec3[ mH5oO6aG4a ];
+				for( int x = 0; x < mH5oO6aG4a; x++ )
+					YbyoS3YOpc[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
+			}
+		}
+
+		void calculateTileSize()
+		{
+			qyRod8O3pt = ( MkloprSE3Z * W7goxBtYgm ) / mH5oO6aG4a + 3;
+
+			bl = 512;
+			while( qyRod8O3pt > bl )
+				bl *= 2;
+			bm = 1 / (float)bl;
+
+			TkmoyAoUjq = bl / qyRod8O3pt;
+			jDCo3B0TbE = LixoqXNCar / TkmoyAoUjq;
+			if( LixoqXNCar % TkmoyAoUjq != 0 )
+				jDCo3B0TbE++;
+
+			Trace.Assert( CellToTileIndex( new Vec2i( LixoqXNCar - 1, 0 ) ).X < jDCo3B0TbE );
+		}
+
+		void createCells()
+		{
+			destroyCells();
+
+			LixoqXNCar = mH5oO6aG4a / MkloprSE3Z;
+			Trace.Assert( mH5oO6aG4a % MkloprSE3Z == 0 );
+
+			ZwQoDSMnSx = new Cell[ LixoqXNCar ][];
+			for( int y = 0; y < LixoqXNCar; y++ )
+				ZwQoDSMnSx[ y ] = new Cell[ LixoqXNCar ];
+
+			//cells
+			for( int y = 0; y < LixoqXNCar; y++ )
+			{
+				for( int x = 0; x < LixoqXNCar; x++ )
+				{
+					Cell cell = createCell( new Vec2i( x, y ) );
+					if( cell != null )
+						ZwQoDSMnSx[ y ][ x ] = cell;
+				}
+			}
+			rebuildNeighborCells();
+		}
+
+		void destroyCells()
+		{
+			freePageBuffers();
+
+			if( ZwQoDSMnSx == null )
+				return;
+			for( int y = 0; y < LixoqXNCar; y++ )
+			{
+				for( int x = 0; x < LixoqXNCar; x++ )
+				{
+					Cell cell = ZwQoDSMnSx[ y ][ x ];
+					if( cell != null )
+					{
+						destroyCell( cell );
+						ZwQoDSMnSx[ y ][ x ] = null;
+					}
+				}
+			}
+			ZwQoDSMnSx = null;
+		}
+
+		Cell getCell( Vec2i cell )
+		{
+			return ZwQoDSMnSx[ cell.Y ][ cell.X ];
+		}
+
+		bool getPageAabbIntersectRay( Ray ray, CellRayDelegate callback )
+		{
+			CellRayEnumer enumer = new CellRayEnumer();
+			enumer.ray = ray;
+			enumer.callback = callback;
+			enumer.terrain = this;
+			enumer.result = H6d4VQe0ke.Alloc();
+
+			bool ret = Map.Instance.GetStaticMeshObjectsByRay( enumer.ray, enumer.Process );
+
+			foreach( Cell cell in enumer.result )
+				cell.minDistanceToIntersectedAABB = -1;
+
+			H6d4VQe0ke.Free( enumer.result );
+
+			return ret;
+		}
+
+		//returns hit pos in world coordinates
+		bool cellRayHit( Ray ray, List<Vec3> vertex, List<int> indecies, out Vec3 result )
+		{
+			result = Vec3.Zero;
+			float minDist = -1;
+
+			for( int i = 0; i < indecies.Count; i += 3 )
+			{
+				Vec3 p0 = vertex[ indecies[ i + 0 ] ];
+				Vec3 p1 = vertex[ indecies[ i + 1 ] ];
+				Vec3 p2 = vertex[ indecies[ i + 2 ] ];
+
+				Vec3 pos;
+				if( MathUtils.IntersectTriangleRay( p0, p1, p2, ray, out pos ) )
+				{
+					Vec3 aabbCenter = ( p0 + p1 + p2 ) * ( 1.0f / 3.0f );
+					float dist = ( ray.Origin - aabbCenter ).LengthSqr();
+
+					if( minDist == -1 || dist < minDist )
+					{
+						minDist = dist;
+						result = pos;
+					}
+				}
+			}
+
+			return minDist != -1;
+		}
+
+		/// <summary>
+		/// Gets position on map under specified ray.
+		/// </summary>
+		/// <param name="ray">The ray.</param>
+		/// <param name="pos">The result position.</param>
+		/// <returns><b>true</b> if intersected; overwise, <b>false</b>.</returns>
+		[EditorBrowsable( EditorBrowsableState.Never )]
+		public bool GetPositionByRay( Ray ray, out Vec3 pos )
+		{
+			CellRayHitEnumer enumer = new CellRayHitEnumer();
+			enumer.ray = ray;
+			enumer.terrain = this;
+			enumer.pos = Vec3.Zero;
+			enumer.result = false;
+
+			getPageAabbIntersectRay( enumer.ray, enumer.Process );
+			pos = enumer.pos;
+			return enumer.result;
+		}
+
+		void clampCellArea( Vec2i v0, Vec2i v1, clampCellArea_CellFunction callFunction )
+		{
+			for( int y = v0.Y; y <= v1.Y; y++ )
+			{
+				for( int x = v0.X; x <= v1.X; x++ )
+				{
+					Cell cell = ZwQoDSMnSx[ y ][ x ];
+					if( cell != null )
+						callFunction( cell );
+				}
+			}
+		}
+
+		void rebuildChangedCells2( clampCellArea_CellFunction callFunction )
+		{
+			if( ZwQoDSMnSx == null )
+				return;
+
+			clampCellArea( Vec2i.Zero, new Vec2i( LixoqXNCar - 1, LixoqXNCar - 1 ), callFunction );
+		}
+
+		/// <summary>
+		/// Schedules updating tile area. The update will be performed in the next frame.
+		/// </summary>
+		/// <param name="updatedCellIndices">Bound of the area in the terrain cells.</param>
+		/// <param name="updateLod0Vertices">Need to update LOD0 vertices.</param>
+		/// <param name="updateLods">Need to update LODs.</param>
+		public void UpdateVerticesGeometryBuffers( Recti updatedCellIndices, bool updateLod0Vertices, bool updateLods )
+		{
+			CellUpdateEnumer enumer = new CellUpdateEnumer();
+			enumer.updateLods = updateLods;
+			enumer.terrain = this;
+
+			Vec2i tile0 = updatedCellIndices.Minimum - new Vec2i( 2, 2 );
+			Vec2i tile1 = updatedCellIndices.Maximum + new Vec2i( 2, 2 );
+			ClampCellIndex( ref tile0 );
+			ClampCellIndex( ref tile1 );
+
+			//normals
+			for( int y = tile0.Y; y <= tile1.Y; y++ )
+			{
+				for( int x = tile0.X; x <= tile1.X; x++ )
+					YbyoS3YOpc[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
+			}
+
+			Vec2i n1 = TilesInCellsIndex( tile0 );
+			Vec2i n2 = TilesInCellsIndex( tile1 );
+			ClampCellObjectIndex( ref n1 );
+			ClampCellObjectIndex( ref n2 );
+			clampCellArea( n1, n2, enumer.Process );
+		}
+
+		/// <summary>
+		/// Schedules updating phsx collision. The update will be performed in the next frame.
+		/// </summary>
+		/// <param name="updatedCellIndices">Bound of the area in the terrain cells.</param>
+		public void UpdateCollision( Recti updatedCellIndices )
+		{
+			if( PhysicsWorld.Instance.IsHeightFieldShapeSupported )
+			{
+				if( x3S4Ax354e != null )
+				{
+					updateHeightFieldBody();
+					return;
+				}
+			}
+			else
+			{
+				Vec2i tile0 = TileMaskIndex( updatedCellIndices.Minimum - new Vec2i( 2, 2 ) );
+				Vec2i tile1 = TileMaskIndex( updatedCellIndices.Maximum + new Vec2i( 2, 2 ) );
+				ClampTileIndex( ref tile0 );
+				ClampTileIndex( ref tile1 );
+				for( int y = tile0.Y; y <= tile1.Y; y++ )
+				{
+					for( int x = tile0.X; x <= tile1.X; x++ )
+						createCollisionShapeForTile( new Vec2i( x, y ) );
+				}
+			}
+		}
+
+		bool loadMasks()
+		{
+			string directory = Path.Combine( Map.Instance.GetVirtualFileDirectory(), eCiolf3XYO );
+			for( int n = 1; n < yvDoiogID3.Count; n++ )
+			{
+				Layer layer = yvDoiogID3[ n ];
+				string fileName = Path.Combine( directory, string.Format( "", n ) );
+
+				layer.maskData = new byte[ W7goxBtYgm ][];
+				for( int y = 0; y < W7goxBtYgm; y++ )
+					layer.maskData[ y ] = new byte[ W7goxBtYgm ];
+
+				if( !VirtualFile.Exists( fileName ) )
+				{
+					Log.Error( "", layer.Name, fileName );
+					return false;
+				}
+
+				try
+				{
+					byte[] data;
+					Vec2i imageSize;
+					int depth;
+					PixelFormat format;
+					int numFaces;
+					int numMipmaps;
+					if( !ImageManager.Load( fileName, out data, out imageSize, out depth, out format,
+						out numFaces, out numMipmaps ) )
+					{
+						Log.Error( "", fileName );
+						continue;
+					}
+
+					if( imageSize.X != W7goxBtYgm || imageSize.Y != W7goxBtYgm )
+					{
+						Log.Error( "", layer.Name, fileName );
+						continue;
+					}
+
+					if( format != PixelFormat.L8 && format != PixelFormat.A8 )
+					{
+						Log.Error( "", layer.Name, fileName );
+						continue;
+					}
+
+					for( int y = 0; y < W7goxBtYgm; y++ )
+						Array.Copy( data, y * W7goxBtYgm, layer.maskData[ y ], 0, W7goxBtYgm );
+				}
+				catch( Exception ex )
+				{
+					Log.Error( "", fileName, ex.Message );
+				}
+			}
+			return true;
+		}
+
+		void saveMasks()
+		{
+			try
+			{
+				string directory = Path.Combine( Map.Instance.GetRealFileDirectory(), eCiolf3XYO );
+				byte[] data = new byte[ W7goxBtYgm * W7goxBtYgm ];
+
+				for( int n = 1; n < yvDoiogID3.Count; n++ )
+				{
+					Layer layer = yvDoiogID3[ n ];
+					if( layer.maskData != null )
+					{
+						for( int y = 0; y < W7goxBtYgm; y++ )
+							Array.Copy( layer.maskData[ y ], 0, data, y * W7goxBtYgm, W7goxBtYgm );
+
+						string fileName = Path.Combine( directory, string.Format( "", n ) );
+						ImageManager.Save( fileName, data, new Vec2i( W7goxBtYgm, W7goxBtYgm ), 1,
+							PixelFormat.A8, 1, 0 );
+					}
+				}
+
+				for( int n = yvDoiogID3.Count; n < 100; n++ )
+				{
+					string fileName = Path.Combine( directory, string.Format( "", n ) );
+					if( File.Exists( fileName ) )
+						File.Delete( fileName );
+				}
+			}
+			catch( Exception ex )
+			{
+				Log.Error( "", ex.Message );
+			}
+		}
+	}
+}

@@ -1,0 +1,348 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+
+namespace a
+{
+  /// <summary>
+  /// Keeps the output list in a static field while a split runs, so calls must not overlap or nest
+  /// across threads.
+  /// </summary>
+  internal static class MeshNodeSplitter
+  {
+    private static List<MeshNodeSplitter.Batch> resultBatches;
+    private static Map.m nodeCallback;
+
+    static MeshNodeSplitter()
+    {
+    }
+
+    private static void AddBatch(Map.ROAKgL4KUpKYjUHMvou node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
+    {
+      // Every batch needs at least one vertex; a null index list means a non-indexed batch, but a
+      // non-null one must be non-empty.
+      Trace.Assert(vertices.Count != 0);
+      if (indices != null)
+        Trace.Assert(indices.Count != 0);
+      VertexData vertexData = VertexData.CreateFromList(declaration, vertices);
+      IndexData indexData = IndexData.CreateFromList(indices, true);
+      Bounds bounds = Bounds.Cleared;
+      int positionIndex = declaration.FindElementBySemantic(VertexElementSemantic.Position);
+      // Bounds are taken in the same space as the vertex bytes, which SplitMesh has already moved
+      // into world space.
+      int offset = declaration.Elements[positionIndex].Offset;
+      foreach (byte[] vertex in vertices)
+        bounds.Add(vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.rB3koMp3h(vertex, offset));
+      MeshNodeSplitter.Batch batch = new MeshNodeSplitter.Batch();
+      batch.VertexData = vertexData;
+      batch.IndexData = indexData;
+      batch.Material = material;
+      batch.Bounds = bounds;
+      MeshNodeSplitter.resultBatches.Add(batch);
+    }
+
+    /// <summary>
+    /// Recurses down the node tree; a node with no child array is a leaf and receives the whole
+    /// piece as one batch.
+    /// </summary>
+    private static void SplitToNodes(Map.ROAKgL4KUpKYjUHMvou node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
+    {
+      if (node.s9rJmmp5R == null)
+      {
+        MeshNodeSplitter.AddBatch(node, material, declaration, vertices, indices);
+      }
+      else
+      {
+        // Only axes spanning more than one cell are cut, so a node two cells wide in X but one in
+        // Y and Z yields at most two pieces.
+        Vec3i size = node.TOPbdpxsv.GetSize();
+        bool flag1 = size.X > 1;
+        bool flag2 = size.Y > 1;
+        bool flag3 = size.Z > 1;
+        // Integer halving: a node at minimum 4 with size 5 has its center cell at 6, and that
+        // index becomes the shared face of the two halves.
+        Vec3i center = node.TOPbdpxsv.Minimum + size / 2;
+        // Converts the center cell index to a world coordinate so the cutting planes line up with
+        // the node grid.
+        Vec3 vec3 = Map.Instance.x1xoTyQXN6.Minimum + center.ToVec3() * Map.Instance.NodeSize;
+        List<MeshNodeSplitter.Piece> pieceList1 = new List<MeshNodeSplitter.Piece>();
+        MeshNodeSplitter.Piece piece1 = new MeshNodeSplitter.Piece(node.TOPbdpxsv, vertices, indices);
+        pieceList1.Add(piece1);
+        if (flag1)
+        {
+          List<MeshNodeSplitter.Piece> pieceList2 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          {
+            Boundsi pieceBounds = piece2.IndexBounds;
+            Plane plane = new Plane(new Vec3(1f, 0.0f, 0.0f), vec3.X);
+            List<byte[]> vertices1;
+            List<int> indices1;
+            List<byte[]> vertices2;
+            List<int> indices2;
+            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            // A side with no geometry comes back null and produces no piece, so empty halves never
+            // reach a child node.
+            if (vertices1 != null)
+            {
+              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(center.X, pieceBounds.Maximum.Y, pieceBounds.Maximum.Z));
+              pieceList2.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+            }
+            if (vertices2 != null)
+            {
+              Boundsi indexBounds = new Boundsi(new Vec3i(center.X, pieceBounds.Minimum.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
+              pieceList2.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+            }
+          }
+          // Cuts run X, then Y, then Z, each over all pieces of the previous pass, giving at most
+          // eight pieces.
+          pieceList1 = pieceList2;
+        }
+        if (flag2)
+        {
+          List<MeshNodeSplitter.Piece> pieceList2 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          {
+            Boundsi pieceBounds = piece2.IndexBounds;
+            Plane plane = new Plane(new Vec3(0.0f, 1f, 0.0f), vec3.Y);
+            List<byte[]> vertices1;
+            List<int> indices1;
+            List<byte[]> vertices2;
+            List<int> indices2;
+            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            if (vertices1 != null)
+            {
+              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, center.Y, pieceBounds.Maximum.Z));
+              pieceList2.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+            }
+            if (vertices2 != null)
+            {
+              Vec3i minimum1 = pieceBounds.Minimum;
+              Boundsi indexBounds = new Boundsi(new Vec3i(minimum1.X, center.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
+              pieceList2.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+            }
+          }
+          pieceList1 = pieceList2;
+        }
+        if (flag3)
+        {
+          List<MeshNodeSplitter.Piece> pieceList3 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          {
+            Boundsi pieceBounds = piece2.IndexBounds;
+            Plane plane = new Plane(new Vec3(0.0f, 0.0f, 1f), vec3.Z);
+            List<byte[]> vertices1;
+            List<int> indices1;
+            List<byte[]> vertices2;
+            List<int> indices2;
+            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            if (vertices1 != null)
+            {
+              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, pieceBounds.Maximum.Y, center.Z));
+              pieceList3.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+            }
+            if (vertices2 != null)
+            {
+              Vec3i minimum1 = pieceBounds.Minimum;
+              Boundsi indexBounds = new Boundsi(new Vec3i(minimum1.X, pieceBounds.Minimum.Y, center.Z), pieceBounds.Maximum);
+              pieceList3.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+            }
+          }
+          pieceList1 = pieceList3;
+        }
+        // Each piece should match one child's cell bounds; more pieces than children means the
+        // grid and the tree disagree.
+        Trace.Assert(node.s9rJmmp5R.Length >= pieceList1.Count);
+        foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+        {
+          Boundsi boundsi = piece2.IndexBounds;
+          // A piece covering a single cell is also reported to the map for that cell through the
+          // cached callback.
+          if (boundsi.GetSize() == new Vec3i(1, 1, 1))
+          {
+            Map instance = Map.Instance;
+            Boundsi boundsi2 = new Boundsi(boundsi.Minimum, boundsi.Minimum);
+            if (MeshNodeSplitter.nodeCallback == null)
+              MeshNodeSplitter.nodeCallback = new Map.m(MeshNodeSplitter.OnNode);
+            instance.vJmJKClOh(boundsi2, MeshNodeSplitter.nodeCallback);
+          }
+          foreach (Map.ROAKgL4KUpKYjUHMvou childNode in node.s9rJmmp5R)
+          {
+            // Pieces reach a child only when its bounds equal the piece bounds exactly; a piece
+            // with no matching child is dropped.
+            if (childNode != null && childNode.TOPbdpxsv == piece2.IndexBounds)
+            {
+              MeshNodeSplitter.SplitToNodes(childNode, material, declaration, piece2.Vertices, piece2.Indices);
+              break;
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Reads the mesh into per-vertex byte arrays, applies the transform, then splits it from the
+    /// root node into the result list.
+    /// </summary>
+    public static unsafe void SplitMesh(VertexData vertexData, IndexData indexData, Material material, Vec3 position, Quat rotation, Vec3 scale, List<MeshNodeSplitter.Batch> result)
+    {
+      MeshNodeSplitter.resultBatches = result;
+      bool flag = false;
+      Trace.Assert(vertexData.VertexStart == 0, StringDecoder.DecodeBase64("dgBlAHIAdABlAHgARABhAHQAYQAuAFYAZQByAHQAZQB4AFMAdABhAHIAdAAgAD0APQAgADAA"));
+      VertexDeclaration vertexDeclaration1 = vertexData.VertexDeclaration;
+      int vertexCount = vertexData.VertexCount;
+      List<byte[]> vertices = new List<byte[]>(vertexCount);
+      VertexDeclaration declaration;
+      // With a single stream the existing declaration can be reused and each vertex copied whole.
+      if (vertexDeclaration1.GetMaxSource() == 0)
+      {
+        int offsetInBytes = vertexDeclaration1.GetVertexSizeInBytes((ushort) 0);
+        declaration = vertexDeclaration1;
+        HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer((ushort) 0);
+        buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
+        byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
+        for (int index = 0; index < vertexCount; ++index)
+        {
+          byte[] source = new byte[offsetInBytes];
+          Marshal.Copy((IntPtr) (void*) unmanagedLockPointer, source, 0, offsetInBytes);
+          vertices.Add(source);
+          unmanagedLockPointer += offsetInBytes;
+        }
+        buffer.Unlock();
+      }
+      else
+      {
+        // Multi-stream data is interleaved into one stream; a temporary declaration is built and
+        // destroyed after splitting.
+        int num1 = 0;
+        for (ushort index = 0; index <= vertexDeclaration1.GetMaxSource(); ++index)
+          num1 += vertexDeclaration1.GetVertexSizeInBytes(index);
+        flag = true;
+        declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
+        int num2 = 0;
+        foreach (VertexElement element in vertexDeclaration1.Elements)
+        {
+          // Offsets are packed in element order, so element i of the new declaration matches
+          // element i of the source.
+          declaration.AddElement((ushort) 0, num2, element.Type, element.Semantic, element.Index);
+          num2 += element.GetSizeInBytes();
+        }
+        for (int index = 0; index < vertexCount; ++index)
+          vertices.Add(new byte[num1]);
+        for (int index1 = 0; index1 < vertexDeclaration1.Elements.Length; ++index1)
+        {
+          VertexElement element = vertexDeclaration1.Elements[index1];
+          HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer(element.Source);
+          buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
+          int vertexSizeInBytes = vertexDeclaration1.GetVertexSizeInBytes(element.Source);
+          int sizeInBytes = element.GetSizeInBytes();
+          int offset = declaration.Elements[index1].Offset;
+          byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
+          byte* numPtr = unmanagedLockPointer + element.Offset;
+          for (int index2 = 0; index2 < vertexCount; ++index2)
+          {
+            byte[] destination = vertices[index2];
+            Marshal.Copy((IntPtr) (void*) numPtr, destination, offset, sizeInBytes);
+            // Steps by the source stream's stride, since each element may sit in a buffer with a
+            // different vertex size.
+            numPtr += vertexSizeInBytes;
+          }
+          buffer.Unlock();
+        }
+      }
+      List<int> indices = (List<int>) null;
+      if (indexData.IndexBuffer != null)
+      {
+        HardwareIndexBuffer indexBuffer = indexData.IndexBuffer;
+        indexBuffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
+        Trace.Assert(indexData.IndexStart == 0, StringDecoder.DecodeBase64("aQBuAGQAZQB4AEQAYQB0AGEALgBJAG4AZABlAHgAUwB0AGEAcgB0ACAAPQA9ACAAMAA="));
+        if (indexData.IndexBuffer.Type == HardwareIndexBuffer.IndexType._32Bit)
+        {
+          int[] destination = new int[indexBuffer.IndexCount];
+          Marshal.Copy(indexBuffer.GetUnmanagedLockPointer(), destination, 0, destination.Length);
+          indices = new List<int>((IEnumerable<int>) destination);
+        }
+        else
+        {
+          short[] destination = new short[indexBuffer.IndexCount];
+          Marshal.Copy(indexBuffer.GetUnmanagedLockPointer(), destination, 0, destination.Length);
+          indices = new List<int>(destination.Length);
+          for (int index = 0; index < destination.Length; ++index)
+            indices.Add((int) (ushort) destination[index]);
+        }
+        indexBuffer.Unlock();
+      }
+      // The transform is skipped for identity input, leaving the vertex bytes untouched.
+      if (position != Vec3.Zero || rotation != Quat.Identity || scale != new Vec3(1f, 1f, 1f))
+      {
+        Mat4 transform = new Mat4(rotation.ToMat3() * Mat3.FromScale(scale), position);
+        foreach (byte[] target in vertices)
+        {
+          foreach (VertexElement element in declaration.Elements)
+          {
+            // Only Float3 position and direction elements are rewritten; other types pass through
+            // unchanged.
+            if (element.Semantic == VertexElementSemantic.Position || element.Semantic == VertexElementSemantic.Normal || element.Semantic == VertexElementSemantic.Tangent || element.Semantic == VertexElementSemantic.Binormal)
+            {
+              if (element.Type == VertexElementType.Float3)
+              {
+                Vec3 vec = vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.rB3koMp3h(target, element.Offset);
+                if (element.Semantic == VertexElementSemantic.Normal || element.Semantic == VertexElementSemantic.Tangent || element.Semantic == VertexElementSemantic.Binormal)
+                {
+                  // Directions take rotation only and are renormalized, so scale and translation
+                  // never skew them.
+                  vec *= rotation;
+                  vec.Normalize();
+                }
+                else
+                  vec *= transform;
+                vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.lp(target, element.Offset, vec);
+              }
+            }
+          }
+        }
+      }
+      MeshNodeSplitter.SplitToNodes(Map.Instance.o5co8ukmFj, material, declaration, vertices, indices);
+      if (flag)
+        HardwareBufferManager.Instance.DestroyVertexDeclaration(declaration);
+      // Clearing the field avoids keeping the caller's list alive after the call returns.
+      MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
+    }
+
+    public static void SplitVertices(VertexDeclaration declaration, List<byte[]> vertices, List<int> indices, Material material, List<MeshNodeSplitter.Batch> result)
+    {
+      MeshNodeSplitter.resultBatches = result;
+      MeshNodeSplitter.SplitToNodes(Map.Instance.o5co8ukmFj, material, declaration, vertices, indices);
+      MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
+    }
+
+    private static void OnNode(Map.ROAKgL4KUpKYjUHMvou node)
+    {
+    }
+
+    public class Batch
+    {
+      public VertexData VertexData;
+      public IndexData IndexData;
+      public Material Material;
+      public Bounds Bounds;
+    }
+
+    private class Piece
+    {
+      public Boundsi IndexBounds;
+      public List<byte[]> Vertices;
+      public List<int> Indices;
+
+      public Piece(Boundsi indexBounds, List<byte[]> vertices, List<int> indices)
+      {
+        this.IndexBounds = indexBounds;
+        this.Vertices = vertices;
+        this.Indices = indices;
+      }
+    }
+  }
+}

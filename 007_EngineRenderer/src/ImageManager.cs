@@ -1,0 +1,13 @@
+namespace Engine.Renderer
+{
+	/// <summary>
+	/// Only the renderer can create an instance, because the constructor is internal.
+	/// </summary>
+	public class ImageManager
+	{
+		internal ImageManager()
+		{
+		}
+	}
+
+}

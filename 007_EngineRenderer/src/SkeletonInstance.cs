@@ -1,0 +1,12 @@
+using Ogre;
+
+namespace Engine.Renderer
+{
+    public class SkeletonInstance : Skeleton
+    {
+        /// <summary>
+        /// Native pointer, which can only be read or written in an unsafe context.
+        /// </summary>
+        unsafe internal Ogre.SkeletonInstance* realObject;
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using OggVorbisTheora.vorbis;
+using OggVorbisTheora.ogg;
+
+namespace Audio.OggPlayback
+{
+	/// <summary>
+	/// Headers must arrive in order: ReadStreamHeader takes the first, DecodePacket the other two,
+	/// and only then InitializeSynthesis.
+	/// </summary>
+	internal abstract class VorbisStreamBase : IDisposable
+	{
+		protected const int SignBit = 32768;
+		internal OggStreamPlayer Sound;
+		internal Info StreamInfo;
+		private Comment comment;
+		private DspState dspState;
+		private Block block;
+		private StreamState streamState;
+		internal int BufferWritePosition;
+		private Packet packet;
+		private int headerCount;
+
+		public abstract void StartAudioStream();
+
+		public abstract bool IsSoundRealPlaying();
+
+		private byte[] pcmBuffer = new byte[131072];
+
+		public VorbisStreamBase()
+		{
+			StreamInfo = new Info();
+			comment = new Comment();
+			packet = new Packet();
+		}
+
+		public virtual void Dispose()
+		{
+			if (packet != null)
+			{
+				packet.Dispose();
+				packet = null;
+			}
+			if (dspState != null)
+			{
+				dspState.Dispose();
+				dspState = null;
+			}
+			if (block != null)
+			{
+				block.Dispose();
+				block = null;
+			}
+			if (StreamInfo != null)
+			{
+				StreamInfo.Dispose();
+				StreamInfo = null;
+			}
+			if (comment != null)
+			{
+				comment.Dispose();
+				comment = null;
+			}
+			if (streamState != null)
+			{
+				streamState.Dispose();
+				streamState = null;
+			}
+		}
+
+		internal void InitializeSynthesis()
+		{
+			DspState state;
+			dspState = (state = new DspState());
+			int num;
+			num = state.synthesis_init(StreamInfo);
+			block = new Block();
+			block.init(dspState);
+		}
+
+		internal void SubmitPage(Page page)
+		{
+			streamState.pagein(page);
+		}
+
+		/// <summary>
+		/// On success this keeps the given stream state and counts one header read.
+		/// </summary>
+		internal bool ReadStreamHeader(Packet headerPacket, StreamState state)
+		{
+			int num = StreamInfo.synthesis_headerin(comment, headerPacket);
+			if (num >= 0)
+			{
+				streamState = state;
+				headerCount = 1;
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Returns false once all three headers are read. needMoreData is set when the stream holds
+		/// no complete packet yet; a negative packetout result throws.
+		/// </summary>
+		internal bool DecodePacket(Packet headerPacket, ref bool needMoreData)
+		{
+			needMoreData = false;
+			if (headerCount == 3)
+			{
+				return false;
+			}
+			int num = streamState.packetout(headerPacket);
+			if (num == 1)
+			{
+				int num2 = StreamInfo.synthesis_headerin(comment, headerPacket);
+				if (num2 != 0)
+				{
+					string @as = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
+					throw new Exception(@as);
+				}
+				headerCount++;
+				return true;
+			}
+			if (num >= 0)
+			{
+				needMoreData = true;
+				return true;
+			}
+			string string2 = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
+			throw new Exception(string2);
+		}
+
+		/// <summary>
+		/// While not playing, the write position is reset, decoded frames are marked read without
+		/// copying, and the loop runs only one pass.
+		/// </summary>
+		internal unsafe bool FillPcmBuffer()
+		{
+			bool playing = IsSoundRealPlaying();
+			if (!playing)
+			{
+				BufferWritePosition = 0;
+			}
+			// The buffer counts as full at 32768 bytes, a quarter of its capacity.
+			while (!IsBufferFull())
+			{
+				float** p;
+				int r = dspState.synthesis_pcmout(out p);
+				if (r > 0 && BufferWritePosition < pcmBuffer.Length)
+				{
+					int @as;
+					if (playing)
+					{
+						int length = pcmBuffer.Length;
+						int num = length - BufferWritePosition;
+						// Frames that still fit. With stereo, each frame takes 4 bytes, so 100
+						// free bytes hold 25 frames.
+						int num2 = num / (StreamInfo.channels * 2);
+						for (@as = 0; @as < r && @as < num2; @as++)
+						{
+							for (int channel = 0; channel < StreamInfo.channels; channel++)
+							{
+								// Samples are stored as interleaved 16-bit little-endian values,
+								// clamped to the short range.
+								int num3 = (int)(p[channel][@as] * 32767f);
+								if (num3 < -32768)
+								{
+									num3 = -32768;
+								}
+								if (num3 > 32767)
+								{
+									num3 = 32767;
+								}
+								if (num3 < 0)
+								{
+									num3 |= SignBit;
+								}
+								pcmBuffer[BufferWritePosition++] = (byte)num3;
+								pcmBuffer[BufferWritePosition++] = (byte)(num3 >> 8);
+							}
+						}
+					}
+					else
+					{
+						@as = r;
+					}
+					// Only the frames actually copied are released, so the rest are returned again
+					// on the next call.
+					dspState.synthesis_read(@as);
+				}
+				else
+				{
+					int num5 = streamState.packetout(packet);
+					if (num5 <= 0)
+					{
+						// No packet is ready, so the caller must submit another page.
+						return false;
+					}
+					int num6 = block.synthesis(packet);
+					if (num6 == 0)
+					{
+						dspState.synthesis_blockin(block);
+					}
+				}
+				if (!playing)
+				{
+					break;
+				}
+			}
+			return true;
+		}
+
+		public bool IsBufferFull()
+		{
+			return BufferWritePosition >= SignBit;
+		}
+
+		public virtual void OnSetPause(bool isPause)
+		{
+		}
+
+		protected internal virtual void OnUpdateSoundPosition()
+		{
+		}
+
+		internal float GetPlaybackTime()
+		{
+			// Converts the DSP granule position to seconds.
+			return (float)dspState.granule_time(dspState.granulepos);
+		}
+	}
+}
