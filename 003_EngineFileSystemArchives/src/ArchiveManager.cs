@@ -32,42 +32,36 @@ namespace Engine.FileSystem.Archives
 		{
 			// Comparison against this constant happens before lowercasing, so only an exact match
 			// takes the shortcut.
-			if (pattern == global::a.j("KgA="))
+			if (pattern == StringTransforms.DecodeBase64Unicode("KgA="))
 			{
 				return true;
 			}
 			// Matching is case-insensitive because both strings are lowercased first. A '*'
-			// matches any run of characters and every other character matches only itself. If
-			// either string is empty the loop does not run, so the result is true only when both
-			// are empty.
+			// matches any run of characters and every other character matches only itself. An
+			// empty name matches only a pattern that is empty or all stars.
 			name = name.ToLower();
 			pattern = pattern.ToLower();
 			int nameIndex = 0;
 			int patternIndex = 0;
 			int starIndex = pattern.Length;
-			while ((nameIndex != name.Length) && (patternIndex != pattern.Length))
+			int markIndex = 0;
+			while (nameIndex != name.Length)
 			{
-				if (pattern[patternIndex] == '*')
+				if ((patternIndex != pattern.Length) && (pattern[patternIndex] == '*'))
 				{
-					// Remembers the most recent star so a later mismatch can retry from it. Only
-					// the last star is kept.
+					// Remembers the most recent star and where its run begins so a later mismatch
+					// can retry from it. Only the last star is kept.
 					starIndex = patternIndex;
 					patternIndex++;
+					markIndex = nameIndex;
 					if (patternIndex == pattern.Length)
 					{
 						// A trailing star consumes the rest of the name.
 						nameIndex = name.Length;
-						continue;
-					}
-					// Skips ahead to the first name character equal to the one after the star. For
-					// example, "*.txt" on "a.txt" skips "a" and then matches ".txt".
-					while ((nameIndex != name.Length) && (name[nameIndex] != pattern[patternIndex]))
-					{
-						nameIndex++;
 					}
 					continue;
 				}
-				if (pattern[patternIndex] == name[nameIndex])
+				if ((patternIndex != pattern.Length) && (pattern[patternIndex] == name[nameIndex]))
 				{
 					patternIndex++;
 					nameIndex++;
@@ -77,10 +71,15 @@ namespace Engine.FileSystem.Archives
 				{
 					return false;
 				}
-				// On a mismatch after a star, the pattern restarts at that star. nameIndex is not
-				// advanced here, so the retry begins at the character that failed.
-				patternIndex = starIndex;
-				starIndex = pattern.Length;
+				// On a mismatch after a star, the star takes one more name character and the
+				// pattern restarts just after the star.
+				patternIndex = starIndex + 1;
+				nameIndex = ++markIndex;
+			}
+			// Stars left at the end of the pattern match the empty rest of the name.
+			while ((patternIndex != pattern.Length) && (pattern[patternIndex] == '*'))
+			{
+				patternIndex++;
 			}
 			return (patternIndex == pattern.Length) && (nameIndex == name.Length);
 		}
@@ -193,9 +192,9 @@ namespace Engine.FileSystem.Archives
 		{
 			lock (syncRoot)
 			{
-				// Keys in the files map must use the platform separator and lowercase, or lookups
-				// miss them.
-				string key = virtualPath.Replace('/', Path.DirectorySeparatorChar).ToLower();
+				// Keys in the files map use '/' for both separators and lowercase, so either
+				// separator finds them.
+				string key = virtualPath.Replace('\\', '/').ToLower();
 				return files.TryGetValue(key, out fileInfo);
 			}
 		}
@@ -204,7 +203,7 @@ namespace Engine.FileSystem.Archives
 		{
 			lock (syncRoot)
 			{
-				string key = realPath.Replace('/', Path.DirectorySeparatorChar).ToLower();
+				string key = realPath.Replace('\\', '/').ToLower();
 				Archive archive;
 				if (archives.TryGetValue(key, out archive))
 				{
@@ -245,7 +244,7 @@ namespace Engine.FileSystem.Archives
 		internal static bool Init()
 		{
 			// Init must not be called twice without a Shutdown in between.
-			Trace.Assert(instance == null, global::a.j("QQByAGMAaABpAHYAZQBNAGEAbgBhAGcAZQByADoAIABpAG4AcwB0AGEAbgBjAGUAIAA9AD0AIABuAHUAbABsAC4A"));
+			Trace.Assert(instance == null, StringTransforms.DecodeBase64Unicode("QQByAGMAaABpAHYAZQBNAGEAbgBhAGcAZQByADoAIABpAG4AcwB0AGEAbgBjAGUAIAA9AD0AIABuAHUAbABsAC4A"));
 			instance = new ArchiveManager();
 			bool flag = instance.InitInternal();
 			if (!flag)

@@ -208,13 +208,14 @@ namespace Engine.MathEx
 		}
 
 		/// <summary>
-		/// The method allows only scale and translate of box in the matrix.
+		/// The method allows only scale and translate of box in the matrix; the scale goes into the extents.
 		/// </summary>
 		public static Box operator *( Box b, Mat4 m )
 		{
 			Box temp; Mat3 temp3;
 			m.ToMat3( out temp3 );
 			Box.Multiply( ref b, ref temp3, out temp );
+			temp.MoveScaleToExtents();
 			temp.center.X += m.Item3.X;
 			temp.center.Y += m.Item3.Y;
 			temp.center.Z += m.Item3.Z;
@@ -236,16 +237,26 @@ namespace Engine.MathEx
 		}
 
 		/// <summary>
-		/// The method allows only scale and translate of box in the matrix.
+		/// The method allows only scale and translate of box in the matrix; the scale goes into the extents.
 		/// </summary>
 		public static void Multiply( ref Box b, ref Mat4 m, out Box result )
 		{
 			Mat3 temp3;
 			m.ToMat3( out temp3 );
 			Box.Multiply( ref b, ref temp3, out result );
+			result.MoveScaleToExtents();
 			result.center.X += m.Item3.X;
 			result.center.Y += m.Item3.Y;
 			result.center.Z += m.Item3.Z;
+		}
+
+		/// <summary>
+		/// Takes the scale out of the axis rows into the extents, so the axes stay unit length.
+		/// </summary>
+		void MoveScaleToExtents()
+		{
+			float x = axis.Item0.Normalize(), y = axis.Item1.Normalize(), z = axis.Item2.Normalize();
+			extents = new Vec3( extents.X * x, extents.Y * y, extents.Z * z );
 		}
 
 		public static Box Add( ref Box b, ref Vec3 v )

@@ -12,14 +12,14 @@ namespace Engine.MathEx
 	public struct Frustum
 	{
 		Vec3 origin;
-		Matrix3 axis;
+		Mat3 axis;
 		float nearDistance;
 		float farDistance;
 		float farDistanceInv;
 		float halfWidth;
 		float halfHeight;
 
-		public Frustum( Vec3 origin, Matrix3 axis, float near, float far, float halfWidth, float halfHeight )
+		public Frustum( Vec3 origin, Mat3 axis, float near, float far, float halfWidth, float halfHeight )
 		{
 			this.origin = origin;
 			this.axis = axis;
@@ -49,7 +49,7 @@ namespace Engine.MathEx
 		/// <summary>
 		/// Gets or sets the matrix of orientation and scale of this frustum.
 		/// </summary>
-		public Matrix3 Axis
+		public Mat3 Axis
 		{
 			get { return axis; }
 			set { axis = value; }
@@ -174,10 +174,10 @@ namespace Engine.MathEx
 			Vec3.Subtract( ref point, ref origin, out vi );
 
 			// inverse rotation
-			Matrix3 temp;
+			Mat3 temp;
 			axis.GetTranspose( out temp );
 			Vec3 vf;
-			Matrix3.Multiply( ref vi, ref temp, out vf );
+			Mat3.Multiply( ref vi, ref temp, out vf );
 
 			if( vf.X < nearDistance || vf.X > farDistance )
 				return false;
@@ -198,71 +198,71 @@ namespace Engine.MathEx
 			Vec3 center;
 			bounds.GetCenter( out center );
 			Vec3 halfSize;
-			Vec3.Subtract( ref bounds.maximum, ref center, out halfSize );
+			Vec3.Subtract( ref bounds.max, ref center, out halfSize );
 
 			// inverse rotation
-			Matrix3 temp;
+			Mat3 temp;
 			axis.GetTranspose( out temp );
 
 			// calculate origin in world-space
 			Vec3 temp2;
 			Vec3.Subtract( ref center, ref origin, out temp2 );
 			Vec3 o;
-			Matrix3.Multiply( ref temp2, ref temp, out o );
+			Mat3.Multiply( ref temp2, ref temp, out o );
 
 			return !IsCulledByPlanes( ref o, ref halfSize, ref temp );
 		}
 
 		public bool IsIntersectsFast( Box box )
 		{
-			Matrix3 temp;
+			Mat3 temp;
 			axis.GetTranspose( out temp );
 
 			// calculate origin in world-space
 			Vec3 temp2;
 			Vec3 temp3;
 			Vec3.Subtract( ref box.center, ref origin, out temp3 );
-			Matrix3.Multiply( ref temp3, ref temp, out temp2 );
+			Mat3.Multiply( ref temp3, ref temp, out temp2 );
 
 			// multiply transpose camera matrix with box matrix
-			Matrix3 temp4;
-			Matrix3.Multiply( ref box.axis, ref temp, out temp4 );
+			Mat3 temp4;
+			Mat3.Multiply( ref box.axis, ref temp, out temp4 );
 
 			return !IsCulledByPlanes( ref temp2, ref box.extents, ref temp4 );
 		}
 
-		bool IsCulledByPlanes( ref Vec3 o, ref Vec3 h, ref Matrix3 m )
+		bool IsCulledByPlanes( ref Vec3 o, ref Vec3 h, ref Mat3 m )
 		{
 			float t = nearDistance - o.X;
-			float r = System.Math.Abs( h.X * m.mat0.X ) + System.Math.Abs( h.Y * m.mat1.X ) + System.Math.Abs( h.Z * m.mat2.X );
+			float r = System.Math.Abs( h.X * m.Item0.X ) + System.Math.Abs( h.Y * m.Item1.X ) + System.Math.Abs( h.Z * m.Item2.X );
 			if( t - r > 0 ) return true;
 			t = o.X - farDistance;
 			if( t - r > 0 ) return true;
 
 			Vec3 o2 = o;
-			Matrix3 m2 = m;
+			Mat3 m2 = m;
 
 			if( o2.Y < 0 )
 			{
 				o2.Y = -o2.Y;
-				m2[ 0, 1 ] = -m2.mat0.Y;
-				m2[ 1, 1 ] = -m2.mat1.Y;
-				m2[ 2, 1 ] = -m2.mat2.Y;
+				m2[ 0, 1 ] = -m2.Item0.Y;
+				m2[ 1, 1 ] = -m2.Item1.Y;
+				m2[ 2, 1 ] = -m2.Item2.Y;
 			}
 
 			t = farDistance * o2.Y - halfWidth * o2.X;
-			r = System.Math.Abs( h.X * ( farDistance * m2.mat0.Y - halfWidth * m2.mat0.X ) ) + System.Math.Abs( h.Y * ( farDistance * m2.mat1.Y - halfWidth * m2.mat1.X ) ) + System.Math.Abs( h.Z * ( farDistance * m2.mat2.Y - halfWidth * m2.mat2.X ) );
+			r = System.Math.Abs( h.X * ( farDistance * m2.Item0.Y - halfWidth * m2.Item0.X ) ) + System.Math.Abs( h.Y * ( farDistance * m2.Item1.Y - halfWidth * m2.Item1.X ) ) + System.Math.Abs( h.Z * ( farDistance * m2.Item2.Y - halfWidth * m2.Item2.X ) );
 			if( t - r > 0 ) return true;
 
 			if( o2.Z < 0 )
 			{
 				o2.Z = -o2.Z;
-				m2[ 0, 2 ] = -m2.mat0.Z;
-				m2[ 1, 2 ] = -m2.mat1.Z;
-				m2[ 2, 2 ] = -m2.mat2.Z;
+				m2[ 0, 2 ] = -m2.Item0.Z;
+				m2[ 1, 2 ] = -m2.Item1.Z;
+				m2[ 2, 2 ] = -m2.Item2.Z;
 			}
 			t = farDistance * o2.Z - halfHeight * o2.X;
-			r = System.Math.Abs( h.X * ( farDistance * m2.mat0.Z - halfHeight * m2.mat0.X ) ) + System.Math.Abs( h.Y * ( farDistance * m2.mat1.Z - halfHeight * m2.mat1.X ) ) + System.Math.Abs( h.Z * ( farDistance * m2.mat2.Z - halfHeight * m2.mat2.X ) );
+			r = System.Math.Abs( h.X * ( farDistance * m2.Item0.Z - halfHeight * m2.Item0.X ) ) + System.Math.Abs( h.Y * ( farDistance * m2.Item1.Z - halfHeight * m2.Item1.X ) ) + System.Math.Abs( h.Z * ( farDistance * m2.Item2.Z - halfHeight * m2.Item2.X ) );
 			if( t - r > 0 ) return true;
 
 			return false;
@@ -280,13 +280,13 @@ namespace Engine.MathEx
 
 			// near face
 			// origin
-			far.x = origin.x + axis.mat0.x * nearDistance;
-			far.y = origin.y + axis.mat0.y * nearDistance;
-			far.z = origin.z + axis.mat0.z * nearDistance;
+			far.x = origin.x + axis.Item0.x * nearDistance;
+			far.y = origin.y + axis.Item0.y * nearDistance;
+			far.z = origin.z + axis.Item0.z * nearDistance;
 
 			// compute vectors
-			Vec3.Multiply( ref axis.mat1, halfWidth * nearDistance * farDistanceInv, out v1 );
-			Vec3.Multiply( ref axis.mat2, halfHeight * nearDistance * farDistanceInv, out v2 );
+			Vec3.Multiply( ref axis.Item1, halfWidth * nearDistance * farDistanceInv, out v1 );
+			Vec3.Multiply( ref axis.Item2, halfHeight * nearDistance * farDistanceInv, out v2 );
 
 			// setup points
 			points[ 0 ] = new Vec3( far.x + v1.x + v2.x, far.y + v1.y + v2.y, far.z + v1.z + v2.z );
@@ -295,12 +295,12 @@ namespace Engine.MathEx
 			points[ 3 ] = new Vec3( far.x + v1.x - v2.x, far.y + v1.y - v2.y, far.z + v1.z - v2.z );
 
 			// far face
-			far.x = origin.x + axis.mat0.x * farDistance;
-			far.y = origin.y + axis.mat0.y * farDistance;
-			far.z = origin.z + axis.mat0.z * farDistance;
+			far.x = origin.x + axis.Item0.x * farDistance;
+			far.y = origin.y + axis.Item0.y * farDistance;
+			far.z = origin.z + axis.Item0.z * farDistance;
 
-			Vec3.Multiply( ref axis.mat1, halfWidth, out v1 );
-			Vec3.Multiply( ref axis.mat2, halfHeight, out v2 );
+			Vec3.Multiply( ref axis.Item1, halfWidth, out v1 );
+			Vec3.Multiply( ref axis.Item2, halfHeight, out v2 );
 
 			points[ 4 ] = new Vec3( far.x + v1.x + v2.x, far.y + v1.y + v2.y, far.z + v1.z + v2.z );
 			points[ 5 ] = new Vec3( far.x - v1.x + v2.x, far.y - v1.y + v2.y, far.z - v1.z + v2.z );
@@ -314,7 +314,7 @@ namespace Engine.MathEx
 		/// </summary>
 		public void MoveFarDistance( float far )
 		{
-			Trace.Assert( far > nearDistance, TextHelper.DecodeBase64( "ZgBhAHIAIAA+ACAAdABoAGkAcwAuAG4AZQBhAHIARABpAHMAdABhAG4AYwBlAA==" ) );
+			Trace.Assert( far > nearDistance, StringTransforms.DecodeBase64Unicode( "ZgBhAHIAIAA+ACAAdABoAGkAcwAuAG4AZQBhAHIARABpAHMAdABhAG4AYwBlAA==" ) );
 
 			float ratio = far / (float)farDistance;
 			farDistance = far;
@@ -344,8 +344,8 @@ namespace Engine.MathEx
 			int idx;
 			float dot;
 
-			float tx = -frustum.axis.mat1.X;
-			float ty = -frustum.axis.mat2.X;
+			float tx = -frustum.axis.Item1.X;
+			float ty = -frustum.axis.Item2.X;
 			// Check boundary in x-direction
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = -dots[ idx ].X;
@@ -353,16 +353,16 @@ namespace Engine.MathEx
 			if( points[ idx ].X < bounds.Minimum.X )
 				return true;
 
-			tx = frustum.axis.mat1.X;
-			ty = frustum.axis.mat2.X;
+			tx = frustum.axis.Item1.X;
+			ty = frustum.axis.Item2.X;
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = dots[ idx ].X;
 			idx |= BoolToInt( dot ) << 2;
 			if( points[ idx ].X > bounds.Maximum.X )
 				return true;
 
-			tx = -frustum.axis.mat1.Y;
-			ty = -frustum.axis.mat2.Y;
+			tx = -frustum.axis.Item1.Y;
+			ty = -frustum.axis.Item2.Y;
 			// Check boundary in y-direction
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = -dots[ idx ].Y;
@@ -370,16 +370,16 @@ namespace Engine.MathEx
 			if( points[ idx ].Y < bounds.Minimum.Y )
 				return true;
 
-			tx = frustum.axis.mat1.Y;
-			ty = frustum.axis.mat2.Y;
+			tx = frustum.axis.Item1.Y;
+			ty = frustum.axis.Item2.Y;
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = dots[ idx ].Y;
 			idx |= BoolToInt( dot ) << 2;
 			if( points[ idx ].Y > bounds.Maximum.Y )
 				return true;
 
-			tx = -frustum.axis.mat1.Z;
-			ty = -frustum.axis.mat2.Z;
+			tx = -frustum.axis.Item1.Z;
+			ty = -frustum.axis.Item2.Z;
 			// Check boundary in z-direction
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = -dots[ idx ].Z;
@@ -387,8 +387,8 @@ namespace Engine.MathEx
 			if( points[ idx ].Z < bounds.Minimum.Z )
 				return true;
 
-			tx = frustum.axis.mat1.Z;
-			ty = frustum.axis.mat2.Z;
+			tx = frustum.axis.Item1.Z;
+			ty = frustum.axis.Item2.Z;
 			idx = BoolToInt( tx ) << 1 | BoolToInt( ty );
 			dot = dots[ idx ].Z;
 			idx |= BoolToInt( dot ) << 2;

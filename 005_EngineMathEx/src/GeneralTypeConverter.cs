@@ -22,7 +22,7 @@ namespace Engine.MathEx
 				try
 				{
 					Type type = typeof( MathType );
-					MethodInfo method = type.GetMethod( TextHelper.DecodeBase64( "UABhAHIAcwBlAA==" ) );
+					MethodInfo method = type.GetMethod( StringTransforms.DecodeBase64Unicode( "UABhAHIAcwBlAA==" ) );
 					return method.Invoke( null, new object[] { value } );
 				}
 				catch( Exception )

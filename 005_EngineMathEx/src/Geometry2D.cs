@@ -33,7 +33,10 @@ namespace Engine.MathEx
 			int length = Math.Max( lengthX, lengthY );
 
 			if( length == 0 )
+			{
 				drawPixelCallback( new Vec2i( x1, y1 ) );
+				return;
+			}
 
 			//0<=yx<=1
 			if( lengthY <= lengthX )
