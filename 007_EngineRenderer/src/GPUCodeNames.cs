@@ -1,9 +1,9 @@
 namespace Engine.Renderer
 {
     /// <summary>
-    /// Values run from 0 with no gaps, and each brand opens with its _Unknown entry before its
-    /// specific families. Radeon_R600 has no explicit value, so it takes 14, one past Radeon_R500.
-    /// A member added after it would take 15.
+    /// Values run from 0 with no gaps (GF8 names the same family as GeForce_G80), and each brand
+    /// opens with its _Unknown entry before its specific families, oldest first, so a family
+    /// compares greater than the older ones of its brand.
     /// </summary>
     public enum GPUCodeNames
     {
@@ -48,39 +48,58 @@ namespace Engine.Renderer
         GeForce_G80 = 7,
 
         /// <summary>
+        /// GeForce 8 series
+        /// </summary>
+        GF8 = GeForce_G80,
+
+        /// <summary>
+        /// GeForce 9 series
+        /// </summary>
+        GF9 = 8,
+
+        /// <summary>
         /// Radeon gpu.
         /// </summary>
-        Radeon_Unknown = 8,
+        Radeon_Unknown = 9,
 
         /// <summary>
         /// Radeon 100 series (7000 class)
         /// </summary>
-        Radeon_R100 = 9,
+        Radeon_R100 = 10,
 
         /// <summary>
         /// Radeon 200 series (8500 class)
         /// </summary>
-        Radeon_R200 = 10, 
+        Radeon_R200 = 11, 
 
         /// <summary>
         /// Radeon 300 series (9500/9700 class))
         /// </summary>
-        Radeon_R300 = 11, 
+        Radeon_R300 = 12, 
 
         /// <summary>
         /// Radeon 400 series (X800 class)
         /// </summary>
-        Radeon_R400 = 12,
+        Radeon_R400 = 13,
 
         /// <summary>
         /// Radeon 500 series (X1000 class)
         /// </summary>
-        Radeon_R500 = 13, 
+        Radeon_R500 = 14, 
 
         /// <summary>
         /// Radeon 600 series (HD 2000 class)
         /// </summary>
-        Radeon_R600 
+        Radeon_R600,
 
+        /// <summary>
+        /// Radeon HD 5000 series
+        /// </summary>
+        R800,
+
+        /// <summary>
+        /// Radeon HD 6000 series
+        /// </summary>
+        R900,
     }
 }

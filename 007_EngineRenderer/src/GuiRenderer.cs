@@ -285,8 +285,8 @@ namespace Engine.Renderer
 				{
 					transformData = pointer;
 					transformData->position = new Ogre.Vector3();
-					transformData->rotation = new Ogre.Quaternion( 1.0f, 0.0f, 0.0f, 0.0f );
-					transformData->scale = new Ogre.Matrix4();
+					transformData->orientation = new Ogre.Quaternion( 1.0f, 0.0f, 0.0f, 0.0f );
+					transformData->worldMatrix = new Ogre.Matrix4();
 				}
 				catch
 				{

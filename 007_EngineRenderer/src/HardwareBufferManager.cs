@@ -51,10 +51,11 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// Does nothing here, so the instance is not cleared by this method.
+		/// Clears the instance, so Init can run again after it.
 		/// </summary>
 		internal static void Shutdown()
 		{
+			instance = null;
 		}
 	}
 }

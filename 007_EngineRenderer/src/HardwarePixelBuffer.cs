@@ -36,7 +36,7 @@ namespace Engine.Renderer
 		{
 			// position is a byte offset from the start of the locked data, and the whole of buffer
 			// is copied from there.
-			IntPtr month = new IntPtr( (int)realObject->data + position );
+			IntPtr month = (IntPtr)( (byte*)realObject->data + position );
 			Marshal.Copy( buffer, 0, month, buffer.Length );
 		}
 

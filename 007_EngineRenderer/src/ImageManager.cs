@@ -3,7 +3,7 @@ namespace Engine.Renderer
 	/// <summary>
 	/// Only the renderer can create an instance, because the constructor is internal.
 	/// </summary>
-	public class ImageManager
+	public partial class ImageManager
 	{
 		internal ImageManager()
 		{

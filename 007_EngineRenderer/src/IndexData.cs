@@ -10,8 +10,7 @@ namespace Engine.Renderer
     public partial class IndexData : IDisposable
     {
 		/// <summary>
-		/// Native object this wrapper points at; its fields are read and written through fixed byte
-		/// offsets below.
+		/// Native object this wrapper points at; its fields are read and written directly below.
 		/// </summary>
 		unsafe internal Ogre.IndexData* realObject;
 		/// <summary>
@@ -117,12 +116,11 @@ namespace Engine.Renderer
 		{
 			get
 			{
-				// Offset 12 holds IndexStart; the other methods write the same offset directly.
-				return *(int*)( (byte*)realObject + 12 );
+				return realObject->indexStart;
 			}
 			set
 			{
-				*(int*)( (byte*)realObject + 12 ) = value;
+				realObject->indexStart = value;
 			}
 		}
 
@@ -130,13 +128,11 @@ namespace Engine.Renderer
 		{
 			get
 			{
-				// Offset 16 holds IndexCount; GetIndices and the Create methods use the same
-				// offset.
-				return *(int*)( (byte*)realObject + 16 );
+				return realObject->indexCount;
 			}
 			set
 			{
-				*(int*)( (byte*)realObject + 16 ) = value;
+				realObject->indexCount = value;
 			}
 		}
 
@@ -192,7 +188,7 @@ namespace Engine.Renderer
 		public unsafe int[] GetIndices()
 		{
 			// The array is sized to IndexCount, so an empty buffer gives an empty array.
-			var indices = new int[ ( *(int*)( (byte*)realObject + 16 ) ) ];
+			var indices = new int[ realObject->indexCount ];
 			GetIndicesInternal( indices, 0, 0 );
 			return indices;
 		}
@@ -201,16 +197,16 @@ namespace Engine.Renderer
 		{
 			if( indices == null )
 			{
-				var indexCount2 = *(int*)( (byte*)realObject + 16 );
+				var indexCount2 = realObject->indexCount;
 				indices = new List<int>( indexCount2 );
 			}
 
 			// Any existing contents are discarded; capacity is only grown, never shrunk.
 			indices.Clear();
 
-			var indexCount = *(int*)( (byte*)realObject + 16 );
+			var indexCount = realObject->indexCount;
 			if( indices.Capacity < indexCount )
-				indices.Capacity = *(int*)( (byte*)realObject + 16 );
+				indices.Capacity = realObject->indexCount;
 
 			GetIndicesInternal( indices, 0 );
 		}
@@ -218,8 +214,8 @@ namespace Engine.Renderer
 		public unsafe static IndexData CreateFromList( List<int> indices, bool optimizeVertexCache )
 		{
 			IndexData data = new IndexData();
-			*(int*)( (byte*)data.realObject + 12 ) = 0;
-			*(int*)( (byte*)data.realObject + 16 ) = indices.Count;
+			data.realObject->indexStart = 0;
+			data.realObject->indexCount = indices.Count;
 
 			// The width depends only on the count: 1000 indices give 16-bit, 2 bytes each, 2000
 			// bytes. With 16 bits each value keeps only its low 16 bits.
@@ -266,12 +262,12 @@ namespace Engine.Renderer
 				Log.Fatal( "IndexData.CreateFromArray: startIndex + length > indices.Length." );
 
 			IndexData data = new IndexData();
-			*(int*)( (byte*)data.realObject + 12 ) = 0;
-			*(int*)( (byte*)data.realObject + 16 ) = length;
+			data.realObject->indexStart = 0;
+			data.realObject->indexCount = length;
 
-			var type = indices.Length < 65535 ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
+			var type = length < 65535 ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
 
-			var indexCount = indices.Length;
+			var indexCount = length;
 			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indexCount,
 			   HardwareBuffer.Usage.StaticWriteOnly, false );
 			data.SetIndexBuffer( hardwareBuffer, true );
@@ -313,7 +309,7 @@ namespace Engine.Renderer
 		{
 			// Reading always begins at the start of the buffer, so a nonzero IndexStart would give
 			// the wrong range.
-			System.Diagnostics.Trace.Assert( *(int*)( (byte*)realObject + 12 ) == 0, "IndexStart == 0" );
+			System.Diagnostics.Trace.Assert( realObject->indexStart == 0, "IndexStart == 0" );
 
 			var buf = IndexBuffer;
 			if( buf == null )
@@ -322,10 +318,10 @@ namespace Engine.Renderer
 			var ptr1 = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
 			var buf1ptr = (sbyte*)ptr1.ToPointer();
 
-			var rawIndexCount = *(int*)( (byte*)realObject + 16 );
+			var rawIndexCount = realObject->indexCount;
 			int outCount = startIndex;
 			
-			if( HardwareIndexBuffer.IndexBuffer_getType( buf.pRealObjectPtr ).value == HardwareIndexBuffer.IndexType._32Bit )
+			if( buf.Type == HardwareIndexBuffer.IndexType._32Bit )
 			{
 				// The count is read as unsigned and counted down; each step moves 4 bytes for
 				// 32-bit and 2 bytes for 16-bit.
@@ -352,16 +348,16 @@ namespace Engine.Renderer
 		/// </summary>
 		unsafe internal void GetIndicesInternal( List<int> indices, int addIndexValue )
 		{
-			System.Diagnostics.Trace.Assert( *(int*)( (byte*)realObject + 12 ) == 0, "IndexStart == 0" );
+			System.Diagnostics.Trace.Assert( realObject->indexStart == 0, "IndexStart == 0" );
 
 			var buf = IndexBuffer;
 
 			var ptr1 = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
 			var buf1ptr = (sbyte*)ptr1.ToPointer();
 
-			var rawIndexCount = *(int*)( (byte*)realObject + 16 );
+			var rawIndexCount = realObject->indexCount;
 
-			if( HardwareIndexBuffer.IndexBuffer_getType( buf.pRealObjectPtr ).value == HardwareIndexBuffer.IndexType._32Bit )
+			if( buf.Type == HardwareIndexBuffer.IndexType._32Bit )
 			{
 				for( uint i = (uint)rawIndexCount; i > 0; --i )
 				{

@@ -3,6 +3,7 @@
 using System;
 using Engine.MathEx;
 using Ogre;
+using Radian = Engine.MathEx.Radian;
 
 namespace Engine.Renderer
 {
@@ -58,10 +59,9 @@ namespace Engine.Renderer
 		/// </summary>
 		internal unsafe void ShutdownInternal()
 		{
-			// This dereferences renderOpSmall before the null check below, so it needs Init to
-			// have created the buffer; ShutdownInternal on a never-initialised instance touches a
-			// null pointer.
-			if( renderOpSmall->vertexData != null )
+			// Each operation is tested before its vertexData is read, so a never-initialised
+			// instance is safe.
+			if( renderOpSmall != null && renderOpSmall->vertexData != null )
 			{
 				OgreNative.VertexData_Delete( renderOpSmall->vertexData );
 				renderOpSmall->vertexData = null;
@@ -72,7 +72,7 @@ namespace Engine.Renderer
 				renderOpSmall = null;
 			}
 
-			if( renderOpBig->vertexData != null )
+			if( renderOpBig != null && renderOpBig->vertexData != null )
 			{
 				OgreNative.VertexData_Delete( renderOpBig->vertexData );
 				renderOpBig->vertexData = null;

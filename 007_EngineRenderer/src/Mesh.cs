@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Runtime.InteropServices;
 using Engine.MathEx;
+using Engine.Utils;
 #endregion Using directives
 
 namespace Engine.Renderer

@@ -56,6 +56,7 @@ namespace Engine.Renderer
 			public unsafe string MaterialName
 			{
 				get { return new string( realObject->getMaterialName() ); }
+				set { realObject->setMaterialName( value ); }
 			}
 
 			internal unsafe SubObject( Ogre.SubEntity* realObject )

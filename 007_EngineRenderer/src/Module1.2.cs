@@ -40,51 +40,50 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "??01Root@@UBE_NI@Z", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static extern unsafe bool IsNullHandle(Ogre.NativeMaterialRef* p0);
+	public static unsafe bool IsNullHandle(Ogre.NativeMaterialRef* p0)
+	{
+		return p0->pointer == null;
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "?getTechnique@Material@Ogre@@UAEPAVTechnique@2@I@Z", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe Ogre.Material* GetMaterial(Ogre.NativeMaterialRef* p0);
+	public static unsafe Ogre.Material* GetMaterial(Ogre.NativeMaterialRef* p0)
+	{
+		return p0->pointer;
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "?getTechnique@Material@Ogre@@UBEPBVTechnique@2@I@Z", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe Ogre.Technique* GetTechnique(Ogre.Material* p0, ushort p1);
+	public static unsafe Ogre.Technique* GetTechnique(Ogre.Material* p0, ushort p1)
+	{
+		return p0->getTechnique(p1);
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.ThisCall, EntryPoint = "??0Root@@UIE@XZ", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe std.NativeOperationRef* GetRenderOperationHandle(Ogre.Renderable* p0);
+	public static unsafe std.NativeOperationRef* GetRenderOperationHandle(Ogre.Renderable* p0)
+	{
+		return Ogre.OgreNative.GetRenderOperationHandle(p0);
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_amsg_exit", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void LogError(string p0, Exception p1);
+	public static void LogError(string p0, Exception p1)
+	{
+		Engine.Log.Fatal(p1 != null ? p0 + p1.Message : p0);
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_amsg_exit", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void LogMessage(string p0);
+	public static void LogMessage(string p0)
+	{
+		Engine.Log.Fatal(p0);
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "__set_unhandled_exception_filter", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void LogInnerError(Exception p0, Exception p1);
+	public static void LogInnerError(Exception p0, Exception p1)
+	{
+		Engine.Log.Fatal(p1 != null ? p0.Message + "\n" + p1.Message : p0.Message);
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "?ApplicationDomain_DomainUnloadEventHandler@@YAXPA_CPAVAppDomain@System@@P8_WM@UAVExitEventArgs@23@@Z", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void RegisterUnloadHandler(EventHandler p0);
+	public static void RegisterUnloadHandler(EventHandler p0)
+	{
+		AppDomain.CurrentDomain.DomainUnload += p0;
+	}
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_exit", SetLastError = true)]
-	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[SuppressUnmanagedCodeSecurity]
-	public static extern void _cexit();
+	public static void _cexit()
+	{
+	}
 
 	/// <summary>
 	/// The first field of the native event is the render target pointer, used as the key into
@@ -95,11 +94,11 @@ internal partial class Module1
 		IntPtr d;
 		IntPtr s;
 		RenderTargetEvent t = default(RenderTargetEvent);
-		s = new IntPtr(*(int*)evt);
+		s = new IntPtr(evt->source);
 		t.source = RendererWorld.Instance.renderTargets[s];
-		// The word at offset 4 of the native listener holds a GCHandle to the managed listener;
+		// The owner field of the native listener holds a GCHandle to the managed listener;
 		// the handle must stay allocated for as long as the native object can raise events.
-		d = new IntPtr(*(int*)((IntPtr)c + 4));
+		d = new IntPtr(c->owner);
 		GCHandle v = (GCHandle)d;
 		((RenderTargetListener)v.Target).OnPostRenderTargetUpdate(t);
 	}
@@ -113,9 +112,9 @@ internal partial class Module1
 		IntPtr d;
 		IntPtr s;
 		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(*(int*)evt);
+		s = new IntPtr(evt->source);
 		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(*(int*)((IntPtr)c + 4));
+		d = new IntPtr(c->owner);
 		GCHandle v = (GCHandle)d;
 		((RenderTargetListener)v.Target).OnPreViewportUpdate(t);
 	}
@@ -125,9 +124,9 @@ internal partial class Module1
 		IntPtr d;
 		IntPtr s;
 		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(*(int*)evt);
+		s = new IntPtr(evt->source);
 		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(*(int*)((IntPtr)c + 4));
+		d = new IntPtr(c->owner);
 		GCHandle v = (GCHandle)d;
 		((RenderTargetListener)v.Target).OnPostViewportUpdate(t);
 	}
@@ -137,9 +136,9 @@ internal partial class Module1
 		IntPtr d;
 		IntPtr s;
 		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(*(int*)evt);
+		s = new IntPtr(evt->source);
 		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(*(int*)((IntPtr)c + 4));
+		d = new IntPtr(c->owner);
 		GCHandle v = (GCHandle)d;
 		((RenderTargetListener)v.Target).OnViewportAdded(t);
 	}
@@ -149,9 +148,9 @@ internal partial class Module1
 		IntPtr d;
 		IntPtr s;
 		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(*(int*)evt);
+		s = new IntPtr(evt->source);
 		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(*(int*)((IntPtr)c + 4));
+		d = new IntPtr(c->owner);
 		GCHandle v = (GCHandle)d;
 		((RenderTargetListener)v.Target).OnViewportRemoved(t);
 	}
@@ -162,18 +161,17 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static RenderTargetListener GetRenderTargetListener(NativeRenderTargetHandle* c)
 	{
-		IntPtr d = new IntPtr(*(int*)c);
+		IntPtr d = new IntPtr(c->ptr);
 		GCHandle s = (GCHandle)d;
 		return (RenderTargetListener)s.Target;
 	}
 
 	/// <summary>
-	/// Writes straight into the native window at byte offset 132, so it depends on that exact
-	/// native object layout.
+	/// Writes straight into the native window's full-screen flag.
 	/// </summary>
 	internal unsafe static void SetFullScreen(HackOgreRenderWindow* c, [MarshalAs(UnmanagedType.U1)] bool fullScreen)
 	{
-		*(bool*)((IntPtr)c + 132) = fullScreen;
+		c->target.isFullScreen = fullScreen;
 	}
 
 	/// <summary>
@@ -198,30 +196,28 @@ internal partial class Module1
 
 	internal unsafe static MovableObject GetMovableObject(NativeMovableHandle* c)
 	{
-		IntPtr d = new IntPtr(*(int*)c);
+		IntPtr d = new IntPtr(c->ptr);
 		GCHandle s = (GCHandle)d;
 		return (MovableObject)s.Target;
 	}
 
 	internal unsafe static Ogre.MaterialPtr* GetMaterialPtr(OgreStaticMeshObjectRenderable* c)
 	{
-		return (Ogre.MaterialPtr*)((IntPtr)c + 32);
+		return &c->material;
 	}
 
 	/// <summary>
-	/// Returns null when the material reference at offset 32 is null; otherwise a cached technique
-	/// at offset 44 wins, and only if it is zero is technique 0 of the material used.
+	/// Returns null when the material reference is null; otherwise a forced technique wins, and
+	/// only if there is none is technique 0 of the material used.
 	/// </summary>
 	internal unsafe static Ogre.Technique* GetTechniquePtr(OgreStaticMeshObjectRenderable* c)
 	{
-		uint d;
-		OgreStaticMeshObjectRenderable* s = (OgreStaticMeshObjectRenderable*)((IntPtr)c + 32);
+		Ogre.MaterialPtr* s = &c->material;
 		if (!Module1.IsNullHandle((Ogre.NativeMaterialRef*)s))
 		{
-			d = (uint)(*(int*)((IntPtr)c + 44));
-			if (d != 0u)
+			if (c->forceTechniqueObject != null)
 			{
-				return (Ogre.Technique*)d;
+				return c->forceTechniqueObject;
 			}
 			return Module1.GetTechnique(Module1.GetMaterial((Ogre.NativeMaterialRef*)s), 0);
 		}
@@ -229,48 +225,47 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Copies the vertex data, index data and operation type fields from the renderable and sets
-	/// the byte at offset 8 to 1; the four offsets must match the native RenderOperation layout.
+	/// Copies the vertex data, index data and operation type fields from the renderable and turns
+	/// on the use of indexes.
 	/// </summary>
 	internal unsafe static void FillRenderOperation(OgreStaticMeshObjectRenderable* c, Ogre.RenderOperation* op)
 	{
-		*(sbyte*)((IntPtr)op + 8) = 1;
-		*(int*)((IntPtr)op + 4) = *(int*)((IntPtr)c + 176);
-		*(int*)op = *(int*)((IntPtr)c + 24);
-		*(int*)((IntPtr)op + 12) = *(int*)((IntPtr)c + 28);
+		op->useIndexes = true;
+		op->operationType = c->operationType;
+		op->vertexData = c->vertexDataObject;
+		op->indexData = c->indexDataObject;
 	}
 
 	internal unsafe static Ogre.Quaternion* GetOrientationPtr(OgreStaticMeshObjectRenderable* c)
 	{
-		return (Ogre.Quaternion*)((IntPtr)c + 96);
+		return &c->orientation;
 	}
 
 	internal unsafe static Ogre.Vector3* GetPositionPtr(OgreStaticMeshObjectRenderable* c)
 	{
-		return (Ogre.Vector3*)((IntPtr)c + 84);
+		return &c->position;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsCastShadowsFlag(OgreStaticMeshObjectRenderable* c)
 	{
-		return *(byte*)((IntPtr)c + 184) != 0;
+		return c->castShadows;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsSecondaryFlagSet(OgreStaticMeshObjectRenderable* c)
 	{
-		return *(byte*)((IntPtr)c + 185) != 0;
+		return c->useStaticLighting;
 	}
 
 	/// <summary>
-	/// A non-zero cached pointer at offset 180 is preferred; zero falls back to the native lookup.
+	/// A cached operation pointer is preferred; null falls back to the native lookup.
 	/// </summary>
 	internal unsafe static std.NativeOperationRef* GetRenderableHandle(OgreStaticMeshObjectRenderable* c)
 	{
-		uint d = (uint)(*(int*)((IntPtr)c + 180));
-		if (d != 0u)
+		if (c->operationRef != null)
 		{
-			return (std.NativeOperationRef*)d;
+			return c->operationRef;
 		}
 		return Module1.GetRenderOperationHandle((Ogre.Renderable*)c);
 	}
@@ -544,30 +539,29 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Allocates an empty GCHandle and stores it as a 32-bit value in the first word; this layout
-	/// assumes 32-bit pointers.
+	/// Allocates an empty GCHandle and stores it in the handle's pointer field.
 	/// </summary>
 	[DebuggerStepThrough]
 	internal static unsafe NativeStringHandle* AllocGCHandle(NativeStringHandle* c)
 	{
 		IntPtr d = (IntPtr)GCHandle.Alloc(null);
-		*(int*)c = d.ToInt32();
+		c->ptr = d.ToPointer();
 		return c;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void FreeGCHandle(NativeStringHandle* c)
 	{
-		IntPtr d = new IntPtr(*(int*)c);
+		IntPtr d = new IntPtr(c->ptr);
 		GCHandle s = (GCHandle)d;
 		s.Free();
-		*(int*)c = 0;
+		c->ptr = null;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static NativeStringHandle* SetHandleTarget(NativeStringHandle* c, string t)
 	{
-		IntPtr d = new IntPtr(*(int*)c);
+		IntPtr d = new IntPtr(c->ptr);
 		GCHandle s = (GCHandle)d;
 		s.Target = t;
 		return c;
@@ -575,7 +569,7 @@ internal partial class Module1
 
 	internal unsafe static string GetHandleTarget(NativeStringHandle* c)
 	{
-		IntPtr d = new IntPtr(*(int*)c);
+		IntPtr d = new IntPtr(c->ptr);
 		GCHandle s = (GCHandle)d;
 		return (string)s.Target;
 	}
@@ -636,7 +630,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void SetHandleValue(NativeBoxHandle* c, object value)
 	{
-		*(int*)c = 0;
+		c->ptr = null;
 		Module1.StoreHandleValue(c, value);
 	}
 
@@ -646,10 +640,9 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static ValueType GetHandleValue(NativeBoxHandle* c)
 	{
-		uint d = (uint)(*(int*)c);
-		if (d != 0u)
+		if (c->ptr != null)
 		{
-			IntPtr s = new IntPtr(d);
+			IntPtr s = new IntPtr(c->ptr);
 			return (ValueType)GCHandle.FromIntPtr(s);
 		}
 		return null;

@@ -609,14 +609,14 @@ internal unsafe partial class Module1
 
 	internal static void UnregisterLogListener( MyLogListener* thisPtr )
 	{
-		OgreLogListener_Destructor( (Ogre.LogListener*)thisPtr );
+		OgreLoglistenerDestructor( (Ogre.LogListener*)thisPtr );
 	}
 
 	#endregion
 
 	internal static void UnregisterShadowListener( MyOgreShadowListener* thisPtr )
 	{
-		OgreShadowListener_Destructor( (Ogre.ShadowListener*)thisPtr );
+		OgreShadowlistenerDestructor( (Ogre.ShadowListener*)thisPtr );
 	}
 
 	#region HackOgreCompositorChain
@@ -643,7 +643,7 @@ internal unsafe partial class Module1
 
 	internal static void UnregisterRenderSystemListener( OgreRenderSystemListener* thisPtr )
 	{
-		OgreRenderSystemListener_Destructor( (Ogre.RenderSystem.Listener*)thisPtr );
+		OgreRenderSystemlistenerDestructor( (Ogre.RenderSystem.Listener*)thisPtr );
 	}
 
 	#endregion

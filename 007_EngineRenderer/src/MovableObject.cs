@@ -127,6 +127,7 @@ namespace Engine.Renderer
 
 		protected virtual void Dispose( [MarshalAs( UnmanagedType.U1 )] bool disposing )
 		{
+			Shutdown();
 		}
 
 		public void Dispose()

@@ -248,12 +248,13 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// True when any emitter reports always-emitted; false with no emitters.
+		/// True when any emitter reports always-emitted; false with no emitters. Entries of
+		/// unregistered types are null and skipped.
 		/// </summary>
 		public bool IsAlwaysEmitted()
 		{
 			foreach( ParticleEmitter particleEmitter in Emitters )
-				if( particleEmitter.IsAlwaysEmitted() )
+				if( particleEmitter != null && particleEmitter.IsAlwaysEmitted() )
 					return true;
 			return false;
 		}

@@ -79,10 +79,12 @@ namespace Engine.Renderer
 				Stream stream = VirtualFile.Open( path );
 				StreamReader reader = new StreamReader( stream );
 
-				// && binds tighter than ||, so comment lines are skipped even at end of stream;
-				// ReadLine then returns null, and the next Trim would throw, which the catch logs.
-				while( line == "" && !reader.EndOfStream || ( line.Trim().Length >= 2 && line.Trim().Substring( 0, 2 ) == "//" ) )
+				// Empty and comment lines are skipped up to the end of the stream; a file that ends
+				// in a comment has no template name.
+				while( !reader.EndOfStream && ( line == "" || ( line.Trim().Length >= 2 && line.Trim().Substring( 0, 2 ) == "//" ) ) )
 					line = reader.ReadLine();
+				if( line.Trim().Length >= 2 && line.Trim().Substring( 0, 2 ) == "//" )
+					line = "";
 
 				reader.Close();
 				stream.Close();

@@ -1,4 +1,3 @@
-using Engine.TextBlockControl;
 
 namespace Engine.Renderer
 {

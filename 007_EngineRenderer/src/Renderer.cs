@@ -65,6 +65,12 @@ namespace Engine.Renderer
 			return unmanagedLockPointer;
 		}
 
+		public unsafe void Unlock()
+		{
+			Renderer.HardwareBuffer_Unlock( realObject );
+			unmanagedLockPointer = IntPtr.Zero;
+		}
+
 		public IntPtr GetUnmanagedLockPointer()
 		{
 			return unmanagedLockPointer;

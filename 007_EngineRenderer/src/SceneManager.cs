@@ -130,7 +130,7 @@ namespace Engine.Renderer
 		{
 			get
 			{
-				Ogre.ColourValue* p = Ogre.SceneManager_getAmbientLight(
+				Ogre.ColourValue* p = Ogre.OgreNative.SceneManager_getAmbientLight(
 					(Ogre.SceneManager*)realObject );
 				// Copies the native colour into a new value, so later changes to the native
 				// ambient light do not alter the returned value.
@@ -161,7 +161,7 @@ namespace Engine.Renderer
 			try
 			{
 				constructedObject = ogreObject != null
-					? Ogre.ExtensionWrapperDummyMovableObject_Constructor2_WrapperDummyMovableObject( ogreObject )
+					? Ogre.OgreNative.ExtensionWrapperDummyMovableObject_Constructor2_WrapperDummyMovableObject( ogreObject )
 					: null;
 			}
 			catch

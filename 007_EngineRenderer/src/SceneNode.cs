@@ -52,16 +52,19 @@ namespace Engine.Renderer
 		public Vec3 Position
 		{
 			get { return position; }
+			set { position = value; _SetForceUpdateTransform(); }
 		}
 
 		public Quat Rotation
 		{
 			get { return rotation; }
+			set { rotation = value; _SetForceUpdateTransform(); }
 		}
 
 		public Vec3 Scale
 		{
 			get { return scale; }
+			set { scale = value; _SetForceUpdateTransform(); }
 		}
 
 		public bool Visible
@@ -99,7 +102,7 @@ namespace Engine.Renderer
 
 				//check add to rendering queue
 				MovableObject.MovableTypes movableType = movableObject.movableType;
-				if( !SceneManager.Instance.drawModels && movableType == MovableObject.MovableTypes.Model )
+				if( !SceneManager.Instance.drawModels && movableType == MovableObject.MovableTypes.MeshObject )
 					continue;
 				// Effects are particle systems, ribbon trails and billboard sets; all three are
 				// skipped together.

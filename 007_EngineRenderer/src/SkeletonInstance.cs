@@ -8,5 +8,10 @@ namespace Engine.Renderer
         /// Native pointer, which can only be read or written in an unsafe context.
         /// </summary>
         unsafe internal Ogre.SkeletonInstance* realObject;
+
+        unsafe internal SkeletonInstance( Ogre.SkeletonInstance* realObject ) : base( (Ogre.Skeleton*)realObject )
+        {
+            this.realObject = realObject;
+        }
     }
 }

@@ -140,6 +140,11 @@ namespace Engine.Renderer
 		public Material Material
 		{
 			get { return material; }
+			set
+			{
+				material = value;
+				realRenderable->material.pointer = value != null ? value.realObject : null;
+			}
 		}
 
 		public Vec3 Position

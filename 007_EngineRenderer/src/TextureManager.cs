@@ -18,12 +18,12 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// Overloads default to a 3D texture type, -1 mipmaps and a scale of 1.0, then forward to
+		/// Overloads default to a 2D texture type, -1 mipmaps and a scale of 1.0, then forward to
 		/// the full overload.
 		/// </summary>
 		public Texture Load( string name )
 		{
-			return Load( name, Texture.Type.Type3D, -1 );
+			return Load( name, Texture.Type.Type2D, -1 );
 		}
 
 		public Texture Load( string name, Texture.Type type )

@@ -74,7 +74,7 @@ namespace Engine.Renderer
 			{
 				var textureName = instance.GetUniqueName( "GuiRendererTextureBugFix" );
 				var size = new Vec2i( 4, 4 );
-				whiteTexture = instance.Create( textureName, Texture.Type.Type3D, size, 1, 0,
+				whiteTexture = instance.Create( textureName, Texture.Type.Type2D, size, 1, 0,
 					PixelFormat.X8R8G8B8, Texture.Usage.Default );
 				UpdateWhiteTexture();
 			}

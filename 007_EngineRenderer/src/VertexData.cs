@@ -142,7 +142,7 @@ namespace Engine.Renderer
 			get
 			{
 				if( vertexBufferBinding == null )
-					vertexBufferBinding = new VertexBufferBinding( *(Ogre.VertexBufferBinding**)( (int)realObject + 4 ) );
+					vertexBufferBinding = new VertexBufferBinding( realObject->vertexBufferBinding );
 				return vertexBufferBinding;
 			}
 		}
@@ -156,10 +156,10 @@ namespace Engine.Renderer
 		/// </remarks>
 		public unsafe int VertexStart
 		{
-			// VertexStart and VertexCount are read and written directly in the native object, at
-			// byte offsets 8 and 12.
-			get { return *(int*)( (int)realObject + 8 ); }
-			set { *(int*)( (int)realObject + 8 ) = value; }
+			// VertexStart and VertexCount are read and written directly in the native object's
+			// fields.
+			get { return realObject->vertexStart; }
+			set { realObject->vertexStart = value; }
 		}
 
 		/// <summary>
@@ -167,8 +167,8 @@ namespace Engine.Renderer
 		/// </summary>
 		public unsafe int VertexCount
 		{
-			get { return *(int*)( (int)realObject + 12 ); }
-			set { *(int*)( (int)realObject + 12 ) = value; }
+			get { return realObject->vertexCount; }
+			set { realObject->vertexCount = value; }
 		}
 
 		/// <summary>

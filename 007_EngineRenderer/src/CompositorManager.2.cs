@@ -1,0 +1,43 @@
+using System;
+using System.Reflection;
+
+namespace Engine.Renderer
+{
+	public partial class CompositorManager
+	{
+		/// <summary>
+		/// Maps each compositor name given by [CompositorName] to the CompositorInstance subclass
+		/// that carries it, over all loaded assemblies.
+		/// </summary>
+		void GenerateCompositorInstanceTypes()
+		{
+			compositorInstanceTypes.Clear();
+			foreach( Assembly assembly in AppDomain.CurrentDomain.GetAssemblies() )
+			{
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch( ReflectionTypeLoadException e )
+				{
+					types = e.Types;
+				}
+				foreach( Type type in types )
+				{
+					if( type == null || !type.IsSubclassOf( typeof( CompositorInstance ) ) )
+						continue;
+					foreach( CompositorNameAttribute attribute in type.GetCustomAttributes( typeof( CompositorNameAttribute ), false ) )
+						compositorInstanceTypes[ attribute.Value ] = type;
+				}
+			}
+		}
+
+		void ShutdownInternal()
+		{
+			compositors.Clear();
+			unsupportedCompositors.Clear();
+			compositorInstanceTypes.Clear();
+		}
+	}
+}

@@ -1,0 +1,25 @@
+namespace Engine.Renderer
+{
+	public partial class HardwareVertexBuffer
+	{
+		/// <summary>True when this wrapper made the shared pointer (HardwareBufferManager) and frees it.</summary>
+		internal bool ownsPointer;
+
+		/// <summary>Wraps a native shared pointer, e.g. a binding's, without owning it.</summary>
+		internal unsafe HardwareVertexBuffer( Ogre.HardwareVertexBufferSharedPtr* pointer )
+		{
+			pRealObjectPtr = pointer;
+			Init( (Ogre.HardwareBuffer*)pointer->get() );
+		}
+
+		unsafe void DisposeHelper()
+		{
+			if( pRealObjectPtr != null && ownsPointer )
+			{
+				pRealObjectPtr->setNull();
+				Ogre.NativeHeap.Delete( pRealObjectPtr );
+			}
+			pRealObjectPtr = null;
+		}
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using Engine.Renderer;
+using Xunit;
+
+namespace Tests.Renderer
+{
+	[Collection( "VirtualFileSystem" )]
+	public class RendererABuffersTests
+	{
+		[Fact]
+		public void IndexListsRoundTripIn16And32Bits()
+		{
+			using( new RendererRun() )
+			{
+				List<int> small = new List<int> { 0, 1, 2, 2, 1, 65534 };
+				using( IndexData data = IndexData.CreateFromList( small, false ) )
+				{
+					Assert.Equal( HardwareIndexBuffer.IndexType._16Bit, data.IndexBuffer.Type );
+					Assert.Equal( small.ToArray(), data.GetIndices() );
+				}
+
+				List<int> large = new List<int>();
+				for( int n = 0; n < 70000; n++ )
+					large.Add( n * 3 );
+				using( IndexData data = IndexData.CreateFromList( large, true ) )
+				{
+					Assert.Equal( HardwareIndexBuffer.IndexType._32Bit, data.IndexBuffer.Type );
+					List<int> read = null;
+					data.GetIndices( ref read );
+					Assert.Equal( large, read );
+					using( IndexData copy = data.Clone() )
+						Assert.Equal( large.ToArray(), copy.GetIndices() );
+				}
+			}
+		}
+
+		[Fact]
+		public void CreateFromArraySizesTheBufferByTheSlice()
+		{
+			using( new RendererRun() )
+			{
+				int[] indices = new int[ 70000 ];
+				for( int n = 0; n < indices.Length; n++ )
+					indices[ n ] = n % 1000;
+				using( IndexData data = IndexData.CreateFromArray( indices, 10, 30, false ) )
+				{
+					Assert.Equal( 30, data.IndexBuffer.IndexCount );
+					Assert.Equal( HardwareIndexBuffer.IndexType._16Bit, data.IndexBuffer.Type );
+					Assert.Equal( new ArraySegment<int>( indices, 10, 30 ), data.GetIndices() );
+				}
+			}
+		}
+
+		[Fact]
+		public void HardwareBufferManagerStartsAgainAfterShutdown()
+		{
+			using( new RendererRun() )
+			{
+				RendererWorld._Shutdown();
+				Assert.Null( HardwareBufferManager.Instance );
+				Assert.True( RendererWorld._Init( "", false, default( RenderSystem.MaxPixelShaders ), default( RenderSystem.MaxVertexShaders ) ) );
+				Assert.NotNull( HardwareBufferManager.Instance );
+			}
+		}
+	}
+}
