@@ -605,7 +605,7 @@ namespace Engine
 			if( windowControl.Size.Width < 2 || windowControl.Size.Height < 2 )
 				return false;
 
-			if( videoMode.Size.X < 2 && videoMode.Size.Y < 2 )
+			if( videoMode.Size.X < 2 || videoMode.Size.Y < 2 )
 				return false;
 
 			return true;
@@ -1318,7 +1318,7 @@ namespace Engine
 		void WindowControl_KeyDown( object sender, KeyEventArgs e )
 		{
 			int keyCode = (int)e.KeyCode;
-			if( keyCode < 0 || keyCode > 512 )
+			if( keyCode < 0 || keyCode >= 512 )
 				Log.Fatal( StringTransforms.DecodeBase64Unicode(
 					"RQBuAGcAaQBuAGUAQQBwAHAAOgAgAGsAZQB5AEMAbwBkAGUAIAA8ACAAMAAgAHwAfAAgAGsAZQB5AEMAbwBkAGUAIAA+ACAANQAxADIA" ) );
 
@@ -1326,7 +1326,7 @@ namespace Engine
 			if( OnKeyDown( e ) )
 				e.Handled = true;
 
-			if( ( e.KeyCode & Keys.ShiftKey ) != 0 )
+			if( e.KeyCode == Keys.ShiftKey )
 			{
 				// The form reports only a generic Shift or Control key. Separate left and right
 				// key-down events are synthesised from GetKeyState, and only when the tracked
@@ -1345,7 +1345,7 @@ namespace Engine
 				}
 			}
 
-			if( ( e.KeyCode & Keys.ControlKey ) != 0 )
+			if( e.KeyCode == Keys.ControlKey )
 			{
 				if( ( GetKeyState( Keys.LControlKey ) & 0x100 ) == 0x100 && !buttonsAndKeysArray[ (int)Keys.LControlKey ] )
 				{
@@ -1371,7 +1371,7 @@ namespace Engine
 		void WindowControl_KeyUp( object sender, KeyEventArgs e )
 		{
 			int keyCode = (int)e.KeyCode;
-			if( keyCode < 0 || keyCode > 512 )
+			if( keyCode < 0 || keyCode >= 512 )
 				Log.Fatal( StringTransforms.DecodeBase64Unicode(
 					"RQBuAGcAaQBuAGUAQQBwAHAAOgAgAGsAZQB5AEMAbwBkAGUAIAA8ACAAMAAgAHwAfAAgAGsAZQB5AEMAbwBkAGUAIAA+ACAANQAxADIA" ) );
 
@@ -1379,7 +1379,7 @@ namespace Engine
 			if( OnKeyUp( e ) )
 				e.Handled = true;
 
-			if( ( e.KeyCode & Keys.ShiftKey ) != 0 )
+			if( e.KeyCode == Keys.ShiftKey )
 			{
 				// This mirrors the key-down handling. A side key is released only if it was
 				// tracked as down and the system no longer reports it pressed.
@@ -1397,7 +1397,7 @@ namespace Engine
 				}
 			}
 
-			if( ( e.KeyCode & Keys.ControlKey ) != 0 )
+			if( e.KeyCode == Keys.ControlKey )
 			{
 				if( ( GetKeyState( Keys.LControlKey ) & 0x100 ) != 0x100 && buttonsAndKeysArray[ (int)Keys.LControlKey ] )
 				{

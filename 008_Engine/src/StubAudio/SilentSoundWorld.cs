@@ -76,7 +76,7 @@ namespace StubAudio
 		{
 			get
 			{
-				return a.i( "TgBVAEwATAA=" );
+				return StringTransforms.DecodeBase64Unicode( "TgBVAEwATAA=" );
 			}
 		}
 	}

@@ -8,6 +8,7 @@ namespace Engine.SoundSystem
 	[Flags]
 	public enum SoundMode
 	{
+		Mode2D = 0x1,
 		Mode3D = 0x2,
 		Loop = 0x4,
 		Stream = 0x8,

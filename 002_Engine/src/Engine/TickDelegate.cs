@@ -1,0 +1,4 @@
+namespace Engine
+{
+	public delegate void TickDelegate( float delta );
+}
