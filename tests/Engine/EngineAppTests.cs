@@ -92,8 +92,21 @@ namespace Tests.Engine
 		[DllImport( "libX11.so.6" )] static extern uint XKeysymToKeycode( IntPtr display, IntPtr keysym );
 		[DllImport( "libX11.so.6" )] static extern int XSendEvent( IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref InputEvent e );
 		[DllImport( "libX11.so.6" )] static extern int XFlush( IntPtr display );
+		[DllImport( "libX11.so.6" )] static extern int XSetInputFocus( IntPtr display, IntPtr window, int revertTo, IntPtr time );
 
 		static IntPtr display = XOpenDisplay( IntPtr.Zero );
+
+		// Gives the window the input focus, as a window manager does for the window a user picks.
+		public static void Focus( Control control )
+		{
+			XSetInputFocus( display, control.Handle, 2, IntPtr.Zero );
+			XFlush( display );
+			for( int n = 0; n < 20; n++ )
+			{
+				Thread.Sleep( 10 );
+				Application.DoEvents();
+			}
+		}
 
 		// type: 2 key press, 3 key release, 4 button press, 5 button release.
 		public static void Send( Control control, int type, uint code )
@@ -239,6 +252,19 @@ namespace Tests.Engine
 			Assert.Equal( new Vec2( 0.5f, 0.5f ), app.MousePosition );
 			app.MouseRelativeMode = false;
 			Assert.True( CursorCount() >= 0 );
+		}
+
+		[Fact]
+		public void FullScreenVideoModeGoesThroughDisplaySettings()
+		{
+			X11.Focus( app.Form );
+			app.FullScreen = true;
+			app.VideoMode = new VideoMode( new Vec2i( 640, 480 ), 32 );
+			app.StopAfter = 3;
+			bool changed = false;
+			app.RenderUI = delegate( GuiRenderer renderer ) { changed |= DisplaySettings.VideoModeChanged; };
+			Assert.Equal( 0, app.Run() );
+			Assert.True( changed );
 		}
 
 		[Fact]
