@@ -10,7 +10,7 @@ namespace Game
 	/// The shortest application: the engine's frame-rate text and performance counters, which
 	/// nothing else starts.
 	/// </summary>
-	class GameApp : EngineApp
+	public class GameApp : EngineApp
 	{
 		protected override bool OnCreate()
 		{
