@@ -33,6 +33,16 @@ namespace Engine.Renderer
 			}
 		}
 
+		/// <summary>Registers a wrapper for each compositor that the renderer's scripts define.</summary>
+		unsafe void GenerateCompositors()
+		{
+			foreach( IntPtr p in Ogre.CompositorManager.getCompositors() )
+			{
+				Compositor compositor = new Compositor( (Ogre.Compositor*)p );
+				compositors[ compositor.Name ] = compositor;
+			}
+		}
+
 		void ShutdownInternal()
 		{
 			compositors.Clear();

@@ -55,6 +55,7 @@ namespace Engine.Renderer
 			instance = new CompositorManager();
 
 			instance.GenerateCompositorInstanceTypes();
+			instance.GenerateCompositors();
 		}
 
 		/// <summary>

@@ -217,9 +217,8 @@ namespace Engine.Renderer
 			data.realObject->indexStart = 0;
 			data.realObject->indexCount = indices.Count;
 
-			// The width depends only on the count: 1000 indices give 16-bit, 2 bytes each, 2000
-			// bytes. With 16 bits each value keeps only its low 16 bits.
-			var type = indices.Count < 65535 ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
+			// 16-bit indices, 2 bytes each, only when every value fits in 16 bits.
+			var type = indices.TrueForAll( i => i <= ushort.MaxValue ) ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
 
 			var indexCount = indices.Count;
 			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indexCount,
@@ -265,7 +264,8 @@ namespace Engine.Renderer
 			data.realObject->indexStart = 0;
 			data.realObject->indexCount = length;
 
-			var type = length < 65535 ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
+			var type = Array.FindIndex( indices, startIndex, length, i => i > ushort.MaxValue ) == -1 ?
+				HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
 
 			var indexCount = length;
 			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indexCount,

@@ -2,8 +2,9 @@
    module handle, DirectInput 7 mouse), built as libwin32stub.so and mapped with Mono <dllmap>.
    It keeps real state: the cursor display counter, the display mode (the X display's size at
    start, then what ChangeDisplaySettingsA set), the gamma ramp and, for the mouse device, the
-   pointer's movement on the X display since the last read. */
+   pointer devices' own motion on the X display since the last read. */
 #include <X11/Xlib.h>
+#include <X11/extensions/XInput2.h>
 #include <X11/keysym.h>
 #include <dlfcn.h>
 #include <stdint.h>
@@ -213,8 +214,8 @@ void *GetModuleHandleA(const char *name)
 }
 
 /* ---- dinput: one IDirectInput object and the system mouse device (COM objects whose first
-   field is the vtable). The device reads the pointer on the X display when acquired and
-   reports the movement since the last read, as DIMOUSESTATE (lX, lY, lZ, 4 buttons). ---- */
+   field is the vtable). The device counts the pointer devices' motion from its acquisition and
+   reports the motion since the last read, as DIMOUSESTATE (lX, lY, lZ, 4 buttons). ---- */
 
 typedef struct { void **vtable; int references, acquired, dataSize, x, y; void *window; } Object;
 
@@ -240,12 +241,47 @@ static int Pointer(int *x, int *y, unsigned *mask)
 	return Open() && XQueryPointer(display, DefaultRootWindow(display), &root, &child, x, y, &wx, &wy, mask);
 }
 
+static int xiOpcode, motionX, motionY;
+
+/* The motion of the pointer devices summed since the first call, from XInput2's raw events, as
+   DirectInput counts the mouse's own motion: a move of the cursor by SetCursorPos (an X pointer
+   warp, as WinForms' Cursor.Position makes) is no motion. */
+static int Motion(int *x, int *y)
+{
+	if (!xiOpcode)
+	{
+		int event, error, major = 2, minor = 0;
+		unsigned char bits[XIMaskLen(XI_RawMotion)] = { 0 };
+		XIEventMask mask = { XIAllMasterDevices, sizeof(bits), bits };
+		if (!Open() || !XQueryExtension(display, "XInputExtension", &xiOpcode, &event, &error) ||
+			XIQueryVersion(display, &major, &minor) != Success)
+			return xiOpcode = 0;
+		XISetMask(bits, XI_RawMotion);
+		XISelectEvents(display, DefaultRootWindow(display), &mask, 1);
+	}
+	XSync(display, False);
+	while (XPending(display))
+	{
+		XEvent e;
+		XNextEvent(display, &e);
+		if (e.xcookie.type != GenericEvent || e.xcookie.extension != xiOpcode || !XGetEventData(display, &e.xcookie))
+			continue;
+		XIRawEvent *raw = e.xcookie.data;
+		const double *value = raw->raw_values;
+		for (int axis = 0; axis < 2 && axis < raw->valuators.mask_len * 8; axis++)
+			if (XIMaskIsSet(raw->valuators.mask, axis))
+				*(axis ? &motionY : &motionX) += (int)*value++;
+		XFreeEventData(display, &e.xcookie);
+	}
+	*x = motionX, *y = motionY;
+	return 1;
+}
+
 static int Acquire(Object *o)
 {
-	unsigned mask;
 	if (!o->dataSize || !o->window)
 		return DIERR_INVALIDPARAM;
-	if (!o->acquired && !Pointer(&o->x, &o->y, &mask))
+	if (!o->acquired && !Motion(&o->x, &o->y))
 		return DIERR_NOTACQUIRED;
 	o->acquired = 1;
 	return 0;
@@ -259,11 +295,11 @@ static int Unacquire(Object *o)
 
 static int GetDeviceState(Object *o, uint32_t size, int32_t *state)
 {
-	int x, y;
+	int x, y, pointerX, pointerY;
 	unsigned mask;
 	if (!o->acquired)
 		return DIERR_NOTACQUIRED;
-	if (size != (uint32_t)o->dataSize || size < 16 || !Pointer(&x, &y, &mask))
+	if (size != (uint32_t)o->dataSize || size < 16 || !Motion(&x, &y) || !Pointer(&pointerX, &pointerY, &mask))
 		return DIERR_INVALIDPARAM;
 	memset(state, 0, size);
 	state[0] = x - o->x;

@@ -29,6 +29,8 @@ namespace PlatformTests
 		static extern int XSync( IntPtr display, bool discard );
 		[DllImport( "libX11.so.6" )]
 		static extern int XCloseDisplay( IntPtr display );
+		[DllImport( "libXtst.so.6" )]
+		static extern int XTestFakeRelativeMotionEvent( IntPtr display, int x, int y, IntPtr delay );
 
 		[Fact]
 		public void VideoModesAreListedAndChangedAndRestored()
@@ -80,12 +82,18 @@ namespace PlatformTests
 				XSync( display, false );
 				Assert.True( SystemMouseDevice.Init( control.Handle.ToInt32() ) );
 
-				XWarpPointer( display, IntPtr.Zero, IntPtr.Zero, 0, 0, 0, 0, 30, -20 );
+				XTestFakeRelativeMotionEvent( display, 30, -20, IntPtr.Zero );
 				XSync( display, false );
 				SystemMouseDevice.State state = SystemMouseDevice.Instance.GetState();
 				Assert.Equal( 30, state.Position.X );
 				Assert.Equal( -20, state.Position.Y );
 				Assert.Equal( 0, SystemMouseDevice.Instance.GetState().Position.X );
+
+				// Re-centring the cursor, as EngineApp does in relative mode, is no motion of the mouse.
+				Cursor.Position = new System.Drawing.Point( 400, 300 );
+				state = SystemMouseDevice.Instance.GetState();
+				Assert.Equal( 0, state.Position.X );
+				Assert.Equal( 0, state.Position.Y );
 
 				SystemMouseDevice.Shutdown();
 				Assert.Null( SystemMouseDevice.Instance );

@@ -17,6 +17,25 @@ namespace Tests.Renderer
 	public class CompositorTests
 	{
 		[Fact]
+		public void ScriptedProgramsAndCompositorsAreRegistered()
+		{
+			using( new RendererRun() )
+			{
+				Assert.NotNull( GpuProgramManager.Instance.GetByName( "Shaders/Lit1" ) );
+				Assert.Null( GpuProgramManager.Instance.GetByName( "Shaders/None" ) );
+				Assert.Equal( "Shaders/Lit2", GpuProgramManager.Instance.GetUniqueName( "Shaders/Lit" ) );
+
+				RendererWorld world = RendererWorld.Instance;
+				CompositorInstance glow = world.DefaultViewport.AddCompositor( "Glow" );
+				Assert.Equal( "Glow", glow.Compositor.Name );
+				Assert.Equal( 2, new System.Collections.Generic.List<CompositionTechnique>( glow.Compositor.Techniques ).Count );
+				glow.Enabled = true;
+				world._RenderOneFrame( 1 );
+				Assert.Same( System.Linq.Enumerable.First( glow.Compositor.Techniques ), glow.Technique );
+			}
+		}
+
+		[Fact]
 		public void CompositorInstancesAreEnabledAndRebuilt()
 		{
 			using( new RendererRun() )

@@ -20,6 +20,14 @@ namespace Tests.Renderer
 					Assert.Equal( small.ToArray(), data.GetIndices() );
 				}
 
+				// A few indices, one of them past 16 bits: the width follows the values, not the count.
+				List<int> wide = new List<int> { 9, 8, 7, 70000, 3 };
+				using( IndexData data = IndexData.CreateFromList( wide, false ) )
+				{
+					Assert.Equal( HardwareIndexBuffer.IndexType._32Bit, data.IndexBuffer.Type );
+					Assert.Equal( wide.ToArray(), data.GetIndices() );
+				}
+
 				List<int> large = new List<int>();
 				for( int n = 0; n < 70000; n++ )
 					large.Add( n * 3 );
@@ -49,6 +57,9 @@ namespace Tests.Renderer
 					Assert.Equal( HardwareIndexBuffer.IndexType._16Bit, data.IndexBuffer.Type );
 					Assert.Equal( new ArraySegment<int>( indices, 10, 30 ), data.GetIndices() );
 				}
+				indices[ 20 ] = 70000;
+				using( IndexData data = IndexData.CreateFromArray( indices, 10, 30, false ) )
+					Assert.Equal( 70000, data.GetIndices()[ 10 ] );
 			}
 		}
 

@@ -6,7 +6,8 @@ using Engine.Renderer;
 namespace Tests.Renderer
 {
 	/// <summary>
-	/// A data folder with a mesh, its skeleton, a material script, a particle script and an image,
+	/// A data folder with a mesh, its skeleton, a material, program, compositor and particle script
+	/// and an image,
 	/// mounted through VirtualFileSystem, and a renderer started as EngineApp starts it; both are
 	/// taken down on Dispose.
 	/// </summary>
@@ -46,6 +47,8 @@ namespace Tests.Renderer
 	<animations><animation name=""Walk"" length=""1.5""/></animations>
 </skeleton>" );
 			File.WriteAllText( Path.Combine( Directory, "Walls.material" ), "// walls\nmaterial Walls\n{\n\ttechnique\n\t{\n\t\tpass\n\t\t{\n\t\t}\n\t\tpass\n\t\t{\n\t\t}\n\t}\n}\n" );
+			File.WriteAllText( Path.Combine( Directory, "Shaders.program" ), "vertex_program Shaders/Lit0 glsl\n{\n\tsource Lit.vert\n}\nfragment_program\tShaders/Lit1  glsl\n{\n}\n" );
+			File.WriteAllText( Path.Combine( Directory, "Glow.compositor" ), "compositor Glow\n{\n\ttechnique\n\t{\n\t}\n\ttechnique\n\t{\n\t}\n}\n" );
 			File.WriteAllText( Path.Combine( Directory, "Smoke.particle" ), "// smoke\nSmoke\n{\n\tquota 50\n\temitter Point\n\t{\n\t\tduration 2\n\t}\n\taffector Scaler\n\t{\n\t}\n}\n" );
 			using( System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap( 2, 1 ) )
 			{

@@ -154,6 +154,8 @@ namespace Ogre
 			foreach( IntPtr block in NativeHeap.GetState<State>( Self ).blocks )
 				NativeHeap.Delete( (void*)block );
 			MaterialManager.Clear();
+			GpuProgramManager.Clear();
+			CompositorManager.Clear();
 			ParticleSystem.ClearTemplates();
 			TextureManager.Clear();
 			MeshManager.getSingleton().unloadAll();
@@ -339,7 +341,7 @@ namespace Ogre
 
 		public CompositorInstance* createCompositorInstance( string name )
 		{
-			return NativeHeap.New<CompositorInstance>();
+			return CompositorInstance.New( CompositorManager.getByName( name ) );
 		}
 
 		public void destroy()
