@@ -250,6 +250,6 @@ namespace TheoraVideo
 			}
 		}
 
-		public Vec2i GetTime() { return size; }
+		public Vec2i GetSize() { return size; }
 	}
 }

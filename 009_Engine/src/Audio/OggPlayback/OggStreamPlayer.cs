@@ -3,6 +3,7 @@ using Engine;
 using Engine.MathEx;
 using Engine.FileSystem;
 using OggVorbisTheora;
+using ogg = OggVorbisTheora.ogg;
 using TheoraPlayback;
 using VorbisPlayback;
 namespace Audio.OggPlayback {
@@ -41,7 +42,7 @@ namespace Audio.OggPlayback {
             if( this.output != null )
                 this.output.InitializeSynthesis();
             if( this.decoder != null )
-                this.decoder.InitializeDecoder();
+                this.decoder.InitDecoder();
             // Decodes up to the first frame and requests a blit at time zero.
             Update( 0.0f );
         }
