@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Engine;
 using Engine.MathEx;
@@ -30,6 +31,15 @@ namespace Tests.Engine
 		protected override void OnSet3DSettings( float dopplerFactor, float rolloffFactor ) { }
 		protected override void OnSetListener( Vec3 position, Vec3 forward, Vec3 up, Vec3 velocity ) { }
 		public override Sound SoundCreateDataBuffer( SoundMode mode, int frequency, int channels, int capacityInBytes, DataReadDelegate dataReadEvent ) { return null; }
+		public List<SoundMode> Created = new List<SoundMode>();
+		public VirtualChannel Channel;
+		public override Sound SoundCreate( string name, SoundMode mode ) { Created.Add( mode ); return new Sound(); }
+		public override VirtualChannel SoundPlay( Sound sound, ChannelGroup group, float volume, bool paused )
+		{
+			Channel = new VirtualChannel();
+			Channel.Pause = paused;
+			return Channel;
+		}
 		public override bool RecordStart( Sound sound ) { return false; }
 		public override void RecordStop() { }
 		public override bool IsRecording() { return false; }

@@ -79,5 +79,19 @@ namespace StubAudio
 				return StringTransforms.DecodeBase64Unicode( "TgBVAEwATAA=" );
 			}
 		}
+
+		public override Sound SoundCreate( string name, SoundMode mode )
+		{
+			// Nothing is loaded, but a missing file gives null as it does with a real backend.
+			return Engine.FileSystem.VirtualFile.Exists( name ) ? new Sound() : null;
+		}
+
+		public override VirtualChannel SoundPlay( Sound sound, ChannelGroup group, float volume, bool paused )
+		{
+			// The channel keeps its position, velocity and pause state; nothing is heard.
+			VirtualChannel channel = new VirtualChannel();
+			channel.Pause = paused;
+			return channel;
+		}
 	}
 }

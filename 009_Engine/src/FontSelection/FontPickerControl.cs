@@ -75,15 +75,14 @@ namespace FontSelection
 				{
 					Stream stream = VirtualFile.Open(path);
 					StreamReader streamReader = new StreamReader(stream);
-					while (true)
+					while (text3 != null)
 					{
-						if (text3 == "" && !streamReader.EndOfStream)
+						if (text3.Trim() == "")
 						{
 							text3 = streamReader.ReadLine();
 							continue;
 						}
-						string text8 = text3.Trim().Substring(0, 2);
-						if (text8 != StringHelpers.DecodeBase64Unicode("LwAvAA=="))
+						if (!text3.Trim().StartsWith(StringHelpers.DecodeBase64Unicode("LwAvAA==")))
 						{
 							break;
 						}
@@ -96,7 +95,10 @@ namespace FontSelection
 				{
 					Engine.Log.Warning(ex.Message);
 				}
-				list.Add(text3);
+				if (!string.IsNullOrEmpty(text3))
+				{
+					list.Add(text3);
+				}
 			}
 			return list;
 		}

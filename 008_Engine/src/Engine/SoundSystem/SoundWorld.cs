@@ -101,6 +101,21 @@ namespace Engine.SoundSystem
 		public abstract Sound SoundCreateDataBuffer( SoundMode mode, int frequency, int channels, int capacityInBytes,
 			DataReadDelegate dataReadEvent );
 
+		/// <summary>
+		/// Creates a sound from a file of the virtual file system; null when it cannot be loaded.
+		/// </summary>
+		public abstract Sound SoundCreate( string name, SoundMode mode );
+
+		public VirtualChannel SoundPlay( Sound sound, ChannelGroup group, float volume )
+		{
+			return SoundPlay( sound, group, volume, false );
+		}
+
+		/// <summary>
+		/// Plays the sound in the group; a channel started paused is heard once it is unpaused.
+		/// </summary>
+		public abstract VirtualChannel SoundPlay( Sound sound, ChannelGroup group, float volume, bool paused );
+
 		public abstract bool RecordStart( Sound sound );
 		public abstract void RecordStop();
 		public abstract bool IsRecording();

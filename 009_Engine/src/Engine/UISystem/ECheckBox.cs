@@ -34,6 +34,22 @@ namespace Engine.UISystem
 		public EButton CheckedButton
 		{
 			get { return checkedButton; }
+			set
+			{
+				if( checkedButton != null )
+				{
+					checkedButton.Click -= checkedButton_Click;
+					Controls.Remove( checkedButton );
+				}
+				checkedButton = value;
+				if( checkedButton != null )
+				{
+					if( checkedButton.Parent == null )
+						Controls.Add( checkedButton );
+					checkedButton.Click += checkedButton_Click;
+				}
+				UpdateControlVisibility();
+			}
 		}
 
 		[Serialize]
@@ -41,6 +57,22 @@ namespace Engine.UISystem
 		public EButton UncheckedButton
 		{
 			get { return uncheckedButton; }
+			set
+			{
+				if( uncheckedButton != null )
+				{
+					uncheckedButton.Click -= uncheckedButton_Click;
+					Controls.Remove( uncheckedButton );
+				}
+				uncheckedButton = value;
+				if( uncheckedButton != null )
+				{
+					if( uncheckedButton.Parent == null )
+						Controls.Add( uncheckedButton );
+					uncheckedButton.Click += uncheckedButton_Click;
+				}
+				UpdateControlVisibility();
+			}
 		}
 
 		/// <summary>

@@ -48,6 +48,7 @@ namespace Engine.UISystem
 				SelectedIndexChange( this );
 		}
 
+		[Serialize]
 		[Browsable( false )]
 		[LogicSystemBrowsable( true )]
 		public ComboBoxItemCollection Items
@@ -173,7 +174,7 @@ namespace Engine.UISystem
 			SelectedIndex = index;
 		}
 
-		protected override bool OnMouseDown( MouseButtons button )
+		protected internal override bool OnMouseDown( MouseButtons button )
 		{
 			// The list only gets clicks from outside while this control holds the capture. A press
 			// outside both the control and the list closes it and releases the capture.
@@ -269,6 +270,9 @@ namespace Engine.UISystem
 			public void Insert( int index, object item )
 			{
 				items.Insert( index, item );
+				// The selection follows its item to the new index.
+				if( owner.selectedIndex >= index )
+					owner.selectedIndex++;
 				if( owner.DownListControl != null && owner.DownListControl.Visible )
 					owner.OnDownButtonMouseDown( null );
 			}
@@ -285,6 +289,9 @@ namespace Engine.UISystem
 				int index2 = index;
 				if( owner.SelectedIndex == index2 )
 					owner.SelectedIndex = index - 1;
+				// A selection after the removed item follows its item.
+				else if( owner.selectedIndex > index2 )
+					owner.selectedIndex--;
 
 				items.RemoveAt( index2 );
 

@@ -117,7 +117,7 @@ namespace Engine.UISystem
 			UpdateControls();
 		}
 
-		protected override bool OnMouseDown( MouseButtons button )
+		protected internal override bool OnMouseDown( MouseButtons button )
 		{
 			if( button == MouseButtons.Left )
 			{
@@ -139,7 +139,7 @@ namespace Engine.UISystem
 			return base.OnMouseDown( button );
 		}
 
-		protected override bool OnMouseUp( MouseButtons button )
+		protected internal override bool OnMouseUp( MouseButtons button )
 		{
 			if( button == MouseButtons.Left )
 			{

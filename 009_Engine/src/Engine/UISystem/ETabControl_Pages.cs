@@ -76,7 +76,7 @@ namespace Engine.UISystem
                     return;
                 }
 
-                if( selectedIndex < -1 || selectedIndex >= pages.Length )
+                if( value < -1 || value >= pages.Length )
                     throw new Exception( StringHelpers.DecodeBase64Unicode( "RQBUAGEAYgBDAG8AbgB0AHIAbwBsADoAIABTAGUAbABlAGMAdABlAGQASQBuAGQAZQB4ADoAIABTAGUAdAAgAGkAbgB2AGEAbABpAGQAIAB2AGEAbAB1AGUA" ) );
 
 

@@ -1,0 +1,37 @@
+using System;
+using System.Reflection;
+using Engine.MathEx;
+
+namespace Engine.UISystem
+{
+	public partial class ControlsWorld
+	{
+		/// <summary>
+		/// Sets the screen texture size, registers the control classes of the loaded assemblies
+		/// by their names and starts the declaration manager.
+		/// </summary>
+		bool Init_Impl()
+		{
+			screenTextureBaseSize = new Vec2( 1024, 768 );
+
+			foreach( Assembly assembly in AppDomain.CurrentDomain.GetAssemblies() )
+			{
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch( ReflectionTypeLoadException e )
+				{
+					types = e.Types;
+				}
+				foreach( Type type in types )
+					if( type != null && typeof( EControl ).IsAssignableFrom( type ) && !type.IsAbstract )
+						_baseControlTypes[ type.Name ] = type;
+			}
+
+			ControlDeclarationManager.InitializeInstance();
+			return true;
+		}
+	}
+}
