@@ -146,7 +146,7 @@ namespace Engine.UISystem
 			}
 
 			// A player without a decoder cannot show video and is discarded.
-			if( playingInstance.Decoder() == null )
+			if( playingInstance.Decoder == null )
 			{
 				playingInstance.Dispose();
 				playingInstance = null;
@@ -156,7 +156,7 @@ namespace Engine.UISystem
 			{
 				UpdateSoundPosition();
 
-				texture = ( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder() ).GetTexture();
+				texture = ( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder ).GetTexture();
 
 				playingInstance.SetPaused( Pause );
 			}
@@ -199,7 +199,7 @@ namespace Engine.UISystem
 
 				// Only looping clips restart automatically; a non-looping clip stays at its end
 				// until resumed.
-				if( Loop && playingInstance.EndOfStream() )
+				if( Loop && playingInstance.EndOfStream )
 					Reload();
 			}
 		}
@@ -211,7 +211,7 @@ namespace Engine.UISystem
 			// Frames are uploaded only while playing, so a paused control keeps showing its last
 			// frame.
 			if( playingInstance != null && !Pause )
-				( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder() ).UpdateTexture();
+				( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder ).UpdateTexture();
 
 			// A fully transparent back color means "draw the video unchanged" and is replaced by
 			// white below.
@@ -227,7 +227,7 @@ namespace Engine.UISystem
 				//scale
 				{
 					var textureSize = texture.Size.ToVec2();
-					var videoSize = playingInstance.Decoder().GetFrameSize().ToVec2();
+					var videoSize = playingInstance.Decoder.GetFrameSize().ToVec2();
 					// The video frame may be smaller than its texture, e.g. a 640x360 frame in a
 					// 1024x512 texture gives scale 0.625 x 0.703, so only the frame area is
 					// sampled.
@@ -265,7 +265,7 @@ namespace Engine.UISystem
 		{
 			if( playingInstance == null )
 				return false;
-			return playingInstance.EndOfStream();
+			return playingInstance.EndOfStream;
 		}
 
 		///////
@@ -284,9 +284,9 @@ namespace Engine.UISystem
 		{
 			get
 			{
-				if( playingInstance == null || playingInstance.Decoder() == null )
+				if( playingInstance == null || playingInstance.Decoder == null )
 					return Vec2i.Zero;
-				return ( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder() ).GetTime();
+				return ( (TheoraVideo.TheoraVideoTexture)playingInstance.Decoder ).GetSize();
 			}
 		}
 
