@@ -167,6 +167,7 @@ namespace Engine.MathEx
 	/// <summary>
 	/// A direction on the unit sphere by horizontal and vertical angles in radians.
 	/// </summary>
+	[System.ComponentModel.TypeConverter( typeof( MathTypeConverter<SphereDir> ) )]
 	public struct SphereDir
 	{
 		float horizontal, vertical;
@@ -179,5 +180,11 @@ namespace Engine.MathEx
 
 		public float Horizontal { get { return horizontal; } set { horizontal = value; } }
 		public float Vertical { get { return vertical; } set { vertical = value; } }
+
+		public static SphereDir Parse( string text )
+		{
+			float[] v = MathTypeConverter<SphereDir>.ParseFloats( text, 2 );
+			return new SphereDir( v[ 0 ], v[ 1 ] );
+		}
 	}
 }

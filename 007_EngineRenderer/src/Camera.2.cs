@@ -28,10 +28,40 @@ namespace Engine.Renderer
 			ShutdownFrustum();
 		}
 
-		/// <summary>The view direction: the camera looks down its local -Z axis.</summary>
-		public Vec3 Direction
+		/// <summary>
+		/// The view direction: the camera looks down its local -Z axis. Setting it keeps the
+		/// world's Z axis up on the screen.
+		/// </summary>
+		public unsafe Vec3 Direction
 		{
 			get { return _Rotation * new Vec3( 0, 0, -1 ); }
+			set
+			{
+				// Local -Z to world X with local Y up world Z, then pitch about Y and yaw about Z.
+				float pitch = MathFunctions.RadToDeg( MathFunctions.ATan( value.Z, MathFunctions.Sqrt( value.X * value.X + value.Y * value.Y ) ) );
+				float yaw = MathFunctions.RadToDeg( MathFunctions.ATan( value.Y, value.X ) );
+				Quat q = new Angles( 0, -pitch, yaw ).ToQuat() * new Angles( 90, 0, -90 ).ToQuat();
+				realObject->orientation = new Ogre.Quaternion( q.W, q.X, q.Y, q.Z );
+			}
+		}
+
+		/// <summary>The vertical field of view.</summary>
+		public unsafe Degree Fov
+		{
+			get { return MathFunctions.RadToDeg( realObject->fovY ); }
+			set { realObject->fovY = MathFunctions.DegToRad( value ); }
+		}
+
+		public unsafe float NearClipDistance
+		{
+			get { return realObject->nearClipDistance; }
+			set { realObject->nearClipDistance = value; }
+		}
+
+		public unsafe float FarClipDistance
+		{
+			get { return realObject->farClipDistance; }
+			set { realObject->farClipDistance = value; }
 		}
 
 		/// <summary>The camera's local +Y axis.</summary>

@@ -32,6 +32,7 @@ namespace Engine.Renderer
 				Vec3 vec = new Vec3( *(float*)pos, *(float*)( (byte*)pos + 4 ), *(float*)( (byte*)pos + 8 ) );
 				return vec;
 			}
+			set { unmanaged_SetPosition( realObject, value.X, value.Y, value.Z ); }
 		}
 
 		public unsafe Quat _Rotation

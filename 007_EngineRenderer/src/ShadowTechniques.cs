@@ -1,7 +1,7 @@
 namespace Engine.Renderer
 {
     /// <summary>
-    /// None is 0, and values run from 0 to 6 without gaps.
+    /// None is 0, and values run from 0 to 7 without gaps.
     /// </summary>
     public enum ShadowTechniques
     {
@@ -11,7 +11,8 @@ namespace Engine.Renderer
         ShadowmapFFPModulative = 3, 
         ShadowmapFFPAdditive = 4,
         StencilModulative = 5,
-        StencilAdditive = 6
+        StencilAdditive = 6,
+        ShadowmapMedium = 7, // Standard shadowmap technique using a single shadowmap texture for medium result.
     }
 
     /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace Engine.Renderer
 {
@@ -31,6 +33,36 @@ namespace Engine.Renderer
 			declaration.realObject->addElement( source, (uint)offset, (Ogre.VertexElementType)type,
 				(Ogre.VertexElementSemantic)semantic, index );
 			declaration.elements = null;
+		}
+
+		/// <summary>
+		/// The size of one vertex in the stream of that source.
+		/// </summary>
+		public static unsafe int GetVertexSizeInBytes( this VertexDeclaration declaration, ushort source )
+		{
+			return declaration.realObject->getVertexSize( source );
+		}
+	}
+
+	public partial class VertexData
+	{
+		/// <summary>
+		/// Vertex data with a copy of the declaration (one stream, source 0) and one buffer holding
+		/// the vertices' bytes.
+		/// </summary>
+		public static unsafe VertexData CreateFromList( VertexDeclaration declaration, List<byte[]> vertices )
+		{
+			VertexData data = new VertexData();
+			foreach( VertexElement element in declaration.Elements )
+				data.VertexDeclaration.AddElement( 0, element.Offset, element.Type, element.Semantic, element.Index );
+			int size = declaration.GetVertexSizeInBytes( 0 );
+			Ogre.HardwareVertexBuffer* buffer = Ogre.HardwareVertexBuffer.New( size, vertices.Count,
+				(int)HardwareBuffer.Usage.StaticWriteOnly, false );
+			for( int n = 0; n < vertices.Count; n++ )
+				Marshal.Copy( vertices[ n ], 0, (IntPtr)( buffer->buffer.data + n * size ), size );
+			data.realObject->vertexBufferBinding->setBinding( 0, buffer );
+			data.VertexCount = vertices.Count;
+			return data;
 		}
 	}
 }

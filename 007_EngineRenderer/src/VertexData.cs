@@ -100,7 +100,7 @@ namespace Engine.Renderer
 		}
 	}
 
-	public class VertexData : IDisposable
+	public partial class VertexData : IDisposable
 	{
 		internal unsafe Ogre.VertexData* realObject;
 		internal bool shouldDelete;

@@ -29,7 +29,7 @@ namespace a
       if (indices != null)
         Trace.Assert(indices.Count != 0);
       VertexData vertexData = VertexData.CreateFromList(declaration, vertices);
-      IndexData indexData = IndexData.CreateFromList(indices, true);
+      IndexData indexData = indices != null ? IndexData.CreateFromList(indices, true) : null;
       Bounds bounds = Bounds.Cleared;
       int positionIndex = declaration.FindElementBySemantic(VertexElementSemantic.Position);
       // Bounds are taken in the same space as the vertex bytes, which SplitMesh has already moved

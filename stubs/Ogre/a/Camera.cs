@@ -50,6 +50,11 @@ namespace Engine.Renderer
 			return &camera->position;
 		}
 
+		static unsafe void unmanaged_SetPosition( Ogre.Camera* camera, float x, float y, float z )
+		{
+			camera->position = new Ogre.Vector3( x, y, z );
+		}
+
 		static unsafe Ogre.Quaternion* unmanaged_GetOrientation( Ogre.Camera* camera )
 		{
 			return &camera->orientation;

@@ -50,7 +50,7 @@ namespace Engine.MapSystem
 		/////////////////////////////////////////
 		#region Nested class ROctreeNode
 
-		internal class ROctreeNode
+		internal partial class ROctreeNode
 		{
 			public ROctreeNode Parent;
 			public ROctreeNode[] Children;

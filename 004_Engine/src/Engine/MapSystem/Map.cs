@@ -7,6 +7,7 @@ using Engine.Renderer;
 using Engine.MathEx;
 using Engine.Utils;
 using Engine.EntitySystem;
+using SceneGraphNode = Engine.MapSystem.Map.ROctreeNode;
 
 namespace Engine.MapSystem
 {
@@ -228,13 +229,13 @@ namespace Engine.MapSystem
         {
             int result = 0;
 
-            sceneGraphRootNode.GetAllNodes( delegate( SceneGraphNode node )
+            sceneGraphRootNode.VisitInsideConvex( new Plane[ 0 ], false, delegate( SceneGraphNode node )
             {
                 result++;
 
                 if( DrawStaticGeometry )
                 {
-                    foreach( StaticMeshObject staticMeshObject in node.staticMeshObjects )
+                    foreach( StaticMeshObject staticMeshObject in node.StaticMeshes )
                     {
                         // An object can be registered in several grid nodes. Its stamp equals
                         // increaseCounter once it has been added during this pass, so later nodes
@@ -248,7 +249,7 @@ namespace Engine.MapSystem
                     }
                 }
 
-                foreach( SceneNode sceneNode in node.sceneNodes )
+                foreach( SceneNode sceneNode in node.SceneNodes )
                 {
                     // Scene nodes need Visible as well as a fresh stamp. An invisible node is not
                     // stamped, so it is rechecked in every grid node that holds it.
@@ -273,14 +274,14 @@ namespace Engine.MapSystem
         {
             int result = 0;
 
-            sceneGraphRootNode.GetNodesByFrustum( ref visibilityFrustumLocal, true,
+            sceneGraphRootNode.VisitInsideFrustum( ref visibilityFrustumLocal, true,
                 delegate( SceneGraphNode node, bool fullyInside )
             {
                 result++;
 
                 if( DrawStaticGeometry )
                 {
-                    foreach( StaticMeshObject staticMeshObject in node.staticMeshObjects )
+                    foreach( StaticMeshObject staticMeshObject in node.StaticMeshes )
                     {
                         if( staticMeshObject._GetSceneObjectsCounter != increaseCounter )
                         {
@@ -296,7 +297,7 @@ namespace Engine.MapSystem
                     }
                 }
 
-                foreach( SceneNode sceneNode in node.sceneNodes )
+                foreach( SceneNode sceneNode in node.SceneNodes )
                 {
                     if( sceneNode._GetSceneObjectsCounter != increaseCounter && sceneNode.Visible )
                     {
@@ -324,7 +325,7 @@ namespace Engine.MapSystem
 
                 if( DrawStaticGeometry )
                 {
-                    foreach( StaticMeshObject staticMeshObject in node.staticMeshObjects )
+                    foreach( StaticMeshObject staticMeshObject in node.StaticMeshes )
                     {
                         if( staticMeshObject._GetSceneObjectsCounter != increaseCounter )
                         {
@@ -337,7 +338,7 @@ namespace Engine.MapSystem
                     }
                 }
 
-                foreach( SceneNode sceneNode in node.sceneNodes )
+                foreach( SceneNode sceneNode in node.SceneNodes )
                 {
                     if( sceneNode._GetSceneObjectsCounter != increaseCounter && sceneNode.Visible )
                     {
@@ -358,13 +359,13 @@ namespace Engine.MapSystem
         {
             int result = 0;
 
-            sceneGraphRootNode.GetNodesByPlanes( planes, true, delegate( SceneGraphNode node )
+            sceneGraphRootNode.VisitInsideConvex( planes, true, delegate( SceneGraphNode node )
             {
                 result++;
 
                 if( DrawStaticGeometry )
                 {
-                    foreach( StaticMeshObject staticMeshObject in node.staticMeshObjects )
+                    foreach( StaticMeshObject staticMeshObject in node.StaticMeshes )
                     {
                         if( staticMeshObject._GetSceneObjectsCounter != increaseCounter )
                         {
@@ -377,7 +378,7 @@ namespace Engine.MapSystem
                     }
                 }
 
-                foreach( SceneNode sceneNode in node.sceneNodes )
+                foreach( SceneNode sceneNode in node.SceneNodes )
                 {
                     if( sceneNode._GetSceneObjectsCounter != increaseCounter && sceneNode.Visible )
                     {
@@ -416,8 +417,8 @@ namespace Engine.MapSystem
 
         /// <summary>
         /// Clips a convex polygon against one plane and keeps the part where the distance is at
-        /// most 0. A vertex on the plane is kept, and each crossing edge adds its intersection
-        /// point.
+        /// least 0, the inside of the eye's edge planes. A vertex on the plane is kept, and each
+        /// crossing edge adds its intersection point.
         /// </summary>
         PortalContainer PortalContainerMakeSplit( PortalContainer portalContainer, Plane plane )
         {
@@ -434,7 +435,7 @@ namespace Engine.MapSystem
                 // to point 0.
                 Vec3 p2 = winding[ ( j + 1 ) % winding.Count ];
 
-                if( plane.GetDistance( p1 ) <= 0.0f )
+                if( plane.GetDistance( p1 ) >= 0.0f )
                     result.points.Add( p1 );
 
                 float distance;
@@ -515,7 +516,7 @@ namespace Engine.MapSystem
         void DrawPortalContainerOutline( PortalContainer sp, ColorValue color )
         {
             DebugGeometry.Instance.DepthTest = false;
-            DebugGeometry.Instance.Color = new ColorValue( 1, 1, 0 );
+            DebugGeometry.Instance.Color = color;
 
             for( int n = 0; n < sp.points.Count; n++ )
             {
@@ -641,9 +642,9 @@ namespace Engine.MapSystem
             List<PortalContainer> occluderContainers = null;
             foreach( SceneGraphNode node in zone.sceneGraphNodes )
             {
-                if( node.occluders != null )
+                if( node.Occluders != null )
                 {
-                    foreach( Occluder occluder in node.occluders )
+                    foreach( Occluder occluder in node.Occluders )
                     {
                         // Only active occluders that are not culled by the current view and that
                         // overlap this zone's box can hide the portals that follow.
@@ -675,8 +676,8 @@ namespace Engine.MapSystem
                 // A portal is skipped if it is the one just entered, if it is already on the
                 // current path, or if it is culled. The portal stack stops cycles between zones;
                 // without it the recursion would never end on looped portal layouts.
-                if( mapPortal != portal && portal.IsValid() && portal.Active && !portal.IsInPortalStack() &&
-                    !IsCulledByPortalContainer( mapPortalContainer, portal.worldBox ) )
+                if( mapPortal != portal && portal.IsValid() && portal.Active && !portalStack.Contains( portal ) &&
+                    !IsCulledByPortalContainer( mapPortalContainer, portal.CachedBox ) )
                 {
                     Plane plane;
                     Vec3[] portalPoints;
@@ -684,13 +685,13 @@ namespace Engine.MapSystem
                     // portals use their own outdoor plane and points.
                     if( !portal.Outdoor )
                     {
-                        plane = portal.worldPlane;
+                        plane = portal.Plane1;
                         portalPoints = portal.GetGabaritePoints();
                     }
                     else
                     {
-                        plane = portal.outdoorPlane;
-                        portalPoints = portal.GetOutdoorPoints();
+                        plane = portal.Plane2;
+                        portalPoints = portal.GetGabaritePoints2();
                     }
 
                     PortalContainer sc = PortalContainerClipByPortal( mapPortalContainer, plane, portalPoints );
@@ -700,13 +701,13 @@ namespace Engine.MapSystem
                         // checks below reject the portal.
                         portalStack.Add( portal );
 
-                        // An outdoor portal is followed only when the eye is on its negative side.
-                        // Indoor portals are followed from either side.
-                        if( !portal.Outdoor || plane.GetSide( visibilityFrustumLocal.Origin ) == Plane.Side.Negative )
+                        // An outdoor portal is followed only when the eye is on its positive side, the
+                        // side of its zone. Indoor portals are followed from either side.
+                        if( !portal.Outdoor || plane.GetSide( visibilityFrustumLocal.Origin ) == Plane.Side.Positive )
                         {
                             // The portal's box is checked against the occluder containers
                             // collected for this zone before the walk recurses through it.
-                            if( occluderContainers == null || IsBoxNotOccluded( occluderContainers, portal.worldBox ) )
+                            if( occluderContainers == null || IsBoxNotOccluded( occluderContainers, portal.CachedBox ) )
                             {
                                 if( frustumTest )
                                     DrawPortalContainer( sc, new ColorValue( 0, 0, 1, 0.5f ) );
@@ -745,7 +746,7 @@ namespace Engine.MapSystem
                 {
                     foreach( PortalContainer container in zone.visibilityPortalContainers )
                     {
-                        if( !IsCulledByPortalContainer( container, node.bounds ) )
+                        if( !IsCulledByPortalContainer( container, node.WorldBounds ) )
                         {
                             if( !node.visibilityAdded )
                             {
@@ -785,7 +786,7 @@ namespace Engine.MapSystem
                     // Objects whose eight bound corners all lie inside one zone box are rejected
                     // on the outdoor path. This test runs over all zones in the map, not only the
                     // visible ones.
-                    if( node.zonesInside != null )
+                    if( node.Zones != null )
                     {
                         //objects fully inside a zone are not visible from outdoor
                         foreach( Zone zone in zones )
@@ -837,7 +838,7 @@ namespace Engine.MapSystem
 
                 if( DrawStaticGeometry )
                 {
-                    foreach( StaticMeshObject staticMeshObject in node.staticMeshObjects )
+                    foreach( StaticMeshObject staticMeshObject in node.StaticMeshes )
                     {
                         if( staticMeshObject._GetSceneObjectsCounter != increaseCounter )
                         {
@@ -853,7 +854,7 @@ namespace Engine.MapSystem
                     }
                 }
 
-                foreach( SceneNode sceneNode in node.sceneNodes )
+                foreach( SceneNode sceneNode in node.SceneNodes )
                 {
                     if( sceneNode._GetSceneObjectsCounter != increaseCounter && sceneNode.Visible &&
                         IsBoundsVisible( node, sceneNode.GetWorldBounds() ) )

@@ -91,22 +91,22 @@ namespace Engine.MapSystem
 			if (!base.OnLoad(block))
 				return false;
 
-			MeshName = block.GetAttribute(global::f.ae("IAA9ACAAIgAgAA=="));
-			if (block.IsAttributeExist(global::f.ae("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA==")))
-				castShadows = bool.Parse(block.GetAttribute(global::f.ae("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA==")));
-			if (block.IsAttributeExist(global::f.ae("IAA9ACAAIgAgAA==")))
-				useOwnerScale = bool.Parse(block.GetAttribute(global::f.ae("IAA9ACAAIgAgAA==")));
+			MeshName = block.GetAttribute(global::StringDecoder.DecodeBase64("bQBlAHMAaABOAGEAbQBlAA=="));
+			if (block.IsAttributeExist(global::StringDecoder.DecodeBase64("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA==")))
+				castShadows = bool.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA==")));
+			if (block.IsAttributeExist(global::StringDecoder.DecodeBase64("dQBzAGUATwB3AG4AZQByAFMAYwBhAGwAZQA=")))
+				useOwnerScale = bool.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("dQBzAGUATwB3AG4AZQByAFMAYwBhAGwAZQA=")));
 
-			forceMaterial = block.GetAttribute(global::f.ae("ZgBvAHIAYwBlAE0AYQB0AGUAcgBpAGEAbAA="));
+			forceMaterial = block.GetAttribute(global::StringDecoder.DecodeBase64("ZgBvAHIAYwBlAE0AYQB0AGUAcgBpAGEAbAA="));
 
 			foreach (var childBlock in block.Childs)
 			{
-				if (childBlock.Name != global::f.ae("IAA9ACAAIgAgAA=="))
+				if (childBlock.Name != global::StringDecoder.DecodeBase64("IAA9ACAAIgAgAA=="))
 					continue;
 
 				var element = new MapObjectTypeAttachedMesh.ForceSubMeshMaterial();
-				element.SubMeshIndex = int.Parse(childBlock.GetAttribute(global::f.ae("IAA9ACAAIgAgAA==")));
-				element.MaterialName = childBlock.GetAttribute(global::f.ae("dwB4IgA9ACAAIgAgAA=="));
+				element.SubMeshIndex = int.Parse(childBlock.GetAttribute(global::StringDecoder.DecodeBase64("IAA9ACAAIgAgAA==")));
+				element.MaterialName = childBlock.GetAttribute(global::StringDecoder.DecodeBase64("bQB4IgA9ACAAIgAgAA=="));
 				forceSubMeshMaterials.Add(element);
 			}
 
@@ -120,25 +120,25 @@ namespace Engine.MapSystem
 		{
 			if (string.IsNullOrEmpty(MeshName))
 			{
-				Log.Warning(global::f.ae("IAA9ACAAIgAgAA=="));
+				Log.Warning(global::StringDecoder.DecodeBase64("IAA9ACAAIgAgAA=="));
 				return false;
 			}
 
-			block.SetAttribute(global::f.ae("IAA9ACAAIgAgAA=="), MeshName);
+			block.SetAttribute(global::StringDecoder.DecodeBase64("bQBlAHMAaABOAGEAbQBlAA=="), MeshName);
 			if (castShadows)
-				block.SetAttribute(global::f.ae("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA=="), castShadows.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("YwBhAHMAdABTAGgAYQBkAG8AdwBzAA=="), castShadows.ToString());
 			if (!useOwnerScale)
-				block.SetAttribute(global::f.ae("IAA9ACAAIgAgAA=="), useOwnerScale.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("dQBzAGUATwB3AG4AZQByAFMAYwBhAGwAZQA="), useOwnerScale.ToString());
 			if (!string.IsNullOrEmpty(forceMaterial))
-				block.SetAttribute(global::f.ae("ZgBvAHIAYwBlAE0AYQB0AGUAcgBpAGEAbAA="), forceMaterial);
+				block.SetAttribute(global::StringDecoder.DecodeBase64("ZgBvAHIAYwBlAE0AYQB0AGUAcgBpAGEAbAA="), forceMaterial);
 
 			if (forceSubMeshMaterials.Count != 0)
 			{
 				foreach (var element in forceSubMeshMaterials)
 				{
-					var childBlock = block.AddChild(global::f.ae("IAA9ACAAIgAgAA=="));
-					childBlock.SetAttribute(global::f.ae("IAA9ACAAIgAgAA=="), element.SubMeshIndex.ToString());
-					childBlock.SetAttribute(global::f.ae("bQB4IgA9ACAAIgAgAA=="), element.MaterialName);
+					var childBlock = block.AddChild(global::StringDecoder.DecodeBase64("IAA9ACAAIgAgAA=="));
+					childBlock.SetAttribute(global::StringDecoder.DecodeBase64("IAA9ACAAIgAgAA=="), element.SubMeshIndex.ToString());
+					childBlock.SetAttribute(global::StringDecoder.DecodeBase64("bQB4IgA9ACAAIgAgAA=="), element.MaterialName);
 				}
 			}
 
@@ -150,12 +150,12 @@ namespace Engine.MapSystem
 		/// </summary> 
 		public override string ToString()
 		{
-			return global::f.ae("TQBlAHMAaAA6ACAA") + (MeshName != "" ? MeshName : global::f.ae("KABuAG8AdAAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAApAA=="));
+			return global::StringDecoder.DecodeBase64("TQBlAHMAaAA6ACAA") + (MeshName != "" ? MeshName : global::StringDecoder.DecodeBase64("KABuAG8AdAAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAApAA=="));
 		}
 
 		internal override string TextBlockName
 		{
-			get { return global::f.ae("bQBlAHMAaAA="); }
+			get { return global::StringDecoder.DecodeBase64("bQBlAHMAaAA="); }
 		}
 
 		/// <summary>
@@ -182,7 +182,7 @@ namespace Engine.MapSystem
 				meshObject = SceneManager.Instance.CreateMeshObject(MeshName);
 				if (meshObject == null)
 				{
-					Log.Warning(global::f.ae("TQBhAHAATwBiAGoAZQBjAHQAOgAgAEEAdAB0AGEAYwBoAGUAZAAgAG8AYgBqAGUAYwB0ADoAIABNAGUAcwBoAE8AYgBqAGUAYwB0ACAAbABvAGEAZAAgAGYAYQBpAGwAZQBkACAAIgB7ADAAfQAiACAAKAB7ADEAfQApAA=="), MeshName, owner.Name);
+					Log.Warning(global::StringDecoder.DecodeBase64("TQBhAHAATwBiAGoAZQBjAHQAOgAgAEEAdAB0AGEAYwBoAGUAZAAgAG8AYgBqAGUAYwB0ADoAIABNAGUAcwBoAE8AYgBqAGUAYwB0ACAAbABvAGEAZAAgAGYAYQBpAGwAZQBkACAAIgB7ADAAfQAiACAAKAB7ADEAfQApAA=="), MeshName, owner.Name);
 					return null;
 				}
 

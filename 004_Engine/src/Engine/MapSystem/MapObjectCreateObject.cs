@@ -75,7 +75,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// Gets or sets the additional rotation of the attached object.
 		/// </summary>
-		[DefaultValue(typeof(Quat), "0 0 0")]
+		[DefaultValue(typeof(Quat), "0 0 0 1")]
 		[Description("The additional offset.")]
 		[Category("General")]
 		public Quat Rotation
@@ -149,19 +149,19 @@ namespace Engine.MapSystem
 		/// </summary>
 		internal virtual bool OnLoad(TextBlock block)
 		{
-			alias = block.GetAttribute(global::f.ae(""));
+			alias = block.GetAttribute(global::StringDecoder.DecodeBase64("YQBsAGkAYQBzAA=="));
 
-			count = int.Parse(block.GetAttribute(global::f.ae("YwBvAHUAbgB0AA=="), global::f.ae("MQA=")));
-			group = int.Parse(block.GetAttribute(global::f.ae(""), global::f.ae("MAA=")));
+			count = int.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("YwBvAHUAbgB0AA=="), global::StringDecoder.DecodeBase64("MQA=")));
+			group = int.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("ZwByAG8AdQBwAA=="), global::StringDecoder.DecodeBase64("MAA=")));
 
-			position = Vec3.Parse(block.GetAttribute(global::f.ae(""), global::f.ae("MAAgADAAIAAwAA==")));
-			rotation = Quat.Parse(block.GetAttribute(global::f.ae(""), global::f.ae("MAAgADAAIAAwACAAMQA=")));
-			scale = Vec3.Parse(block.GetAttribute(global::f.ae(""), global::f.ae("MQAgADEAIAAxAA==")));
+			position = Vec3.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("cABvAHMAaQB0AGkAbwBuAA=="), global::StringDecoder.DecodeBase64("MAAgADAAIAAwAA==")));
+			rotation = Quat.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("cgBvAHQAYQB0AGkAbwBuAA=="), global::StringDecoder.DecodeBase64("MAAgADAAIAAwACAAMQA=")));
+			scale = Vec3.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("cwBjAGEAbABlAA=="), global::StringDecoder.DecodeBase64("MQAgADEAIAAxAA==")));
 
-			if (block.IsAttributeExist(global::f.ae("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA=")))
-				attachToOwner = bool.Parse(block.GetAttribute(global::f.ae("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA=")));
-			if (block.IsAttributeExist(global::f.ae("")))
-				lifeTime = float.Parse(block.GetAttribute(global::f.ae("")));
+			if (block.IsAttributeExist(global::StringDecoder.DecodeBase64("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA=")))
+				attachToOwner = bool.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA=")));
+			if (block.IsAttributeExist(global::StringDecoder.DecodeBase64("bABpAGYAZQBUAGkAbQBlAA==")))
+				lifeTime = float.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("bABpAGYAZQBUAGkAbQBlAA==")));
 
 			return true;
 		}
@@ -172,24 +172,24 @@ namespace Engine.MapSystem
 		internal virtual bool OnSave(TextBlock block)
 		{
 			if (!string.IsNullOrEmpty(alias))
-				block.SetAttribute(global::f.ae(""), alias);
+				block.SetAttribute(global::StringDecoder.DecodeBase64("YQBsAGkAYQBzAA=="), alias);
 
 			if (count != 1)
-				block.SetAttribute(global::f.ae("YwBvAHUAbgB0AA=="), count.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("YwBvAHUAbgB0AA=="), count.ToString());
 			if (group != 0)
-				block.SetAttribute(global::f.ae(""), group.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("ZwByAG8AdQBwAA=="), group.ToString());
 
 			if (position != Vec3.Zero)
-				block.SetAttribute(global::f.ae(""), position.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("cABvAHMAaQB0AGkAbwBuAA=="), position.ToString());
 			if (rotation != Quat.Identity)
-				block.SetAttribute(global::f.ae(""), rotation.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("cgBvAHQAYQB0AGkAbwBuAA=="), rotation.ToString());
 			if (scale != new Vec3(1, 1, 1))
-				block.SetAttribute(global::f.ae(""), scale.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("cwBjAGEAbABlAA=="), scale.ToString());
 
 			if (attachToOwner)
-				block.SetAttribute(global::f.ae("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA="), attachToOwner.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("YQB0AHQAYQBjAGgAVABvAE8AdwBuAGUAcgA="), attachToOwner.ToString());
 			if (lifeTime != 0.0f)
-				block.SetAttribute(global::f.ae(""), lifeTime.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("bABpAGYAZQBUAGkAbQBlAA=="), lifeTime.ToString());
 
 			return true;
 		}
@@ -324,7 +324,7 @@ namespace Engine.MapSystem
 				var item = MapSystemWorld.evqYUTwT7(typeName);
 				if (item == null)
 				{
-					Log.Error(global::f.ae("TQBhAHAATwBiAGoAZQBjAHQAQwByAGUAYQB0AGUATwBiAGoAZQBjAHQAQwBvAGwAbABlAGMAdABpAG8AbgAgADoAIABpAG4AdgBhAGwAaQBkACAAYwByAGUAYQB0AGUAIABvAGIAagBlAGMAdAAgAHQAeQBwAGUAIAAiAHsAMQB9ACIA"), typeName);
+					Log.Error(global::StringDecoder.DecodeBase64("TQBhAHAATwBiAGoAZQBjAHQAQwByAGUAYQB0AGUATwBiAGoAZQBjAHQAQwBvAGwAbABlAGMAdABpAG8AbgAgADoAIABpAG4AdgBhAGwAaQBkACAAYwByAGUAYQB0AGUAIABvAGIAagBlAGMAdAAgAHQAeQBwAGUAIAAiAHsAMQB9ACIA"), typeName);
 					return false;
 				}
 

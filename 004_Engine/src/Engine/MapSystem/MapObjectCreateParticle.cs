@@ -59,8 +59,9 @@ namespace Engine.MapSystem
 			if (!base.OnLoad(block))
 				return false;
 
-			ParticleName = block.GetAttribute(global::f.ae(""));
-			ownerRotation = bool.Parse(block.GetAttribute(global::f.ae("bwB3AG4AZQByAFIAbwB0AGEAdABpAG8AbgA="), global::f.ae("")));
+			ParticleName = block.GetAttribute(global::StringDecoder.DecodeBase64("cABhAHIAdABpAGMAbABlAE4AYQBtAGUA"));
+			if (block.IsAttributeExist(global::StringDecoder.DecodeBase64("bwB3AG4AZQByAFIAbwB0AGEAdABpAG8AbgA=")))
+				ownerRotation = bool.Parse(block.GetAttribute(global::StringDecoder.DecodeBase64("bwB3AG4AZQByAFIAbwB0AGEAdABpAG8AbgA=")));
 
 			return true;
 		}
@@ -72,13 +73,13 @@ namespace Engine.MapSystem
 		{
 			if (ParticleName == null || ParticleName == "")
 			{
-				Log.Warning(global::f.ae("RABpAGUAIABPAGIAagBlAGMAdAAgAFAAYQByAHQAaQBjAGwAZQAgAG4AbwB0ACAAaQBuAGkAdABpAGEAbABpAHoAZQBkAC4A"));
+				Log.Warning(global::StringDecoder.DecodeBase64("RABpAGUAIABPAGIAagBlAGMAdAAgAFAAYQByAHQAaQBjAGwAZQAgAG4AbwB0ACAAaQBuAGkAdABpAGEAbABpAHoAZQBkAC4A"));
 				return false;
 			}
 
-			block.SetAttribute(global::f.ae(""), ParticleName);
+			block.SetAttribute(global::StringDecoder.DecodeBase64("cABhAHIAdABpAGMAbABlAE4AYQBtAGUA"), ParticleName);
 			if (ownerRotation)
-				block.SetAttribute(global::f.ae("bwB3AG4AZQByAFIAbwB0AGEAdABpAG8AbgA="), ownerRotation.ToString());
+				block.SetAttribute(global::StringDecoder.DecodeBase64("bwB3AG4AZQByAFIAbwB0AGEAdABpAG8AbgA="), ownerRotation.ToString());
 
 			return base.OnSave(block);
 		}
@@ -88,12 +89,12 @@ namespace Engine.MapSystem
 		/// </summary> 
 		public override string ToString()
 		{
-			return global::f.ae("") + (ParticleName != "" ? ParticleName : global::f.ae("KABuAG8AdAAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAApAA=="));
+			return global::StringDecoder.DecodeBase64("") + (ParticleName != "" ? ParticleName : global::StringDecoder.DecodeBase64("KABuAG8AdAAgAGkAbgBpAHQAaQBhAGwAaQB6AGUAZAApAA=="));
 		}
 
 		internal override string TextBlockName
 		{
-			get { return global::f.ae(""); }
+			get { return global::StringDecoder.DecodeBase64("cABhAHIAdABpAGMAbABlAA=="); }
 		}
 
 		/// <summary>
@@ -119,7 +120,7 @@ namespace Engine.MapSystem
 				var particle = SceneManager.Instance.CreateParticleSystem(ParticleName);
 				if (particle == null)
 				{
-					Log.Warning(global::f.ae("TwBiAGoAZQBjAHQAcwAgAEMAcgBlAGEAdABpAG8AbgAgAEMAbwBsAGwAZQBjAHQAaQBvAG4AOgAgAFAAYQByAHQAaQBjAGwAZQAgAHMAeQBzAHQAZQBtACAAbABvAGEAZAAgAGYAYQBpAGwAZQBkACAAIgB7ADAAfQAiACAAKAB7ADEAfQApAA=="), ParticleName, owner.Type.Name);
+					Log.Warning(global::StringDecoder.DecodeBase64("TwBiAGoAZQBjAHQAcwAgAEMAcgBlAGEAdABpAG8AbgAgAEMAbwBsAGwAZQBjAHQAaQBvAG4AOgAgAFAAYQByAHQAaQBjAGwAZQAgAHMAeQBzAHQAZQBtACAAbABvAGEAZAAgAGYAYQBpAGwAZQBkACAAIgB7ADAAfQAiACAAKAB7ADEAfQApAA=="), ParticleName, owner.Type.Name);
 					return null;
 				}
 

@@ -240,7 +240,7 @@ namespace Engine.MapSystem
                     if( z == null )
                         return;
 
-                    Box zoneWAABB = z.WorldAABB;
+                    Box zoneWAABB = z.worldBox;
 
                     foreach( Vec3 v in p.gabaritePoints )
                     {
@@ -431,7 +431,7 @@ namespace Engine.MapSystem
                     containsPoints = true;
                     foreach( Vec3 v in thus.GetGabaritePoints() )
                     {
-                        if( !occluder.box.IsContainsPoint( v ) )
+                        if( !occluder.worldBox.IsContainsPoint( v ) )
                         {
                             containsPoints = false;
                             break;
