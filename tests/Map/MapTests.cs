@@ -101,7 +101,6 @@ namespace Tests.MapSystem
 				Assert.True( westDoor.Outdoor );
 				Assert.Equal( new Vec3( -4.95f, 0, 1.5f ), westDoor.Position );
 				Assert.IsType<PortalType>( westDoor.Type );
-				Assert.True( westDoor.IsPostCreated );
 				Assert.Equal( 2, ( (MapGeneralObject)MapRun.Find( "CrateA" ) ).CreateObjects.Count );
 				Camera camera = RendererWorld.Instance.DefaultCamera;
 				Assert.Equal( 60, (float)camera.Fov, 3 );

@@ -38,16 +38,10 @@ namespace Engine.EntitySystem
 	public class EntityType
 	{
 		internal string name;
-		internal Type classType;
 
 		public string Name
 		{
 			get { return name; }
-		}
-
-		public Type ClassType
-		{
-			get { return classType; }
 		}
 	}
 
@@ -62,7 +56,6 @@ namespace Engine.EntitySystem
 		string name = "";
 
 		internal EntityType type;
-		bool postCreated;
 		bool destroyed;
 
 		public string Name
@@ -76,23 +69,12 @@ namespace Engine.EntitySystem
 			get { return type; }
 		}
 
-		public bool IsPostCreated
-		{
-			get { return postCreated; }
-		}
-
-		public bool IsDestroyed
-		{
-			get { return destroyed; }
-		}
-
 		/// <summary>
 		/// Ends the creation; loaded is true when the entity was read from a file.
 		/// </summary>
 		public void PostCreate( bool loaded )
 		{
 			OnPostCreate( loaded );
-			postCreated = true;
 		}
 
 		protected virtual void OnPostCreate( bool loaded )
@@ -120,11 +102,6 @@ namespace Engine.EntitySystem
 
 		protected virtual void OnDestroy()
 		{
-		}
-
-		public override string ToString()
-		{
-			return string.Format( "{0} \"{1}\"", GetType().Name, name );
 		}
 	}
 
@@ -169,7 +146,6 @@ namespace Engine.EntitySystem
 				}
 				type = typeClass != null ? (EntityType)Activator.CreateInstance( typeClass ) : new EntityType();
 				type.name = classType.Name;
-				type.classType = classType;
 				types.Add( classType, type );
 			}
 			return type;

@@ -22,11 +22,6 @@ namespace Engine.MapSystem
 		MapObjectCreateObjectCollection createObjects = new MapObjectCreateObjectCollection();
 		List<StaticMeshObject> staticMeshObjects = new List<StaticMeshObject>();
 
-		public string MeshName
-		{
-			get { return meshName; }
-		}
-
 		public MapObjectCreateObjectCollection CreateObjects
 		{
 			get { return createObjects; }

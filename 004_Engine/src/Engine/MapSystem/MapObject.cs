@@ -42,11 +42,6 @@ namespace Engine.MapSystem
 			this.parent = parent;
 		}
 
-		public EditorLayer Parent
-		{
-			get { return parent; }
-		}
-
 		public bool Visible
 		{
 			get { return visible; }

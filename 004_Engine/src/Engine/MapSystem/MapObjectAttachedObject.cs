@@ -21,11 +21,6 @@ namespace Engine.MapSystem
 		float remainingTime;
 		internal SceneNode sceneNode;
 
-		public MapObject Owner
-		{
-			get { return owner; }
-		}
-
 		public Vec3 PositionOffset
 		{
 			get { return positionOffset; }
@@ -140,11 +135,6 @@ namespace Engine.MapSystem
 	{
 		ParticleSystem particleSystem;
 		bool ownerRotation;
-
-		public ParticleSystem ParticleSystem
-		{
-			get { return particleSystem; }
-		}
 
 		internal override MovableObject MovableObject
 		{
