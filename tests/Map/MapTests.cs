@@ -101,7 +101,7 @@ namespace Tests.MapSystem
 				Assert.True( westDoor.Outdoor );
 				Assert.Equal( new Vec3( -4.95f, 0, 1.5f ), westDoor.Position );
 				Assert.IsType<PortalType>( westDoor.Type );
-				Assert.Equal( 2, ( (MapGeneralObject)MapRun.Find( "CrateA" ) ).CreateObjects.Count );
+				Assert.Single( ( (MapGeneralObject)MapRun.Find( "CrateA" ) ).CreateObjects );
 				Camera camera = RendererWorld.Instance.DefaultCamera;
 				Assert.Equal( 60, (float)camera.Fov, 3 );
 				Assert.Equal( new Vec3( 0, 0, 1.5f ), camera.Position );
@@ -254,19 +254,26 @@ namespace Tests.MapSystem
 				Assert.True( collection.Save( saved ) );
 				Assert.Equal( block.DumpToString(), saved.DumpToString() );
 
-				MapObjectCreateMesh mesh = (MapObjectCreateMesh)collection[ 0 ];
-				MapObjectCreateParticle particle = (MapObjectCreateParticle)collection[ 1 ];
-				Assert.Equal( "Models/Box.mesh", mesh.MeshName );
-				Assert.Equal( new Vec3( 0, 0, 1 ), mesh.Position );
-				Assert.True( mesh.AttachToOwner );
+				MapObjectCreateParticle particle = (MapObjectCreateParticle)collection.Single();
 				Assert.Equal( "Smoke", particle.ParticleName );
 				Assert.Equal( 30, particle.LifeTime );
 
-				// On the crate: its own mesh, the created one attached above it, and the free smoke.
+				// A mesh item (its block name is hidden, so the shipped map holds none) creates its
+				// mesh attached above the crate, beside the crate's own mesh.
 				MapObject crate = MapRun.Find( "CrateA" );
+				MapObjectCreateMesh mesh = new MapObjectCreateMesh();
+				mesh.MeshName = "Models/Box.mesh";
+				mesh.Position = new Vec3( 0, 0, 1 );
+				mesh.Scale = new Vec3( .5f, .5f, .5f );
+				mesh.AttachToOwner = true;
+				MapObjectCreateObjectCollection meshes = new MapObjectCreateObjectCollection();
+				meshes.Add( mesh );
+				meshes.CreateObjects( crate );
 				MapObjectAttachedMesh created = (MapObjectAttachedMesh)crate.attachedObjects[ 1 ];
 				Assert.Equal( new Vec3( -2, 2, 1.5f ), created.SceneNode.Position );
 				Assert.Equal( new Vec3( .5f, .5f, .5f ), created.SceneNode.Scale );
+
+				// The smoke was created free above the crate when the map loaded, for its life time.
 				ParticleSystem smoke = SceneManager.Instance.MovableObjects.OfType<ParticleSystem>().Single();
 				Assert.Equal( new Vec3( -2, 2, 2 ), smoke.ParentSceneNode.Position );
 				RendererWorld.Instance._RenderOneFrame( 1 );
