@@ -50,7 +50,7 @@ namespace EditorBase
 
 			this.resourceType = resourceType;
 			if( resourceType != null )
-				hideSpecialDirectory = resourceType.Name == TextCodec.DecodeBase64Unicode( "TQBlAHMAaAA=" );
+				hideSpecialDirectory = resourceType.Name == StringTransforms.DecodeBase64Unicode( "TQBlAHMAaAA=" );
 			this.allowChooseNull = allowChooseNull;
 			this.shouldAddDelegate = shouldAddDelegate;
 
@@ -98,7 +98,7 @@ namespace EditorBase
 			i = 0;
 			int j;
 			j = 0;
-			rootNode = new TreeNode( TextCodec.DecodeBase64Unicode( "RABhAHQAYQA=" ), i, j );
+			rootNode = new TreeNode( StringTransforms.DecodeBase64Unicode( "RABhAHQAYQA=" ), i, j );
 			treeView.Nodes.Add( rootNode );
 
 			string rootName = "";
@@ -153,7 +153,7 @@ namespace EditorBase
 			{
 				int nullIcon = 1;
 				int nullIconSelected = 1;
-				nullNode = new TreeNode( TextCodec.DecodeBase64Unicode( "KABOAHUAbABsACkA" ), nullIcon, nullIconSelected );
+				nullNode = new TreeNode( StringTransforms.DecodeBase64Unicode( "KABOAHUAbABsACkA" ), nullIcon, nullIconSelected );
 				nullNode.Name = nullNode.Text;
 				treeView.Nodes.Add( nullNode );
 
@@ -182,7 +182,7 @@ namespace EditorBase
 				string shortName = Path.GetFileName( name );
 
 				if( hideSpecialDirectory && string.Compare( shortName,
-					TextCodec.DecodeBase64Unicode( "XwBTAHQAYQB0AGkAYwBHAGUAbwBtAGUAdAByAHkAQwBhAGMAaABlAA==" ), true ) == 0 )
+					StringTransforms.DecodeBase64Unicode( "XwBTAHQAYQB0AGkAYwBHAGUAbwBtAGUAdAByAHkAQwBhAGMAaABlAA==" ), true ) == 0 )
 					continue;
 
 				int iconIndex = 0;
@@ -204,9 +204,9 @@ namespace EditorBase
 			// With exactly one extension the file system filter does the matching; otherwise every
 			// file is listed and matched by extension below.
 			if( resourceType != null && resourceType.Extensions.Length == 1 )
-				wildcard = TextCodec.DecodeBase64Unicode( "KgAuAA==" ) + resourceType.Extensions[ 0 ];
+				wildcard = StringTransforms.DecodeBase64Unicode( "KgAuAA==" ) + resourceType.Extensions[ 0 ];
 			else
-				wildcard = TextCodec.DecodeBase64Unicode( "KgA=" );
+				wildcard = StringTransforms.DecodeBase64Unicode( "KgA=" );
 
 			foreach( string file in VirtualDirectory.GetFiles( dirName, wildcard ) )
 			{
@@ -276,7 +276,7 @@ namespace EditorBase
 			if( path == null || path == "" )
 				return rootNode;
 
-			string[] names = path.Split( TextCodec.DecodeBase64Unicode( "XAAvAA==" ).ToCharArray() );
+			string[] names = path.Split( StringTransforms.DecodeBase64Unicode( "XAAvAA==" ).ToCharArray() );
 
 			TreeNode currentNode = rootNode;
 			foreach( string name in names )
@@ -300,7 +300,7 @@ namespace EditorBase
 					continue;
 
 				if( file != "" )
-					file = node.Text + TextCodec.DecodeBase64Unicode( "XAA=" ) + file;
+					file = node.Text + StringTransforms.DecodeBase64Unicode( "XAA=" ) + file;
 				else
 					file = node.Text;
 			}

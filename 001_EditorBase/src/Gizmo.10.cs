@@ -21,7 +21,7 @@ namespace EditorBase
 				base.OnReset();
 
 				Gizmo instance = Gizmo.Instance;
-				if( !instance.IsEditEnabled() )
+				if( !instance.HavePositionModifies() )
 					return;
 
 				ColorValue highlightColor = new ColorValue( 1.0f, 1.0f, 0.0f );
@@ -45,7 +45,7 @@ namespace EditorBase
 						hit = Context;
 				}
 
-				Vec3 position = Gizmo.Instance.GetPosition();
+				Vec3 position = Gizmo.Instance.GetObjectsCenter();
 				float length = ComputeScale();
 				// A zero scale draws nothing. This return comes before depth testing is turned
 				// off, so no state needs restoring here.

@@ -28,7 +28,7 @@ namespace EditorBase
 			float ComputeHandleSize()
 			{
 				var gizmo = Gizmo.Instance;
-				return GetScreenScale( gizmo.IUDZu8Vo0 );
+				return GetScreenScale( gizmo.vsHalfHeight );
 			}
 
 			Quat GetObjectRotation()
@@ -70,11 +70,11 @@ namespace EditorBase
 		{
 			set
 			{
-				isActive = value;
+				active = value;
 			}
 			get
 			{
-				return isActive;
+				return active;
 			}
 		}
 
@@ -82,7 +82,7 @@ namespace EditorBase
 		{
 			get
 			{
-				foreach( GizmoPart part in handles )
+				foreach( GizmoPart part in gizmoTypes )
 				{
 					if( part.IsEngaged() )
 						return true;
@@ -94,8 +94,8 @@ namespace EditorBase
 		public void DoCancelModify()
 		{
 			// Only the part for the current mode is cancelled, and only if it is engaged.
-			if( handles[ (int)currentMode ].IsEngaged() )
-				handles[ (int)currentMode ].CancelModify();
+			if( gizmoTypes[ (int)mode ].IsEngaged() )
+				gizmoTypes[ (int)mode ].CancelModify();
 		}
 
 		class GizmoPart
@@ -196,8 +196,8 @@ namespace EditorBase
 
 				isMoved = true;
 				if( EngineApp.Instance.IsKeyPressed( Keys.Shift ) )
-					Gizmo.Empty2.bv();
-				Gizmo.Instance.fTB0DAWOL();
+					Gizmo.Instance.OnCloneAndSelectObjects();
+				Gizmo.Instance.OnBeginModify();
 			}
 
 			public virtual void OnScaleChanged( float a )
@@ -226,8 +226,8 @@ namespace EditorBase
 				// The pixel tolerance is divided by each screen dimension separately, so it stays
 				// the same size in pixels whatever the aspect ratio.
 				var tolerance = new Vec2(
-					(float)Gizmo.Instance.hMkayTobX / (float)screenSize.X,
-					(float)Gizmo.Instance.hMkayTobX / (float)screenSize.Y );
+					(float)Gizmo.Instance.arrowScreenLength / (float)screenSize.X,
+					(float)Gizmo.Instance.arrowScreenLength / (float)screenSize.Y );
 				// The box around both endpoints, grown by the tolerance, rejects points beyond the
 				// ends of the segment before the distance to the infinite line is checked.
 				var rect = new Rect( screenA );
@@ -246,7 +246,7 @@ namespace EditorBase
 				// Callers must only ask for a size while at least one object is selected.
 				Trace.Assert( Gizmo.Instance.Objects.Count != 0 );
 				var camera = RendererWorld.Instance.DefaultCamera;
-				var center = Gizmo.Instance.bt();
+				var center = Gizmo.Instance.GetObjectsCenter();
 				var screenCenter = camera.ProjectToScreenCoordinates( center );
 				// A zero coordinate is taken as failed projection and yields size zero.
 				if( screenCenter.X == 0f || screenCenter.Y == 0f )
@@ -277,7 +277,7 @@ namespace EditorBase
 				if( isMoved )
 				{
 					Gizmo instance2 = Gizmo.Instance;
-					instance2.Nbpp7bTnu();
+					instance2.OnCommitModify();
 				}
 				isMoved = false;
 				isPressed = false;
@@ -290,7 +290,7 @@ namespace EditorBase
 				isMoved = false;
 				isPressed = false;
 				var instance2 = Gizmo.Instance;
-				instance2.vSdlXujP5();
+				instance2.OnCancelModify();
 			}
 
 			public bool IsEngaged()

@@ -19,7 +19,7 @@ namespace EditorBase
             {
                 // The centre position is only meaningful with at least one selected object.
                 System.Diagnostics.Trace.Assert(Gizmo.Instance.Objects.Count != 0);
-                Vec3 origin = Gizmo.Instance.GetCenterPosition();
+                Vec3 origin = Gizmo.Instance.GetObjectsCenter();
                 float size = ComputeHandleSize();
                 // A zero handle size would put every end at the origin. Returning an empty mask
                 // avoids hit tests on degenerate segments.
@@ -113,10 +113,10 @@ namespace EditorBase
                     ActiveAxes = axes;
                 }
 
-                GizmoObject objectUnderCursor = Gizmo.Instance.GetObjectUnderCursor();
+                GizmoObject objectUnderCursor = Gizmo.Instance.PickObjectByCursorWrap();
                 if (objectUnderCursor != null || axes.CountSetFlags() != 0)
                 {
-                    Origin = Gizmo.Instance.GetCenterPosition();
+                    Origin = Gizmo.Instance.GetObjectsCenter();
                     Camera camera = RendererWorld.Instance.DefaultCamera;
                     Vec2 screenPosition = camera.ProjectToScreenCoordinates(Origin);
                     // A projected coordinate of exactly zero on either axis is treated as a failed
@@ -159,7 +159,7 @@ namespace EditorBase
                 base.CancelModify();
                 // Transforms are restored from the recorded entries before the list is cleared, so
                 // the order of these two calls matters.
-                RestoreTransforms();
+                RestoreOldPositions();
                 Handles.Clear();
             }
         }

@@ -23,8 +23,8 @@ namespace EditorBase
 			{
 				for( int n = 0; n < Instance.Objects.Count; n++ )
 				{
-					Empty2.Objects[ n ].Position = Handles[ n ].Origin;
-					Empty2.Objects[ n ].Scale = Handles[ n ].Direction;
+					Instance.Objects[ n ].Position = Handles[ n ].Origin;
+					Instance.Objects[ n ].Scale = Handles[ n ].Direction;
 				}
 			}
 
@@ -36,10 +36,12 @@ namespace EditorBase
 						ActiveAxes.FlagA ? target.X : 1,
 						ActiveAxes.FlagB ? target.Y : 1,
 						ActiveAxes.FlagC ? target.Z : 1 );
+					// The drawn handle stretches by the same masked scale.
+					UnitScale = scale;
 
 					// This multiplies the scale saved at drag start, so each move replaces the
 					// last one instead of adding to it.
-					Empty2.Objects[ n ].Scale = Handles[ n ].Direction * scale;
+					Instance.Objects[ n ].Scale = Handles[ n ].Direction * scale;
 				}
 			}
 

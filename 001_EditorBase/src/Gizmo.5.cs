@@ -39,7 +39,7 @@ namespace EditorBase
 						axes = ActiveAxes;
 				}
 
-				Vec3 position = Gizmo.Instance.GetPosition();
+				Vec3 position = Gizmo.Instance.GetObjectsCenter();
 				float size = ComputeHandleSize();
 				// A zero handle size would give zero-length axes and degenerate spheres, so
 				// nothing is drawn.

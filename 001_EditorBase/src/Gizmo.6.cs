@@ -50,7 +50,7 @@ namespace EditorBase
 			Vec3 Anchor;
 
 			DragAxis ActiveAxis;
-			DragAxis HoverHandle = DragAxis.AxisZ;
+			DragAxis HoverHandle = DragAxis.Sphere;
 
 			DragAxis PickHandle()
 			{
@@ -62,7 +62,7 @@ namespace EditorBase
 				float coef = GetScale();
 				// A zero screen scale means there are no rings to pick.
 				if (coef == 0)
-					return DragAxis.None;
+					return DragAxis.None2;
 				float radius = coef * .75f;
 				float distance = DistanceToCamera(origin);
 
@@ -92,7 +92,7 @@ namespace EditorBase
 					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), 0, MathFunctions.Cos(angle)) * radius;
 					Vec3 point = origin + rotation * circlePoint;
 					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
-						return DragAxis.AxisY;
+						return DragAxis.Plane;
 					lastPoint = point;
 				}
 
@@ -102,7 +102,7 @@ namespace EditorBase
 					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), MathFunctions.Cos(angle), 0) * radius;
 					Vec3 point = origin + rotation * circlePoint;
 					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
-						return DragAxis.AxisZ;
+						return DragAxis.Sphere;
 					lastPoint = point;
 				}
 
@@ -112,7 +112,7 @@ namespace EditorBase
 					Vec3 point = origin + side * MathFunctions.Cos(angle) * coef;
 					point = point + camera.Up * MathFunctions.Sin(angle) * coef;
 					if (angle != 0 && IsNearAxis(lastPoint, point))
-						return DragAxis.View;
+						return DragAxis.Screen;
 					lastPoint = point;
 				}
 
@@ -122,9 +122,9 @@ namespace EditorBase
 				// A projected coordinate of 0 is taken to mean the centre is off screen, so
 				// nothing is picked.
 				if (screenOrigin.X == 0 || screenOrigin.Y == 0)
-					return DragAxis.None;
+					return DragAxis.None2;
 
-				float size = Gizmo.Instance.Size * .75f + Gizmo.Instance.SelectionPadding;
+				float size = Gizmo.Instance.vsHalfHeight * .75f + Gizmo.Instance.arrowScreenLength;
 				// Turns the pixel radius into a fraction of the screen on each axis, to match the
 				// mouse and projected coordinates. For example, size 150 on a 1500 px wide screen
 				// gives 0.1.
@@ -133,12 +133,12 @@ namespace EditorBase
 				if (((mouse - screenOrigin) / screenSize).Length() <= 1)
 					return DragAxis.Selected;
 
-				return DragAxis.None;
+				return DragAxis.None2;
 			}
 
 			float GetScale()
 			{
-				return GetScreenScale(Gizmo.Instance.Size);
+				return GetScreenScale(Gizmo.Instance.vsHalfHeight);
 			}
 
 			float DistanceToCamera(Vec3 a)
@@ -155,20 +155,20 @@ namespace EditorBase
 
 				DragAxis axis = PickHandle();
 
-				// A ring hit stores the previous ActiveAxis in HoverHandle before ActiveAxis
-				// changes, so HoverHandle trails by one pick.
-				if (axis == DragAxis.Axis || axis == DragAxis.AxisY ||
-					axis == DragAxis.AxisZ)
-					this.HoverHandle = ActiveAxis;
+				// A ring hit is remembered in HoverHandle, so a later drag that starts off the
+				// rings turns about the ring picked last.
+				if (axis == DragAxis.Axis || axis == DragAxis.Plane ||
+					axis == DragAxis.Sphere)
+					this.HoverHandle = axis;
 
 				ActiveAxis = axis;
 
 				// With no handle under the mouse, the drag falls back to HoverHandle.
-				if (ActiveAxis == DragAxis.None)
+				if (ActiveAxis == DragAxis.None2)
 					ActiveAxis = HoverHandle;
 
-				GizmoObject obj = Gizmo.Instance.GetActiveObject();
-				if (obj != null || axis != DragAxis.None)
+				GizmoObject obj = Gizmo.Instance.PickObjectByCursorWrap();
+				if (obj != null || axis != DragAxis.None2)
 				{
 					Anchor = Gizmo.Instance.GetObjectsCenter();
 
@@ -221,11 +221,10 @@ namespace EditorBase
 			{
 				for (int n = 0; n < Gizmo.Instance.Objects.Count; n++)
 				{
-					// Reads the objects through Gizmo.Empty2 while the loop bound comes from
-					// Gizmo.Instance; entry n of SavedTransforms matches object n only while both
-					// lists keep the order they had when the drag began.
-					Gizmo.Empty2.Objects[n].Position = SavedTransforms[n].Position3;
-					Gizmo.Empty2.Objects[n].Rotation = SavedTransforms[n].Rotation2;
+					// Entry n of SavedTransforms matches object n only while both lists keep the
+					// order they had when the drag began.
+					Gizmo.Instance.Objects[n].Position = SavedTransforms[n].Position3;
+					Gizmo.Instance.Objects[n].Rotation = SavedTransforms[n].Rotation2;
 				}
 			}
 		}

@@ -20,9 +20,9 @@ namespace EditorBase
                 {
                     // Rotation is applied on top of the transforms saved at drag start, not the
                     // current ones, so repeated moves during one drag do not accumulate.
-                    Gizmo.Empty2.Objects[n].Rotation = value * SavedTransforms[n].Rotation2;
+                    Gizmo.Instance.Objects[n].Rotation = value * SavedTransforms[n].Rotation2;
                     Vec3 offset = SavedTransforms[n].Position3 - Anchor;
-                    Gizmo.Empty2.Objects[n].Position = Anchor + offset * value;
+                    Gizmo.Instance.Objects[n].Position = Anchor + offset * value;
                 }
             }
 
@@ -85,7 +85,7 @@ namespace EditorBase
                         rotQuat = quat;
                     }
                     float ii2;
-                    if (ActiveAxis == DragAxis.AxisY && planeY.RayIntersection(ray, out ii2))
+                    if (ActiveAxis == DragAxis.Plane && planeY.RayIntersection(ray, out ii2))
                     {
                         Vec3 p = ray.GetPointOnRay(ii2) - origin;
                         p = (handleRotation.GetInverse() * p);
@@ -95,7 +95,7 @@ namespace EditorBase
                         rotQuat = quat;
                     }
                     float ii3;
-                    if (ActiveAxis == DragAxis.AxisZ && planeZ.RayIntersection(ray, out ii3))
+                    if (ActiveAxis == DragAxis.Sphere && planeZ.RayIntersection(ray, out ii3))
                     {
                         Vec3 p = ray.GetPointOnRay(ii3) - origin;
                         p = (handleRotation.GetInverse() * p);

@@ -23,7 +23,7 @@ namespace EditorBase
 			{
 				Trace.Assert(Gizmo.Instance.Objects.Count != 0);
 
-				Vec3 position = Gizmo.Instance.bt();
+				Vec3 position = Gizmo.Instance.GetObjectsCenter();
 				float scale = ComputeScale();
 
 				AxisHit result = new AxisHit(false, false, false);
@@ -76,19 +76,19 @@ namespace EditorBase
 
 			protected override bool CanBeginModify()
 			{
-				if (!Gizmo.Instance.qgyFoDxkI())
+				if (!Gizmo.Instance.HavePositionModifies())
 					return false;
 
 				AxisHit hit = ComputeAxisHit();
 				if (hit.CountSetFlags() != 0)
 					Context = hit;
 
-				if (Gizmo.Instance.bu() != null || hit.CountSetFlags() != 0)
+				if (Gizmo.Instance.PickObjectByCursorWrap() != null || hit.CountSetFlags() != 0)
 				{
-					fTB0DAWOL = Gizmo.Instance.bt();
+					mouseVec3 = Gizmo.Instance.GetObjectsCenter();
 
 					Camera camera = RendererWorld.Instance.DefaultCamera;
-					Vec2 screenPosition = camera.ProjectToScreenCoordinates(fTB0DAWOL);
+					Vec2 screenPosition = camera.ProjectToScreenCoordinates(mouseVec3);
 
 					// A projected position with a zero X or Y coordinate is treated as not on
 					// screen, and the drag does not start.
@@ -132,7 +132,7 @@ namespace EditorBase
 			private void PushPointsToObjects()
 			{
 				for (int i = 0; i < Gizmo.Instance.Objects.Count; i++)
-					Gizmo.Empty2.Objects[i].Position = points[i];
+					Gizmo.Instance.Objects[i].Position = points[i];
 			}
 		}
 	}

@@ -38,28 +38,28 @@ namespace EditorBase
                 //move planes
                 Quat rotation = GetReferenceRotation();
 
-                // The planes pass through positionBefore, so the drag is measured from where the
+                // The planes pass through mouseVec3, so the drag is measured from where the
                 // gizmo was when the drag started.
                 Plane movePlaneYZ;
                 {
                     Vec3 axisY = rotation * new Vec3( 0, 1, 0 );
                     Vec3 axisZ = rotation * new Vec3( 0, 0, 1 );
-                    movePlaneYZ = Plane.FromVectors( axisY, axisZ, positionBefore );
+                    movePlaneYZ = Plane.FromVectors( axisY, axisZ, mouseVec3 );
                 }
                 Plane movePlaneXZ;
                 {
                     Vec3 axisX = rotation * new Vec3( 1, 0, 0 );
                     Vec3 axisZ = rotation * new Vec3( 0, 0, 1 );
-                    movePlaneXZ = Plane.FromVectors( axisX, axisZ, positionBefore );
+                    movePlaneXZ = Plane.FromVectors( axisX, axisZ, mouseVec3 );
                 }
                 Plane movePlaneXY;
                 {
                     Vec3 axisX = rotation * new Vec3( 1, 0, 0 );
                     Vec3 axisY = rotation * new Vec3( 0, 1, 0 );
-                    movePlaneXY = Plane.FromVectors( axisX, axisY, positionBefore );
+                    movePlaneXY = Plane.FromVectors( axisX, axisY, mouseVec3 );
                 }
 
-                // Each handle mode adds its offset from positionBefore; the flag tests keep
+                // Each handle mode adds its offset from mouseVec3; the flag tests keep
                 // single-axis and plane modes from both applying.
                 Vec3 move = Vec3.Zero;
                 float intersectionDistance;
@@ -70,16 +70,16 @@ namespace EditorBase
                 {
                     // The ray hit on the XY plane is projected onto the gizmo's X line, so only
                     // movement along X remains.
-                    Vec3 point = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( point - positionBefore );
+                    Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( point - mouseVec3 );
                 }
 
                 //Y axis
                 if( Context.SecondFlag && Context.CountSetFlags() == 1 &&
                     movePlaneXY.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 point = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( point - positionBefore );
+                    Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( point - mouseVec3 );
                 }
 
                 //Z axis
@@ -94,8 +94,8 @@ namespace EditorBase
                     Plane currentPlane = value0 > value1 ? movePlaneYZ : movePlaneXZ;
                     if( currentPlane.RayIntersection( mouseRay, out intersectionDistance ) )
                     {
-                        Vec3 point = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                        move = move + ( point - positionBefore );
+                        Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                        move = move + ( point - mouseVec3 );
                     }
                 }
 
@@ -105,30 +105,30 @@ namespace EditorBase
                 {
                     // Projecting the same plane hit onto X and Y and adding both offsets gives the
                     // hit point's offset within the plane, since the two axes are perpendicular.
-                    Vec3 pointX = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointY = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointX - positionBefore );
-                    move = move + ( pointY - positionBefore );
+                    Vec3 pointX = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointY = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointX - mouseVec3 );
+                    move = move + ( pointY - mouseVec3 );
                 }
 
                 //XZ plane
                 if( Context.FirstFlag && Context.ThirdFlag &&
                     movePlaneXZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 pointX = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointZ = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointX - positionBefore );
-                    move = move + ( pointZ - positionBefore );
+                    Vec3 pointX = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointZ = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointX - mouseVec3 );
+                    move = move + ( pointZ - mouseVec3 );
                 }
 
                 //YZ plane
                 if( Context.SecondFlag && Context.ThirdFlag &&
                     movePlaneYZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 pointY = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointZ = MathUtils.ProjectPointToLine( positionBefore, positionBefore + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointY - positionBefore );
-                    move = move + ( pointZ - positionBefore );
+                    Vec3 pointY = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointZ = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointY - mouseVec3 );
+                    move = move + ( pointZ - mouseVec3 );
                 }
 
                 // Snapping is done in gizmo-local space, so the move is rotated into local axes
@@ -167,7 +167,7 @@ namespace EditorBase
                 // Each object moves from its position recorded at drag start, not its current one,
                 // so the move is an absolute offset and small per-frame errors never pile up.
                 for( int n = 0; n < Gizmo.Instance.Objects.Count; n++ )
-                    Gizmo.Empty2.Objects[ n ].Position = points[ n ] + move;
+                    Gizmo.Instance.Objects[ n ].Position = points[ n ] + move;
             }
         }
     }

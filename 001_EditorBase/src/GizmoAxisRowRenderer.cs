@@ -22,7 +22,7 @@ namespace EditorBase
 
             private float ComputeScale()
             {
-                return GetScreenScale(Gizmo.Instance.ScreenSize);
+                return GetScreenScale(Gizmo.Instance.vsHalfHeight);
             }
 
             /// <summary>

@@ -43,7 +43,7 @@ namespace EditorBase
 				if (isMoved)
 					center = Anchor;
 				else
-					center = Gizmo.Instance.GetSelectedObjectsCenter();
+					center = Gizmo.Instance.GetObjectsCenter();
 
 				// A zero scale means there is no usable screen size, so nothing is drawn.
 				float scale = GetScale();

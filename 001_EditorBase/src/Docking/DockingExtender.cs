@@ -12,12 +12,13 @@ namespace EditorBase.Docking
 		}
 
 		/// <summary>
-		/// Replaces the caption, auto-hide strip and pane strip factories on this panel's extender,
-		/// so panes created afterwards use the custom types. Call it before panes are created.
+		/// Replaces the caption, auto-hide strip and pane strip factories on the extender of this
+		/// panel's theme, so panes created afterwards use the custom types. Call it before panes are
+		/// created.
 		/// </summary>
 		public static void ApplySchema(DockPanel dockPanel)
 		{
-			DockPanelExtender extender = dockPanel.Extender;
+			DockPanelExtender extender = dockPanel.Theme.Extender;
 
 			extender.DockPaneCaptionFactory = new DefaultDockPaneCaptionFactory();
 			extender.AutoHideStripFactory = new DefaultAutoHideStripFactory();

@@ -1,0 +1,2 @@
+// The test assembly drives the internal ImageButton and the resources class.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo( "Tests" )]
