@@ -1416,14 +1416,24 @@ namespace Engine
 
 		void WindowControl_MouseDown( object sender, MouseEventArgs e )
 		{
-			buttonsPressedAtMouse |= e.Button;
-			OnMouseDown( e.Button );
+			// Mono reports every held button with a press, so the pressed one is the one that was
+			// not held before.
+			MouseButtons button = e.Button & ~buttonsPressedAtMouse;
+			if( button == MouseButtons.None )
+				button = e.Button;
+			buttonsPressedAtMouse |= button;
+			OnMouseDown( button );
 		}
 
 		void WindowControl_MouseUp( object sender, MouseEventArgs e )
 		{
-			buttonsPressedAtMouse &= ~e.Button;
-			OnMouseUp( e.Button );
+			// Mono reports every button held before a release, so the released one is the one that
+			// is no longer down.
+			MouseButtons button = e.Button & ~Control.MouseButtons;
+			if( button == MouseButtons.None )
+				button = e.Button;
+			buttonsPressedAtMouse &= ~button;
+			OnMouseUp( button );
 		}
 
 		void WindowControl_MouseDoubleClick( object sender, MouseEventArgs e )
