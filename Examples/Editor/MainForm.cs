@@ -15,7 +15,7 @@ namespace EditorExample
 	/// DockPanelSuite 3 shows no content under its built-in theme. This theme takes that theme's
 	/// windows, splitters and indicators, and the strips and caption that DockingExtender put in.
 	/// </summary>
-	class EditorTheme : ThemeBase
+	public class EditorTheme : ThemeBase
 	{
 		public EditorTheme( ThemeBase defaults )
 		{
