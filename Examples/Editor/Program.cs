@@ -96,11 +96,12 @@ namespace EditorExample
 					if( app.Create() )
 					{
 						form.CreateScene();
+						// The window's messages come last, so that a closed window is not drawn.
 						while( form.Created )
 						{
-							Application.DoEvents();
 							app.DoTick();
 							app.RenderScene();
+							Application.DoEvents();
 						}
 						result = 0;
 					}
