@@ -7,6 +7,7 @@ using EditorBase.Docking;
 using Engine;
 using Engine.MathEx;
 using Engine.Renderer;
+using Engine.UISystem;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace EditorExample
@@ -43,6 +44,8 @@ namespace EditorExample
 		DockPanel dockPanel = new DockPanel();
 		OutputForm output = new OutputForm();
 		DockContent view = new DockContent();
+		DockContent properties = new DockContent();
+		PropertyGrid propertyGrid = new PropertyGrid();
 		Dictionary<Gizmo.Modes, ToolStripButton> modeButtons = new Dictionary<Gizmo.Modes, ToolStripButton>();
 		ToolStripButton localButton;
 		List<NodeObject> objects = new List<NodeObject>();
@@ -103,9 +106,13 @@ namespace EditorExample
 			view.Show( dockPanel, DockState.Document );
 			output.Show( dockPanel, DockState.DockBottom );
 
-			// PENDING UI MERGE: a pane with a PropertyGrid on a UI text box control (Engine.UISystem)
-			// goes here, so that the font picker, scale value editor and text editor of the UI part
-			// open from it.
+			// A PropertyGrid on a UI text box, so that the font picker, scale value editor and text
+			// editor of the UI part open from it; the text box comes with the scene.
+			properties.Text = "Properties";
+			properties.CloseButtonVisible = false;
+			propertyGrid.Dock = DockStyle.Fill;
+			properties.Controls.Add( propertyGrid );
+			properties.Show( dockPanel, DockState.DockRight );
 
 			Gizmo gizmo = Gizmo.Instance;
 			gizmo.PickObjectByCursor += delegate( out GizmoObject obj )
@@ -145,6 +152,13 @@ namespace EditorExample
 			objects.Add( new NodeObject( "Wedge", "Models/Wedge.mesh", new Vec3( 20, -60, -400 ) ) );
 			objects.Add( new NodeObject( "Crate", "Models/Box.mesh", new Vec3( 160, -60, -400 ) ) );
 			SelectObject( objects[ 1 ] );
+
+			// The text box lies in a window control, which the scale value editor converts through.
+			EControl window = new EControl();
+			ETextBox textBox = new ETextBox();
+			textBox.Text = "Text box";
+			window.Controls.Add( textBox );
+			propertyGrid.SelectedObject = textBox;
 		}
 
 		public NodeObject GetObjectUnderCursor()

@@ -6,6 +6,7 @@ using Engine;
 using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
+using Engine.UISystem;
 
 namespace EditorExample
 {
@@ -16,6 +17,17 @@ namespace EditorExample
 	class EditorApp : EngineApp
 	{
 		public MainForm MainForm;
+
+		protected override bool OnCreate()
+		{
+			return base.OnCreate() && ControlsWorld.Init();
+		}
+
+		protected override void OnDestroy()
+		{
+			ControlsWorld.Shutdown();
+			base.OnDestroy();
+		}
 
 		protected override void OnTick( float delta )
 		{
