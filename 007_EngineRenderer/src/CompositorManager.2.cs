@@ -14,18 +14,10 @@ namespace Engine.Renderer
 			compositorInstanceTypes.Clear();
 			foreach( Assembly assembly in AppDomain.CurrentDomain.GetAssemblies() )
 			{
-				Type[] types;
-				try
-				{
-					types = assembly.GetTypes();
-				}
-				catch( ReflectionTypeLoadException e )
-				{
-					types = e.Types;
-				}
+				Type[] types = Engine.Utils.AssemblyUtils.GetLoadableTypes( assembly );
 				foreach( Type type in types )
 				{
-					if( type == null || !type.IsSubclassOf( typeof( CompositorInstance ) ) )
+					if( !type.IsSubclassOf( typeof( CompositorInstance ) ) )
 						continue;
 					foreach( CompositorNameAttribute attribute in type.GetCustomAttributes( typeof( CompositorNameAttribute ), false ) )
 						compositorInstanceTypes[ attribute.Value ] = type;

@@ -122,19 +122,9 @@ namespace Engine
 					delegate( AssemblyName name ) { return name.FullName == engine.FullName; } ) )
 					continue;
 
-				Type[] types;
-				try
-				{
-					types = assembly.GetTypes();
-				}
-				catch( ReflectionTypeLoadException e )
-				{
-					types = e.Types;
-				}
+				Type[] types = Engine.Utils.AssemblyUtils.GetLoadableTypes( assembly );
 				foreach( Type type in types )
 				{
-					if( type == null )
-						continue;
 					foreach( MemberInfo member in type.GetMembers( BindingFlags.Static | BindingFlags.Public |
 						BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
 					{

@@ -16,17 +16,9 @@ namespace Engine.UISystem
 
 			foreach( Assembly assembly in AppDomain.CurrentDomain.GetAssemblies() )
 			{
-				Type[] types;
-				try
-				{
-					types = assembly.GetTypes();
-				}
-				catch( ReflectionTypeLoadException e )
-				{
-					types = e.Types;
-				}
+				Type[] types = Engine.Utils.AssemblyUtils.GetLoadableTypes( assembly );
 				foreach( Type type in types )
-					if( type != null && typeof( EControl ).IsAssignableFrom( type ) && !type.IsAbstract )
+					if( typeof( EControl ).IsAssignableFrom( type ) && !type.IsAbstract )
 						_baseControlTypes[ type.Name ] = type;
 			}
 
