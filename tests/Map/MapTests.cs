@@ -96,7 +96,7 @@ namespace Tests.MapSystem
 				Assert.Equal( new Vec3( 4, 4, 4 ), map.NodeSize );
 				Assert.Equal( "Maps/Demo", map.GetVirtualFileDirectory() );
 				Assert.True( Directory.Exists( map.GetRealFileDirectory() ) );
-				Assert.Equal( 11, map.objects.Count );
+				Assert.Equal( 12, map.objects.Count );
 				Portal westDoor = (Portal)MapRun.Find( "WestDoor" );
 				Assert.True( westDoor.Outdoor );
 				Assert.Equal( new Vec3( -4.95f, 0, 1.5f ), westDoor.Position );

@@ -507,6 +507,7 @@ namespace Engine.MapSystem
 		public void UpdateVerticesGeometryBuffers( Recti updatedCellIndices, bool updateLod0Vertices, bool updateLods )
 		{
 			CellUpdateEnumer enumer = new CellUpdateEnumer();
+			enumer.updateLod0Vertices = updateLod0Vertices;
 			enumer.updateLods = updateLods;
 			enumer.terrain = this;
 
@@ -563,7 +564,7 @@ namespace Engine.MapSystem
 			for( int n = 1; n < yvDoiogID3.Count; n++ )
 			{
 				Layer layer = yvDoiogID3[ n ];
-				string fileName = Path.Combine( directory, string.Format( "", n ) );
+				string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
 
 				layer.maskData = new byte[ W7goxBtYgm ][];
 				for( int y = 0; y < W7goxBtYgm; y++ )
@@ -628,7 +629,7 @@ namespace Engine.MapSystem
 						for( int y = 0; y < W7goxBtYgm; y++ )
 							Array.Copy( layer.maskData[ y ], 0, data, y * W7goxBtYgm, W7goxBtYgm );
 
-						string fileName = Path.Combine( directory, string.Format( "", n ) );
+						string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
 						ImageManager.Save( fileName, data, new Vec2i( W7goxBtYgm, W7goxBtYgm ), 1,
 							PixelFormat.A8, 1, 0 );
 					}
@@ -636,7 +637,7 @@ namespace Engine.MapSystem
 
 				for( int n = yvDoiogID3.Count; n < 100; n++ )
 				{
-					string fileName = Path.Combine( directory, string.Format( "", n ) );
+					string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
 					if( File.Exists( fileName ) )
 						File.Delete( fileName );
 				}

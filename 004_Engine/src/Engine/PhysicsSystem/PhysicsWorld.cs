@@ -1,12 +1,15 @@
+using Engine.MathEx;
+
 namespace Engine.PhysicsSystem
 {
 	/// <summary>
-	/// The physics world. No physics library runs in this build, so no shape kind that needs one,
-	/// such as the height field, is supported.
+	/// The physics world over the physics engine's scene (stubs/Physics stands in for the engine).
 	/// </summary>
 	public class PhysicsWorld
 	{
 		static readonly PhysicsWorld instance = new PhysicsWorld();
+
+		internal readonly Physics.Scene scene = new Physics.Scene();
 
 		public static PhysicsWorld Instance
 		{
@@ -15,7 +18,21 @@ namespace Engine.PhysicsSystem
 
 		public bool IsHeightFieldShapeSupported
 		{
-			get { return false; }
+			get { return scene.HeightFieldShapes; }
+		}
+
+		/// <summary>A static body at the position, without shapes.</summary>
+		internal Physics.Body CreateBody( Vec3 position )
+		{
+			Physics.Body body = new Physics.Body();
+			body.Position = position;
+			scene.Bodies.Add( body );
+			return body;
+		}
+
+		internal void DestroyBody( Physics.Body body )
+		{
+			scene.Bodies.Remove( body );
 		}
 	}
 }
