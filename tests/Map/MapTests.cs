@@ -123,11 +123,12 @@ namespace Tests.MapSystem
 			File.WriteAllText( Path.Combine( directory, "Open.map" ), "Zone\n{\n" );
 			File.WriteAllText( Path.Combine( directory, "Class.map" ), "Tree\n{\n}\n" );
 			File.WriteAllText( Path.Combine( directory, "Value.map" ), "Zone\n{\n\tposition = \"1 2\"\n}\n" );
+			File.WriteAllText( Path.Combine( directory, "Create.map" ), "MapGeneralObject\n{\n\tcreateObjects\n\t{\n\t\tTree\n\t\t{\n\t\t}\n\t}\n}\n" );
 			try
 			{
 				using( new MapRun( directory, null ) )
 				{
-					foreach( string name in new string[] { "Missing.map", "Open.map", "Class.map", "Value.map" } )
+					foreach( string name in new string[] { "Missing.map", "Open.map", "Class.map", "Value.map", "Create.map" } )
 					{
 						bool loaded = true;
 						Assert.Contains( "Error", MapRun.Capture( () => loaded = MapSystemWorld.MapLoad( name ) ) );

@@ -324,7 +324,7 @@ namespace Engine.MapSystem
 				var item = MapSystemWorld.evqYUTwT7(typeName);
 				if (item == null)
 				{
-					Log.Error(global::StringDecoder.DecodeBase64("TQBhAHAATwBiAGoAZQBjAHQAQwByAGUAYQB0AGUATwBiAGoAZQBjAHQAQwBvAGwAbABlAGMAdABpAG8AbgAgADoAIABpAG4AdgBhAGwAaQBkACAAYwByAGUAYQB0AGUAIABvAGIAagBlAGMAdAAgAHQAeQBwAGUAIAAiAHsAMQB9ACIA"), typeName);
+					Log.Error(global::StringDecoder.DecodeBase64("TQBhAHAATwBiAGoAZQBjAHQAQwByAGUAYQB0AGUATwBiAGoAZQBjAHQAQwBvAGwAbABlAGMAdABpAG8AbgAgADoAIABpAG4AdgBhAGwAaQBkACAAYwByAGUAYQB0AGUAIABvAGIAagBlAGMAdAAgAHQAeQBwAGUAIAAiAHsAMQB9ACIA"), block.Name, typeName);
 					return false;
 				}
 
