@@ -142,15 +142,16 @@ namespace EditorExample
 		}
 
 		/// <summary>
-		/// Three meshes in front of the camera, which looks down -Z from the origin. They stand off
-		/// its axes, so that the gizmo's planes through them are seen at an angle. The middle one is
-		/// selected.
+		/// Three meshes 1.5 units wide, 10 units in front of the camera, which looks down -Z from
+		/// the origin: the scale of GizmoConfig's snap steps. They stand off its axes, so that the
+		/// gizmo's planes through them are seen at an angle. The middle one is selected.
 		/// </summary>
 		public void CreateScene()
 		{
-			objects.Add( new NodeObject( "Box", "Models/Box.mesh", new Vec3( -140, -60, -400 ) ) );
-			objects.Add( new NodeObject( "Wedge", "Models/Wedge.mesh", new Vec3( 20, -60, -400 ) ) );
-			objects.Add( new NodeObject( "Crate", "Models/Box.mesh", new Vec3( 160, -60, -400 ) ) );
+			RendererWorld.Instance.DefaultCamera.NearClipDistance = .1f;
+			objects.Add( new NodeObject( "Box", "Models/Box.mesh", new Vec3( -3.5f, -1.5f, -10 ) ) );
+			objects.Add( new NodeObject( "Wedge", "Models/Wedge.mesh", new Vec3( .5f, -1.5f, -10 ) ) );
+			objects.Add( new NodeObject( "Crate", "Models/Box.mesh", new Vec3( 4, -1.5f, -10 ) ) );
 			SelectObject( objects[ 1 ] );
 
 			// The text box lies in a window control, which the scale value editor converts through.
