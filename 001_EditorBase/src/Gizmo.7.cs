@@ -65,9 +65,11 @@ namespace EditorBase
                 {
                     Quat rotQuat = Quat.Identity;
 
-                    Plane planeX = Plane.FromVectors(rotQuat * new Vec3(0, 1, 0), rotQuat * new Vec3(0, 0, 1), origin);
-                    Plane planeY = Plane.FromVectors(rotQuat * new Vec3(1, 0, 0), rotQuat * new Vec3(0, 0, 1), origin);
-                    Plane planeZ = Plane.FromVectors(rotQuat * new Vec3(1, 0, 0), rotQuat * new Vec3(0, 1, 0), origin);
+                    // The ring planes turn with the handle, so in local mode the ray meets the
+                    // plane of the ring as it is drawn.
+                    Plane planeX = Plane.FromVectors(handleRotation * new Vec3(0, 1, 0), handleRotation * new Vec3(0, 0, 1), origin);
+                    Plane planeY = Plane.FromVectors(handleRotation * new Vec3(1, 0, 0), handleRotation * new Vec3(0, 0, 1), origin);
+                    Plane planeZ = Plane.FromVectors(handleRotation * new Vec3(1, 0, 0), handleRotation * new Vec3(0, 1, 0), origin);
 
                     float ii;
                     if (ActiveAxis == DragAxis.Axis && planeX.RayIntersection(ray, out ii))

@@ -118,6 +118,12 @@ namespace Tests.Editor
 				int released = clicks;
 				Pump( 300 );
 				Assert.Equal( released, clicks );
+
+				// Switched back, a press clicks no more.
+				button.SetDisabledState( false );
+				button.Press();
+				Assert.Equal( released, clicks );
+				button.Release();
 			}
 		}
 

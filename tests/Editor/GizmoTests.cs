@@ -113,6 +113,31 @@ namespace Tests.Editor
 			Assert.Equal( 0, ( up - new Vec3( 0, 1, 0 ) ).Length(), 3 );
 		}
 
+		static float TurnAngle( Quat from, Quat to )
+		{
+			return 2 * (float)Math.Acos( Math.Min( 1, Math.Abs( ( to * from.GetInverse() ).W ) ) );
+		}
+
+		[Fact]
+		public void RingOfATurnedObjectInLocalModeTurnsAsItsWorldTwin()
+		{
+			run.Gizmo.Mode = Gizmo.Modes.Rotation;
+			float radius = run.HandleSize() * .75f;
+			float angle = MathFunctions.PI / 3;
+			// A point of the horizontal ring: the world Y ring, then the local Z ring of the object
+			// turned a quarter about X.
+			Vec2 ring = run.Screen( run.Object.Position + new Vec3( MathFunctions.Sin( angle ), 0, MathFunctions.Cos( angle ) ) * radius );
+			run.Drag( ring, 0, 15 );
+			float world = TurnAngle( Quat.Identity, run.Object.Rotation );
+			Assert.True( world > .1f, world.ToString() );
+
+			Quat turned = new Quat( new Vec3( MathFunctions.Sin( MathFunctions.PI / 4 ), 0, 0 ), MathFunctions.Cos( MathFunctions.PI / 4 ) );
+			run.Object.Rotation = turned;
+			run.Gizmo.TransformMode = Gizmo.TransformModes.Local;
+			run.Drag( ring, 0, 15 );
+			Assert.Equal( world, TurnAngle( turned, run.Object.Rotation ), 3 );
+		}
+
 		/// <summary>
 		/// The X arm's line from the centre, as the scale handle draws it.
 		/// </summary>

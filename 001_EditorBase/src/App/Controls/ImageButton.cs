@@ -234,7 +234,7 @@ namespace App.Controls
 
 		public void SetDisabledState(bool value)
 		{
-			State = ImageState.Disabled;
+			State = value ? ImageState.Disabled : ImageState.Normal;
 		}
 
 		private ImageState State
@@ -508,6 +508,7 @@ namespace App.Controls
 
 			var color = this.ForeColor;
 			using (var brush = new SolidBrush(color))
+			using (format)
 			{
 				g.DrawString(text, this.Font, brush, rect, format);
 			}
