@@ -1331,13 +1331,13 @@ namespace Engine
 				// The form reports only a generic Shift or Control key. Separate left and right
 				// key-down events are synthesised from GetKeyState, and only when the tracked
 				// state differs, so auto-repeat does not raise them twice.
-				if( ( GetKeyState( Keys.LShiftKey ) & 0x100 ) == 0x100 && !buttonsAndKeysArray[ (int)Keys.LShiftKey ] )
+				if( ( GetKeyState( Keys.LShiftKey ) & 0x8000 ) == 0x8000 && !buttonsAndKeysArray[ (int)Keys.LShiftKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.LShiftKey ] = true;
 					if( OnKeyDown( new KeyEventArgs( Keys.LShiftKey ) ) )
 						e.Handled = true;
 				}
-				if( ( GetKeyState( Keys.RShiftKey ) & 0x100 ) == 0x100 && !buttonsAndKeysArray[ (int)Keys.RShiftKey ] )
+				if( ( GetKeyState( Keys.RShiftKey ) & 0x8000 ) == 0x8000 && !buttonsAndKeysArray[ (int)Keys.RShiftKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.RShiftKey ] = true;
 					if( OnKeyDown( new KeyEventArgs( Keys.RShiftKey ) ) )
@@ -1347,13 +1347,13 @@ namespace Engine
 
 			if( e.KeyCode == Keys.ControlKey )
 			{
-				if( ( GetKeyState( Keys.LControlKey ) & 0x100 ) == 0x100 && !buttonsAndKeysArray[ (int)Keys.LControlKey ] )
+				if( ( GetKeyState( Keys.LControlKey ) & 0x8000 ) == 0x8000 && !buttonsAndKeysArray[ (int)Keys.LControlKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.LControlKey ] = true;
 					if( OnKeyDown( new KeyEventArgs( Keys.LControlKey ) ) )
 						e.Handled = true;
 				}
-				if( ( GetKeyState( Keys.RControlKey ) & 0x100 ) == 0x100 && !buttonsAndKeysArray[ (int)Keys.RControlKey ] )
+				if( ( GetKeyState( Keys.RControlKey ) & 0x8000 ) == 0x8000 && !buttonsAndKeysArray[ (int)Keys.RControlKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.RControlKey ] = true;
 					if( OnKeyDown( new KeyEventArgs( Keys.RControlKey ) ) )
@@ -1383,13 +1383,13 @@ namespace Engine
 			{
 				// This mirrors the key-down handling. A side key is released only if it was
 				// tracked as down and the system no longer reports it pressed.
-				if( ( GetKeyState( Keys.LShiftKey ) & 0x100 ) != 0x100 && buttonsAndKeysArray[ (int)Keys.LShiftKey ] )
+				if( ( GetKeyState( Keys.LShiftKey ) & 0x8000 ) != 0x8000 && buttonsAndKeysArray[ (int)Keys.LShiftKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.LShiftKey ] = false;
 					if( OnKeyUp( new KeyEventArgs( Keys.LShiftKey ) ) )
 						e.Handled = true;
 				}
-				if( ( GetKeyState( Keys.RShiftKey ) & 0x100 ) != 0x100 && buttonsAndKeysArray[ (int)Keys.RShiftKey ] )
+				if( ( GetKeyState( Keys.RShiftKey ) & 0x8000 ) != 0x8000 && buttonsAndKeysArray[ (int)Keys.RShiftKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.RShiftKey ] = false;
 					if( OnKeyUp( new KeyEventArgs( Keys.RShiftKey ) ) )
@@ -1399,13 +1399,13 @@ namespace Engine
 
 			if( e.KeyCode == Keys.ControlKey )
 			{
-				if( ( GetKeyState( Keys.LControlKey ) & 0x100 ) != 0x100 && buttonsAndKeysArray[ (int)Keys.LControlKey ] )
+				if( ( GetKeyState( Keys.LControlKey ) & 0x8000 ) != 0x8000 && buttonsAndKeysArray[ (int)Keys.LControlKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.LControlKey ] = false;
 					if( OnKeyUp( new KeyEventArgs( Keys.LControlKey ) ) )
 						e.Handled = true;
 				}
-				if( ( GetKeyState( Keys.RControlKey ) & 0x100 ) != 0x100 && buttonsAndKeysArray[ (int)Keys.RControlKey ] )
+				if( ( GetKeyState( Keys.RControlKey ) & 0x8000 ) != 0x8000 && buttonsAndKeysArray[ (int)Keys.RControlKey ] )
 				{
 					buttonsAndKeysArray[ (int)Keys.RControlKey ] = false;
 					if( OnKeyUp( new KeyEventArgs( Keys.RControlKey ) ) )
