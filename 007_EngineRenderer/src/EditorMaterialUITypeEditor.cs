@@ -99,7 +99,7 @@ namespace Engine.Renderer
 					catch( Exception e )
 					{
 						Log.Warning( e.Message );
-						return string.Empty;
+						return value;
 					}
 				}
 				else

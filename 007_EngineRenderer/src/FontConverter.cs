@@ -33,16 +33,15 @@ namespace Engine.Renderer
 						if( items.Length != 2 )
 							throw new FormatException( string.Format( "Invalid font format \"{0}\"", s ) );
 
-						return FontManager.Instance.LoadFont( items[ 0 ], float.Parse( items[ 1 ] ) );
+						return FontManager.Instance.LoadFont( items[ 0 ], float.Parse( items[ 1 ], culture ) );
 					}
 					else
 						return null;
 				}
 				catch( Exception )
 				{
-					// On any failure, including a bad size, the original string is returned
-					// instead of a font.
-					return value;
+					// Any failure, including a bad size, is passed on to the caller.
+					throw;
 				}
 			}
 

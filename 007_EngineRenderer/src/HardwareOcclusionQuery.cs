@@ -50,6 +50,9 @@ namespace Engine.Renderer
 						string methodName = System.Reflection.MethodBase.GetCurrentMethod().Name;
 						Log.Fatal( "Renderer: Dispose after Shutdown: {0}()", methodName );
 					}
+					else
+						Module1.delete( realObject );
+					realObject = null;
 				}
 
 			}

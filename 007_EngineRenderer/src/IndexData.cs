@@ -351,6 +351,8 @@ namespace Engine.Renderer
 			System.Diagnostics.Trace.Assert( realObject->indexStart == 0, "IndexStart == 0" );
 
 			var buf = IndexBuffer;
+			if( buf == null )
+				return;
 
 			var ptr1 = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
 			var buf1ptr = (sbyte*)ptr1.ToPointer();

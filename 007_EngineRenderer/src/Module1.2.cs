@@ -635,7 +635,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// A zero slot yields null; otherwise the stored value is treated as a GCHandle.
+	/// A zero slot yields null; otherwise the value that the stored GCHandle refers to.
 	/// </summary>
 	[DebuggerStepThrough]
 	internal unsafe static ValueType GetHandleValue(NativeBoxHandle* c)
@@ -643,7 +643,7 @@ internal partial class Module1
 		if (c->ptr != null)
 		{
 			IntPtr s = new IntPtr(c->ptr);
-			return (ValueType)GCHandle.FromIntPtr(s);
+			return (ValueType)GCHandle.FromIntPtr(s).Target;
 		}
 		return null;
 	}

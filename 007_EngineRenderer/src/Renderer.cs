@@ -178,7 +178,7 @@ namespace Engine.Renderer
 			WriteOnly = 4,
 			StaticWriteOnly = Static | WriteOnly,
 			DynamicWriteOnly = Dynamic | WriteOnly,
-			StaticWriteOnlyDiscardable = 14,
+			DynamicWriteOnlyDiscardable = 14,
 			RenderTarget = 512,
 
 			/// <summary>

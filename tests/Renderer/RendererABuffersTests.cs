@@ -40,6 +40,15 @@ namespace Tests.Renderer
 					using( IndexData copy = data.Clone() )
 						Assert.Equal( large.ToArray(), copy.GetIndices() );
 				}
+
+				// Index data with no buffer reads as empty, into an array or a list.
+				using( IndexData data = new IndexData() )
+				{
+					Assert.Empty( data.GetIndices() );
+					List<int> read = null;
+					data.GetIndices( ref read );
+					Assert.Empty( read );
+				}
 			}
 		}
 

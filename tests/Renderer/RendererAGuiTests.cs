@@ -80,7 +80,8 @@ namespace Tests.Renderer
 				Assert.Equal( font.GetGlyphWidth( 'a' ) + font.GetGlyphWidth( 'b' ), font.GetLength( "ab" ), 5 );
 				Assert.Equal( font.GetLength( "ab" ), font.GetLength( "a\nab" ), 5 );
 				Assert.Same( font, new FontConverter().ConvertFrom( null, null, "Default 0.025" ) );
-				Assert.Equal( "Default", new FontConverter().ConvertFrom( null, null, "Default" ) );
+				Assert.Same( font, new FontConverter().ConvertFrom( null, System.Globalization.CultureInfo.GetCultureInfo( "de-DE" ), "Default 0,025" ) );
+				Assert.Throws<FormatException>( () => new FontConverter().ConvertFrom( null, null, "Default" ) );
 			}
 		}
 	}

@@ -138,7 +138,7 @@ namespace Tests.Renderer
 					Assert.Equal( "Rock", editor.EditValue( null, null, "Walls" ) );
 					Assert.Equal( "Walls.material", offered );
 					chosen = "Missing.material";
-					Assert.Equal( "", editor.EditValue( null, null, "Walls" ) );
+					Assert.Equal( "Walls", editor.EditValue( null, null, "Walls" ) );
 					chosen = null;
 					Assert.Equal( "Walls", editor.EditValue( null, null, "Walls" ) );
 				}
