@@ -128,6 +128,44 @@ namespace Tests.Video
 			Assert.Equal( 0, player.Output.BufferWritePosition );
 		}
 
+		// An output whose sound plays, filled by the test as the sound system would fill it.
+		class PlayingOutput : VorbisStreamBase
+		{
+			public volatile bool Playing;
+
+			public override void StartAudioStream()
+			{
+			}
+
+			public override bool IsSoundRealPlaying()
+			{
+				return Playing;
+			}
+		}
+
+		// With the sound ahead of the picture, a tick of no time cannot close the gap and returns.
+		[Fact]
+		public void ZeroStepWhileTheSoundLeadsReturns()
+		{
+			PlayingOutput output = new PlayingOutput();
+			player = new OggStreamPlayer();
+			player.Initialize( VirtualFile.Open( "TestPattern.ogv" ), new TheoraVideoTexture(), output, false );
+			for( int n = 0; n < 5; n++ )
+				Tick( 0.1f );
+			output.Playing = true;
+			while( output.FillPcmBuffer() && !output.IsBufferFull() )
+			{
+			}
+			Assert.True( output.GetPlaybackTime() > player.CurrentTime + 0.4f, output.GetPlaybackTime().ToString() );
+
+			System.Threading.Thread update = new System.Threading.Thread( () => player.Update( 0 ) );
+			update.Start();
+			bool returned = update.Join( 3000 );
+			output.Playing = false;
+			update.Join();
+			Assert.True( returned );
+		}
+
 		[Fact]
 		public void PausingFreezesThePicture()
 		{

@@ -233,8 +233,8 @@ namespace Audio.OggPlayback {
                         // While the sound is playing it is the clock. CurrentTime may not pass the
                         // sound time, and if it falls more than 0.4 s behind, another delta is
                         // added. For example, sound at 2.0 and video at 1.5 gives 1.9 < 2.0, so
-                        // the loop runs again.
-                        catchUp = CurrentTime + 0.4f < output.GetPlaybackTime();
+                        // the loop runs again. A zero delta cannot close the gap, so it runs once.
+                        catchUp = delta != 0f && CurrentTime + 0.4f < output.GetPlaybackTime();
                     }
                 } while( catchUp );
                 decoder.RequestBlit();

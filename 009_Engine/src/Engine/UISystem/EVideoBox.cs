@@ -83,7 +83,9 @@ namespace Engine.UISystem
 						Reload();
 					}
 
-					playingInstance.SetPaused( pause );
+					// A reload that fails leaves no player.
+					if( playingInstance != null )
+						playingInstance.SetPaused( pause );
 				}
 			}
 		}
