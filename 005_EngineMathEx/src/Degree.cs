@@ -338,7 +338,7 @@ namespace Engine.MathEx
 				}
 				catch( Exception )
 				{
-					return value;
+					throw;
 				}
 			}
 			else

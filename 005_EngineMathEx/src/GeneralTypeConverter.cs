@@ -27,7 +27,7 @@ namespace Engine.MathEx
 				}
 				catch( Exception )
 				{
-					return value;
+					throw;
 				}
 			}
 			else

@@ -24,7 +24,7 @@ namespace Tests.EngineMath
 			Assert.Equal( 12.5f, (float)Degree.Parse( "12.5" ) );
 			TypeConverter converter = TypeDescriptor.GetConverter( typeof( Degree ) );
 			Assert.Equal( new Degree( 30 ), converter.ConvertFrom( "30" ) );
-			Assert.Equal( "abc", converter.ConvertFrom( "abc" ) );
+			Assert.Throws<System.FormatException>( () => converter.ConvertFrom( "abc" ) );
 		}
 
 		static List<Vec2i> Line( Vec2i start, Vec2i end )
