@@ -111,31 +111,19 @@ namespace Tests.Editor
 			Assert.NotEqual( first, run.Object.Rotation );
 			up = run.Object.Rotation * new Vec3( 0, 1, 0 );
 			Assert.Equal( 0, ( up - new Vec3( 0, 1, 0 ) ).Length(), 3 );
+
+			// In local mode the rings turn with the object: the Z ring of an object turned a quarter
+			// about X lies where the Y ring was, and the same drag turns it as far.
+			Quat turned = new Quat( new Vec3( MathFunctions.Sin( MathFunctions.PI / 4 ), 0, 0 ), MathFunctions.Cos( MathFunctions.PI / 4 ) );
+			run.Object.Rotation = turned;
+			run.Gizmo.TransformMode = Gizmo.TransformModes.Local;
+			run.Drag( ring, 0, 15 );
+			Assert.Equal( TurnAngle( Quat.Identity, first ), TurnAngle( turned, run.Object.Rotation ), 3 );
 		}
 
 		static float TurnAngle( Quat from, Quat to )
 		{
 			return 2 * (float)Math.Acos( Math.Min( 1, Math.Abs( ( to * from.GetInverse() ).W ) ) );
-		}
-
-		[Fact]
-		public void RingOfATurnedObjectInLocalModeTurnsAsItsWorldTwin()
-		{
-			run.Gizmo.Mode = Gizmo.Modes.Rotation;
-			float radius = run.HandleSize() * .75f;
-			float angle = MathFunctions.PI / 3;
-			// A point of the horizontal ring: the world Y ring, then the local Z ring of the object
-			// turned a quarter about X.
-			Vec2 ring = run.Screen( run.Object.Position + new Vec3( MathFunctions.Sin( angle ), 0, MathFunctions.Cos( angle ) ) * radius );
-			run.Drag( ring, 0, 15 );
-			float world = TurnAngle( Quat.Identity, run.Object.Rotation );
-			Assert.True( world > .1f, world.ToString() );
-
-			Quat turned = new Quat( new Vec3( MathFunctions.Sin( MathFunctions.PI / 4 ), 0, 0 ), MathFunctions.Cos( MathFunctions.PI / 4 ) );
-			run.Object.Rotation = turned;
-			run.Gizmo.TransformMode = Gizmo.TransformModes.Local;
-			run.Drag( ring, 0, 15 );
-			Assert.Equal( world, TurnAngle( turned, run.Object.Rotation ), 3 );
 		}
 
 		/// <summary>
