@@ -1,4 +1,4 @@
-// Stands in for the C++ runtime start-up members that only 006's Module1 glue names (MSVC CRT /
+// Stands in for the C++ runtime start-up members that only Platform's Module1 glue names (MSVC CRT /
 // msvcmrt: start-up flags, the domain helpers, the exit list). Nothing calls that glue in a
 // managed build; these only let it compile.
 

@@ -1,4 +1,4 @@
-// The OggVorbisTheora binding that the 009 playback code (OggStreamPlayer, VorbisStreamBase,
+// The OggVorbisTheora binding that the Engine's playback code (OggStreamPlayer, VorbisStreamBase,
 // TheoraDecoderBase, TheoraVideoTexture) calls: a thin P/Invoke layer over Debian's libogg0
 // (libogg.so.0), libvorbis0a (libvorbis.so.0) and libtheora0 (libtheora.so.0, its legacy theora_*
 // API). Those libraries do all the demuxing and decoding. Each C struct lives in a zeroed

@@ -1,4 +1,4 @@
-// Stands in for the windows.h and dinput.h types that the Win32 declarations in 006's Module1.cs
+// Stands in for the windows.h and dinput.h types that the Win32 declarations in Platform's Module1.cs
 // and SystemMouseDevice name. The layouts match those of libwin32stub.so (win32.c).
 
 internal struct HWND__
