@@ -171,7 +171,7 @@ namespace EditorBase
 				return false;
 			}
 
-			public virtual bool OnMouseClick( MouseButtons a )
+			public virtual bool OnMouseDoubleClick( MouseButtons a )
 			{
 				return false;
 			}
@@ -200,15 +200,15 @@ namespace EditorBase
 				Gizmo.Instance.OnBeginModify();
 			}
 
-			public virtual void OnScaleChanged( float a )
+			public virtual void OnTick( float a )
 			{
 			}
 
-			public virtual void OnReset()
+			public virtual void OnRender()
 			{
 			}
 
-			public virtual void OnIdle()
+			public virtual void OnRenderUI()
 			{
 			}
 

@@ -16,9 +16,9 @@ namespace EditorBase
 
 			// draw functions
 
-			public override void OnReset()
+			public override void OnRender()
 			{
-				base.OnReset();
+				base.OnRender();
 
 				Gizmo instance = Gizmo.Instance;
 				if( !instance.HavePositionModifies() )

@@ -12,9 +12,9 @@ namespace EditorBase
 	{
 		private partial class TransformHandle : GizmoPart
 		{
-			public override void OnReset()
+			public override void OnRender()
 			{
-				base.OnReset();
+				base.OnRender();
 
 				if( !Gizmo.Instance.AnyObjectAllowsScale() )
 					return;

@@ -208,7 +208,7 @@ namespace EditorBase {
             if ( !Active )
                 return false;
 
-            return gizmoTypes[ (int)mode ].OnMouseClick( button );
+            return gizmoTypes[ (int)mode ].OnMouseDoubleClick( button );
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace EditorBase {
         {
             if ( !Active )
                 return;
-            gizmoTypes[ (int)mode ].OnScaleChanged( delta );
+            gizmoTypes[ (int)mode ].OnTick( delta );
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace EditorBase {
         {
             if ( !Active )
                 return;
-            gizmoTypes[ (int)mode ].OnReset();
+            gizmoTypes[ (int)mode ].OnRender();
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace EditorBase {
         {
             if ( !Active )
                 return;
-            gizmoTypes[ (int)mode ].OnIdle();
+            gizmoTypes[ (int)mode ].OnRenderUI();
         }
 
         /// <summary>

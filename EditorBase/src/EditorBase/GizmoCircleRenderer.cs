@@ -10,12 +10,12 @@ namespace EditorBase
 		private partial class TransformHandle2 : GizmoPart
 		{
 			/// <summary>
-			/// Draws the rotation rings each reset, and only when some selected object allows
+			/// Draws the rotation rings each frame, and only when some selected object allows
 			/// rotation.
 			/// </summary>
-			public override void OnReset()
+			public override void OnRender()
 			{
-				base.OnReset();
+				base.OnRender();
 
 				if (!Gizmo.Instance.AnyObjectAllowsRotate())
 					return;
