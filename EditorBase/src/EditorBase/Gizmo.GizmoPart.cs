@@ -45,9 +45,9 @@ namespace EditorBase
 		{
 			if( Objects.Count == 0 )
 				return false;
-			foreach( var a in Objects )
+			foreach( var obj in Objects )
 			{
-				if( a.IsAllowRotate() )
+				if( obj.IsAllowRotate() )
 					return true;
 			}
 			return false;
@@ -57,9 +57,9 @@ namespace EditorBase
 		{
 			if( Objects.Count == 0 )
 				return false;
-			foreach( var a in Objects )
+			foreach( var obj in Objects )
 			{
-				if( a.IsAllowScale() )
+				if( obj.IsAllowScale() )
 					return true;
 			}
 			return false;
@@ -108,9 +108,9 @@ namespace EditorBase
 			{
 			}
 
-			public virtual bool OnKeyDown( KeyEventArgs a )
+			public virtual bool OnKeyDown( KeyEventArgs e )
 			{
-				switch( a.KeyCode )
+				switch( e.KeyCode )
 				{
 				case Keys.Escape:
 					// Escape aborts only while a press or drag is under way, otherwise the key is
@@ -126,14 +126,14 @@ namespace EditorBase
 				return false;
 			}
 
-			public virtual bool OnKeyUp( KeyEventArgs a )
+			public virtual bool OnKeyUp( KeyEventArgs e )
 			{
 				return false;
 			}
 
-			public virtual bool OnMouseDown( MouseButtons a )
+			public virtual bool OnMouseDown( MouseButtons button )
 			{
-				switch( a )
+				switch( button )
 				{
 				case MouseButtons.Left:
 					// A press starts only with a selection and when the subclass agrees; capture
@@ -160,7 +160,7 @@ namespace EditorBase
 				return false;
 			}
 
-			public virtual bool OnMouseUp( MouseButtons a )
+			public virtual bool OnMouseUp( MouseButtons button )
 			{
 				if( isMoved || isPressed )
 				{
@@ -171,12 +171,12 @@ namespace EditorBase
 				return false;
 			}
 
-			public virtual bool OnMouseDoubleClick( MouseButtons a )
+			public virtual bool OnMouseDoubleClick( MouseButtons button )
 			{
 				return false;
 			}
 
-			public virtual void OnMouseMove( Vec2 a )
+			public virtual void OnMouseMove( Vec2 mouse )
 			{
 				if( !isPressed )
 					return;
@@ -190,7 +190,7 @@ namespace EditorBase
 				// Cursor positions are in 0..1 viewport units, so scaling by the video mode size
 				// turns the offset into pixels; a move under 3 pixels on both axes is treated as
 				// jitter and does not start a drag.
-				var offset = ( a - anchorPoint ) * new Vec2( (float)screenSize.X, (float)screenSize.Y );
+				var offset = ( mouse - anchorPoint ) * new Vec2( (float)screenSize.X, (float)screenSize.Y );
 				if( Math.Abs( offset.X ) < 3f && Math.Abs( offset.Y ) < 3f )
 					return;
 
@@ -200,7 +200,7 @@ namespace EditorBase
 				Gizmo.Instance.OnBeginModify();
 			}
 
-			public virtual void OnTick( float a )
+			public virtual void OnTick( float delta )
 			{
 			}
 
@@ -212,12 +212,12 @@ namespace EditorBase
 			{
 			}
 
-			public bool IsNearAxis( Vec3 a, Vec3 b )
+			public bool IsNearAxis( Vec3 pointA, Vec3 pointB )
 			{
 				var mouse = EngineApp.Instance.MousePosition;
 				var camera = RendererWorld.Instance.DefaultCamera;
-				var screenA = camera.ProjectToScreenCoordinates( a );
-				var screenB = camera.ProjectToScreenCoordinates( b );
+				var screenA = camera.ProjectToScreenCoordinates( pointA );
+				var screenB = camera.ProjectToScreenCoordinates( pointB );
 				// A zero coordinate from projection is treated as an off-screen point, and no axis
 				// test is made then.
 				if( screenA.X == 0 || screenA.Y == 0 || screenB.X == 0 || screenB.Y == 0 )
@@ -241,7 +241,7 @@ namespace EditorBase
 				return Math.Abs( diff.Y ) <= tolerance.Y;
 			}
 
-			protected float GetScreenScale( int a )
+			protected float GetScreenScale( int pixels )
 			{
 				// Callers must only ask for a size while at least one object is selected.
 				Trace.Assert( Gizmo.Instance.Objects.Count != 0 );
@@ -251,10 +251,10 @@ namespace EditorBase
 				// A zero coordinate is taken as failed projection and yields size zero.
 				if( screenCenter.X == 0f || screenCenter.Y == 0f )
 					return 0f;
-				// Shifting the projected center by a pixels vertically and casting back onto the
-				// camera-facing plane through the center gives the world length that covers a
+				// Shifting the projected center by the given pixels vertically and casting back onto the
+				// camera-facing plane through the center gives the world length that covers that many
 				// pixels at the objects' depth.
-				var offsetY = (float)a / (float)EngineApp.Instance.VideoMode.Size.Y;
+				var offsetY = (float)pixels / (float)EngineApp.Instance.VideoMode.Size.Y;
 				var ray = camera.GetCameraToViewportRay( screenCenter + new Vec2( 0f, offsetY ) );
 				var plane = Plane.FromVectors( camera.Up, Vec3.Cross( camera.Direction, camera.Up ), center );
 				var intersected = plane.RayIntersection( ray, out var scale );

@@ -89,9 +89,9 @@ namespace EditorBase
                     // faces the camera more: YZ when the camera looks mostly along world X, else
                     // XZ. A ray nearly parallel to the chosen plane would give a far, unstable
                     // hit.
-                    float value0 = Math.Abs( camera.Direction.X );
-                    float value1 = Math.Abs( camera.Direction.Y );
-                    Plane currentPlane = value0 > value1 ? movePlaneYZ : movePlaneXZ;
+                    float directionX = Math.Abs( camera.Direction.X );
+                    float directionY = Math.Abs( camera.Direction.Y );
+                    Plane currentPlane = directionX > directionY ? movePlaneYZ : movePlaneXZ;
                     if( currentPlane.RayIntersection( mouseRay, out intersectionDistance ) )
                     {
                         Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
@@ -148,8 +148,8 @@ namespace EditorBase
                     // floor 2, result 1.0.
                     snapped = snapped + snapVector / 2;
                     snapped = snapped / snapVector;
-                    Vec3i vv = new Vec3i( (int)Math.Floor( snapped.X ), (int)Math.Floor( snapped.Y ), (int)Math.Floor( snapped.Z ) );
-                    snapped = vv.ToVec3();
+                    Vec3i steps = new Vec3i( (int)Math.Floor( snapped.X ), (int)Math.Floor( snapped.Y ), (int)Math.Floor( snapped.Z ) );
+                    snapped = steps.ToVec3();
                     snapped = snapped * snapVector;
 
                     // Only the axes being dragged take the snapped value; the others keep their

@@ -52,8 +52,8 @@ namespace EditorBase
                 if (!isMoved)
                     return;
 
-                Vec2 a = EngineApp.Instance.MousePosition - DragStartMouse;
-                Ray ray = RendererWorld.Instance.DefaultCamera.GetCameraToViewportRay(a);
+                Vec2 mouseRelativePosition = EngineApp.Instance.MousePosition - DragStartMouse;
+                Ray ray = RendererWorld.Instance.DefaultCamera.GetCameraToViewportRay(mouseRelativePosition);
 
                 Vec3 origin = Anchor;
                 Quat handleRotation = GetHandleRotation();
@@ -71,10 +71,10 @@ namespace EditorBase
                     Plane planeY = Plane.FromVectors(handleRotation * new Vec3(1, 0, 0), handleRotation * new Vec3(0, 0, 1), origin);
                     Plane planeZ = Plane.FromVectors(handleRotation * new Vec3(1, 0, 0), handleRotation * new Vec3(0, 1, 0), origin);
 
-                    float ii;
-                    if (ActiveAxis == DragAxis.Axis && planeX.RayIntersection(ray, out ii))
+                    float distanceX;
+                    if (ActiveAxis == DragAxis.Axis && planeX.RayIntersection(ray, out distanceX))
                     {
-                        Vec3 p = ray.GetPointOnRay(ii) - origin;
+                        Vec3 p = ray.GetPointOnRay(distanceX) - origin;
                         // The hit point is moved into handle space so the in-plane coordinates are
                         // measured along the handle's own axes in local mode.
                         p = (handleRotation.GetInverse() * p);
@@ -86,20 +86,20 @@ namespace EditorBase
                         Quat quat = rotQuat * new Quat(new Vec3(MathFunctions.Sin(f / 2), 0, 0), MathFunctions.Cos(f / 2));
                         rotQuat = quat;
                     }
-                    float ii2;
-                    if (ActiveAxis == DragAxis.Plane && planeY.RayIntersection(ray, out ii2))
+                    float distanceY;
+                    if (ActiveAxis == DragAxis.Plane && planeY.RayIntersection(ray, out distanceY))
                     {
-                        Vec3 p = ray.GetPointOnRay(ii2) - origin;
+                        Vec3 p = ray.GetPointOnRay(distanceY) - origin;
                         p = (handleRotation.GetInverse() * p);
 
                         float f = -(p.X + p.Z) * 1.0f;
                         Quat quat = rotQuat * new Quat(new Vec3(0, MathFunctions.Sin(f / 2), 0), MathFunctions.Cos(f / 2));
                         rotQuat = quat;
                     }
-                    float ii3;
-                    if (ActiveAxis == DragAxis.Sphere && planeZ.RayIntersection(ray, out ii3))
+                    float distanceZ;
+                    if (ActiveAxis == DragAxis.Sphere && planeZ.RayIntersection(ray, out distanceZ))
                     {
-                        Vec3 p = ray.GetPointOnRay(ii3) - origin;
+                        Vec3 p = ray.GetPointOnRay(distanceZ) - origin;
                         p = (handleRotation.GetInverse() * p);
 
                         float f = -(p.X + p.Y) * 1.0f;
@@ -111,11 +111,11 @@ namespace EditorBase
 
                     //rotation snap
                     {
-                        Degree g = Gizmo.Instance.OnGetSnapRotate();
+                        Degree snap = Gizmo.Instance.OnGetSnapRotate();
 
                         // A zero snap step disables snapping; dividing by it would otherwise
                         // produce infinities.
-                        if (g != (Degree)0)
+                        if (snap != (Degree)0)
                         {
                             Angles ang = rotQuat.ToAngles();
                             Vec3 v = new Vec3(ang[0], ang[1], ang[2]);
@@ -123,10 +123,10 @@ namespace EditorBase
                             // multiple of the step. Example with a 15 degree step: 22 becomes (22
                             // + 7.5) / 15 = 1.97, floored to 1, giving 15; 23 gives 2.03, floored
                             // to 2, giving 30.
-                            v = v + new Vec3((float)g, (float)g, (float)g) / 2f;
-                            v = v / new Vec3((float)g, (float)g, (float)g);
+                            v = v + new Vec3((float)snap, (float)snap, (float)snap) / 2f;
+                            v = v / new Vec3((float)snap, (float)snap, (float)snap);
                             v = new Vec3((float)Math.Floor(v.X), (float)Math.Floor(v.Y), (float)Math.Floor(v.Z));
-                            v = v * new Vec3((float)g, (float)g, (float)g);
+                            v = v * new Vec3((float)snap, (float)snap, (float)snap);
                             Angles snapped = new Angles(v[0], v[1], v[2]);
                             rotQuat = snapped.ToQuat();
                         }

@@ -141,11 +141,11 @@ namespace EditorBase
 				return GetScreenScale(Gizmo.Instance.vsHalfHeight);
 			}
 
-			float DistanceToCamera(Vec3 a)
+			float DistanceToCamera(Vec3 position)
 			{
 				Camera camera = RendererWorld.Instance.DefaultCamera;
 				Vec3 viewFrom = camera.Position;
-				return (viewFrom - a).Length();
+				return (viewFrom - position).Length();
 			}
 
 			protected override bool CanBeginModify()
@@ -190,10 +190,10 @@ namespace EditorBase
 
 						foreach (GizmoObject gizmoObject in Gizmo.Instance.Objects)
 						{
-							HandleSnapshot q = new HandleSnapshot();
-							q.Position3 = gizmoObject.Position;
-							q.Rotation2 = gizmoObject.Rotation;
-							SavedTransforms.Add(q);
+							HandleSnapshot snapshot = new HandleSnapshot();
+							snapshot.Position3 = gizmoObject.Position;
+							snapshot.Rotation2 = gizmoObject.Rotation;
+							SavedTransforms.Add(snapshot);
 						}
 
 						return true;

@@ -23,9 +23,9 @@ namespace EditorBase
 				Engine.MathEx.ColorValue yellow = new Engine.MathEx.ColorValue(1.0f, 1.0f, 0.0f);
 				Engine.MathEx.ColorValue green = new Engine.MathEx.ColorValue(0.0f, 1.0f, 0.0f);
 				Engine.MathEx.ColorValue blue = new Engine.MathEx.ColorValue(0.0f, 0.0f, 1.0f);
-				Engine.MathEx.ColorValue b3 = new Engine.MathEx.ColorValue(1.0f, 0.0f, 0.0f);
-				Engine.MathEx.ColorValue x = new Engine.MathEx.ColorValue(0.66f, 0.66f, 0.66f);
-				Engine.MathEx.ColorValue y = new Engine.MathEx.ColorValue(0.33f, 0.33f, 0.33f);
+				Engine.MathEx.ColorValue red = new Engine.MathEx.ColorValue(1.0f, 0.0f, 0.0f);
+				Engine.MathEx.ColorValue lightGray = new Engine.MathEx.ColorValue(0.66f, 0.66f, 0.66f);
+				Engine.MathEx.ColorValue darkGray = new Engine.MathEx.ColorValue(0.33f, 0.33f, 0.33f);
 
 				// While dragging, the highlighted ring stays the one being dragged; otherwise a
 				// picked handle wins over the hovered one.
@@ -62,15 +62,15 @@ namespace EditorBase
 				Vec3 up = camera.Up;
 				// The camera right vector, so this disc and the next two rings lie in the screen
 				// plane.
-				Vec3 vec2 = Vec3.Cross(direction, up);
+				Vec3 right = Vec3.Cross(direction, up);
 				Vec3 lastPoint = Vec3.Zero;
 				Quat rotation = GetHandleRotation();
 
 				if (type == DragAxis.Selected)
 				{
 					Engine.Utils.DebugGeometry.Instance.Color = new Engine.MathEx.ColorValue(0.2f, 0.2f, 0.2f, 0.33f);
-					List<Vec3> list = new List<Vec3>();
-					List<int> list2 = new List<int>();
+					List<Vec3> vertices = new List<Vec3>();
+					List<int> indices = new List<int>();
 					float angle = 0f;
 
 					// 0.09817477 is 2π/64, so each ring has 64 segments. The bound 6.38136 is a
@@ -78,33 +78,33 @@ namespace EditorBase
 					// drift.
 					while (angle <= 6.38136f)
 					{
-						Vec3 vec3 = center + vec2 * MathFunctions.Cos(angle) * radius;
-						vec3 = vec3 + camera.Up * MathFunctions.Sin(angle) * radius;
+						Vec3 point = center + right * MathFunctions.Cos(angle) * radius;
+						point = point + camera.Up * MathFunctions.Sin(angle) * radius;
 						// The first point only seeds lastPoint; every later step adds one triangle
 						// fanned from the centre.
 						if (angle != 0f)
 						{
-							int index = list.Count;
-							list.Add(center);
-							list.Add(lastPoint);
-							list.Add(vec3);
-							list2.Add(index);
-							list2.Add(index + 1);
-							list2.Add(index + 2);
+							int index = vertices.Count;
+							vertices.Add(center);
+							vertices.Add(lastPoint);
+							vertices.Add(point);
+							indices.Add(index);
+							indices.Add(index + 1);
+							indices.Add(index + 2);
 						}
 
-						lastPoint = vec3;
+						lastPoint = point;
 						angle += 0.09817477f;
 					}
 
 					Engine.Utils.DebugGeometry.Instance.AddVertexIndexBuffer(
-						list,
-						list2,
+						vertices,
+						indices,
 						Mat4.Identity,
 						true, false);
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = y;
+				Engine.Utils.DebugGeometry.Instance.Color = darkGray;
 
 				float angle2 = 0f;
 
@@ -112,7 +112,7 @@ namespace EditorBase
 				// segment joining two rings.
 				while (angle2 <= 6.38136f)
 				{
-					Vec3 point2 = center + vec2 * MathFunctions.Cos(angle2) * radius;
+					Vec3 point2 = center + right * MathFunctions.Cos(angle2) * radius;
 					point2 = point2 + camera.Up * MathFunctions.Sin(angle2) * radius;
 					if (angle2 != 0f)
 						Engine.Utils.DebugGeometry.Instance.AddLine(lastPoint, point2);
@@ -120,14 +120,14 @@ namespace EditorBase
 					angle2 += 0.09817477f;
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Screen) ? yellow : x;
+				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Screen) ? yellow : lightGray;
 
 				float angle3 = 0f;
 
 				// The outer screen ring uses the full scale, while the other rings use 0.75 of it.
 				while (angle3 <= 6.38136f)
 				{
-					Vec3 point3 = center + vec2 * MathFunctions.Cos(angle3) * scale;
+					Vec3 point3 = center + right * MathFunctions.Cos(angle3) * scale;
 					point3 = point3 + camera.Up * MathFunctions.Sin(angle3) * scale;
 					if (angle3 != 0f)
 						Engine.Utils.DebugGeometry.Instance.AddLine(lastPoint, point3);
@@ -135,7 +135,7 @@ namespace EditorBase
 					angle3 += 0.09817477f;
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Axis) ? yellow : b3;
+				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Axis) ? yellow : red;
 
 				float angle4 = 0f;
 

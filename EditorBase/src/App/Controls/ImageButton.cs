@@ -400,11 +400,11 @@ namespace App.Controls
 
 			// Tracks whether the pointer is still inside while a button is held. Leaving
 			// suppresses timer clicks and the Inset border without ending the press.
-			bool flag = this.ClientRectangle.Contains(new Point(e.X, e.Y));
+			bool inside = this.ClientRectangle.Contains(new Point(e.X, e.Y));
 
-			if (mouseOver != flag)
+			if (mouseOver != inside)
 			{
-				mouseOver = flag;
+				mouseOver = inside;
 				this.Invalidate();
 			}
 		}
