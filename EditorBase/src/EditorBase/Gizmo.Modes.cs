@@ -18,15 +18,15 @@ namespace EditorBase
 		{
 			private struct AxisHit
 			{
-				public bool FirstFlag;
-				public bool SecondFlag;
-				public bool ThirdFlag;
+				public bool X;
+				public bool Y;
+				public bool Z;
 
 				public AxisHit( bool x, bool y, bool z )
 				{
-					FirstFlag = x;
-					SecondFlag = y;
-					ThirdFlag = z;
+					X = x;
+					Y = y;
+					Z = z;
 				}
 
 				/// <summary>
@@ -35,9 +35,9 @@ namespace EditorBase
 				/// </summary>
 				public int CountSetFlags()
 				{
-					int count = FirstFlag ? 1 : 0;
-					count += SecondFlag ? 1 : 0;
-					return count + ( ThirdFlag ? 1 : 0 );
+					int count = X ? 1 : 0;
+					count += Y ? 1 : 0;
+					return count + ( Z ? 1 : 0 );
 				}
 			}
 		}

@@ -65,7 +65,7 @@ namespace EditorBase
                 float intersectionDistance;
 
                 //X axis
-                if( Context.FirstFlag && Context.CountSetFlags() == 1 &&
+                if( ActiveAxes.X && ActiveAxes.CountSetFlags() == 1 &&
                     movePlaneXY.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
                     // The ray hit on the XY plane is projected onto the gizmo's X line, so only
@@ -75,7 +75,7 @@ namespace EditorBase
                 }
 
                 //Y axis
-                if( Context.SecondFlag && Context.CountSetFlags() == 1 &&
+                if( ActiveAxes.Y && ActiveAxes.CountSetFlags() == 1 &&
                     movePlaneXY.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
                     Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
@@ -83,7 +83,7 @@ namespace EditorBase
                 }
 
                 //Z axis
-                if( Context.ThirdFlag && Context.CountSetFlags() == 1 )
+                if( ActiveAxes.Z && ActiveAxes.CountSetFlags() == 1 )
                 {
                     // For a Z drag the intersect plane is the vertical plane containing Z that
                     // faces the camera more: YZ when the camera looks mostly along world X, else
@@ -100,7 +100,7 @@ namespace EditorBase
                 }
 
                 //XY plane
-                if( Context.FirstFlag && Context.SecondFlag &&
+                if( ActiveAxes.X && ActiveAxes.Y &&
                     movePlaneXY.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
                     // Projecting the same plane hit onto X and Y and adding both offsets gives the
@@ -112,7 +112,7 @@ namespace EditorBase
                 }
 
                 //XZ plane
-                if( Context.FirstFlag && Context.ThirdFlag &&
+                if( ActiveAxes.X && ActiveAxes.Z &&
                     movePlaneXZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
                     Vec3 pointX = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
@@ -122,7 +122,7 @@ namespace EditorBase
                 }
 
                 //YZ plane
-                if( Context.SecondFlag && Context.ThirdFlag &&
+                if( ActiveAxes.Y && ActiveAxes.Z &&
                     movePlaneYZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
                     Vec3 pointY = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
@@ -154,11 +154,11 @@ namespace EditorBase
 
                     // Only the axes being dragged take the snapped value; the others keep their
                     // local component.
-                    if( Context.FirstFlag )
+                    if( ActiveAxes.X )
                         move.X = snapped.X;
-                    if( Context.SecondFlag )
+                    if( ActiveAxes.Y )
                         move.Y = snapped.Y;
-                    if( Context.ThirdFlag )
+                    if( ActiveAxes.Z )
                         move.Z = snapped.Z;
                 }
 

@@ -30,19 +30,19 @@ namespace EditorBase
 				ColorValue zColor = new ColorValue( 0.0f, 0.0f, 1.0f );
 
 				AxisHit hit;
-				// While dragging, the stored Context decides the highlight, so moving off the axes
+				// While dragging, the stored ActiveAxes decides the highlight, so moving off the axes
 				// mid-drag keeps it.
 				if( isMoved )
 				{
-					hit = Context;
+					hit = ActiveAxes;
 				}
 				else
 				{
-					// When the cursor is over no axis, fall back to Context rather than drawing
+					// When the cursor is over no axis, fall back to ActiveAxes rather than drawing
 					// nothing highlighted.
 					hit = ComputeAxisHit();
 					if( hit.CountSetFlags() == 0 )
-						hit = Context;
+						hit = ActiveAxes;
 				}
 
 				Vec3 position = Gizmo.Instance.GetObjectsCenter();
@@ -60,7 +60,7 @@ namespace EditorBase
 				Quat rotation = GetReferenceRotation();
 
 				//X axis
-				DebugGeometry.Instance.Color = hit.FirstFlag ? highlightColor : xColor;
+				DebugGeometry.Instance.Color = hit.X ? highlightColor : xColor;
 				// The highlighted segment starts at length/5. For length 10 it runs from 2 to 10,
 				// with arrowSize 2.5.
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( length / 5, 0, 0 ), position + rotation * new Vec3( length, 0, 0 ) );
@@ -69,36 +69,36 @@ namespace EditorBase
 				// part shows the highlight.
 				DebugGeometry.Instance.AddArrow( position, position + rotation * new Vec3( length, 0, 0 ), arrowSize, true );
 
-				DebugGeometry.Instance.Color = hit.FirstFlag && hit.SecondFlag ? highlightColor : xColor;
+				DebugGeometry.Instance.Color = hit.X && hit.Y ? highlightColor : xColor;
 				// Plane corner markers sit at length/3 and highlight only when both of their axes
 				// are picked.
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( length / 3, 0, 0 ), position + rotation * new Vec3( length / 3, length / 3, 0 ) );
 
-				DebugGeometry.Instance.Color = hit.FirstFlag && hit.ThirdFlag ? highlightColor : xColor;
+				DebugGeometry.Instance.Color = hit.X && hit.Z ? highlightColor : xColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( length / 3, 0, 0 ), position + rotation * new Vec3( length / 3, 0, length / 3 ) );
 
 				//Y axis
-				DebugGeometry.Instance.Color = hit.SecondFlag ? highlightColor : yColor;
+				DebugGeometry.Instance.Color = hit.Y ? highlightColor : yColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, length / 5, 0 ), position + rotation * new Vec3( 0, length, 0 ) );
 				DebugGeometry.Instance.Color = yColor;
 				DebugGeometry.Instance.AddArrow( position, position + rotation * new Vec3( 0, length, 0 ), arrowSize, true );
 
-				DebugGeometry.Instance.Color = hit.FirstFlag && hit.SecondFlag ? highlightColor : yColor;
+				DebugGeometry.Instance.Color = hit.X && hit.Y ? highlightColor : yColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, length / 3, 0 ), position + rotation * new Vec3( length / 3, length / 3, 0 ) );
 
-				DebugGeometry.Instance.Color = hit.SecondFlag && hit.ThirdFlag ? highlightColor : yColor;
+				DebugGeometry.Instance.Color = hit.Y && hit.Z ? highlightColor : yColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, length / 3, 0 ), position + rotation * new Vec3( 0, length / 3, length / 3 ) );
 
 				//Z axis
-				DebugGeometry.Instance.Color = hit.ThirdFlag ? highlightColor : zColor;
+				DebugGeometry.Instance.Color = hit.Z ? highlightColor : zColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, 0, length / 5 ), position + rotation * new Vec3( 0, 0, length ) );
 				DebugGeometry.Instance.Color = zColor;
 				DebugGeometry.Instance.AddArrow( position, position + rotation * new Vec3( 0, 0, length ), arrowSize, true );
 
-				DebugGeometry.Instance.Color = hit.FirstFlag && hit.ThirdFlag ? highlightColor : zColor;
+				DebugGeometry.Instance.Color = hit.X && hit.Z ? highlightColor : zColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, 0, length / 3 ), position + rotation * new Vec3( length / 3, 0, length / 3 ) );
 
-				DebugGeometry.Instance.Color = hit.SecondFlag && hit.ThirdFlag ? highlightColor : zColor;
+				DebugGeometry.Instance.Color = hit.Y && hit.Z ? highlightColor : zColor;
 				DebugGeometry.Instance.AddLine( position + rotation * new Vec3( 0, 0, length / 3 ), position + rotation * new Vec3( 0, length / 3, length / 3 ) );
 
 				//line plane
@@ -111,12 +111,12 @@ namespace EditorBase
 					List<int> indices = new List<int>();
 
 					Vec3 axis1, axis2;
-					// With exactly two flags set, First being clear leaves only Second and Third,
+					// With exactly two flags set, X being clear leaves only Y and Z,
 					// which is the YZ plane.
-					if( hit.FirstFlag )
+					if( hit.X )
 					{
 						axis1 = Vec3.XAxis;
-						axis2 = hit.SecondFlag ? Vec3.YAxis : Vec3.ZAxis;
+						axis2 = hit.Y ? Vec3.YAxis : Vec3.ZAxis;
 					}
 					else
 					{

@@ -81,7 +81,7 @@ namespace EditorBase
 
 				AxisHit hit = ComputeAxisHit();
 				if (hit.CountSetFlags() != 0)
-					Context = hit;
+					ActiveAxes = hit;
 
 				if (Gizmo.Instance.PickObjectByCursorWrap() != null || hit.CountSetFlags() != 0)
 				{

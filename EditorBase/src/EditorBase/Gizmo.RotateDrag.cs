@@ -20,8 +20,8 @@ namespace EditorBase
                 {
                     // Rotation is applied on top of the transforms saved at drag start, not the
                     // current ones, so repeated moves during one drag do not accumulate.
-                    Gizmo.Instance.Objects[n].Rotation = value * SavedTransforms[n].Rotation2;
-                    Vec3 offset = SavedTransforms[n].Position3 - Anchor;
+                    Gizmo.Instance.Objects[n].Rotation = value * SavedTransforms[n].Rotation;
+                    Vec3 offset = SavedTransforms[n].Position - Anchor;
                     Gizmo.Instance.Objects[n].Position = Anchor + offset * value;
                 }
             }
@@ -33,7 +33,7 @@ namespace EditorBase
                     // While dragging, the saved start rotation is used so the handle frame stays
                     // fixed even as the first object turns.
                     if (isMoved)
-                        return SavedTransforms[0].Rotation2;
+                        return SavedTransforms[0].Rotation;
                     return Gizmo.Instance.Objects[0].Rotation;
                 }
                 else

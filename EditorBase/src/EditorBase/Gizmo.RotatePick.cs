@@ -13,20 +13,20 @@ namespace EditorBase
 		{
 			internal struct AxisMask
 			{
-				public bool FlagA;
-				public bool FlagB;
-				public bool FlagC;
+				public bool X;
+				public bool Y;
+				public bool Z;
 
 				public AxisMask(bool x, bool y, bool z)
 				{
-					FlagA = x;
-					FlagB = y;
-					FlagC = z;
+					X = x;
+					Y = y;
+					Z = z;
 				}
 
 				public int CountSetFlags()
 				{
-					return (FlagA ? 1 : 0) + (FlagB ? 1 : 0) + (FlagC ? 1 : 0);
+					return (X ? 1 : 0) + (Y ? 1 : 0) + (Z ? 1 : 0);
 				}
 			}
 
@@ -62,7 +62,7 @@ namespace EditorBase
 				float coef = GetScale();
 				// A zero screen scale means there are no rings to pick.
 				if (coef == 0)
-					return DragAxis.None2;
+					return DragAxis.None;
 				float radius = coef * .75f;
 				float distance = DistanceToCamera(origin);
 
@@ -122,7 +122,7 @@ namespace EditorBase
 				// A projected coordinate of 0 is taken to mean the centre is off screen, so
 				// nothing is picked.
 				if (screenOrigin.X == 0 || screenOrigin.Y == 0)
-					return DragAxis.None2;
+					return DragAxis.None;
 
 				float size = Gizmo.Instance.vsHalfHeight * .75f + Gizmo.Instance.arrowScreenLength;
 				// Turns the pixel radius into a fraction of the screen on each axis, to match the
@@ -133,7 +133,7 @@ namespace EditorBase
 				if (((mouse - screenOrigin) / screenSize).Length() <= 1)
 					return DragAxis.Selected;
 
-				return DragAxis.None2;
+				return DragAxis.None;
 			}
 
 			float GetScale()
@@ -164,11 +164,11 @@ namespace EditorBase
 				ActiveAxis = axis;
 
 				// With no handle under the mouse, the drag falls back to HoverHandle.
-				if (ActiveAxis == DragAxis.None2)
+				if (ActiveAxis == DragAxis.None)
 					ActiveAxis = HoverHandle;
 
 				GizmoObject obj = Gizmo.Instance.PickObjectByCursorWrap();
-				if (obj != null || axis != DragAxis.None2)
+				if (obj != null || axis != DragAxis.None)
 				{
 					Anchor = Gizmo.Instance.GetObjectsCenter();
 
@@ -191,8 +191,8 @@ namespace EditorBase
 						foreach (GizmoObject gizmoObject in Gizmo.Instance.Objects)
 						{
 							HandleSnapshot snapshot = new HandleSnapshot();
-							snapshot.Position3 = gizmoObject.Position;
-							snapshot.Rotation2 = gizmoObject.Rotation;
+							snapshot.Position = gizmoObject.Position;
+							snapshot.Rotation = gizmoObject.Rotation;
 							SavedTransforms.Add(snapshot);
 						}
 
@@ -223,8 +223,8 @@ namespace EditorBase
 				{
 					// Entry n of SavedTransforms matches object n only while both lists keep the
 					// order they had when the drag began.
-					Gizmo.Instance.Objects[n].Position = SavedTransforms[n].Position3;
-					Gizmo.Instance.Objects[n].Rotation = SavedTransforms[n].Rotation2;
+					Gizmo.Instance.Objects[n].Position = SavedTransforms[n].Position;
+					Gizmo.Instance.Objects[n].Rotation = SavedTransforms[n].Rotation;
 				}
 			}
 		}

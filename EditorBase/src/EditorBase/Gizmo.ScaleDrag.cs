@@ -33,9 +33,9 @@ namespace EditorBase
 				for( int n = 0; n < Instance.Objects.Count; n++ )
 				{
 					Vec3 scale = new Vec3(
-						ActiveAxes.FlagA ? target.X : 1,
-						ActiveAxes.FlagB ? target.Y : 1,
-						ActiveAxes.FlagC ? target.Z : 1 );
+						ActiveAxes.X ? target.X : 1,
+						ActiveAxes.Y ? target.Y : 1,
+						ActiveAxes.Z ? target.Z : 1 );
 					// The drawn handle stretches by the same masked scale.
 					UnitScale = scale;
 
@@ -106,7 +106,7 @@ namespace EditorBase
 					{
 						delta = 0;
 
-						if( ActiveAxes.FlagA )
+						if( ActiveAxes.X )
 						{
 							Vec2 arrowScreen = camera.ProjectToScreenCoordinates( endX );
 							if( arrowScreen.X != 0 && arrowScreen.Y != 0 )
@@ -122,7 +122,7 @@ namespace EditorBase
 							}
 						}
 
-						if( ActiveAxes.FlagB )
+						if( ActiveAxes.Y )
 						{
 							Vec2 arrowScreen = camera.ProjectToScreenCoordinates( endY );
 							if( arrowScreen.X != 0 && arrowScreen.Y != 0 )
@@ -135,7 +135,7 @@ namespace EditorBase
 							}
 						}
 
-						if( ActiveAxes.FlagC )
+						if( ActiveAxes.Z )
 						{
 							Vec2 arrowScreen = camera.ProjectToScreenCoordinates( endZ );
 							if( arrowScreen.X != 0 && arrowScreen.Y != 0 )

@@ -76,50 +76,50 @@ namespace EditorBase
 				Vec3 zAxis = ( zEnd - position ) * scale.Z;
 
 				//X axis
-				DebugGeometry.Instance.Color = ( axes.FlagA && axes.CountSetFlags() != 3 ) ? yellow : red;
+				DebugGeometry.Instance.Color = ( axes.X && axes.CountSetFlags() != 3 ) ? yellow : red;
 				DebugGeometry.Instance.AddLine( position, position + xAxis );
 				DebugGeometry.Instance.Color = red;
 				DebugGeometry.Instance.AddSphere( new Sphere( position + xAxis, size / 80f ), 4 );
 				DebugGeometry.Instance.AddSphere( new Sphere( position + xAxis, size / 40f ), 4 );
 
-				DebugGeometry.Instance.Color = ( axes.FlagA && axes.FlagB ) ? yellow : red;
+				DebugGeometry.Instance.Color = ( axes.X && axes.Y ) ? yellow : red;
 				// Each corner mark runs from the point at 0.7 (or 0.5) along this axis to the
 				// midpoint of the matching points on both axes, giving half of an L; the other
 				// axis draws the other half.
 				DebugGeometry.Instance.AddLine( position + xAxis * 0.7f, position + ( xAxis * 0.7f + yAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + xAxis * 0.5f, position + ( xAxis * 0.5f + yAxis * 0.5f ) / 2.0f );
 
-				DebugGeometry.Instance.Color = ( axes.FlagA && axes.FlagC ) ? yellow : red;
+				DebugGeometry.Instance.Color = ( axes.X && axes.Z ) ? yellow : red;
 				DebugGeometry.Instance.AddLine( position + xAxis * 0.7f, position + ( xAxis * 0.7f + zAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + xAxis * 0.5f, position + ( xAxis * 0.5f + zAxis * 0.5f ) / 2.0f );
 
 				//Y axis
-				DebugGeometry.Instance.Color = ( axes.FlagB && axes.CountSetFlags() != 3 ) ? yellow : green;
+				DebugGeometry.Instance.Color = ( axes.Y && axes.CountSetFlags() != 3 ) ? yellow : green;
 				DebugGeometry.Instance.AddLine( position, position + yAxis );
 				DebugGeometry.Instance.Color = green;
 				DebugGeometry.Instance.AddSphere( new Sphere( position + yAxis, size / 80f ), 4 );
 				DebugGeometry.Instance.AddSphere( new Sphere( position + yAxis, size / 40f ), 4 );
 
-				DebugGeometry.Instance.Color = ( axes.FlagB && axes.FlagA ) ? yellow : green;
+				DebugGeometry.Instance.Color = ( axes.Y && axes.X ) ? yellow : green;
 				DebugGeometry.Instance.AddLine( position + yAxis * 0.7f, position + ( yAxis * 0.7f + xAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + yAxis * 0.5f, position + ( yAxis * 0.5f + xAxis * 0.5f ) / 2.0f );
 
-				DebugGeometry.Instance.Color = ( axes.FlagB && axes.FlagC ) ? yellow : green;
+				DebugGeometry.Instance.Color = ( axes.Y && axes.Z ) ? yellow : green;
 				DebugGeometry.Instance.AddLine( position + yAxis * 0.7f, position + ( yAxis * 0.7f + zAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + yAxis * 0.5f, position + ( yAxis * 0.5f + zAxis * 0.5f ) / 2.0f );
 
 				//Z axis
-				DebugGeometry.Instance.Color = ( axes.FlagC && axes.CountSetFlags() != 3 ) ? yellow : blue;
+				DebugGeometry.Instance.Color = ( axes.Z && axes.CountSetFlags() != 3 ) ? yellow : blue;
 				DebugGeometry.Instance.AddLine( position, position + zAxis );
 				DebugGeometry.Instance.Color = blue;
 				DebugGeometry.Instance.AddSphere( new Sphere( position + zAxis, size / 80f ), 4 );
 				DebugGeometry.Instance.AddSphere( new Sphere( position + zAxis, size / 40f ), 4 );
 
-				DebugGeometry.Instance.Color = ( axes.FlagC && axes.FlagA ) ? yellow : blue;
+				DebugGeometry.Instance.Color = ( axes.Z && axes.X ) ? yellow : blue;
 				DebugGeometry.Instance.AddLine( position + zAxis * 0.7f, position + ( zAxis * 0.7f + xAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + zAxis * 0.5f, position + ( zAxis * 0.5f + xAxis * 0.5f ) / 2.0f );
 
-				DebugGeometry.Instance.Color = ( axes.FlagC && axes.FlagB ) ? yellow : blue;
+				DebugGeometry.Instance.Color = ( axes.Z && axes.Y ) ? yellow : blue;
 				DebugGeometry.Instance.AddLine( position + zAxis * 0.7f, position + ( zAxis * 0.7f + yAxis * 0.7f ) / 2.0f );
 				DebugGeometry.Instance.AddLine( position + zAxis * 0.5f, position + ( zAxis * 0.5f + yAxis * 0.5f ) / 2.0f );
 
@@ -143,10 +143,10 @@ namespace EditorBase
 					{
 						Vec3 firstAxis;
 						Vec3 secondAxis;
-						if( axes.FlagA )
+						if( axes.X )
 						{
 							firstAxis = xAxis;
-							secondAxis = axes.FlagB ? yAxis : zAxis;
+							secondAxis = axes.Y ? yAxis : zAxis;
 						}
 						else
 						{

@@ -14,7 +14,7 @@ namespace EditorBase
             private Vec3 mouseVec3;
             private Vec2 mouseDelta;
             private List<Vec3> points;
-            private AxisHit Context = new AxisHit(true, true, false);
+            private AxisHit ActiveAxes = new AxisHit(true, true, false);
 
             #endregion
 

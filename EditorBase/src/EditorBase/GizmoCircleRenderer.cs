@@ -35,7 +35,7 @@ namespace EditorBase
 				else
 				{
 					type = PickHandle();
-					if (type == DragAxis.None2)
+					if (type == DragAxis.None)
 						type = HoverHandle;
 				}
 
@@ -181,8 +181,8 @@ namespace EditorBase
 
 			private struct HandleSnapshot
 			{
-				public Vec3 Position3;
-				public Quat Rotation2;
+				public Vec3 Position;
+				public Quat Rotation;
 			}
 
 			/// <summary>
@@ -191,7 +191,7 @@ namespace EditorBase
 			/// </summary>
 			private enum DragAxis : int
 			{
-				None2 = 0,
+				None = 0,
 				Axis = 1,
 				Plane = 2,
 				Sphere = 3,
