@@ -28,7 +28,7 @@ namespace EditorBase
 			float ComputeHandleSize()
 			{
 				var gizmo = Gizmo.Instance;
-				return GetScreenScale( gizmo.vsHalfHeight );
+				return GetScreenScale( gizmo.handleSizeInPixels );
 			}
 
 			Quat GetObjectRotation()
@@ -226,8 +226,8 @@ namespace EditorBase
 				// The pixel tolerance is divided by each screen dimension separately, so it stays
 				// the same size in pixels whatever the aspect ratio.
 				var tolerance = new Vec2(
-					(float)Gizmo.Instance.arrowScreenLength / (float)screenSize.X,
-					(float)Gizmo.Instance.arrowScreenLength / (float)screenSize.Y );
+					(float)Gizmo.Instance.pickToleranceInPixels / (float)screenSize.X,
+					(float)Gizmo.Instance.pickToleranceInPixels / (float)screenSize.Y );
 				// The box around both endpoints, grown by the tolerance, rejects points beyond the
 				// ends of the segment before the distance to the infinite line is checked.
 				var rect = new Rect( screenA );

@@ -38,28 +38,28 @@ namespace EditorBase
                 //move planes
                 Quat rotation = GetReferenceRotation();
 
-                // The planes pass through mouseVec3, so the drag is measured from where the
+                // The planes pass through dragOrigin, so the drag is measured from where the
                 // gizmo was when the drag started.
                 Plane movePlaneYZ;
                 {
                     Vec3 axisY = rotation * new Vec3( 0, 1, 0 );
                     Vec3 axisZ = rotation * new Vec3( 0, 0, 1 );
-                    movePlaneYZ = Plane.FromVectors( axisY, axisZ, mouseVec3 );
+                    movePlaneYZ = Plane.FromVectors( axisY, axisZ, dragOrigin );
                 }
                 Plane movePlaneXZ;
                 {
                     Vec3 axisX = rotation * new Vec3( 1, 0, 0 );
                     Vec3 axisZ = rotation * new Vec3( 0, 0, 1 );
-                    movePlaneXZ = Plane.FromVectors( axisX, axisZ, mouseVec3 );
+                    movePlaneXZ = Plane.FromVectors( axisX, axisZ, dragOrigin );
                 }
                 Plane movePlaneXY;
                 {
                     Vec3 axisX = rotation * new Vec3( 1, 0, 0 );
                     Vec3 axisY = rotation * new Vec3( 0, 1, 0 );
-                    movePlaneXY = Plane.FromVectors( axisX, axisY, mouseVec3 );
+                    movePlaneXY = Plane.FromVectors( axisX, axisY, dragOrigin );
                 }
 
-                // Each handle mode adds its offset from mouseVec3; the flag tests keep
+                // Each handle mode adds its offset from dragOrigin; the flag tests keep
                 // single-axis and plane modes from both applying.
                 Vec3 move = Vec3.Zero;
                 float intersectionDistance;
@@ -70,16 +70,16 @@ namespace EditorBase
                 {
                     // The ray hit on the XY plane is projected onto the gizmo's X line, so only
                     // movement along X remains.
-                    Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( point - mouseVec3 );
+                    Vec3 point = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( point - dragOrigin );
                 }
 
                 //Y axis
                 if( ActiveAxes.Y && ActiveAxes.CountSetFlags() == 1 &&
                     movePlaneXY.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( point - mouseVec3 );
+                    Vec3 point = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( point - dragOrigin );
                 }
 
                 //Z axis
@@ -94,8 +94,8 @@ namespace EditorBase
                     Plane currentPlane = directionX > directionY ? movePlaneYZ : movePlaneXZ;
                     if( currentPlane.RayIntersection( mouseRay, out intersectionDistance ) )
                     {
-                        Vec3 point = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                        move = move + ( point - mouseVec3 );
+                        Vec3 point = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                        move = move + ( point - dragOrigin );
                     }
                 }
 
@@ -105,30 +105,30 @@ namespace EditorBase
                 {
                     // Projecting the same plane hit onto X and Y and adding both offsets gives the
                     // hit point's offset within the plane, since the two axes are perpendicular.
-                    Vec3 pointX = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointY = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointX - mouseVec3 );
-                    move = move + ( pointY - mouseVec3 );
+                    Vec3 pointX = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointY = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointX - dragOrigin );
+                    move = move + ( pointY - dragOrigin );
                 }
 
                 //XZ plane
                 if( ActiveAxes.X && ActiveAxes.Z &&
                     movePlaneXZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 pointX = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointZ = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointX - mouseVec3 );
-                    move = move + ( pointZ - mouseVec3 );
+                    Vec3 pointX = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 1, 0, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointZ = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointX - dragOrigin );
+                    move = move + ( pointZ - dragOrigin );
                 }
 
                 //YZ plane
                 if( ActiveAxes.Y && ActiveAxes.Z &&
                     movePlaneYZ.RayIntersection( mouseRay, out intersectionDistance ) )
                 {
-                    Vec3 pointY = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    Vec3 pointZ = MathUtils.ProjectPointToLine( mouseVec3, mouseVec3 + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
-                    move = move + ( pointY - mouseVec3 );
-                    move = move + ( pointZ - mouseVec3 );
+                    Vec3 pointY = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 1, 0 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    Vec3 pointZ = MathUtils.ProjectPointToLine( dragOrigin, dragOrigin + rotation * new Vec3( 0, 0, 1 ), mouseRay.GetPointOnRay( intersectionDistance ) );
+                    move = move + ( pointY - dragOrigin );
+                    move = move + ( pointZ - dragOrigin );
                 }
 
                 // Snapping is done in gizmo-local space, so the move is rotated into local axes

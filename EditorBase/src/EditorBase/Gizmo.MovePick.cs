@@ -85,10 +85,10 @@ namespace EditorBase
 
 				if (Gizmo.Instance.PickObjectByCursorWrap() != null || hit.CountSetFlags() != 0)
 				{
-					mouseVec3 = Gizmo.Instance.GetObjectsCenter();
+					dragOrigin = Gizmo.Instance.GetObjectsCenter();
 
 					Camera camera = RendererWorld.Instance.DefaultCamera;
-					Vec2 screenPosition = camera.ProjectToScreenCoordinates(mouseVec3);
+					Vec2 screenPosition = camera.ProjectToScreenCoordinates(dragOrigin);
 
 					// A projected position with a zero X or Y coordinate is treated as not on
 					// screen, and the drag does not start.

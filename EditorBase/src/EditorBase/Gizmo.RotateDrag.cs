@@ -72,7 +72,7 @@ namespace EditorBase
                     Plane planeZ = Plane.FromVectors(handleRotation * new Vec3(1, 0, 0), handleRotation * new Vec3(0, 1, 0), origin);
 
                     float distanceX;
-                    if (ActiveAxis == DragAxis.Axis && planeX.RayIntersection(ray, out distanceX))
+                    if (ActiveAxis == DragAxis.AxisX && planeX.RayIntersection(ray, out distanceX))
                     {
                         Vec3 p = ray.GetPointOnRay(distanceX) - origin;
                         // The hit point is moved into handle space so the in-plane coordinates are
@@ -87,7 +87,7 @@ namespace EditorBase
                         rotQuat = quat;
                     }
                     float distanceY;
-                    if (ActiveAxis == DragAxis.Plane && planeY.RayIntersection(ray, out distanceY))
+                    if (ActiveAxis == DragAxis.AxisY && planeY.RayIntersection(ray, out distanceY))
                     {
                         Vec3 p = ray.GetPointOnRay(distanceY) - origin;
                         p = (handleRotation.GetInverse() * p);
@@ -97,7 +97,7 @@ namespace EditorBase
                         rotQuat = quat;
                     }
                     float distanceZ;
-                    if (ActiveAxis == DragAxis.Sphere && planeZ.RayIntersection(ray, out distanceZ))
+                    if (ActiveAxis == DragAxis.AxisZ && planeZ.RayIntersection(ray, out distanceZ))
                     {
                         Vec3 p = ray.GetPointOnRay(distanceZ) - origin;
                         p = (handleRotation.GetInverse() * p);

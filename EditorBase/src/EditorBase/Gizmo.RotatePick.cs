@@ -34,8 +34,8 @@ namespace EditorBase
 
 			struct HandleEntry
 			{
-				public Vec3 Origin;
-				public Vec3 Direction;
+				public Vec3 Position;
+				public Vec3 Scale;
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace EditorBase
 			Vec3 Anchor;
 
 			DragAxis ActiveAxis;
-			DragAxis HoverHandle = DragAxis.Sphere;
+			DragAxis LastPickedRing = DragAxis.AxisZ;
 
 			DragAxis PickHandle()
 			{
@@ -82,7 +82,7 @@ namespace EditorBase
 					// camera than the centre are skipped, so only the near half of a ring can be
 					// picked.
 					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
-						return DragAxis.Axis;
+						return DragAxis.AxisX;
 					lastPoint = point;
 				}
 
@@ -92,7 +92,7 @@ namespace EditorBase
 					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), 0, MathFunctions.Cos(angle)) * radius;
 					Vec3 point = origin + rotation * circlePoint;
 					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
-						return DragAxis.Plane;
+						return DragAxis.AxisY;
 					lastPoint = point;
 				}
 
@@ -102,7 +102,7 @@ namespace EditorBase
 					Vec3 circlePoint = new Vec3(MathFunctions.Sin(angle), MathFunctions.Cos(angle), 0) * radius;
 					Vec3 point = origin + rotation * circlePoint;
 					if (angle != 0 && DistanceToCamera(point) <= distance && IsNearAxis(lastPoint, point))
-						return DragAxis.Sphere;
+						return DragAxis.AxisZ;
 					lastPoint = point;
 				}
 
@@ -124,7 +124,7 @@ namespace EditorBase
 				if (screenOrigin.X == 0 || screenOrigin.Y == 0)
 					return DragAxis.None;
 
-				float size = Gizmo.Instance.vsHalfHeight * .75f + Gizmo.Instance.arrowScreenLength;
+				float size = Gizmo.Instance.handleSizeInPixels * .75f + Gizmo.Instance.pickToleranceInPixels;
 				// Turns the pixel radius into a fraction of the screen on each axis, to match the
 				// mouse and projected coordinates. For example, size 150 on a 1500 px wide screen
 				// gives 0.1.
@@ -138,7 +138,7 @@ namespace EditorBase
 
 			float GetScale()
 			{
-				return GetScreenScale(Gizmo.Instance.vsHalfHeight);
+				return GetScreenScale(Gizmo.Instance.handleSizeInPixels);
 			}
 
 			float DistanceToCamera(Vec3 position)
@@ -155,17 +155,17 @@ namespace EditorBase
 
 				DragAxis axis = PickHandle();
 
-				// A ring hit is remembered in HoverHandle, so a later drag that starts off the
+				// A ring hit is remembered in LastPickedRing, so a later drag that starts off the
 				// rings turns about the ring picked last.
-				if (axis == DragAxis.Axis || axis == DragAxis.Plane ||
-					axis == DragAxis.Sphere)
-					this.HoverHandle = axis;
+				if (axis == DragAxis.AxisX || axis == DragAxis.AxisY ||
+					axis == DragAxis.AxisZ)
+					this.LastPickedRing = axis;
 
 				ActiveAxis = axis;
 
-				// With no handle under the mouse, the drag falls back to HoverHandle.
+				// With no handle under the mouse, the drag falls back to LastPickedRing.
 				if (ActiveAxis == DragAxis.None)
-					ActiveAxis = HoverHandle;
+					ActiveAxis = LastPickedRing;
 
 				GizmoObject obj = Gizmo.Instance.PickObjectByCursorWrap();
 				if (obj != null || axis != DragAxis.None)

@@ -23,8 +23,8 @@ namespace EditorBase
 			{
 				for( int n = 0; n < Instance.Objects.Count; n++ )
 				{
-					Instance.Objects[ n ].Position = Handles[ n ].Origin;
-					Instance.Objects[ n ].Scale = Handles[ n ].Direction;
+					Instance.Objects[ n ].Position = Handles[ n ].Position;
+					Instance.Objects[ n ].Scale = Handles[ n ].Scale;
 				}
 			}
 
@@ -41,7 +41,7 @@ namespace EditorBase
 
 					// This multiplies the scale saved at drag start, so each move replaces the
 					// last one instead of adding to it.
-					Instance.Objects[ n ].Scale = Handles[ n ].Direction * scale;
+					Instance.Objects[ n ].Scale = Handles[ n ].Scale * scale;
 				}
 			}
 

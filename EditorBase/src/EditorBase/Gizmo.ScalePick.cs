@@ -133,13 +133,13 @@ namespace EditorBase
                             Handles = new List<HandleEntry>();
                         }
                         Handles.Clear();
-                        // One entry per object, in the same order as Objects. Origin holds the
-                        // start position and Direction holds the start scale.
+                        // One entry per object, in the same order as Objects, holding its start
+                        // position and scale.
                         foreach (GizmoObject gizmoObject in Gizmo.Instance.Objects)
                         {
                             HandleEntry entry = new HandleEntry();
-                            entry.Origin = gizmoObject.Position;
-                            entry.Direction = gizmoObject.Scale;
+                            entry.Position = gizmoObject.Position;
+                            entry.Scale = gizmoObject.Scale;
                             Handles.Add(entry);
                         }
                         return true;

@@ -24,8 +24,8 @@ namespace EditorBase {
         /// </summary>
         GizmoPart[] gizmoTypes = new GizmoPart[ 4 ];
 
-        int vsHalfHeight = 100;
-        int arrowScreenLength = 5;
+        int handleSizeInPixels = 100;
+        int pickToleranceInPixels = 5;
 
         bool active = true;
 

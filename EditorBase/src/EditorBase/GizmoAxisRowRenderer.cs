@@ -11,7 +11,7 @@ namespace EditorBase
         {
             #region AxisRowRenderer Locals
 
-            private Vec3 mouseVec3;
+            private Vec3 dragOrigin;
             private Vec2 mouseDelta;
             private List<Vec3> points;
             private AxisHit ActiveAxes = new AxisHit(true, true, false);
@@ -22,7 +22,7 @@ namespace EditorBase
 
             private float ComputeScale()
             {
-                return GetScreenScale(Gizmo.Instance.vsHalfHeight);
+                return GetScreenScale(Gizmo.Instance.handleSizeInPixels);
             }
 
             /// <summary>

@@ -36,7 +36,7 @@ namespace EditorBase
 				{
 					type = PickHandle();
 					if (type == DragAxis.None)
-						type = HoverHandle;
+						type = LastPickedRing;
 				}
 
 				Vec3 center;
@@ -135,7 +135,7 @@ namespace EditorBase
 					angle3 += 0.09817477f;
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Axis) ? yellow : red;
+				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.AxisX) ? yellow : red;
 
 				float angle4 = 0f;
 
@@ -150,7 +150,7 @@ namespace EditorBase
 					angle4 += 0.09817477f;
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Plane) ? yellow : green;
+				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.AxisY) ? yellow : green;
 
 				float angle5 = 0f;
 
@@ -163,7 +163,7 @@ namespace EditorBase
 					angle5 += 0.09817477f;
 				}
 
-				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.Sphere) ? yellow : blue;
+				Engine.Utils.DebugGeometry.Instance.Color = (type == DragAxis.AxisZ) ? yellow : blue;
 
 				float angle6 = 0f;
 
@@ -186,15 +186,15 @@ namespace EditorBase
 			}
 
 			/// <summary>
-			/// The ring colours map as follows: Axis is the X-plane ring, Plane the Y-plane ring,
-			/// Sphere the Z-plane ring, Screen the outer view ring, and Selected the filled disc.
+			/// AxisX, AxisY and AxisZ are the rings about those axes, Screen the outer view ring, and
+			/// Selected the filled disc.
 			/// </summary>
 			private enum DragAxis : int
 			{
 				None = 0,
-				Axis = 1,
-				Plane = 2,
-				Sphere = 3,
+				AxisX = 1,
+				AxisY = 2,
+				AxisZ = 3,
 				Screen = 4,
 				Selected = 5,
 			}
