@@ -23,7 +23,7 @@ namespace EditorBase
 			this.green = green;
 			this.blue = blue;
 			// Colours built from three channels are fully opaque.
-			this.alpha = (byte)255;
+			this.alpha = 255;
 		}
 
 		public byte Red

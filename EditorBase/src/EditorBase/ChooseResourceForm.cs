@@ -94,15 +94,10 @@ namespace EditorBase
 				}
 			}
 
-			int i;
-			i = 0;
-			int j;
-			j = 0;
-			rootNode = new TreeNode( StringTransforms.DecodeBase64Unicode( "RABhAHQAYQA=" ), i, j );
+			rootNode = new TreeNode( StringTransforms.DecodeBase64Unicode( "RABhAHQAYQA=" ), 0, 0 );
 			treeView.Nodes.Add( rootNode );
 
-			string rootName = "";
-			AddDirectory( rootName, rootNode );
+			AddDirectory( "", rootNode );
 
 			// Sorting happens after the tree is built because the sorter puts nodes with children
 			// before leaves.
@@ -260,7 +255,7 @@ namespace EditorBase
 			TreeNode treeNode = new TreeNode( shortName, iconIndex, iconIndex );
 			treeNode.Name = treeNode.Text;
 			// Only file nodes get a tag, which is how AfterSelect tells files from folders.
-			treeNode.Tag = (object)fileName;
+			treeNode.Tag = fileName;
 
 			node.Nodes.Add( treeNode );
 		}

@@ -27,8 +27,7 @@ namespace EditorBase
 
 			float ComputeHandleSize()
 			{
-				var gizmo = Gizmo.Instance;
-				return GetScreenScale( gizmo.handleSizeInPixels );
+				return GetScreenScale( Gizmo.Instance.handleSizeInPixels );
 			}
 
 			Quat GetObjectRotation()
@@ -190,7 +189,7 @@ namespace EditorBase
 				// Cursor positions are in 0..1 viewport units, so scaling by the video mode size
 				// turns the offset into pixels; a move under 3 pixels on both axes is treated as
 				// jitter and does not start a drag.
-				var offset = ( mouse - anchorPoint ) * new Vec2( (float)screenSize.X, (float)screenSize.Y );
+				var offset = ( mouse - anchorPoint ) * new Vec2( screenSize.X, screenSize.Y );
 				if( Math.Abs( offset.X ) < 3f && Math.Abs( offset.Y ) < 3f )
 					return;
 
@@ -226,8 +225,8 @@ namespace EditorBase
 				// The pixel tolerance is divided by each screen dimension separately, so it stays
 				// the same size in pixels whatever the aspect ratio.
 				var tolerance = new Vec2(
-					(float)Gizmo.Instance.pickToleranceInPixels / (float)screenSize.X,
-					(float)Gizmo.Instance.pickToleranceInPixels / (float)screenSize.Y );
+					(float)Gizmo.Instance.pickToleranceInPixels / screenSize.X,
+					(float)Gizmo.Instance.pickToleranceInPixels / screenSize.Y );
 				// The box around both endpoints, grown by the tolerance, rejects points beyond the
 				// ends of the segment before the distance to the infinite line is checked.
 				var rect = new Rect( screenA );
@@ -254,7 +253,7 @@ namespace EditorBase
 				// Shifting the projected center by the given pixels vertically and casting back onto the
 				// camera-facing plane through the center gives the world length that covers that many
 				// pixels at the objects' depth.
-				var offsetY = (float)pixels / (float)EngineApp.Instance.VideoMode.Size.Y;
+				var offsetY = (float)pixels / EngineApp.Instance.VideoMode.Size.Y;
 				var ray = camera.GetCameraToViewportRay( screenCenter + new Vec2( 0f, offsetY ) );
 				var plane = Plane.FromVectors( camera.Up, Vec3.Cross( camera.Direction, camera.Up ), center );
 				var intersected = plane.RayIntersection( ray, out var scale );
@@ -270,14 +269,12 @@ namespace EditorBase
 
 			protected virtual void ReleaseCapture()
 			{
-				EngineApp instance = EngineApp.Instance;
-				instance.WindowControl.Capture = false;
+				EngineApp.Instance.WindowControl.Capture = false;
 				// Only a drag that actually moved is finished on the gizmo; a plain
 				// press-and-release commits nothing.
 				if( isMoved )
 				{
-					Gizmo instance2 = Gizmo.Instance;
-					instance2.OnCommitModify();
+					Gizmo.Instance.OnCommitModify();
 				}
 				isMoved = false;
 				isPressed = false;
@@ -285,12 +282,10 @@ namespace EditorBase
 
 			protected internal virtual void CancelModify()
 			{
-				var instance = EngineApp.Instance;
-				instance.WindowControl.Capture = false;
+				EngineApp.Instance.WindowControl.Capture = false;
 				isMoved = false;
 				isPressed = false;
-				var instance2 = Gizmo.Instance;
-				instance2.OnCancelModify();
+				Gizmo.Instance.OnCancelModify();
 			}
 
 			public bool IsEngaged()

@@ -20,8 +20,7 @@ namespace EditorBase
 			{
 				base.OnRender();
 
-				Gizmo instance = Gizmo.Instance;
-				if( !instance.HavePositionModifies() )
+				if( !Gizmo.Instance.HavePositionModifies() )
 					return;
 
 				ColorValue highlightColor = new ColorValue( 1.0f, 1.0f, 0.0f );
@@ -104,8 +103,7 @@ namespace EditorBase
 				//line plane
 				if( hit.CountSetFlags() == 2 )
 				{
-					ColorValue lineC = new ColorValue( 1.0f, 1.0f, 0.0f, .4f );
-					DebugGeometry.Instance.Color = lineC;
+					DebugGeometry.Instance.Color = new ColorValue( 1.0f, 1.0f, 0.0f, .4f );
 
 					List<Vec3> arrow = new List<Vec3>();
 					List<int> indices = new List<int>();

@@ -82,9 +82,8 @@ namespace EditorBase
                         // The drag angle is the sum of the two in-plane coordinates of the hit
                         // point, so it grows with distance from the anchor rather than with the
                         // true angle around it.
-                        float f = -(p.Y + p.Z) * 1.0f;
-                        Quat quat = rotQuat * new Quat(new Vec3(MathFunctions.Sin(f / 2), 0, 0), MathFunctions.Cos(f / 2));
-                        rotQuat = quat;
+                        float f = -(p.Y + p.Z);
+                        rotQuat = rotQuat * new Quat(new Vec3(MathFunctions.Sin(f / 2), 0, 0), MathFunctions.Cos(f / 2));
                     }
                     float distanceY;
                     if (ActiveAxis == DragAxis.AxisY && planeY.RayIntersection(ray, out distanceY))
@@ -92,9 +91,8 @@ namespace EditorBase
                         Vec3 p = ray.GetPointOnRay(distanceY) - origin;
                         p = (handleRotation.GetInverse() * p);
 
-                        float f = -(p.X + p.Z) * 1.0f;
-                        Quat quat = rotQuat * new Quat(new Vec3(0, MathFunctions.Sin(f / 2), 0), MathFunctions.Cos(f / 2));
-                        rotQuat = quat;
+                        float f = -(p.X + p.Z);
+                        rotQuat = rotQuat * new Quat(new Vec3(0, MathFunctions.Sin(f / 2), 0), MathFunctions.Cos(f / 2));
                     }
                     float distanceZ;
                     if (ActiveAxis == DragAxis.AxisZ && planeZ.RayIntersection(ray, out distanceZ))
@@ -102,9 +100,8 @@ namespace EditorBase
                         Vec3 p = ray.GetPointOnRay(distanceZ) - origin;
                         p = (handleRotation.GetInverse() * p);
 
-                        float f = -(p.X + p.Y) * 1.0f;
-                        Quat quat = rotQuat * new Quat(new Vec3(0, 0, MathFunctions.Sin(f / 2)), MathFunctions.Cos(f / 2));
-                        rotQuat = quat;
+                        float f = -(p.X + p.Y);
+                        rotQuat = rotQuat * new Quat(new Vec3(0, 0, MathFunctions.Sin(f / 2)), MathFunctions.Cos(f / 2));
                     }
 
                     rotQuat.Normalize();

@@ -266,7 +266,7 @@ namespace EditorBase {
             foreach ( GizmoObject obj in Objects )
                 c += obj.Position;
             // Arithmetic mean of positions, for example (0,0,0) and (2,4,6) give (1,2,3).
-            return c / (float)Objects.Count;
+            return c / Objects.Count;
         }
 
         /// <summary>

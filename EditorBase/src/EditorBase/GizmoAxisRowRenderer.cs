@@ -36,8 +36,7 @@ namespace EditorBase
                 if (gizmo.TransformMode == TransformModes.Local &&
                     gizmo.Objects.Count > 0)
                 {
-                    var objects = gizmo.Objects;
-                    return objects[0].Rotation;
+                    return gizmo.Objects[0].Rotation;
                 }
 
                 return Quat.Identity;

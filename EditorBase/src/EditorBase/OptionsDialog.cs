@@ -97,9 +97,8 @@ namespace EditorBase
 				node.SelectedImageIndex = node.ImageIndex;
 			}
 
-			TreeNode parent = parentNode;
-			parent.Nodes.Add( node );
-			parent.Expand();
+			parentNode.Nodes.Add( node );
+			parentNode.Expand();
 
 			if( selected )
 				treeViewFolders.SelectedNode = node;
