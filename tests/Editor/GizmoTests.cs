@@ -33,7 +33,7 @@ namespace Tests.Editor
 			gizmo.TransformMode = Gizmo.TransformModes.Local;
 			Assert.Equal( 2, changes );
 
-			// The gizmo starts active (S1): a press on the X arrow starts an edit.
+			// The gizmo starts active: a press on the X arrow starts an edit.
 			Assert.True( gizmo.Active );
 			gizmo.TransformMode = Gizmo.TransformModes.World;
 			Vec2 arrow = ScreenAlong( Vec3.XAxis, .6f );
@@ -55,7 +55,7 @@ namespace Tests.Editor
 			run.Gizmo.SnapMove = 10;
 			run.Drag( ScreenAlong( Vec3.XAxis, .6f ), 60, 0 );
 			Vec3 position = run.Object.Position;
-			// From where the drag began (S3), snapped to 10 along X only.
+			// From where the drag began, snapped to 10 along X only.
 			Assert.Equal( 50, position.X, 3 );
 			Assert.Equal( -60, position.Y, 3 );
 			Assert.Equal( -400, position.Z, 3 );
@@ -104,8 +104,7 @@ namespace Tests.Editor
 			Vec3 up = first * new Vec3( 0, 1, 0 );
 			Assert.Equal( 0, ( up - new Vec3( 0, 1, 0 ) ).Length(), 3 );
 
-			// A drag that starts on the object away from every ring turns about the ring picked
-			// last (S6).
+			// A drag that starts on the object away from every ring turns about the ring picked last.
 			run.PickedObject = run.Object;
 			run.Drag( run.Screen( run.Object.Position ) + new Vec2( .3f, 0 ), 0, 15 );
 			Assert.NotEqual( first, run.Object.Rotation );
@@ -155,9 +154,9 @@ namespace Tests.Editor
 			run.MoveBy( grip, along.X * 50, along.Y * 50 );
 			Assert.Equal( 1.5f, run.Object.Scale.X, 1 );
 			Assert.Equal( 1, run.Object.Scale.Y );
-			// The drawn arm stretches with the scale being applied (S7).
+			// The drawn arm stretches with the scale being applied.
 			Assert.Equal( armBefore * run.Object.Scale.X, DrawnXArm(), 1 );
-			// Cancelling puts the scale back (S5).
+			// Cancelling puts the scale back.
 			run.Gizmo.DoCancelModify();
 			Assert.Equal( new Vec3( 1, 1, 1 ), run.Object.Scale );
 
