@@ -21,7 +21,7 @@ namespace EditorBase
 
 			Vec3 Origin;
 
-			Vec3 UnitScale;
+			Vec3 AppliedScale;
 
 			Gizmo.TransformHandle.AxisMask ActiveAxes = new Gizmo.TransformHandle.AxisMask( true, false, false );
 

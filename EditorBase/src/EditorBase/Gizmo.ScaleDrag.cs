@@ -37,7 +37,7 @@ namespace EditorBase
 						ActiveAxes.Y ? target.Y : 1,
 						ActiveAxes.Z ? target.Z : 1 );
 					// The drawn handle stretches by the same masked scale.
-					UnitScale = scale;
+					AppliedScale = scale;
 
 					// This multiplies the scale saved at drag start, so each move replaces the
 					// last one instead of adding to it.

@@ -46,11 +46,11 @@ namespace EditorBase
 				if( size == 0 )
 					return;
 
-				// While dragging, the axes are stretched by UnitScale so the handle follows the
+				// While dragging, the axes are stretched by AppliedScale so the handle follows the
 				// scale being applied; otherwise every axis keeps its full length.
 				Vec3 scale;
 				if( isMoved )
-					scale = UnitScale;
+					scale = AppliedScale;
 				else
 					scale = new Vec3( 1, 1, 1 );
 

@@ -127,7 +127,7 @@ namespace EditorBase
                         // at (300, 200) and the origin at (250, 180), it is (50, 20).
                         DragDelta = EngineApp.Instance.MousePosition - screenPosition;
                         DragAnchor = EngineApp.Instance.MousePosition;
-                        UnitScale = new Vec3(1, 1, 1);
+                        AppliedScale = new Vec3(1, 1, 1);
                         if (Handles == null)
                         {
                             Handles = new List<HandleEntry>();
