@@ -26,7 +26,7 @@ namespace EditorBase
             }
 
             /// <summary>
-            /// In Local mode the rings follow the first selected object's rotation. With no
+            /// In Local mode the arrows follow the first selected object's rotation. With no
             /// objects, or in any other mode, they stay world-aligned.
             /// </summary>
             private Quat GetReferenceRotation()
