@@ -31,8 +31,8 @@ namespace EditorBase
                 Vec3 xPositive = origin + GetObjectRotation() * new Vec3(size, 0, 0);
                 Vec3 xNegative = origin - GetObjectRotation() * new Vec3(size, 0, 0);
                 // Each axis arm is drawn on the side nearer the camera, so the hit test uses that
-                // end. The negative end is taken when it is strictly closer; a tie keeps the
-                // positive end.
+                // end. The positive end is taken when it is strictly closer; a tie takes the
+                // negative end.
                 Vec3 xEnd = DistanceToCamera(xPositive) < DistanceToCamera(xNegative) ? xPositive : xNegative;
                 Vec3 xDirection = xEnd - origin;
 
