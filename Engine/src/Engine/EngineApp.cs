@@ -177,11 +177,11 @@ namespace Engine
 			{
 				if( RenderSystem.Instance.GPUCodeName >= GPUCodeNames.GF8 )
 				{
-					int k = 2;
+					int anisotropy = 2;
 					if( RenderSystem.Instance.GPUCodeName >= GPUCodeNames.GF9 )
-						k = 4;
+						anisotropy = 4;
 
-					text = string.Format( StringTransforms.DecodeBase64Unicode( "QQBuAGkAcwBvAHQAcgBvAHAAaQBjACAAewAwAH0AeAA=" ), k );
+					text = string.Format( StringTransforms.DecodeBase64Unicode( "QQBuAGkAcwBvAHQAcgBvAHAAaQBjACAAewAwAH0AeAA=" ), anisotropy );
 				}
 			}
 
@@ -191,11 +191,11 @@ namespace Engine
 			{
 				if( RenderSystem.Instance.GPUCodeName >= GPUCodeNames.R800 )
 				{
-					int k = 2;
+					int anisotropy = 2;
 					if( RenderSystem.Instance.GPUCodeName >= GPUCodeNames.R900 )
-						k = 4;
+						anisotropy = 4;
 
-					text = string.Format( StringTransforms.DecodeBase64Unicode( "QQBuAGkAcwBvAHQAcgBvAHAAaQBjACAAewAwAH0AeAA=" ), k );
+					text = string.Format( StringTransforms.DecodeBase64Unicode( "QQBuAGkAcwBvAHQAcgBvAHAAaQBjACAAewAwAH0AeAA=" ), anisotropy );
 				}
 			}
 
