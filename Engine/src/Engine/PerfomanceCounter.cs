@@ -173,7 +173,7 @@ namespace Engine
 		}
 
 		static Font viewFont;
-		static Vec2 driftPosition = new Vec2( 0.001f, 0.00133f );
+		static Vec2 shadowOffset = new Vec2( 0.001f, 0.00133f );
 
 
 		static void DoRenderInfo( GuiRenderer renderer, float position, string name, string value1,
@@ -189,18 +189,18 @@ namespace Engine
 
 			// Each string is drawn twice: first in black, slightly offset, then in its colour on
 			// top, to give a drop shadow.
-			renderer.AddText( font, name, new Vec2( .35f, position ) + driftPosition, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
+			renderer.AddText( font, name, new Vec2( .35f, position ) + shadowOffset, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
 			renderer.AddText( font, name, new Vec2( .35f, position ), HorizontalAlign.Center, VerticalAlign.Top, color );
 
 			if( !string.IsNullOrEmpty( value1 ) )
 			{
-				renderer.AddText( font, value1, new Vec2( .5f, position ) + driftPosition, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
+				renderer.AddText( font, value1, new Vec2( .5f, position ) + shadowOffset, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
 				renderer.AddText( font, value1, new Vec2( .5f, position ), HorizontalAlign.Center, VerticalAlign.Top, color );
 			}
 
 			if( !string.IsNullOrEmpty( value2 ) )
 			{
-				renderer.AddText( font, value2, new Vec2( .65f, position ) + driftPosition, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
+				renderer.AddText( font, value2, new Vec2( .65f, position ) + shadowOffset, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
 				renderer.AddText( font, value2, new Vec2( .65f, position ), HorizontalAlign.Center, VerticalAlign.Top, color );
 			}
 		}
@@ -208,7 +208,7 @@ namespace Engine
 		public static void DoRenderUI( GuiRenderer renderer )
 		{
 			//title
-			renderer.AddText( StringTransforms.DecodeBase64Unicode( "UABlAHIAZgBvAG0AYQBuAGMAZQAgAGMAbwB1AG4AdABlAHIA" ), new Vec2( .5f, .1f ) + driftPosition, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
+			renderer.AddText( StringTransforms.DecodeBase64Unicode( "UABlAHIAZgBvAG0AYQBuAGMAZQAgAGMAbwB1AG4AdABlAHIA" ), new Vec2( .5f, .1f ) + shadowOffset, HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 0, 0, 0 ) );
 			renderer.AddText( StringTransforms.DecodeBase64Unicode( "UABlAHIAZgBvAG0AYQBuAGMAZQAgAGMAbwB1AG4AdABlAHIA" ), new Vec2( .5f, .1f ), HorizontalAlign.Center, VerticalAlign.Top, new ColorValue( 1, 1, 0 ) );
 
 			//all counters
@@ -219,9 +219,9 @@ namespace Engine
 				if( !counter.InnerCounter )
 					position += renderer.DefaultFont.Height * 0.3f;
 
-				counter.GetShowValues( out string viewName, out string valueCount );
+				counter.GetShowValues( out string value1, out string value2 );
 
-				DoRenderInfo( renderer, position, counter.Name, viewName, valueCount, counter.Color, counter.InnerCounter );
+				DoRenderInfo( renderer, position, counter.Name, value1, value2, counter.Color, counter.InnerCounter );
 
 				// The remainder is the frame time minus the other outer time counters. Inner
 				// counters are skipped since their time is taken to lie within an outer one. For
@@ -272,7 +272,7 @@ namespace Engine
 
 			string[] infoPanelArray = infoPanel.ToArray();
 
-			renderer.AddTextLines( infoPanelArray, new Vec2( 0.01f, 0.1f ) + driftPosition, new Vec2( 0, renderer.DefaultFont.Height ),
+			renderer.AddTextLines( infoPanelArray, new Vec2( 0.01f, 0.1f ) + shadowOffset, new Vec2( 0, renderer.DefaultFont.Height ),
 				HorizontalAlign.Left, VerticalAlign.Top, new ColorValue( 0.0f, 0.0f, 0.0f ) );
 
 			renderer.AddTextLines( infoPanelArray, new Vec2( 0.01f, 0.1f ), new Vec2( 0, renderer.DefaultFont.Height ),
