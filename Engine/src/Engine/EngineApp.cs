@@ -678,7 +678,7 @@ namespace Engine
 				uint millisecondsNow = (uint)( Time * 1000.0f );
 				// The FPS value is averaged over the last 11 frames. For example, 11 frames in 200
 				// ms gives 11 * 1000 / 200 = 55.
-				fps = ( (float)fpsFrameCounter * 1000.0f ) /
+				fps = ( fpsFrameCounter * 1000.0f ) /
 					( (float)millisecondsNow - (float)lastFPSFrameTimeMilliseconds );
 				lastFPSFrameTimeMilliseconds = millisecondsNow;
 				fpsFrameCounter = 0;
