@@ -750,7 +750,7 @@ namespace Engine
 			get
 			{
 				if( WindowControl == null )
-					return new Vec2( 0.0f, 0.0f );
+					return Vec2.Zero;
 
 				System.Drawing.Point position = System.Windows.Forms.Cursor.Position;
 				if( !fullScreen )
