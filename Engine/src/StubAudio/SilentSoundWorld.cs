@@ -8,7 +8,7 @@ namespace StubAudio
 
 	internal class SilentSoundWorld : SoundWorld
 	{
-		protected override bool InitLibrary(nint window, int outputDevice, int latency)
+		protected override bool InitLibrary(IntPtr window, int outputDevice, int latency)
 		{
 			// Reports success so engine startup carries on with no audio output.
 			return true;
