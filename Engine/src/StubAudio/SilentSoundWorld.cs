@@ -30,7 +30,7 @@ namespace StubAudio
 		{
 		}
 
-		public override Sound SoundCreateDataBuffer(SoundMode mode2D3D, int frequency, int channels, int capacityInBytes, DataReadDelegate dataReadEvent)
+		public override Sound SoundCreateDataBuffer(SoundMode mode, int frequency, int channels, int capacityInBytes, DataReadDelegate dataReadEvent)
 		{
 			// No buffer is ever created, so callers receive null and must check before use.
 			return null;
