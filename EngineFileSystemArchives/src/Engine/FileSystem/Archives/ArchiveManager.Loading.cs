@@ -10,7 +10,7 @@ namespace Engine.FileSystem.Archives
 		/// <summary>
 		/// Creates the root of the directory tree and the archive factories.
 		/// </summary>
-		private bool mF9ZyPocl()
+		private bool CreateRootAndFactories()
 		{
 			rootDirectory = new DirectoryNode("", true);
 			factories.Add(new ZipArchiveFactory());
@@ -22,7 +22,7 @@ namespace Engine.FileSystem.Archives
 		/// and indexes its directories and files under the directory that holds it. An archive that
 		/// fails to open is logged and skipped.
 		/// </summary>
-		private bool s()
+		private bool LoadArchives()
 		{
 			string resourceDirectory = VirtualFileSystem.ResourceDirectory;
 			foreach (string realPath in Directory.GetFiles(resourceDirectory, "*", SearchOption.AllDirectories))

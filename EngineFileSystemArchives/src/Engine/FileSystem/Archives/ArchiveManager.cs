@@ -270,11 +270,11 @@ namespace Engine.FileSystem.Archives
 
 		private bool InitInternal()
 		{
-			if (!mF9ZyPocl())
+			if (!CreateRootAndFactories())
 			{
 				return false;
 			}
-			if (!s())
+			if (!LoadArchives())
 			{
 				return false;
 			}
