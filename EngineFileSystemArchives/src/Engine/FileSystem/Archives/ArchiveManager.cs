@@ -92,18 +92,18 @@ namespace Engine.FileSystem.Archives
 			{
 				foreach (DirectoryNode child in node.Children.Values)
 				{
-					string str = Path.Combine(path, child.Name);
-					CollectFiles(str, child, pattern, searchOption, result);
+					string childPath = Path.Combine(path, child.Name);
+					CollectFiles(childPath, child, pattern, searchOption, result);
 				}
 			}
 			if (node.Files != null)
 			{
 				for (int i = 0; i < node.Files.Count; i++)
 				{
-					string str2 = node.Files[i];
-					if (MatchesPattern(str2, pattern))
+					string fileName = node.Files[i];
+					if (MatchesPattern(fileName, pattern))
 					{
-						result.Add(Path.Combine(path, str2));
+						result.Add(Path.Combine(path, fileName));
 					}
 				}
 			}
@@ -119,22 +119,22 @@ namespace Engine.FileSystem.Archives
 				{
 					foreach (DirectoryNode child in node.Children.Values)
 					{
-						string str = Path.Combine(path, child.Name);
-						CollectDirectories(str, child, pattern, searchOption, result);
+						string childPath = Path.Combine(path, child.Name);
+						CollectDirectories(childPath, child, pattern, searchOption, result);
 					}
 				}
-				foreach (DirectoryNode child2 in node.Children.Values)
+				foreach (DirectoryNode child in node.Children.Values)
 				{
 					// Directories that exist on disk are skipped, so only folders that exist
 					// solely in archives are reported.
-					if (child2.RealFileSystemDirectory)
+					if (child.RealFileSystemDirectory)
 					{
 						continue;
 					}
-					string str2 = child2.Name;
-					if (MatchesPattern(str2, pattern))
+					string name = child.Name;
+					if (MatchesPattern(name, pattern))
 					{
-						result.Add(Path.Combine(path, str2));
+						result.Add(Path.Combine(path, name));
 					}
 				}
 			}
@@ -312,17 +312,17 @@ namespace Engine.FileSystem.Archives
 		/// </summary>
 		private ArchiveManager.DirectoryNode GetDirectory(string path, bool create)
 		{
-			string[] strArray = path.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-			string str = "";
+			string[] segments = path.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+			string relativePath = "";
 			DirectoryNode current = rootDirectory;
 			DirectoryNode child = null;
-			foreach (string str2 in strArray)
+			foreach (string segment in segments)
 			{
-				str = Path.Combine(str, str2);
+				relativePath = Path.Combine(relativePath, segment);
 				child = null;
 				// Child keys are lowercased, so lookups are case-insensitive while Name keeps the
 				// original casing.
-				string key = str2.ToLower();
+				string key = segment.ToLower();
 				if ((current.Children != null) && current.Children.TryGetValue(key, out child))
 				{
 					current = child;
@@ -332,11 +332,11 @@ namespace Engine.FileSystem.Archives
 				{
 					return null;
 				}
-				string name = Path.Combine(VirtualFileSystem.ResourceDirectory, str);
+				string realPath = Path.Combine(VirtualFileSystem.ResourceDirectory, relativePath);
 				// A node is marked as a real directory when the same relative path exists under
 				// the resource directory on disk.
-				bool realDirectory = Directory.Exists(name);
-				child = new DirectoryNode(str2, realDirectory);
+				bool realDirectory = Directory.Exists(realPath);
+				child = new DirectoryNode(segment, realDirectory);
 				if (current.Children == null)
 				{
 					current.children = new Dictionary<string, DirectoryNode>();
