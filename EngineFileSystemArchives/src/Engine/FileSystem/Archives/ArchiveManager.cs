@@ -246,8 +246,7 @@ namespace Engine.FileSystem.Archives
 			// Init must not be called twice without a Shutdown in between.
 			Trace.Assert(instance == null, StringTransforms.DecodeBase64Unicode("QQByAGMAaABpAHYAZQBNAGEAbgBhAGcAZQByADoAIABpAG4AcwB0AGEAbgBjAGUAIAA9AD0AIABuAHUAbABsAC4A"));
 			instance = new ArchiveManager();
-			bool flag = instance.InitInternal();
-			if (!flag)
+			if (!instance.InitInternal())
 			{
 				// Shutdown is called on failure so instance is null again and Init can be retried.
 				Shutdown();
