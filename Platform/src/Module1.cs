@@ -190,13 +190,13 @@ internal unsafe partial class Module1
 	{
 		// Initialization is needed on the first pass for either of the two startup paths; the
 		// second path also requires the native startup state to still be uninitialized.
-		return (bs() && !aq) || (bt() && !at && (__native_startup_state == __enative_startup_state.__uninitialized));
+		return (IsNativeStartPending() && !nativeStageDone) || (IsProcessStartPending() && !processStageDone && (__native_startup_state == __enative_startup_state.__uninitialized));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInitializationComplete()
 	{
-		return ar;
+		return initializationComplete;
 	}
 
 	internal static void ResetExitRegistered()
@@ -237,7 +237,7 @@ internal unsafe partial class Module1
 	internal static void InitializeDefaultDomain(global::b.LanguageSupport* languageSupport)
 	{
 		SetHandleMessage((global::e*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		bw();
+		InitializeDefaultDomainCore();
 	}
 
 	[DebuggerStepThrough]
@@ -257,16 +257,16 @@ internal unsafe partial class Module1
 		// Exit callbacks run before the flags are cleared, so a later initialization starts from a
 		// clean state.
 		_exit_callback();
-		aq = false;
-		// The C runtime is exited and the startup state is reset only when bc is set, and bc is
-		// then cleared so this runs at most once.
-		if (bc)
+		nativeStageDone = false;
+		// The C runtime is exited and the startup state is reset only when processStartupOwned is
+		// set, and it is then cleared so this runs at most once.
+		if (processStartupOwned)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			bc = false;
+			processStartupOwned = false;
 		}
-		at = false;
+		processStageDone = false;
 		return 0;
 	}
 
@@ -278,12 +278,13 @@ internal unsafe partial class Module1
 		// after exit registration has been recorded.
 		if ((exitRegistered != 0) && (Interlocked.Exchange(ref exitCallbackInvoked, 1) == 0))
 		{
-			// au counts initialized modules; only the caller that brings it to zero runs co.
-			bool isLast = Interlocked.Decrement(ref au) == 0;
+			// Only the caller that brings initializedModuleCount to zero uninitializes the default
+			// domain.
+			bool isLast = Interlocked.Decrement(ref initializedModuleCount) == 0;
 			_app_exit_callback();
 			if (isLast)
 			{
-				co();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
@@ -296,11 +297,11 @@ internal unsafe partial class Module1
 		// first cause is not lost.
 		try
 		{
-			bool isLast = Interlocked.Decrement(ref au) == 0;
+			bool isLast = Interlocked.Decrement(ref initializedModuleCount) == 0;
 			RunAppExitCallback();
 			if (isLast)
 			{
-				co();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception exception)
@@ -317,8 +318,8 @@ internal unsafe partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static void InitializeModule(global::b.LanguageSupport* languageSupport)
 	{
-		// flag is set only after au has been incremented, so cleanup on failure decrements au only
-		// when this call incremented it.
+		// flag is set only after initializedModuleCount has been incremented, so cleanup on failure
+		// decrements it only when this call incremented it.
 		bool flag = false;
 		global::System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		try
@@ -334,10 +335,10 @@ internal unsafe partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref au);
+				Interlocked.Increment(ref initializedModuleCount);
 				flag = true;
 			}
-			cl(languageSupport);
+			InitializeModuleCore(languageSupport);
 		}
 		catch (Exception ex)
 		{
@@ -406,21 +407,21 @@ internal unsafe partial class Module1
 
 	internal static void RegisterAppDomainExit()
 	{
-		// dd is registered to run when the app domain exits.
-		_atexit_m_appdomain(&dd);
+		// AppDomainExitCallback is registered to run when the app domain exits.
+		_atexit_m_appdomain(&AppDomainExitCallback);
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool EnsureDefaultDomain()
 	{
-		// cy runs only if cz is false; the result of cz is checked again afterward because cy may
-		// fail to make it true.
-		if (!cz())
+		// PrepareDefaultDomain runs only if IsDefaultDomainReady is false; the result is checked
+		// again afterward because PrepareDefaultDomain may fail to make it true.
+		if (!IsDefaultDomainReady())
 		{
-			cy();
+			PrepareDefaultDomain();
 		}
-		return cz();
+		return IsDefaultDomainReady();
 	}
 
 	[DebuggerStepThrough]
@@ -432,10 +433,10 @@ internal unsafe partial class Module1
 		{
 			// The list holds 32 function-pointer entries, matching the capacity of 32.
 			IntPtr memory = Marshal.AllocHGlobal(32 * IntPtr.Size);
-			bk = (delegate*<void>*)memory.ToPointer();
+			exitListBegin = (delegate*<void>*)memory.ToPointer();
 			// Begin and end start equal, so the exit list begins empty.
-			bj = bk;
-			bi = 32u;
+			exitListEnd = exitListBegin;
+			exitListSize = 32u;
 			result = 1;
 		}
 		return result;
@@ -460,7 +461,7 @@ internal unsafe partial class Module1
 	internal static void InitializeHandleBox(global::b.i* box, object value)
 	{
 		*(int*)box = 0;
-		dl(box, value);
+		StoreHandleValue(box, value);
 	}
 
 	[DebuggerStepThrough]

@@ -4,47 +4,47 @@
 
 internal unsafe partial class Module1
 {
-	internal static bool aq, at, ar, bc;
-	internal static int au;
-	internal static delegate*<void>* bk, bj;
-	internal static uint bi;
+	internal static bool nativeStageDone, processStageDone, initializationComplete, processStartupOwned;
+	internal static int initializedModuleCount;
+	internal static delegate*<void>* exitListBegin, exitListEnd;
+	internal static uint exitListSize;
 
-	internal static bool bs()
+	internal static bool IsNativeStartPending()
 	{
 		return false;
 	}
 
-	internal static bool bt()
+	internal static bool IsProcessStartPending()
 	{
 		return false;
 	}
 
-	internal static bool cz()
+	internal static bool IsDefaultDomainReady()
 	{
 		return System.AppDomain.CurrentDomain.IsDefaultAppDomain();
 	}
 
-	internal static void cy()
+	internal static void PrepareDefaultDomain()
 	{
 	}
 
-	internal static void bw()
+	internal static void InitializeDefaultDomainCore()
 	{
 	}
 
-	internal static void co()
+	internal static void UninitializeDefaultDomain()
 	{
 	}
 
-	internal static void cl( global::b.LanguageSupport* languageSupport )
+	internal static void InitializeModuleCore( global::b.LanguageSupport* languageSupport )
 	{
 	}
 
-	internal static void dl( global::b.i* box, object value )
+	internal static void StoreHandleValue( global::b.i* box, object value )
 	{
 	}
 
-	internal static void dd()
+	internal static void AppDomainExitCallback()
 	{
 	}
 }
