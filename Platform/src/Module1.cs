@@ -16,28 +16,28 @@ internal unsafe partial class Module1
 	internal static int exitCallbackInvoked;
 
 	[FixedAddressValueType]
-	internal static global::b.Progress.State firstInitState;
+	internal static global::CrtImplementation.Progress.State firstInitState;
 
 	[FixedAddressValueType]
 	internal static bool moduleReady;
 
 	[FixedAddressValueType]
-	internal static global::b.Progress.State secondInitState;
+	internal static global::CrtImplementation.Progress.State secondInitState;
 
 	[FixedAddressValueType]
 	internal static int exitRegistered;
 
 	[FixedAddressValueType]
-	internal static global::b.Progress.State thirdInitState;
+	internal static global::CrtImplementation.Progress.State thirdInitState;
 
 	[FixedAddressValueType]
-	internal static global::b.Progress.State fourthInitState;
+	internal static global::CrtImplementation.Progress.State fourthInitState;
 
 	[FixedAddressValueType]
 	internal static uint __exit_list_size_app_domain;
 
 	[FixedAddressValueType]
-	internal static global::b.i handleHolder;
+	internal static global::CrtImplementation.NativeBoxHandle handleHolder;
 
 	[FixedAddressValueType]
 	internal static delegate*<void>* __onexitbegin_app_domain;
@@ -216,34 +216,34 @@ internal unsafe partial class Module1
 
 	internal static void ResetThirdInitState()
 	{
-		thirdInitState = default(global::b.Progress.State);
+		thirdInitState = default(global::CrtImplementation.Progress.State);
 	}
 
 	internal static void ResetSecondInitState()
 	{
-		secondInitState = default(global::b.Progress.State);
+		secondInitState = default(global::CrtImplementation.Progress.State);
 	}
 
 	internal static void ResetFourthInitState()
 	{
-		fourthInitState = default(global::b.Progress.State);
+		fourthInitState = default(global::CrtImplementation.Progress.State);
 	}
 
 	internal static void ResetFirstInitState()
 	{
-		firstInitState = default(global::b.Progress.State);
+		firstInitState = default(global::CrtImplementation.Progress.State);
 	}
 
-	internal static void InitializeDefaultDomain(global::b.LanguageSupport* languageSupport)
+	internal static void InitializeDefaultDomain(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
-		SetHandleMessage((global::e*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetHandleMessage((global::NativeStringHandle*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializeDefaultDomainCore();
 	}
 
 	[DebuggerStepThrough]
-	internal static void InitializeUninitializer(global::b.LanguageSupport* languageSupport)
+	internal static void InitializeUninitializer(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
-		SetHandleMessage((global::e*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleMessage((global::NativeStringHandle*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(DomainUnload);
 	}
 
@@ -291,7 +291,7 @@ internal unsafe partial class Module1
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal static void CleanupAfterFailure(global::b.LanguageSupport* languageSupport, Exception innerException)
+	internal static void CleanupAfterFailure(global::CrtImplementation.LanguageSupport* languageSupport, Exception innerException)
 	{
 		// Any failure during cleanup is reported together with the original load failure, so the
 		// first cause is not lost.
@@ -316,7 +316,7 @@ internal unsafe partial class Module1
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static void InitializeModule(global::b.LanguageSupport* languageSupport)
+	internal static void InitializeModule(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
 		// flag is set only after initializedModuleCount has been incremented, so cleanup on failure
 		// decrements it only when this call incremented it.
@@ -326,7 +326,7 @@ internal unsafe partial class Module1
 		{
 			// The handle message is set before each stage so that a failure reports which stage
 			// failed.
-			SetHandleMessage((global::e*)languageSupport, "The C++ module failed to load.\n");
+			SetHandleMessage((global::NativeStringHandle*)languageSupport, "The C++ module failed to load.\n");
 			global::System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in an empty try's finally so that a thread abort cannot separate
 			// it from setting flag.
@@ -348,7 +348,7 @@ internal unsafe partial class Module1
 			}
 			// The load exception uses the message of the most recent stage and wraps the caught
 			// exception.
-			ThrowModuleLoadException(GetHandleMessage((global::e*)languageSupport), ex);
+			ThrowModuleLoadException(GetHandleMessage((global::NativeStringHandle*)languageSupport), ex);
 		}
 		catch
 		{
@@ -356,23 +356,23 @@ internal unsafe partial class Module1
 			{
 				CleanupAfterFailure(languageSupport, null);
 			}
-			ThrowModuleLoadException(GetHandleMessage((global::e*)languageSupport), (Exception)null);
+			ThrowModuleLoadException(GetHandleMessage((global::NativeStringHandle*)languageSupport), (Exception)null);
 		}
 	}
 
-	internal static global::b.LanguageSupport* ConstructLanguageSupport(global::b.LanguageSupport* languageSupport)
+	internal static global::CrtImplementation.LanguageSupport* ConstructLanguageSupport(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
-		AllocateHandle((global::e*)languageSupport);
+		AllocateHandle((global::NativeStringHandle*)languageSupport);
 		return languageSupport;
 	}
 
-	internal static void DestructLanguageSupport(global::b.LanguageSupport* languageSupport)
+	internal static void DestructLanguageSupport(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
-		FreeHandle((global::e*)languageSupport);
+		FreeHandle((global::NativeStringHandle*)languageSupport);
 	}
 
 	[DebuggerStepThrough]
-	internal static global::e* AllocateHandle(global::e* handle)
+	internal static global::NativeStringHandle* AllocateHandle(global::NativeStringHandle* handle)
 	{
 		// The handle starts with a null target; later calls change the target and keep the handle.
 		IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
@@ -381,7 +381,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static void FreeHandle(global::e* handle)
+	internal static void FreeHandle(global::NativeStringHandle* handle)
 	{
 		IntPtr pointer = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)pointer;
@@ -390,7 +390,7 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static global::e* SetHandleMessage(global::e* handle, string message)
+	internal static global::NativeStringHandle* SetHandleMessage(global::NativeStringHandle* handle, string message)
 	{
 		IntPtr pointer = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)pointer;
@@ -398,7 +398,7 @@ internal unsafe partial class Module1
 		return handle;
 	}
 
-	internal static string GetHandleMessage(global::e* handle)
+	internal static string GetHandleMessage(global::NativeStringHandle* handle)
 	{
 		IntPtr pointer = new IntPtr(*(int*)handle);
 		GCHandle gCHandle = (GCHandle)pointer;
@@ -458,14 +458,14 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal static void InitializeHandleBox(global::b.i* box, object value)
+	internal static void InitializeHandleBox(global::CrtImplementation.NativeBoxHandle* box, object value)
 	{
 		*(int*)box = 0;
 		StoreHandleValue(box, value);
 	}
 
 	[DebuggerStepThrough]
-	internal static ValueType GetHandleValue(global::b.i* box)
+	internal static ValueType GetHandleValue(global::CrtImplementation.NativeBoxHandle* box)
 	{
 		uint handleValue = (uint)(*(int*)box);
 		// A zero slot means no handle was stored, so null is returned.
@@ -480,7 +480,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal static global::System.ModuleHandle GetThisModuleHandle()
 	{
-		return typeof(global::b.ThisModule).Module.ModuleHandle;
+		return typeof(global::CrtImplementation.ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]

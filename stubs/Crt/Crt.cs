@@ -1,7 +1,7 @@
 // Stands in for the C++ runtime (MSVC CRT / C++/CLI start-up) types that the module start-up glue
 // of a Module1 class names. Nothing calls that glue in a managed build; these only let it compile.
 
-namespace b
+namespace CrtImplementation
 {
 	internal static class Progress
 	{
@@ -20,7 +20,7 @@ namespace b
 	}
 
 	/// <summary>A boxed GCHandle slot.</summary>
-	internal struct i
+	internal struct NativeBoxHandle
 	{
 		public System.IntPtr handle;
 	}
@@ -32,7 +32,7 @@ namespace b
 }
 
 /// <summary>A GCHandle slot.</summary>
-internal struct e
+internal struct NativeStringHandle
 {
 	public System.IntPtr handle;
 }

@@ -36,11 +36,11 @@ internal unsafe partial class Module1
 	{
 	}
 
-	internal static void InitializeModuleCore( global::b.LanguageSupport* languageSupport )
+	internal static void InitializeModuleCore( global::CrtImplementation.LanguageSupport* languageSupport )
 	{
 	}
 
-	internal static void StoreHandleValue( global::b.i* box, object value )
+	internal static void StoreHandleValue( global::CrtImplementation.NativeBoxHandle* box, object value )
 	{
 	}
 
