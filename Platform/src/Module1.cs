@@ -356,7 +356,7 @@ internal unsafe partial class Module1
 			{
 				CleanupAfterFailure(languageSupport, null);
 			}
-			ThrowModuleLoadException(GetHandleMessage((global::NativeStringHandle*)languageSupport), (Exception)null);
+			ThrowModuleLoadException(GetHandleMessage((global::NativeStringHandle*)languageSupport), null);
 		}
 	}
 
@@ -427,9 +427,8 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal static int _initatexit_m()
 	{
-		bool expected = true;
 		int result = 0;
-		if (EnsureDefaultDomain() == expected)
+		if (EnsureDefaultDomain())
 		{
 			// The list holds 32 function-pointer entries, matching the capacity of 32.
 			IntPtr memory = Marshal.AllocHGlobal(32 * IntPtr.Size);
@@ -445,8 +444,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal static int _initatexit_app_domain()
 	{
-		bool expected = true;
-		if (EnsureDefaultDomain() == expected)
+		if (EnsureDefaultDomain())
 		{
 			IntPtr memory = Marshal.AllocHGlobal(32 * IntPtr.Size);
 			__onexitbegin_app_domain = (delegate*<void>*)memory.ToPointer();
@@ -472,7 +470,7 @@ internal unsafe partial class Module1
 		if (handleValue != 0)
 		{
 			IntPtr pointer = new IntPtr(handleValue);
-			return (ValueType)GCHandle.FromIntPtr(pointer);
+			return GCHandle.FromIntPtr(pointer);
 		}
 		return null;
 	}

@@ -28,7 +28,7 @@ namespace Engine.Platform
 			// reverts to the registry settings.
 			if (DisplaySettings.videoModeChanged)
 			{
-				global::Module1.ChangeDisplaySettingsA((_devicemodeA*)null, 0u);
+				global::Module1.ChangeDisplaySettingsA(null, 0u);
 				// The flag is cleared so that repeated calls, such as one at exit, do nothing.
 				DisplaySettings.videoModeChanged = false;
 			}
