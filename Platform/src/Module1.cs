@@ -318,9 +318,9 @@ internal unsafe partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal static void InitializeModule(global::CrtImplementation.LanguageSupport* languageSupport)
 	{
-		// flag is set only after initializedModuleCount has been incremented, so cleanup on failure
-		// decrements it only when this call incremented it.
-		bool flag = false;
+		// countIncremented is set only after initializedModuleCount has been incremented, so
+		// cleanup on failure decrements it only when this call incremented it.
+		bool countIncremented = false;
 		global::System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -329,20 +329,20 @@ internal unsafe partial class Module1
 			SetHandleMessage((global::NativeStringHandle*)languageSupport, "The C++ module failed to load.\n");
 			global::System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			// The increment sits in an empty try's finally so that a thread abort cannot separate
-			// it from setting flag.
+			// it from setting countIncremented.
 			try
 			{
 			}
 			finally
 			{
 				Interlocked.Increment(ref initializedModuleCount);
-				flag = true;
+				countIncremented = true;
 			}
 			InitializeModuleCore(languageSupport);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (countIncremented)
 			{
 				CleanupAfterFailure(languageSupport, ex);
 			}
@@ -352,7 +352,7 @@ internal unsafe partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (countIncremented)
 			{
 				CleanupAfterFailure(languageSupport, null);
 			}
