@@ -183,7 +183,7 @@ namespace Tests.MapSystem
 				found.Sort();
 				Assert.Equal( "CrateB1 FloorB ZoneB", string.Join( " ", found ) );
 
-				Map.ROctreeNode root = (Map.ROctreeNode)map.o5co8ukmFj;
+				Map.ROctreeNode root = (Map.ROctreeNode)map.RootNode;
 				RendererWorld.Instance._RenderOneFrame( 1 );
 				SceneNode crateB1 = MapRun.Mesh( "CrateB1" ).ParentSceneNode;
 				SceneNode outdoors = MapRun.Mesh( "CrateOutdoors" ).ParentSceneNode;

@@ -15,13 +15,13 @@ namespace a
   internal static class MeshNodeSplitter
   {
     private static List<MeshNodeSplitter.Batch> resultBatches;
-    private static Map.m nodeCallback;
+    private static Map.VisitCellsCallback nodeCallback;
 
     static MeshNodeSplitter()
     {
     }
 
-    private static void AddBatch(Map.ROAKgL4KUpKYjUHMvou node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
+    private static void AddBatch(Map.OctreeNode node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
     {
       // Every batch needs at least one vertex; a null index list means a non-indexed batch, but a
       // non-null one must be non-empty.
@@ -49,9 +49,9 @@ namespace a
     /// Recurses down the node tree; a node with no child array is a leaf and receives the whole
     /// piece as one batch.
     /// </summary>
-    private static void SplitToNodes(Map.ROAKgL4KUpKYjUHMvou node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
+    private static void SplitToNodes(Map.OctreeNode node, Material material, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices)
     {
-      if (node.s9rJmmp5R == null)
+      if (node.ChildNodes == null)
       {
         MeshNodeSplitter.AddBatch(node, material, declaration, vertices, indices);
       }
@@ -59,18 +59,18 @@ namespace a
       {
         // Only axes spanning more than one cell are cut, so a node two cells wide in X but one in
         // Y and Z yields at most two pieces.
-        Vec3i size = node.TOPbdpxsv.GetSize();
+        Vec3i size = node.CellBounds.GetSize();
         bool flag1 = size.X > 1;
         bool flag2 = size.Y > 1;
         bool flag3 = size.Z > 1;
         // Integer halving: a node at minimum 4 with size 5 has its center cell at 6, and that
         // index becomes the shared face of the two halves.
-        Vec3i center = node.TOPbdpxsv.Minimum + size / 2;
+        Vec3i center = node.CellBounds.Minimum + size / 2;
         // Converts the center cell index to a world coordinate so the cutting planes line up with
         // the node grid.
-        Vec3 vec3 = Map.Instance.x1xoTyQXN6.Minimum + center.ToVec3() * Map.Instance.NodeSize;
+        Vec3 vec3 = Map.Instance.MapBounds.Minimum + center.ToVec3() * Map.Instance.NodeSize;
         List<MeshNodeSplitter.Piece> pieceList1 = new List<MeshNodeSplitter.Piece>();
-        MeshNodeSplitter.Piece piece1 = new MeshNodeSplitter.Piece(node.TOPbdpxsv, vertices, indices);
+        MeshNodeSplitter.Piece piece1 = new MeshNodeSplitter.Piece(node.CellBounds, vertices, indices);
         pieceList1.Add(piece1);
         if (flag1)
         {
@@ -155,7 +155,7 @@ namespace a
         }
         // Each piece should match one child's cell bounds; more pieces than children means the
         // grid and the tree disagree.
-        Trace.Assert(node.s9rJmmp5R.Length >= pieceList1.Count);
+        Trace.Assert(node.ChildNodes.Length >= pieceList1.Count);
         foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
         {
           Boundsi boundsi = piece2.IndexBounds;
@@ -166,14 +166,14 @@ namespace a
             Map instance = Map.Instance;
             Boundsi boundsi2 = new Boundsi(boundsi.Minimum, boundsi.Minimum);
             if (MeshNodeSplitter.nodeCallback == null)
-              MeshNodeSplitter.nodeCallback = new Map.m(MeshNodeSplitter.OnNode);
-            instance.vJmJKClOh(boundsi2, MeshNodeSplitter.nodeCallback);
+              MeshNodeSplitter.nodeCallback = new Map.VisitCellsCallback(MeshNodeSplitter.OnNode);
+            instance.VisitCells(boundsi2, MeshNodeSplitter.nodeCallback);
           }
-          foreach (Map.ROAKgL4KUpKYjUHMvou childNode in node.s9rJmmp5R)
+          foreach (Map.OctreeNode childNode in node.ChildNodes)
           {
             // Pieces reach a child only when its bounds equal the piece bounds exactly; a piece
             // with no matching child is dropped.
-            if (childNode != null && childNode.TOPbdpxsv == piece2.IndexBounds)
+            if (childNode != null && childNode.CellBounds == piece2.IndexBounds)
             {
               MeshNodeSplitter.SplitToNodes(childNode, material, declaration, piece2.Vertices, piece2.Indices);
               break;
@@ -305,7 +305,7 @@ namespace a
           }
         }
       }
-      MeshNodeSplitter.SplitToNodes(Map.Instance.o5co8ukmFj, material, declaration, vertices, indices);
+      MeshNodeSplitter.SplitToNodes(Map.Instance.RootNode, material, declaration, vertices, indices);
       if (flag)
         HardwareBufferManager.Instance.DestroyVertexDeclaration(declaration);
       // Clearing the field avoids keeping the caller's list alive after the call returns.
@@ -315,11 +315,11 @@ namespace a
     public static void SplitVertices(VertexDeclaration declaration, List<byte[]> vertices, List<int> indices, Material material, List<MeshNodeSplitter.Batch> result)
     {
       MeshNodeSplitter.resultBatches = result;
-      MeshNodeSplitter.SplitToNodes(Map.Instance.o5co8ukmFj, material, declaration, vertices, indices);
+      MeshNodeSplitter.SplitToNodes(Map.Instance.RootNode, material, declaration, vertices, indices);
       MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
     }
 
-    private static void OnNode(Map.ROAKgL4KUpKYjUHMvou node)
+    private static void OnNode(Map.OctreeNode node)
     {
     }
 

@@ -99,13 +99,13 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// The octree node as the mesh splitter sees it: child slots and cell bounds.
 		/// </summary>
-		internal abstract class ROAKgL4KUpKYjUHMvou : Area
+		internal abstract class OctreeNode : Area
 		{
-			internal abstract ROAKgL4KUpKYjUHMvou[] s9rJmmp5R { get; }
-			internal abstract Boundsi TOPbdpxsv { get; }
+			internal abstract OctreeNode[] ChildNodes { get; }
+			internal abstract Boundsi CellBounds { get; }
 		}
 
-		internal delegate void m( ROAKgL4KUpKYjUHMvou node );
+		internal delegate void VisitCellsCallback( OctreeNode node );
 		internal delegate void VisitInsideFrustumCallback( ROctreeNode node, bool includeNode );
 		internal delegate void VisitInsideConvexCallback( ROctreeNode node );
 		internal delegate bool VisitInsideFrustumPortalsCallback( ROctreeNode node, bool includeNode );
@@ -125,7 +125,7 @@ namespace Engine.MapSystem
 		struct DataItem4 { }
 		struct DataItem5 { }
 
-		internal partial class ROctreeNode : ROAKgL4KUpKYjUHMvou
+		internal partial class ROctreeNode : OctreeNode
 		{
 			//visibility pass
 			public bool visibilityAdded;
@@ -150,12 +150,12 @@ namespace Engine.MapSystem
 			{
 			}
 
-			internal override ROAKgL4KUpKYjUHMvou[] s9rJmmp5R
+			internal override OctreeNode[] ChildNodes
 			{
 				get { return Children; }
 			}
 
-			internal override Boundsi TOPbdpxsv
+			internal override Boundsi CellBounds
 			{
 				get { return IndexBounds; }
 			}
@@ -207,18 +207,13 @@ namespace Engine.MapSystem
 			get { return mapBounds; }
 		}
 
-		internal Bounds x1xoTyQXN6
-		{
-			get { return mapBounds; }
-		}
-
 		/// <summary>The octree's leaves by cell index, [z][y][x]; a null slot is a cell with no leaf yet.</summary>
 		internal ROctreeNode[][][] Tree
 		{
 			get { return sceneGraphNodesGrid; }
 		}
 
-		internal ROAKgL4KUpKYjUHMvou o5co8ukmFj
+		internal OctreeNode RootNode
 		{
 			get { return sceneGraphRootNode; }
 		}
@@ -332,7 +327,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// Calls back the leaf of each cell of the bounds (both ends included), making the missing ones.
 		/// </summary>
-		internal void vJmJKClOh( Boundsi bounds, m callback )
+		internal void VisitCells( Boundsi bounds, VisitCellsCallback callback )
 		{
 			List<ROctreeNode> leaves = new List<ROctreeNode>();
 			GetNodes( bounds, true, leaves );
