@@ -545,7 +545,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// Keeps a free mesh of a create-object list for its life time (0: while the map exists).
 		/// </summary>
-		internal void NBpBH9arJ( MeshObject meshObject, SceneNode sceneNode, float lifeTime )
+		internal void AddTimedMeshObject( MeshObject meshObject, SceneNode sceneNode, float lifeTime )
 		{
 			AddTimedObject( meshObject, sceneNode, lifeTime );
 		}
@@ -553,7 +553,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// Keeps a free particle system of a create-object list for its life time (0: while the map exists).
 		/// </summary>
-		internal void tsyDQVTyW( ParticleSystem particleSystem, SceneNode sceneNode, float lifeTime )
+		internal void AddTimedParticleSystem( ParticleSystem particleSystem, SceneNode sceneNode, float lifeTime )
 		{
 			AddTimedObject( particleSystem, sceneNode, lifeTime );
 		}

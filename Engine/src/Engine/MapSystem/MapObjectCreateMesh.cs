@@ -198,7 +198,7 @@ namespace Engine.MapSystem
 				meshObject.NormalizeNormals = !scale.Equals(new Vec3(1, 1, 1), .01f);
 
 
-				Map.Instance.NBpBH9arJ(meshObject, createdNode, LifeTime);
+				Map.Instance.AddTimedMeshObject(meshObject, createdNode, LifeTime);
 				node = createdNode;
 			}
 			else

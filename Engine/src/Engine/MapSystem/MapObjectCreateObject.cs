@@ -321,7 +321,7 @@ namespace Engine.MapSystem
 			foreach (var childBlock in block.Childs)
 			{
 				var typeName = childBlock.Name;
-				var item = MapSystemWorld.evqYUTwT7(typeName);
+				var item = MapSystemWorld.GetMapObjectCreateObjectClass(typeName);
 				if (item == null)
 				{
 					Log.Error(global::StringDecoder.DecodeBase64("TQBhAHAATwBiAGoAZQBjAHQAQwByAGUAYQB0AGUATwBiAGoAZQBjAHQAQwBvAGwAbABlAGMAdABpAG8AbgAgADoAIABpAG4AdgBhAGwAaQBkACAAYwByAGUAYQB0AGUAIABvAGIAagBlAGMAdAAgAHQAeQBwAGUAIAAiAHsAMQB9ACIA"), block.Name, typeName);

@@ -137,7 +137,7 @@ namespace Engine.MapSystem
 				createdNode.Scale = scale;
 				createdNode.Attach(particle);
 
-				Map.Instance.tsyDQVTyW(particle, createdNode, LifeTime);
+				Map.Instance.AddTimedParticleSystem(particle, createdNode, LifeTime);
 
 				node = createdNode;
 			}

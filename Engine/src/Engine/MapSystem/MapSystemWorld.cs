@@ -46,7 +46,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// The create-object class whose text block has the name, or null.
 		/// </summary>
-		internal static MapObjectCreateObjectClass evqYUTwT7( string typeName )
+		internal static MapObjectCreateObjectClass GetMapObjectCreateObjectClass( string typeName )
 		{
 			foreach( MapObjectCreateObjectClass item in _MapObjectCreateObjectClasses )
 			{
