@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using a;
 using Engine;
 using Engine.FileSystem;
 using Engine.MapSystem;

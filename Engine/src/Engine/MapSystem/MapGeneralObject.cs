@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using a;
 using Engine.EntitySystem;
 using Engine.MathEx;
 using Engine.Renderer;

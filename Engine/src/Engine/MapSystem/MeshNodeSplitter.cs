@@ -6,7 +6,7 @@ using Engine.MapSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 
-namespace a
+namespace Engine.MapSystem
 {
   /// <summary>
   /// Keeps the output list in a static field while a split runs, so calls must not overlap or nest
@@ -36,7 +36,7 @@ namespace a
       // into world space.
       int offset = declaration.Elements[positionIndex].Offset;
       foreach (byte[] vertex in vertices)
-        bounds.Add(vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.rB3koMp3h(vertex, offset));
+        bounds.Add(VertexBytes.ReadVec3(vertex, offset));
       MeshNodeSplitter.Batch batch = new MeshNodeSplitter.Batch();
       batch.VertexData = vertexData;
       batch.IndexData = indexData;
@@ -83,7 +83,7 @@ namespace a
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
             // A side with no geometry comes back null and produces no piece, so empty halves never
             // reach a child node.
             if (vertices1 != null)
@@ -112,7 +112,7 @@ namespace a
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
             if (vertices1 != null)
             {
               Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, center.Y, pieceBounds.Maximum.Z));
@@ -138,7 +138,7 @@ namespace a
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            b.vdXCkXcuoWstruEtyM.ao(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
             if (vertices1 != null)
             {
               Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, pieceBounds.Maximum.Y, center.Z));
@@ -289,7 +289,7 @@ namespace a
             {
               if (element.Type == VertexElementType.Float3)
               {
-                Vec3 vec = vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.rB3koMp3h(target, element.Offset);
+                Vec3 vec = VertexBytes.ReadVec3(target, element.Offset);
                 if (element.Semantic == VertexElementSemantic.Normal || element.Semantic == VertexElementSemantic.Tangent || element.Semantic == VertexElementSemantic.Binormal)
                 {
                   // Directions take rotation only and are renormalized, so scale and translation
@@ -299,7 +299,7 @@ namespace a
                 }
                 else
                   vec *= transform;
-                vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.lp(target, element.Offset, vec);
+                VertexBytes.WriteVec3(target, element.Offset, vec);
               }
             }
           }

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using Engine.MathEx;
 using Engine.Renderer;
 
-namespace b
+namespace Engine.MapSystem
 {
 	/// <summary>
 	/// Cuts triangle geometry (vertices as byte arrays of one declaration) by a plane.
 	/// </summary>
-	internal static class vdXCkXcuoWstruEtyM
+	internal static class GeometrySplitter
 	{
 		/// <summary>The triangles of one side; indexed output keeps the shared vertices shared.</summary>
 		class Part
@@ -63,7 +63,7 @@ namespace b
 		/// positive side; a triangle that crosses it is cut, the new vertices interpolated. A side
 		/// with nothing gets nulls; without indices the outputs have none either.
 		/// </summary>
-		internal static void ao( Plane plane, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices,
+		internal static void SplitByPlane( Plane plane, VertexDeclaration declaration, List<byte[]> vertices, List<int> indices,
 			out List<byte[]> vertices1, out List<int> indices1, out List<byte[]> vertices2, out List<int> indices2 )
 		{
 			int positionOffset = declaration.Elements[ declaration.FindElementBySemantic( VertexElementSemantic.Position ) ].Offset;
@@ -81,7 +81,7 @@ namespace b
 				for( int k = 0; k < 3; k++ )
 				{
 					corner[ k ] = indices != null ? indices[ n + k ] : n + k;
-					distance[ k ] = plane.GetDistance( vyWg0vCQeQE3AcNkc5n.fkIj8qCUDa9CrX4YvMt.rB3koMp3h( vertices[ corner[ k ] ], positionOffset ) );
+					distance[ k ] = plane.GetDistance( VertexBytes.ReadVec3( vertices[ corner[ k ] ], positionOffset ) );
 					anyNegative |= distance[ k ] < 0;
 					anyPositive |= distance[ k ] > 0;
 				}
