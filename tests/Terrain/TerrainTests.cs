@@ -77,7 +77,7 @@ namespace Tests.Terrain
 			using( new TerrainRun() )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				Assert.Equal( 16, terrain.ZwQoDSMnSx.Sum( row => row.Length ) );
+				Assert.Equal( 16, terrain.cells.Sum( row => row.Length ) );
 				Assert.Equal( FileHeight( 20, 30 ), terrain.GetHeight( new Vec2i( 20, 30 ) ), 4 );
 				float h00 = FileHeight( 20, 30 ), h10 = FileHeight( 21, 30 ), h01 = FileHeight( 20, 31 ), h11 = FileHeight( 21, 31 );
 				Assert.NotEqual( h00 + h11, h10 + h01, 3 );
@@ -107,7 +107,7 @@ namespace Tests.Terrain
 			using( new TerrainRun() )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				HeightmapTerrain.Cell cell = terrain.ZwQoDSMnSx[ 1 ][ 1 ];
+				HeightmapTerrain.Cell cell = terrain.cells[ 1 ][ 1 ];
 				List<Vec3> before = TerrainRun.Vertices( cell );
 				terrain.SetHeightCoefficient( new Vec2i( 20, 30 ), 1 );
 				terrain.UpdateVerticesGeometryBuffers( new Recti( 20, 30, 20, 30 ), true, true );
@@ -126,10 +126,10 @@ namespace Tests.Terrain
 			using( new TerrainRun() )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				HeightmapTerrain.Cell cell = terrain.ZwQoDSMnSx[ 1 ][ 1 ];
+				HeightmapTerrain.Cell cell = terrain.cells[ 1 ][ 1 ];
 				List<Vec3> before = TerrainRun.Vertices( cell );
 				float error = cell.Levels[ 1 ].error;
-				terrain.y9pos5Jly1[ 63 - 30 ][ 20 ] = 65535;
+				terrain.heightmap[ 63 - 30 ][ 20 ] = 65535;
 				terrain.UpdateVerticesGeometryBuffers( new Recti( 20, 30, 20, 30 ), false, true );
 				Assert.Equal( before, TerrainRun.Vertices( cell ) );
 				Assert.NotEqual( error, cell.Levels[ 1 ].error );
@@ -145,7 +145,7 @@ namespace Tests.Terrain
 			using( new TerrainRun() )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				HeightmapTerrain.Cell cell = terrain.ZwQoDSMnSx[ 1 ][ 1 ];
+				HeightmapTerrain.Cell cell = terrain.cells[ 1 ][ 1 ];
 				int beside = ( 30 - 16 ) * 17 + 21 - 16;
 				Vec3 normal = TerrainRun.Vertices( cell, true )[ beside ];
 				terrain.SetHeightCoefficient( new Vec2i( 20, 30 ), 1 );
@@ -165,9 +165,9 @@ namespace Tests.Terrain
 					using( new TerrainRun() )
 					{
 						HeightmapTerrain terrain = TerrainRun.Frames();
-						terrain.y9pos5Jly1[ 63 - 30 ][ 20 ] = 65535;
+						terrain.heightmap[ 63 - 30 ][ 20 ] = 65535;
 						terrain.UpdateCollision( new Recti( 20, 30, 20, 30 ) );
-						Physics.Body body = terrain.UL24jKkpPm;
+						Physics.Body body = terrain.collisionBody;
 						Assert.Equal( new Vec3( -72, -32, 0 ), body.Position );
 						if( heightFields )
 							Assert.Equal( 4, Assert.IsType<Physics.HeightFieldShape>( Assert.Single( body.Shapes ) ).Heights[ 30 * 64 + 20 ], 4 );
@@ -196,7 +196,7 @@ namespace Tests.Terrain
 			using( new TerrainRun() )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				List<HeightmapTerrain.Cell> cells = terrain.ZwQoDSMnSx.SelectMany( row => row ).ToList();
+				List<HeightmapTerrain.Cell> cells = terrain.cells.SelectMany( row => row ).ToList();
 				HashSet<HeightmapTerrain.Cell> queued = new HashSet<HeightmapTerrain.Cell>();
 				StaticMeshObject.AddToRenderQueueDelegate handler = delegate( StaticMeshObject sender, Camera camera, ref bool allowRender )
 				{
@@ -227,7 +227,7 @@ namespace Tests.Terrain
 			{
 				HeightmapTerrain terrain = null;
 				Assert.Contains( "Error", MapRun.Capture( () => terrain = TerrainRun.Frames() ) );
-				Assert.Equal( 4, terrain.ZwQoDSMnSx.Sum( row => row.Length ) );
+				Assert.Equal( 4, terrain.cells.Sum( row => row.Length ) );
 				Assert.Equal( 0, terrain.GetHeight( new Vec2( 3, 3 ) ) );
 			}
 		}
@@ -242,9 +242,9 @@ namespace Tests.Terrain
 				HeightmapTerrain terrain = TerrainRun.Frames();
 				for( int layer = 1; layer < 3; layer++ )
 				{
-					terrain.yvDoiogID3[ layer ].maskData = new byte[ 64 ][];
+					terrain.layers[ layer ].maskData = new byte[ 64 ][];
 					for( int y = 0; y < 64; y++ )
-						terrain.yvDoiogID3[ layer ].maskData[ y ] = Enumerable.Range( 0, 64 ).Select( x => (byte)( x * y * layer ) ).ToArray();
+						terrain.layers[ layer ].maskData[ y ] = Enumerable.Range( 0, 64 ).Select( x => (byte)( x * y * layer ) ).ToArray();
 				}
 				string masks = Path.Combine( run.Directory, "Maps/T/Masks" );
 				System.IO.Directory.CreateDirectory( masks );
@@ -255,9 +255,9 @@ namespace Tests.Terrain
 				HeightmapTerrain loaded = null;
 				Assert.DoesNotContain( "Error", MapRun.Capture( () => loaded = TerrainRun.Frames() ) );
 				for( int layer = 1; layer < 3; layer++ )
-					Assert.Equal( terrain.yvDoiogID3[ layer ].maskData, loaded.yvDoiogID3[ layer ].maskData );
+					Assert.Equal( terrain.layers[ layer ].maskData, loaded.layers[ layer ].maskData );
 
-				loaded.yvDoiogID3.RemoveAt( 2 );
+				loaded.layers.RemoveAt( 2 );
 				TerrainRun.Call( loaded, "saveMasks" );
 				Assert.Single( System.IO.Directory.GetFiles( masks ) );
 			}
@@ -271,11 +271,11 @@ namespace Tests.Terrain
 			using( new TerrainRun( maskedTerrain ) )
 			{
 				HeightmapTerrain terrain = TerrainRun.Frames();
-				byte[][] mask = terrain.yvDoiogID3[ 1 ].maskData;
+				byte[][] mask = terrain.layers[ 1 ].maskData;
 				for( int y = 0; y < 4; y++ )
 					mask[ y ][ 63 - y ] = 255;
 				TerrainRun.Call( terrain, "clampCellArea", Vec2i.Zero, new Vec2i( 63, 63 ) );
-				HeightmapTerrain.Cell[] cells = terrain.ZwQoDSMnSx.SelectMany( row => row ).ToArray();
+				HeightmapTerrain.Cell[] cells = terrain.cells.SelectMany( row => row ).ToArray();
 				Assert.Equal( new int[] { 0, 0, 0, 1 }, cells.Select( cell => cell.Tiles.Count ).ToArray() );
 				Assert.Equal( 1, cells[ 3 ].Tiles[ 0 ].layer );
 			}

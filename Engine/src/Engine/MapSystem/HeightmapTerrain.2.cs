@@ -94,8 +94,8 @@ namespace Engine.MapSystem
 			{
 				this.terrain = terrain;
 				this.index = index;
-				lodBackIndex = index * terrain.MkloprSE3Z;
-				maxCellIndex = lodBackIndex + new Vec2i( terrain.MkloprSE3Z, terrain.MkloprSE3Z );
+				lodBackIndex = index * terrain.cellSize;
+				maxCellIndex = lodBackIndex + new Vec2i( terrain.cellSize, terrain.cellSize );
 				terrain.ClampCellIndex( ref maxCellIndex );
 			}
 
@@ -117,11 +117,11 @@ namespace Engine.MapSystem
 			/// <summary>The cell's first mask texel and, in its mask page, the first texel of its tile.</summary>
 			internal void calculateTilesPosition()
 			{
-				if( terrain.TkmoyAoUjq == 0 )
+				if( terrain.tilesPerPage == 0 )
 					terrain.calculateTileSize();
 				tilesPosition = terrain.MaskToCellIndex( lodBackIndex );
-				Vec2i inPage = new Vec2i( index.X % terrain.TkmoyAoUjq, index.Y % terrain.TkmoyAoUjq );
-				texturePosition = inPage * terrain.qyRod8O3pt + new Vec2i( 1, 1 );
+				Vec2i inPage = new Vec2i( index.X % terrain.tilesPerPage, index.Y % terrain.tilesPerPage );
+				texturePosition = inPage * terrain.pageTileSize + new Vec2i( 1, 1 );
 			}
 
 			/// <summary>The mask texels that the cell covers along each side.</summary>
@@ -266,64 +266,59 @@ namespace Engine.MapSystem
 		[FieldSerialize( "heightmapFile" )]
 		string heightmapFile = "";
 		[FieldSerialize( "heightmapSize" )]
-		internal int mH5oO6aG4a = 64;
+		internal int heightmapSize = 64;
 		[FieldSerialize( "maskSize" )]
-		internal int W7goxBtYgm = 64;
+		internal int maskSize = 64;
 		[FieldSerialize( "horizontalSize" )]
-		float PsKoWM06bb = 100;
+		float horizontalSize = 100;
 		[FieldSerialize( "heightRange" )]
-		float cCToZhlH50 = 10;
+		float heightRange = 10;
 		[FieldSerialize( "castShadows" )]
-		bool J2VoNAfNhl = true;
-		LODMethodTypes ac2otlkEil = LODMethodTypes.Geomipmapping;
+		bool castShadows = true;
+		LODMethodTypes lodMethod = LODMethodTypes.Geomipmapping;
 		//the coarsest level of detail
-		int o5co8ukmFj = 3;
+		int maxLodLevel = 3;
 		//height samples along a cell and along a collision tile
-		int MkloprSE3Z = 16;
-		int mh14IBgSmb = 16;
+		int cellSize = 16;
+		int collisionTileSize = 16;
 		//the masks' directory in the map's directory
-		string eCiolf3XYO = "Masks";
-		internal List<Layer> yvDoiogID3 = new List<Layer>();
+		string masksDirectory = "Masks";
+		internal List<Layer> layers = new List<Layer>();
 
 		//from the settings (calculateCoefficients, calculateTileSize): the terrain's bounds, the spacing
 		//of the samples and of the mask texels and their inverses, the cells and collision tiles
 		//along a side, the levels of detail, and the mask pages' layout
-		Bounds EA3oGFTvOZ;
-		float W6ioKFT5CT;
-		float ZkloXqkP0H;
-		float fa7oBuIfl9;
-		float xuYof5ovso;
-		int LixoqXNCar;
-		int NBq4PRQOYs;
-		byte Ks2oFoetLy;
-		int qyRod8O3pt;
-		int bl;
-		float bm;
-		int TkmoyAoUjq;
-		int jDCo3B0TbE;
+		Bounds terrainBounds;
+		float sampleSpacing;
+		float sampleSpacingInv;
+		float maskTexelSpacing;
+		float maskTexelSpacingInv;
+		int cellCount;
+		int collisionTileCount;
+		byte lodLevelCount;
+		int pageTileSize;
+		int pageSize;
+		float pageSizeInv;
+		int tilesPerPage;
+		int pageCount;
 
 		//the heights (rows flipped), the normals (NaN: not yet computed) and the cells
-		internal ushort[][] y9pos5Jly1;
-		internal Vec3[][] YbyoS3YOpc;
-		internal Cell[][] ZwQoDSMnSx;
-		CellListPool H6d4VQe0ke = new CellListPool();
+		internal ushort[][] heightmap;
+		internal Vec3[][] normals;
+		internal Cell[][] cells;
+		CellListPool cellListPool = new CellListPool();
 
 		//the heights come from the height file, or start cleared; they have been read; the cells
 		//are to take the masks and settings on the next frame
-		bool q6GonEyAqZ;
-		bool bn;
-		bool QabozvBbDP;
-		bool cXwo6sTfi9;
+		bool needLoadData;
+		bool needClearData;
+		bool dataLoaded;
+		bool needUpdateCells;
 
 		//the collision: the static body, its height field, or its shape per collision tile
-		internal Physics.Body UL24jKkpPm;
-		internal Physics.HeightFieldShape x3S4Ax354e;
+		internal Physics.Body collisionBody;
+		internal Physics.HeightFieldShape heightFieldShape;
 		Physics.MeshShape[] collisionTileShapes;
-
-		Vec3 xdOoc0Xb5C
-		{
-			get { return Position; }
-		}
 
 		/// <summary>Reads the layers, the child blocks "layer" with their names.</summary>
 		protected internal override bool OnLoad( TextBlock block )
@@ -331,7 +326,7 @@ namespace Engine.MapSystem
 			foreach( TextBlock child in block.Childs )
 			{
 				if( child.Name == "layer" )
-					yvDoiogID3.Add( new Layer( child.GetAttribute( "name" ) ) );
+					layers.Add( new Layer( child.GetAttribute( "name" ) ) );
 			}
 			return base.OnLoad( block );
 		}
@@ -341,9 +336,9 @@ namespace Engine.MapSystem
 		{
 			base.OnPostCreate( loaded );
 			if( heightmapFile != "" )
-				q6GonEyAqZ = true;
+				needLoadData = true;
 			else
-				bn = true;
+				needClearData = true;
 		}
 
 		protected override void OnDestroy()
@@ -360,25 +355,25 @@ namespace Engine.MapSystem
 		/// </summary>
 		void readData( bool clear )
 		{
-			QabozvBbDP = true;
+			dataLoaded = true;
 			calculateCoefficients();
-			y9pos5Jly1 = new ushort[ mH5oO6aG4a ][];
-			for( int y = 0; y < mH5oO6aG4a; y++ )
-				y9pos5Jly1[ y ] = new ushort[ mH5oO6aG4a ];
+			heightmap = new ushort[ heightmapSize ][];
+			for( int y = 0; y < heightmapSize; y++ )
+				heightmap[ y ] = new ushort[ heightmapSize ];
 
 			if( !clear )
 			{
 				string fileName = Path.Combine( Map.Instance.GetVirtualFileDirectory(), heightmapFile );
 				try
 				{
-					byte[] data = new byte[ mH5oO6aG4a * mH5oO6aG4a * 2 ];
+					byte[] data = new byte[ heightmapSize * heightmapSize * 2 ];
 					using( Stream stream = VirtualFile.Open( fileName ) )
 					{
 						if( stream.Length != data.Length || stream.Read( data, 0, data.Length ) != data.Length )
-							throw new Exception( string.Format( "it does not hold {0}x{0} 16-bit heights", mH5oO6aG4a ) );
+							throw new Exception( string.Format( "it does not hold {0}x{0} 16-bit heights", heightmapSize ) );
 					}
-					for( int y = 0; y < mH5oO6aG4a; y++ )
-						Buffer.BlockCopy( data, y * mH5oO6aG4a * 2, y9pos5Jly1[ y ], 0, mH5oO6aG4a * 2 );
+					for( int y = 0; y < heightmapSize; y++ )
+						Buffer.BlockCopy( data, y * heightmapSize * 2, heightmap[ y ], 0, heightmapSize * 2 );
 				}
 				catch( Exception ex )
 				{
@@ -389,25 +384,25 @@ namespace Engine.MapSystem
 			createCells();
 			loadMasks();
 			UpdateCollision( true );
-			cXwo6sTfi9 = true;
+			needUpdateCells = true;
 		}
 
 		void ClampCellIndex( ref Vec2i index )
 		{
 			if( index.X < 0 )
 				index.X = 0;
-			if( index.X >= mH5oO6aG4a )
-				index.X = mH5oO6aG4a - 1;
+			if( index.X >= heightmapSize )
+				index.X = heightmapSize - 1;
 			if( index.Y < 0 )
 				index.Y = 0;
-			if( index.Y >= mH5oO6aG4a )
-				index.Y = mH5oO6aG4a - 1;
+			if( index.Y >= heightmapSize )
+				index.Y = heightmapSize - 1;
 		}
 
 		/// <summary>The world height of the sample.</summary>
 		public float GetHeight( Vec2i index )
 		{
-			return EA3oGFTvOZ.Minimum.Z + y9pos5Jly1[ mH5oO6aG4a - 1 - index.Y ][ index.X ] * ( cCToZhlH50 / 65535 );
+			return terrainBounds.Minimum.Z + heightmap[ heightmapSize - 1 - index.Y ][ index.X ] * ( heightRange / 65535 );
 		}
 
 		float getHeightClampIndex( Vec2i index )
@@ -419,7 +414,7 @@ namespace Engine.MapSystem
 		/// <summary>Forgets what was derived from the heights: the normals are computed anew.</summary>
 		void ClearFromGridHeightCache()
 		{
-			foreach( Vec3[] row in YbyoS3YOpc )
+			foreach( Vec3[] row in normals )
 			{
 				for( int x = 0; x < row.Length; x++ )
 					row[ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
@@ -438,7 +433,7 @@ namespace Engine.MapSystem
 					level.IndexBuffer.Dispose();
 				cell.Levels.Clear();
 			}
-			for( int n = 0; n < Ks2oFoetLy; n++ )
+			for( int n = 0; n < lodLevelCount; n++ )
 				cell.Levels.Add( new Cell.Level( getGridIndices( cell.Size, 1 << n ) ) );
 
 			VertexDeclaration declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
@@ -544,7 +539,7 @@ namespace Engine.MapSystem
 				foreach( Vec2i offset in new Vec2i[] { new Vec2i( -1, 0 ), new Vec2i( 1, 0 ), new Vec2i( 0, -1 ), new Vec2i( 0, 1 ) } )
 				{
 					Vec2i index = cell.index + offset;
-					if( index.X >= 0 && index.Y >= 0 && index.X < LixoqXNCar && index.Y < LixoqXNCar )
+					if( index.X >= 0 && index.Y >= 0 && index.X < cellCount && index.Y < cellCount )
 						cell.neighbors.Add( getCell( index ) );
 				}
 			} );
@@ -562,9 +557,9 @@ namespace Engine.MapSystem
 		{
 			rebuildChangedCells2( delegate( Cell cell )
 			{
-				cell.CellObject.CastShadows = J2VoNAfNhl;
+				cell.CellObject.CastShadows = castShadows;
 				if( cell.ShadowObject != null )
-					cell.ShadowObject.CastShadows = J2VoNAfNhl;
+					cell.ShadowObject.CastShadows = castShadows;
 			} );
 		}
 
@@ -574,7 +569,7 @@ namespace Engine.MapSystem
 		/// </summary>
 		void freePageBuffers()
 		{
-			TkmoyAoUjq = 0;
+			tilesPerPage = 0;
 		}
 
 		/// <summary>
@@ -598,9 +593,9 @@ namespace Engine.MapSystem
 		void createMaskTiles( Cell cell )
 		{
 			List<int> triangles = cell.Levels[ 0 ].indices;
-			for( int layer = 1; layer < yvDoiogID3.Count; layer++ )
+			for( int layer = 1; layer < layers.Count; layer++ )
 			{
-				byte[][] mask = yvDoiogID3[ layer ].maskData;
+				byte[][] mask = layers[ layer ].maskData;
 				if( mask == null )
 					continue;
 				float[] values = new float[ cell.Size.X * cell.Size.Y ];
@@ -608,7 +603,7 @@ namespace Engine.MapSystem
 				{
 					Vec2i maskIndex = MaskToCellIndex( cell.LODBackIndex + new Vec2i( n % cell.Size.X, n / cell.Size.X ) );
 					ClampMaskIndex( ref maskIndex );
-					values[ n ] = mask[ W7goxBtYgm - 1 - maskIndex.Y ][ maskIndex.X ] / 255.0f;
+					values[ n ] = mask[ maskSize - 1 - maskIndex.Y ][ maskIndex.X ] / 255.0f;
 				}
 				List<int> indices = new List<int>();
 				for( int n = 0; n < triangles.Count; n += 3 )
@@ -639,28 +634,28 @@ namespace Engine.MapSystem
 			if( recreate )
 			{
 				destroyCollision();
-				UL24jKkpPm = PhysicsWorld.Instance.CreateBody( EA3oGFTvOZ.Minimum );
+				collisionBody = PhysicsWorld.Instance.CreateBody( terrainBounds.Minimum );
 				if( PhysicsWorld.Instance.IsHeightFieldShapeSupported )
 				{
-					x3S4Ax354e = new Physics.HeightFieldShape();
-					x3S4Ax354e.SampleCount = mH5oO6aG4a;
-					x3S4Ax354e.SampleSpacing = W6ioKFT5CT;
-					UL24jKkpPm.Shapes.Add( x3S4Ax354e );
+					heightFieldShape = new Physics.HeightFieldShape();
+					heightFieldShape.SampleCount = heightmapSize;
+					heightFieldShape.SampleSpacing = sampleSpacing;
+					collisionBody.Shapes.Add( heightFieldShape );
 				}
 				else
 				{
-					NBq4PRQOYs = ( mH5oO6aG4a - 2 ) / mh14IBgSmb + 1;
-					collisionTileShapes = new Physics.MeshShape[ NBq4PRQOYs * NBq4PRQOYs ];
+					collisionTileCount = ( heightmapSize - 2 ) / collisionTileSize + 1;
+					collisionTileShapes = new Physics.MeshShape[ collisionTileCount * collisionTileCount ];
 				}
 			}
 
-			if( x3S4Ax354e != null )
+			if( heightFieldShape != null )
 				updateHeightFieldBody();
 			else
 			{
-				for( int y = 0; y < NBq4PRQOYs; y++ )
+				for( int y = 0; y < collisionTileCount; y++ )
 				{
-					for( int x = 0; x < NBq4PRQOYs; x++ )
+					for( int x = 0; x < collisionTileCount; x++ )
 						createCollisionShapeForTile( new Vec2i( x, y ) );
 				}
 			}
@@ -668,40 +663,40 @@ namespace Engine.MapSystem
 
 		void updateHeightFieldBody()
 		{
-			float[] heights = new float[ mH5oO6aG4a * mH5oO6aG4a ];
-			for( int y = 0; y < mH5oO6aG4a; y++ )
+			float[] heights = new float[ heightmapSize * heightmapSize ];
+			for( int y = 0; y < heightmapSize; y++ )
 			{
-				for( int x = 0; x < mH5oO6aG4a; x++ )
-					heights[ y * mH5oO6aG4a + x ] = GetHeight( new Vec2i( x, y ) ) - UL24jKkpPm.Position.Z;
+				for( int x = 0; x < heightmapSize; x++ )
+					heights[ y * heightmapSize + x ] = GetHeight( new Vec2i( x, y ) ) - collisionBody.Position.Z;
 			}
-			x3S4Ax354e.Heights = heights;
+			heightFieldShape.Heights = heights;
 		}
 
 		/// <summary>The tile's mesh shape anew: the triangles of its samples, split as GetHeight splits them.</summary>
 		void createCollisionShapeForTile( Vec2i tile )
 		{
-			Vec2i min = tile * mh14IBgSmb;
-			Vec2i max = min + new Vec2i( mh14IBgSmb, mh14IBgSmb );
+			Vec2i min = tile * collisionTileSize;
+			Vec2i max = min + new Vec2i( collisionTileSize, collisionTileSize );
 			ClampCellIndex( ref max );
 			Vec2i size = max - min + new Vec2i( 1, 1 );
 			Physics.MeshShape shape = new Physics.MeshShape();
 			shape.Vertices = new Vec3[ size.X * size.Y ];
 			for( int n = 0; n < shape.Vertices.Length; n++ )
-				shape.Vertices[ n ] = GetHeightData( min + new Vec2i( n % size.X, n / size.X ) ) - UL24jKkpPm.Position;
+				shape.Vertices[ n ] = GetHeightData( min + new Vec2i( n % size.X, n / size.X ) ) - collisionBody.Position;
 			shape.Indices = getGridIndices( size, 1 ).ToArray();
 
-			int slot = tile.Y * NBq4PRQOYs + tile.X;
-			UL24jKkpPm.Shapes.Remove( collisionTileShapes[ slot ] );
+			int slot = tile.Y * collisionTileCount + tile.X;
+			collisionBody.Shapes.Remove( collisionTileShapes[ slot ] );
 			collisionTileShapes[ slot ] = shape;
-			UL24jKkpPm.Shapes.Add( shape );
+			collisionBody.Shapes.Add( shape );
 		}
 
 		void destroyCollision()
 		{
-			if( UL24jKkpPm != null )
-				PhysicsWorld.Instance.DestroyBody( UL24jKkpPm );
-			UL24jKkpPm = null;
-			x3S4Ax354e = null;
+			if( collisionBody != null )
+				PhysicsWorld.Instance.DestroyBody( collisionBody );
+			collisionBody = null;
+			heightFieldShape = null;
 			collisionTileShapes = null;
 		}
 	}

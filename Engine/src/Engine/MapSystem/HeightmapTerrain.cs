@@ -22,13 +22,13 @@ namespace Engine.MapSystem
 	{
 		public Vec2i GetCellIndexByPosition( Vec2 pos )
 		{
-			Vec2 p = ( pos - EA3oGFTvOZ.Minimum.ToVec2() ) * ZkloXqkP0H;
+			Vec2 p = ( pos - terrainBounds.Minimum.ToVec2() ) * sampleSpacingInv;
 			return new Vec2i( (int)p.X, (int)p.Y );
 		}
 
 		public Vec2i GetMaskIndexByPosition( Vec2 pos )
 		{
-			Vec2 p = ( pos - EA3oGFTvOZ.Minimum.ToVec2() ) * xuYof5ovso;
+			Vec2 p = ( pos - terrainBounds.Minimum.ToVec2() ) * maskTexelSpacingInv;
 			return new Vec2i( (int)p.X, (int)p.Y );
 		}
 
@@ -36,69 +36,69 @@ namespace Engine.MapSystem
 		{
 			if( index.X < 0 )
 				index.X = 0;
-			if( index.X >= LixoqXNCar )
-				index.X = LixoqXNCar - 1;
+			if( index.X >= cellCount )
+				index.X = cellCount - 1;
 			if( index.Y < 0 )
 				index.Y = 0;
-			if( index.Y >= LixoqXNCar )
-				index.Y = LixoqXNCar - 1;
+			if( index.Y >= cellCount )
+				index.Y = cellCount - 1;
 		}
 
 		void ClampTileIndex( ref Vec2i index )
 		{
 			if( index.X < 0 )
 				index.X = 0;
-			if( index.X >= NBq4PRQOYs )
-				index.X = NBq4PRQOYs - 1;
+			if( index.X >= collisionTileCount )
+				index.X = collisionTileCount - 1;
 			if( index.Y < 0 )
 				index.Y = 0;
-			if( index.Y >= NBq4PRQOYs )
-				index.Y = NBq4PRQOYs - 1;
+			if( index.Y >= collisionTileCount )
+				index.Y = collisionTileCount - 1;
 		}
 
 		public void ClampMaskIndex( ref Vec2i maskIndex )
 		{
 			if( maskIndex.X < 0 )
 				maskIndex.X = 0;
-			if( maskIndex.X >= W7goxBtYgm )
-				maskIndex.X = W7goxBtYgm - 1;
+			if( maskIndex.X >= maskSize )
+				maskIndex.X = maskSize - 1;
 			if( maskIndex.Y < 0 )
 				maskIndex.Y = 0;
-			if( maskIndex.Y >= W7goxBtYgm )
-				maskIndex.Y = W7goxBtYgm - 1;
+			if( maskIndex.Y >= maskSize )
+				maskIndex.Y = maskSize - 1;
 		}
 
 		Vec2i TilesInCellsIndex( Vec2i v )
 		{
-			return v / MkloprSE3Z;
+			return v / cellSize;
 		}
 
 		internal Vec2i CellToTileIndex( Vec2i cellIndex )
 		{
-			return cellIndex / TkmoyAoUjq;
+			return cellIndex / tilesPerPage;
 		}
 
 		Vec2i CellMaskIndex( Vec2i index )
 		{
-			return index * LixoqXNCar / W7goxBtYgm;
+			return index * cellCount / maskSize;
 		}
 
 		Vec2i MaskToCellIndex( Vec2i index )
 		{
-			return index * W7goxBtYgm / mH5oO6aG4a;
+			return index * maskSize / heightmapSize;
 		}
 
 		Vec2i TileMaskIndex( Vec2i index )
 		{
-			return index / mh14IBgSmb;
+			return index / collisionTileSize;
 		}
 
 		public void SetHeightCoefficient( Vec2i index, float coef )
 		{
 			float c = coef * 65535 + .5f;
-			y9pos5Jly1[ mH5oO6aG4a - 1 - index.Y ][ index.X ] = (ushort)c;
+			heightmap[ heightmapSize - 1 - index.Y ][ index.X ] = (ushort)c;
 
-			if( UL24jKkpPm != null )
+			if( collisionBody != null )
 			{
 				ClearFromGridHeightCache();
 				rebuildChangedCells2( delegate ( Cell cell )
@@ -112,20 +112,20 @@ namespace Engine.MapSystem
 		Vec3 GetHeightData( Vec2i index )
 		{
 			float h = GetHeight( index );
-			Vec3 min = EA3oGFTvOZ.Minimum;
-			return new Vec3( min.X + index.X * W6ioKFT5CT,
-				EA3oGFTvOZ.Minimum.Y + index.Y * W6ioKFT5CT, h );
+			Vec3 min = terrainBounds.Minimum;
+			return new Vec3( min.X + index.X * sampleSpacing,
+				terrainBounds.Minimum.Y + index.Y * sampleSpacing, h );
 		}
 
 		public Vec2 GetPositionXY( Vec2i index )
 		{
-			return EA3oGFTvOZ.Minimum.ToVec2() + new Vec2( index.X * W6ioKFT5CT,
-				index.Y * W6ioKFT5CT );
+			return terrainBounds.Minimum.ToVec2() + new Vec2( index.X * sampleSpacing,
+				index.Y * sampleSpacing );
 		}
 
 		public Vec2 GetPositionXYByMaskIndex( Vec2i index )
 		{
-			return EA3oGFTvOZ.Minimum.ToVec2() + new Vec2( index.X * fa7oBuIfl9, index.Y * fa7oBuIfl9 );
+			return terrainBounds.Minimum.ToVec2() + new Vec2( index.X * maskTexelSpacing, index.Y * maskTexelSpacing );
 		}
 
 		Vec3 GetHeightDataClampIndex( Vec2i index )
@@ -141,25 +141,25 @@ namespace Engine.MapSystem
 
 			bool dir = pos.X - v0.X > pos.Y - v0.Y;
 
-			Vec3 v1 = new Vec3( v0.X + W6ioKFT5CT, v0.Y + W6ioKFT5CT,
+			Vec3 v1 = new Vec3( v0.X + sampleSpacing, v0.Y + sampleSpacing,
 				getHeightClampIndex( new Vec2i( cell.X + 1, cell.Y + 1 ) ) );
 
 			Vec3 v2, v3;
 			if( dir )
 			{
-				v2 = new Vec3( v0.X + W6ioKFT5CT, v0.Y,
+				v2 = new Vec3( v0.X + sampleSpacing, v0.Y,
 								getHeightClampIndex( new Vec2i( cell.X + 1, cell.Y ) ) );
 				v3 = v1;
 			}
 			else
 			{
 				v2 = v1;
-				v3 = new Vec3( v0.X, v0.Y + W6ioKFT5CT,
+				v3 = new Vec3( v0.X, v0.Y + sampleSpacing,
 					getHeightClampIndex( new Vec2i( cell.X, cell.Y + 1 ) ) );
 			}
 
-			Ray ray = new Ray( new Vec3( pos.X, pos.Y, xdOoc0Xb5C.Z + cCToZhlH50 + .5f ),
-				new Vec3( 0, 0, -cCToZhlH50 - 1 ) );
+			Ray ray = new Ray( new Vec3( pos.X, pos.Y, Position.Z + heightRange + .5f ),
+				new Vec3( 0, 0, -heightRange - 1 ) );
 
 			//triangle intersect inline
 			Vec3 v10 = v2 - v0;
@@ -179,22 +179,22 @@ namespace Engine.MapSystem
 		{
 			base.OnRender( camera );
 
-			if( cXwo6sTfi9 )
+			if( needUpdateCells )
 			{
-				if( ZwQoDSMnSx != null )
+				if( cells != null )
 					rebuildAllCells();
 
 				updateCastShadows();
 
-				clampCellArea( Vec2i.Zero, new Vec2i( W7goxBtYgm - 1, W7goxBtYgm - 1 ) );
-				cXwo6sTfi9 = false;
+				clampCellArea( Vec2i.Zero, new Vec2i( maskSize - 1, maskSize - 1 ) );
+				needUpdateCells = false;
 			}
 
-			if( q6GonEyAqZ || bn )
+			if( needLoadData || needClearData )
 			{
-				if( !QabozvBbDP )
+				if( !dataLoaded )
 				{
-					bool clear = !q6GonEyAqZ;
+					bool clear = !needLoadData;
 					readData( clear );
 				}
 			}
@@ -202,7 +202,7 @@ namespace Engine.MapSystem
 
 		Vec3 getNormalByIndex( Vec2i cell )
 		{
-			Vec3 normal = YbyoS3YOpc[ cell.Y ][ cell.X ];
+			Vec3 normal = normals[ cell.Y ][ cell.X ];
 			if( float.IsNaN( normal.X ) )
 			{
 				int startX = cell.X;
@@ -214,36 +214,36 @@ namespace Engine.MapSystem
 										GetHeightData( new Vec2i( startX - 1, startY - 1 ) ),
 										GetHeightData( new Vec2i( startX, startY - 1 ) ) ).Normal;
 
-				if( startX + 1 < mH5oO6aG4a && startY - 1 >= 0 )
+				if( startX + 1 < heightmapSize && startY - 1 >= 0 )
 					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX, startY - 1 ) ),
 										GetHeightData( new Vec2i( startX + 1, startY - 1 ) ),
 										GetHeightData( new Vec2i( startX + 1, startY ) ) ).Normal;
 
-				if( startX + 1 < mH5oO6aG4a && startY + 1 < mH5oO6aG4a )
+				if( startX + 1 < heightmapSize && startY + 1 < heightmapSize )
 					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX + 1, startY ) ),
 										GetHeightData( new Vec2i( startX + 1, startY + 1 ) ),
 										GetHeightData( new Vec2i( startX, startY + 1 ) ) ).Normal;
 
-				if( startX - 1 >= 0 && startY + 1 < mH5oO6aG4a )
+				if( startX - 1 >= 0 && startY + 1 < heightmapSize )
 					normal += Plane.FromPoints( GetHeightData( new Vec2i( startX, startY + 1 ) ),
 										GetHeightData( new Vec2i( startX - 1, startY + 1 ) ),
 										GetHeightData( new Vec2i( startX - 1, startY ) ) ).Normal;
 
 				normal.Normalize();
 
-				YbyoS3YOpc[ cell.Y ][ cell.X ] = normal;
+				normals[ cell.Y ][ cell.X ] = normal;
 			}
 			return normal;
 		}
 
 		Vec2 getMaskPositionByIndexInCell( Cell cell, Vec2i index )
 		{
-			if( TkmoyAoUjq == 0 )
+			if( tilesPerPage == 0 )
 				calculateTileSize();
 
 			Vec2i tilePos = cell.GetTexturePosition() + ( MaskToCellIndex( index ) - cell.GetTilesPosition() );
 			Vec2 pos = tilePos.ToVec2() + new Vec2( .5f, .5f );
-			return pos * bm;
+			return pos * pageSizeInv;
 		}
 
 		Cell createCell( Vec2i cellIndex )
@@ -262,16 +262,16 @@ namespace Engine.MapSystem
 			cell.CellObject.UserData = cell;
 			cell.CellObject.AddToRenderQueue += cell_AddToRenderQueue;
 
-			if( ac2otlkEil != LODMethodTypes.TextureBlending )
+			if( lodMethod != LODMethodTypes.TextureBlending )
 			{
 				cell.ShadowObject = Map.Instance.CreateStaticMeshObject( bounds, Vec3.Zero, Quat.Identity, new Vec3( 1, 1, 1 ) );
 				cell.ShadowObject.UserData = cell;
 				cell.ShadowObject.AddToRenderQueue += shadowObject_AddToRenderQueue;
 			}
 
-			cell.CellObject.CastShadows = J2VoNAfNhl;
+			cell.CellObject.CastShadows = castShadows;
 			if( cell.ShadowObject != null )
-				cell.ShadowObject.CastShadows = J2VoNAfNhl;
+				cell.ShadowObject.CastShadows = castShadows;
 
 			cell.calculateTilesPosition();
 			createGeometry( cell, false );
@@ -319,66 +319,66 @@ namespace Engine.MapSystem
 
 		void calculateCoefficients()
 		{
-			W6ioKFT5CT = PsKoWM06bb / mH5oO6aG4a;
-			ZkloXqkP0H = 1 / W6ioKFT5CT;
-			fa7oBuIfl9 = PsKoWM06bb / W7goxBtYgm;
-			xuYof5ovso = 1 / fa7oBuIfl9;
-			EA3oGFTvOZ = xdOoc0Xb5C + new Bounds( new Vec3( -PsKoWM06bb * .5f, -PsKoWM06bb * .5f, 0 ),
-				new Vec3( PsKoWM06bb * .5f, PsKoWM06bb * .5f, cCToZhlH50 ) );
+			sampleSpacing = horizontalSize / heightmapSize;
+			sampleSpacingInv = 1 / sampleSpacing;
+			maskTexelSpacing = horizontalSize / maskSize;
+			maskTexelSpacingInv = 1 / maskTexelSpacing;
+			terrainBounds = Position + new Bounds( new Vec3( -horizontalSize * .5f, -horizontalSize * .5f, 0 ),
+				new Vec3( horizontalSize * .5f, horizontalSize * .5f, heightRange ) );
 
-			Ks2oFoetLy = 1;
-			for( int n = 1; n < MkloprSE3Z; n *= 2 )
-				Ks2oFoetLy++;
-			if( Ks2oFoetLy > o5co8ukmFj + 1 )
-				Ks2oFoetLy = (byte)( o5co8ukmFj + 1 );
-			if( ac2otlkEil == LODMethodTypes.TextureBlending )
-				Ks2oFoetLy = 1;
+			lodLevelCount = 1;
+			for( int n = 1; n < cellSize; n *= 2 )
+				lodLevelCount++;
+			if( lodLevelCount > maxLodLevel + 1 )
+				lodLevelCount = (byte)( maxLodLevel + 1 );
+			if( lodMethod == LODMethodTypes.TextureBlending )
+				lodLevelCount = 1;
 
-			YbyoS3YOpc = new Vec3[ mH5oO6aG4a ][];
-			for( int y = 0; y < mH5oO6aG4a; y++ )
+			normals = new Vec3[ heightmapSize ][];
+			for( int y = 0; y < heightmapSize; y++ )
 			{
-				YbyoS3YOpc[ y ] = new Vec3[ mH5oO6aG4a ];
-				for( int x = 0; x < mH5oO6aG4a; x++ )
-					YbyoS3YOpc[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
+				normals[ y ] = new Vec3[ heightmapSize ];
+				for( int x = 0; x < heightmapSize; x++ )
+					normals[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
 			}
 		}
 
 		void calculateTileSize()
 		{
-			qyRod8O3pt = ( MkloprSE3Z * W7goxBtYgm ) / mH5oO6aG4a + 3;
+			pageTileSize = ( cellSize * maskSize ) / heightmapSize + 3;
 
-			bl = 512;
-			while( qyRod8O3pt > bl )
-				bl *= 2;
-			bm = 1 / (float)bl;
+			pageSize = 512;
+			while( pageTileSize > pageSize )
+				pageSize *= 2;
+			pageSizeInv = 1 / (float)pageSize;
 
-			TkmoyAoUjq = bl / qyRod8O3pt;
-			jDCo3B0TbE = LixoqXNCar / TkmoyAoUjq;
-			if( LixoqXNCar % TkmoyAoUjq != 0 )
-				jDCo3B0TbE++;
+			tilesPerPage = pageSize / pageTileSize;
+			pageCount = cellCount / tilesPerPage;
+			if( cellCount % tilesPerPage != 0 )
+				pageCount++;
 
-			Trace.Assert( CellToTileIndex( new Vec2i( LixoqXNCar - 1, 0 ) ).X < jDCo3B0TbE );
+			Trace.Assert( CellToTileIndex( new Vec2i( cellCount - 1, 0 ) ).X < pageCount );
 		}
 
 		void createCells()
 		{
 			destroyCells();
 
-			LixoqXNCar = mH5oO6aG4a / MkloprSE3Z;
-			Trace.Assert( mH5oO6aG4a % MkloprSE3Z == 0 );
+			cellCount = heightmapSize / cellSize;
+			Trace.Assert( heightmapSize % cellSize == 0 );
 
-			ZwQoDSMnSx = new Cell[ LixoqXNCar ][];
-			for( int y = 0; y < LixoqXNCar; y++ )
-				ZwQoDSMnSx[ y ] = new Cell[ LixoqXNCar ];
+			cells = new Cell[ cellCount ][];
+			for( int y = 0; y < cellCount; y++ )
+				cells[ y ] = new Cell[ cellCount ];
 
 			//cells
-			for( int y = 0; y < LixoqXNCar; y++ )
+			for( int y = 0; y < cellCount; y++ )
 			{
-				for( int x = 0; x < LixoqXNCar; x++ )
+				for( int x = 0; x < cellCount; x++ )
 				{
 					Cell cell = createCell( new Vec2i( x, y ) );
 					if( cell != null )
-						ZwQoDSMnSx[ y ][ x ] = cell;
+						cells[ y ][ x ] = cell;
 				}
 			}
 			rebuildNeighborCells();
@@ -388,26 +388,26 @@ namespace Engine.MapSystem
 		{
 			freePageBuffers();
 
-			if( ZwQoDSMnSx == null )
+			if( cells == null )
 				return;
-			for( int y = 0; y < LixoqXNCar; y++ )
+			for( int y = 0; y < cellCount; y++ )
 			{
-				for( int x = 0; x < LixoqXNCar; x++ )
+				for( int x = 0; x < cellCount; x++ )
 				{
-					Cell cell = ZwQoDSMnSx[ y ][ x ];
+					Cell cell = cells[ y ][ x ];
 					if( cell != null )
 					{
 						destroyCell( cell );
-						ZwQoDSMnSx[ y ][ x ] = null;
+						cells[ y ][ x ] = null;
 					}
 				}
 			}
-			ZwQoDSMnSx = null;
+			cells = null;
 		}
 
 		Cell getCell( Vec2i cell )
 		{
-			return ZwQoDSMnSx[ cell.Y ][ cell.X ];
+			return cells[ cell.Y ][ cell.X ];
 		}
 
 		bool getPageAabbIntersectRay( Ray ray, CellRayDelegate callback )
@@ -416,14 +416,14 @@ namespace Engine.MapSystem
 			enumer.ray = ray;
 			enumer.callback = callback;
 			enumer.terrain = this;
-			enumer.result = H6d4VQe0ke.Alloc();
+			enumer.result = cellListPool.Alloc();
 
 			bool ret = Map.Instance.GetStaticMeshObjectsByRay( enumer.ray, enumer.Process );
 
 			foreach( Cell cell in enumer.result )
 				cell.minDistanceToIntersectedAABB = -1;
 
-			H6d4VQe0ke.Free( enumer.result );
+			cellListPool.Free( enumer.result );
 
 			return ret;
 		}
@@ -483,7 +483,7 @@ namespace Engine.MapSystem
 			{
 				for( int x = v0.X; x <= v1.X; x++ )
 				{
-					Cell cell = ZwQoDSMnSx[ y ][ x ];
+					Cell cell = cells[ y ][ x ];
 					if( cell != null )
 						callFunction( cell );
 				}
@@ -492,10 +492,10 @@ namespace Engine.MapSystem
 
 		void rebuildChangedCells2( clampCellArea_CellFunction callFunction )
 		{
-			if( ZwQoDSMnSx == null )
+			if( cells == null )
 				return;
 
-			clampCellArea( Vec2i.Zero, new Vec2i( LixoqXNCar - 1, LixoqXNCar - 1 ), callFunction );
+			clampCellArea( Vec2i.Zero, new Vec2i( cellCount - 1, cellCount - 1 ), callFunction );
 		}
 
 		/// <summary>
@@ -520,7 +520,7 @@ namespace Engine.MapSystem
 			for( int y = tile0.Y; y <= tile1.Y; y++ )
 			{
 				for( int x = tile0.X; x <= tile1.X; x++ )
-					YbyoS3YOpc[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
+					normals[ y ][ x ] = new Vec3( float.NaN, float.NaN, float.NaN );
 			}
 
 			Vec2i n1 = TilesInCellsIndex( tile0 );
@@ -538,7 +538,7 @@ namespace Engine.MapSystem
 		{
 			if( PhysicsWorld.Instance.IsHeightFieldShapeSupported )
 			{
-				if( x3S4Ax354e != null )
+				if( heightFieldShape != null )
 				{
 					updateHeightFieldBody();
 					return;
@@ -560,15 +560,15 @@ namespace Engine.MapSystem
 
 		bool loadMasks()
 		{
-			string directory = Path.Combine( Map.Instance.GetVirtualFileDirectory(), eCiolf3XYO );
-			for( int n = 1; n < yvDoiogID3.Count; n++ )
+			string directory = Path.Combine( Map.Instance.GetVirtualFileDirectory(), masksDirectory );
+			for( int n = 1; n < layers.Count; n++ )
 			{
-				Layer layer = yvDoiogID3[ n ];
+				Layer layer = layers[ n ];
 				string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
 
-				layer.maskData = new byte[ W7goxBtYgm ][];
-				for( int y = 0; y < W7goxBtYgm; y++ )
-					layer.maskData[ y ] = new byte[ W7goxBtYgm ];
+				layer.maskData = new byte[ maskSize ][];
+				for( int y = 0; y < maskSize; y++ )
+					layer.maskData[ y ] = new byte[ maskSize ];
 
 				if( !VirtualFile.Exists( fileName ) )
 				{
@@ -591,7 +591,7 @@ namespace Engine.MapSystem
 						continue;
 					}
 
-					if( imageSize.X != W7goxBtYgm || imageSize.Y != W7goxBtYgm )
+					if( imageSize.X != maskSize || imageSize.Y != maskSize )
 					{
 						Log.Error( "", layer.Name, fileName );
 						continue;
@@ -603,8 +603,8 @@ namespace Engine.MapSystem
 						continue;
 					}
 
-					for( int y = 0; y < W7goxBtYgm; y++ )
-						Array.Copy( data, y * W7goxBtYgm, layer.maskData[ y ], 0, W7goxBtYgm );
+					for( int y = 0; y < maskSize; y++ )
+						Array.Copy( data, y * maskSize, layer.maskData[ y ], 0, maskSize );
 				}
 				catch( Exception ex )
 				{
@@ -618,24 +618,24 @@ namespace Engine.MapSystem
 		{
 			try
 			{
-				string directory = Path.Combine( Map.Instance.GetRealFileDirectory(), eCiolf3XYO );
-				byte[] data = new byte[ W7goxBtYgm * W7goxBtYgm ];
+				string directory = Path.Combine( Map.Instance.GetRealFileDirectory(), masksDirectory );
+				byte[] data = new byte[ maskSize * maskSize ];
 
-				for( int n = 1; n < yvDoiogID3.Count; n++ )
+				for( int n = 1; n < layers.Count; n++ )
 				{
-					Layer layer = yvDoiogID3[ n ];
+					Layer layer = layers[ n ];
 					if( layer.maskData != null )
 					{
-						for( int y = 0; y < W7goxBtYgm; y++ )
-							Array.Copy( layer.maskData[ y ], 0, data, y * W7goxBtYgm, W7goxBtYgm );
+						for( int y = 0; y < maskSize; y++ )
+							Array.Copy( layer.maskData[ y ], 0, data, y * maskSize, maskSize );
 
 						string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
-						ImageManager.Save( fileName, data, new Vec2i( W7goxBtYgm, W7goxBtYgm ), 1,
+						ImageManager.Save( fileName, data, new Vec2i( maskSize, maskSize ), 1,
 							PixelFormat.A8, 1, 0 );
 					}
 				}
 
-				for( int n = yvDoiogID3.Count; n < 100; n++ )
+				for( int n = layers.Count; n < 100; n++ )
 				{
 					string fileName = Path.Combine( directory, string.Format( global::StringDecoder.DecodeBase64( "TQBhAHMAawB7ADAAfQAuAHAAbgBnAA==" ), n ) );
 					if( File.Exists( fileName ) )
