@@ -60,122 +60,122 @@ namespace Engine.MapSystem
         // Only axes spanning more than one cell are cut, so a node two cells wide in X but one in
         // Y and Z yields at most two pieces.
         Vec3i size = node.CellBounds.GetSize();
-        bool flag1 = size.X > 1;
-        bool flag2 = size.Y > 1;
-        bool flag3 = size.Z > 1;
+        bool isX = size.X > 1;
+        bool isY = size.Y > 1;
+        bool isZ = size.Z > 1;
         // Integer halving: a node at minimum 4 with size 5 has its center cell at 6, and that
         // index becomes the shared face of the two halves.
         Vec3i center = node.CellBounds.Minimum + size / 2;
         // Converts the center cell index to a world coordinate so the cutting planes line up with
         // the node grid.
-        Vec3 vec3 = Map.Instance.MapBounds.Minimum + center.ToVec3() * Map.Instance.NodeSize;
-        List<MeshNodeSplitter.Piece> pieceList1 = new List<MeshNodeSplitter.Piece>();
+        Vec3 splitPoint = Map.Instance.MapBounds.Minimum + center.ToVec3() * Map.Instance.NodeSize;
+        List<MeshNodeSplitter.Piece> pieces = new List<MeshNodeSplitter.Piece>();
         MeshNodeSplitter.Piece piece1 = new MeshNodeSplitter.Piece(node.CellBounds, vertices, indices);
-        pieceList1.Add(piece1);
-        if (flag1)
+        pieces.Add(piece1);
+        if (isX)
         {
-          List<MeshNodeSplitter.Piece> pieceList2 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
-          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          List<MeshNodeSplitter.Piece> newPieces = new List<MeshNodeSplitter.Piece>(pieces.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece in pieces)
           {
-            Boundsi pieceBounds = piece2.IndexBounds;
-            Plane plane = new Plane(new Vec3(1f, 0.0f, 0.0f), vec3.X);
+            Boundsi pieceBounds = piece.IndexBounds;
+            Plane plane = new Plane(new Vec3(1f, 0.0f, 0.0f), splitPoint.X);
             List<byte[]> vertices1;
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece.Vertices, piece.Indices, out vertices1, out indices1, out vertices2, out indices2);
             // A side with no geometry comes back null and produces no piece, so empty halves never
             // reach a child node.
             if (vertices1 != null)
             {
-              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(center.X, pieceBounds.Maximum.Y, pieceBounds.Maximum.Z));
-              pieceList2.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+              Boundsi lowerBounds = new Boundsi(pieceBounds.Minimum, new Vec3i(center.X, pieceBounds.Maximum.Y, pieceBounds.Maximum.Z));
+              newPieces.Add(new MeshNodeSplitter.Piece(lowerBounds, vertices1, indices1));
             }
             if (vertices2 != null)
             {
-              Boundsi indexBounds = new Boundsi(new Vec3i(center.X, pieceBounds.Minimum.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
-              pieceList2.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+              Boundsi upperBounds = new Boundsi(new Vec3i(center.X, pieceBounds.Minimum.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
+              newPieces.Add(new MeshNodeSplitter.Piece(upperBounds, vertices2, indices2));
             }
           }
           // Cuts run X, then Y, then Z, each over all pieces of the previous pass, giving at most
           // eight pieces.
-          pieceList1 = pieceList2;
+          pieces = newPieces;
         }
-        if (flag2)
+        if (isY)
         {
-          List<MeshNodeSplitter.Piece> pieceList2 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
-          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          List<MeshNodeSplitter.Piece> newPieces = new List<MeshNodeSplitter.Piece>(pieces.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece in pieces)
           {
-            Boundsi pieceBounds = piece2.IndexBounds;
-            Plane plane = new Plane(new Vec3(0.0f, 1f, 0.0f), vec3.Y);
+            Boundsi pieceBounds = piece.IndexBounds;
+            Plane plane = new Plane(new Vec3(0.0f, 1f, 0.0f), splitPoint.Y);
             List<byte[]> vertices1;
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece.Vertices, piece.Indices, out vertices1, out indices1, out vertices2, out indices2);
             if (vertices1 != null)
             {
-              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, center.Y, pieceBounds.Maximum.Z));
-              pieceList2.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+              Boundsi lowerBounds = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, center.Y, pieceBounds.Maximum.Z));
+              newPieces.Add(new MeshNodeSplitter.Piece(lowerBounds, vertices1, indices1));
             }
             if (vertices2 != null)
             {
               Vec3i minimum1 = pieceBounds.Minimum;
-              Boundsi indexBounds = new Boundsi(new Vec3i(minimum1.X, center.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
-              pieceList2.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+              Boundsi upperBounds = new Boundsi(new Vec3i(minimum1.X, center.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
+              newPieces.Add(new MeshNodeSplitter.Piece(upperBounds, vertices2, indices2));
             }
           }
-          pieceList1 = pieceList2;
+          pieces = newPieces;
         }
-        if (flag3)
+        if (isZ)
         {
-          List<MeshNodeSplitter.Piece> pieceList3 = new List<MeshNodeSplitter.Piece>(pieceList1.Count * 2);
-          foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+          List<MeshNodeSplitter.Piece> newPieces = new List<MeshNodeSplitter.Piece>(pieces.Count * 2);
+          foreach (MeshNodeSplitter.Piece piece in pieces)
           {
-            Boundsi pieceBounds = piece2.IndexBounds;
-            Plane plane = new Plane(new Vec3(0.0f, 0.0f, 1f), vec3.Z);
+            Boundsi pieceBounds = piece.IndexBounds;
+            Plane plane = new Plane(new Vec3(0.0f, 0.0f, 1f), splitPoint.Z);
             List<byte[]> vertices1;
             List<int> indices1;
             List<byte[]> vertices2;
             List<int> indices2;
-            GeometrySplitter.SplitByPlane(plane, declaration, piece2.Vertices, piece2.Indices, out vertices1, out indices1, out vertices2, out indices2);
+            GeometrySplitter.SplitByPlane(plane, declaration, piece.Vertices, piece.Indices, out vertices1, out indices1, out vertices2, out indices2);
             if (vertices1 != null)
             {
-              Boundsi boundsi = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, pieceBounds.Maximum.Y, center.Z));
-              pieceList3.Add(new MeshNodeSplitter.Piece(boundsi, vertices1, indices1));
+              Boundsi lowerBounds = new Boundsi(pieceBounds.Minimum, new Vec3i(pieceBounds.Maximum.X, pieceBounds.Maximum.Y, center.Z));
+              newPieces.Add(new MeshNodeSplitter.Piece(lowerBounds, vertices1, indices1));
             }
             if (vertices2 != null)
             {
               Vec3i minimum1 = pieceBounds.Minimum;
-              Boundsi indexBounds = new Boundsi(new Vec3i(minimum1.X, pieceBounds.Minimum.Y, center.Z), pieceBounds.Maximum);
-              pieceList3.Add(new MeshNodeSplitter.Piece(indexBounds, vertices2, indices2));
+              Boundsi upperBounds = new Boundsi(new Vec3i(minimum1.X, pieceBounds.Minimum.Y, center.Z), pieceBounds.Maximum);
+              newPieces.Add(new MeshNodeSplitter.Piece(upperBounds, vertices2, indices2));
             }
           }
-          pieceList1 = pieceList3;
+          pieces = newPieces;
         }
         // Each piece should match one child's cell bounds; more pieces than children means the
         // grid and the tree disagree.
-        Trace.Assert(node.ChildNodes.Length >= pieceList1.Count);
-        foreach (MeshNodeSplitter.Piece piece2 in pieceList1)
+        Trace.Assert(node.ChildNodes.Length >= pieces.Count);
+        foreach (MeshNodeSplitter.Piece piece in pieces)
         {
-          Boundsi boundsi = piece2.IndexBounds;
+          Boundsi pieceBounds = piece.IndexBounds;
           // A piece covering a single cell is also reported to the map for that cell through the
           // cached callback.
-          if (boundsi.GetSize() == new Vec3i(1, 1, 1))
+          if (pieceBounds.GetSize() == new Vec3i(1, 1, 1))
           {
             Map instance = Map.Instance;
-            Boundsi boundsi2 = new Boundsi(boundsi.Minimum, boundsi.Minimum);
+            Boundsi cell = new Boundsi(pieceBounds.Minimum, pieceBounds.Minimum);
             if (MeshNodeSplitter.nodeCallback == null)
               MeshNodeSplitter.nodeCallback = new Map.VisitCellsCallback(MeshNodeSplitter.OnNode);
-            instance.VisitCells(boundsi2, MeshNodeSplitter.nodeCallback);
+            instance.VisitCells(cell, MeshNodeSplitter.nodeCallback);
           }
           foreach (Map.OctreeNode childNode in node.ChildNodes)
           {
             // Pieces reach a child only when its bounds equal the piece bounds exactly; a piece
             // with no matching child is dropped.
-            if (childNode != null && childNode.CellBounds == piece2.IndexBounds)
+            if (childNode != null && childNode.CellBounds == piece.IndexBounds)
             {
-              MeshNodeSplitter.SplitToNodes(childNode, material, declaration, piece2.Vertices, piece2.Indices);
+              MeshNodeSplitter.SplitToNodes(childNode, material, declaration, piece.Vertices, piece.Indices);
               break;
             }
           }
@@ -190,26 +190,26 @@ namespace Engine.MapSystem
     public static unsafe void SplitMesh(VertexData vertexData, IndexData indexData, Material material, Vec3 position, Quat rotation, Vec3 scale, List<MeshNodeSplitter.Batch> result)
     {
       MeshNodeSplitter.resultBatches = result;
-      bool flag = false;
+      bool temporaryDeclaration = false;
       Trace.Assert(vertexData.VertexStart == 0, StringDecoder.DecodeBase64("dgBlAHIAdABlAHgARABhAHQAYQAuAFYAZQByAHQAZQB4AFMAdABhAHIAdAAgAD0APQAgADAA"));
-      VertexDeclaration vertexDeclaration1 = vertexData.VertexDeclaration;
+      VertexDeclaration sourceDeclaration = vertexData.VertexDeclaration;
       int vertexCount = vertexData.VertexCount;
       List<byte[]> vertices = new List<byte[]>(vertexCount);
       VertexDeclaration declaration;
       // With a single stream the existing declaration can be reused and each vertex copied whole.
-      if (vertexDeclaration1.GetMaxSource() == 0)
+      if (sourceDeclaration.GetMaxSource() == 0)
       {
-        int offsetInBytes = vertexDeclaration1.GetVertexSizeInBytes((ushort) 0);
-        declaration = vertexDeclaration1;
+        int vertexSize = sourceDeclaration.GetVertexSizeInBytes((ushort) 0);
+        declaration = sourceDeclaration;
         HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer((ushort) 0);
         buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
         byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
         for (int index = 0; index < vertexCount; ++index)
         {
-          byte[] source = new byte[offsetInBytes];
-          Marshal.Copy((IntPtr) (void*) unmanagedLockPointer, source, 0, offsetInBytes);
-          vertices.Add(source);
-          unmanagedLockPointer += offsetInBytes;
+          byte[] vertex = new byte[vertexSize];
+          Marshal.Copy((IntPtr) (void*) unmanagedLockPointer, vertex, 0, vertexSize);
+          vertices.Add(vertex);
+          unmanagedLockPointer += vertexSize;
         }
         buffer.Unlock();
       }
@@ -217,38 +217,38 @@ namespace Engine.MapSystem
       {
         // Multi-stream data is interleaved into one stream; a temporary declaration is built and
         // destroyed after splitting.
-        int num1 = 0;
-        for (ushort index = 0; index <= vertexDeclaration1.GetMaxSource(); ++index)
-          num1 += vertexDeclaration1.GetVertexSizeInBytes(index);
-        flag = true;
+        int vertexSize = 0;
+        for (ushort index = 0; index <= sourceDeclaration.GetMaxSource(); ++index)
+          vertexSize += sourceDeclaration.GetVertexSizeInBytes(index);
+        temporaryDeclaration = true;
         declaration = HardwareBufferManager.Instance.CreateVertexDeclaration();
-        int num2 = 0;
-        foreach (VertexElement element in vertexDeclaration1.Elements)
+        int elementOffset = 0;
+        foreach (VertexElement element in sourceDeclaration.Elements)
         {
           // Offsets are packed in element order, so element i of the new declaration matches
           // element i of the source.
-          declaration.AddElement((ushort) 0, num2, element.Type, element.Semantic, element.Index);
-          num2 += element.GetSizeInBytes();
+          declaration.AddElement((ushort) 0, elementOffset, element.Type, element.Semantic, element.Index);
+          elementOffset += element.GetSizeInBytes();
         }
         for (int index = 0; index < vertexCount; ++index)
-          vertices.Add(new byte[num1]);
-        for (int index1 = 0; index1 < vertexDeclaration1.Elements.Length; ++index1)
+          vertices.Add(new byte[vertexSize]);
+        for (int index1 = 0; index1 < sourceDeclaration.Elements.Length; ++index1)
         {
-          VertexElement element = vertexDeclaration1.Elements[index1];
+          VertexElement element = sourceDeclaration.Elements[index1];
           HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer(element.Source);
           buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
-          int vertexSizeInBytes = vertexDeclaration1.GetVertexSizeInBytes(element.Source);
+          int vertexSizeInBytes = sourceDeclaration.GetVertexSizeInBytes(element.Source);
           int sizeInBytes = element.GetSizeInBytes();
           int offset = declaration.Elements[index1].Offset;
           byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
-          byte* numPtr = unmanagedLockPointer + element.Offset;
+          byte* elementPointer = unmanagedLockPointer + element.Offset;
           for (int index2 = 0; index2 < vertexCount; ++index2)
           {
             byte[] destination = vertices[index2];
-            Marshal.Copy((IntPtr) (void*) numPtr, destination, offset, sizeInBytes);
+            Marshal.Copy((IntPtr) (void*) elementPointer, destination, offset, sizeInBytes);
             // Steps by the source stream's stride, since each element may sit in a buffer with a
             // different vertex size.
-            numPtr += vertexSizeInBytes;
+            elementPointer += vertexSizeInBytes;
           }
           buffer.Unlock();
         }
@@ -306,7 +306,7 @@ namespace Engine.MapSystem
         }
       }
       MeshNodeSplitter.SplitToNodes(Map.Instance.RootNode, material, declaration, vertices, indices);
-      if (flag)
+      if (temporaryDeclaration)
         HardwareBufferManager.Instance.DestroyVertexDeclaration(declaration);
       // Clearing the field avoids keeping the caller's list alive after the call returns.
       MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
