@@ -70,8 +70,7 @@ namespace Engine.MapSystem
         // the node grid.
         Vec3 splitPoint = Map.Instance.MapBounds.Minimum + center.ToVec3() * Map.Instance.NodeSize;
         List<MeshNodeSplitter.Piece> pieces = new List<MeshNodeSplitter.Piece>();
-        MeshNodeSplitter.Piece piece1 = new MeshNodeSplitter.Piece(node.CellBounds, vertices, indices);
-        pieces.Add(piece1);
+        pieces.Add(new MeshNodeSplitter.Piece(node.CellBounds, vertices, indices));
         if (isX)
         {
           List<MeshNodeSplitter.Piece> newPieces = new List<MeshNodeSplitter.Piece>(pieces.Count * 2);
@@ -120,8 +119,7 @@ namespace Engine.MapSystem
             }
             if (vertices2 != null)
             {
-              Vec3i minimum1 = pieceBounds.Minimum;
-              Boundsi upperBounds = new Boundsi(new Vec3i(minimum1.X, center.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
+              Boundsi upperBounds = new Boundsi(new Vec3i(pieceBounds.Minimum.X, center.Y, pieceBounds.Minimum.Z), pieceBounds.Maximum);
               newPieces.Add(new MeshNodeSplitter.Piece(upperBounds, vertices2, indices2));
             }
           }
@@ -146,8 +144,7 @@ namespace Engine.MapSystem
             }
             if (vertices2 != null)
             {
-              Vec3i minimum1 = pieceBounds.Minimum;
-              Boundsi upperBounds = new Boundsi(new Vec3i(minimum1.X, pieceBounds.Minimum.Y, center.Z), pieceBounds.Maximum);
+              Boundsi upperBounds = new Boundsi(new Vec3i(pieceBounds.Minimum.X, pieceBounds.Minimum.Y, center.Z), pieceBounds.Maximum);
               newPieces.Add(new MeshNodeSplitter.Piece(upperBounds, vertices2, indices2));
             }
           }
@@ -163,11 +160,10 @@ namespace Engine.MapSystem
           // cached callback.
           if (pieceBounds.GetSize() == new Vec3i(1, 1, 1))
           {
-            Map instance = Map.Instance;
             Boundsi cell = new Boundsi(pieceBounds.Minimum, pieceBounds.Minimum);
             if (MeshNodeSplitter.nodeCallback == null)
               MeshNodeSplitter.nodeCallback = new Map.VisitCellsCallback(MeshNodeSplitter.OnNode);
-            instance.VisitCells(cell, MeshNodeSplitter.nodeCallback);
+            Map.Instance.VisitCells(cell, MeshNodeSplitter.nodeCallback);
           }
           foreach (Map.OctreeNode childNode in node.ChildNodes)
           {
@@ -199,15 +195,15 @@ namespace Engine.MapSystem
       // With a single stream the existing declaration can be reused and each vertex copied whole.
       if (sourceDeclaration.GetMaxSource() == 0)
       {
-        int vertexSize = sourceDeclaration.GetVertexSizeInBytes((ushort) 0);
+        int vertexSize = sourceDeclaration.GetVertexSizeInBytes(0);
         declaration = sourceDeclaration;
-        HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer((ushort) 0);
+        HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer(0);
         buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
-        byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
+        byte* unmanagedLockPointer = (byte*) buffer.GetUnmanagedLockPointer();
         for (int index = 0; index < vertexCount; ++index)
         {
           byte[] vertex = new byte[vertexSize];
-          Marshal.Copy((IntPtr) (void*) unmanagedLockPointer, vertex, 0, vertexSize);
+          Marshal.Copy((IntPtr) unmanagedLockPointer, vertex, 0, vertexSize);
           vertices.Add(vertex);
           unmanagedLockPointer += vertexSize;
         }
@@ -227,7 +223,7 @@ namespace Engine.MapSystem
         {
           // Offsets are packed in element order, so element i of the new declaration matches
           // element i of the source.
-          declaration.AddElement((ushort) 0, elementOffset, element.Type, element.Semantic, element.Index);
+          declaration.AddElement(0, elementOffset, element.Type, element.Semantic, element.Index);
           elementOffset += element.GetSizeInBytes();
         }
         for (int index = 0; index < vertexCount; ++index)
@@ -240,12 +236,12 @@ namespace Engine.MapSystem
           int vertexSizeInBytes = sourceDeclaration.GetVertexSizeInBytes(element.Source);
           int sizeInBytes = element.GetSizeInBytes();
           int offset = declaration.Elements[index1].Offset;
-          byte* unmanagedLockPointer = (byte*) (void*) buffer.GetUnmanagedLockPointer();
+          byte* unmanagedLockPointer = (byte*) buffer.GetUnmanagedLockPointer();
           byte* elementPointer = unmanagedLockPointer + element.Offset;
           for (int index2 = 0; index2 < vertexCount; ++index2)
           {
             byte[] destination = vertices[index2];
-            Marshal.Copy((IntPtr) (void*) elementPointer, destination, offset, sizeInBytes);
+            Marshal.Copy((IntPtr) elementPointer, destination, offset, sizeInBytes);
             // Steps by the source stream's stride, since each element may sit in a buffer with a
             // different vertex size.
             elementPointer += vertexSizeInBytes;
@@ -253,7 +249,7 @@ namespace Engine.MapSystem
           buffer.Unlock();
         }
       }
-      List<int> indices = (List<int>) null;
+      List<int> indices = null;
       if (indexData.IndexBuffer != null)
       {
         HardwareIndexBuffer indexBuffer = indexData.IndexBuffer;
@@ -263,7 +259,7 @@ namespace Engine.MapSystem
         {
           int[] destination = new int[indexBuffer.IndexCount];
           Marshal.Copy(indexBuffer.GetUnmanagedLockPointer(), destination, 0, destination.Length);
-          indices = new List<int>((IEnumerable<int>) destination);
+          indices = new List<int>(destination);
         }
         else
         {
@@ -271,7 +267,7 @@ namespace Engine.MapSystem
           Marshal.Copy(indexBuffer.GetUnmanagedLockPointer(), destination, 0, destination.Length);
           indices = new List<int>(destination.Length);
           for (int index = 0; index < destination.Length; ++index)
-            indices.Add((int) (ushort) destination[index]);
+            indices.Add((ushort) destination[index]);
         }
         indexBuffer.Unlock();
       }
@@ -309,14 +305,14 @@ namespace Engine.MapSystem
       if (temporaryDeclaration)
         HardwareBufferManager.Instance.DestroyVertexDeclaration(declaration);
       // Clearing the field avoids keeping the caller's list alive after the call returns.
-      MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
+      MeshNodeSplitter.resultBatches = null;
     }
 
     public static void SplitVertices(VertexDeclaration declaration, List<byte[]> vertices, List<int> indices, Material material, List<MeshNodeSplitter.Batch> result)
     {
       MeshNodeSplitter.resultBatches = result;
       MeshNodeSplitter.SplitToNodes(Map.Instance.RootNode, material, declaration, vertices, indices);
-      MeshNodeSplitter.resultBatches = (List<MeshNodeSplitter.Batch>) null;
+      MeshNodeSplitter.resultBatches = null;
     }
 
     private static void OnNode(Map.OctreeNode node)
