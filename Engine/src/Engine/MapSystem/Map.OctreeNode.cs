@@ -65,7 +65,7 @@ namespace Engine.MapSystem
 			public List<Occluder> Occluders;
 			public List<StaticMeshObject> StaticMeshes;
 
-			public int GeneratorCounter;
+			public int ItemCount;
 			public bool PortalDataGenerated;
 			public bool CanSeeThroughIsCalculated;
 			public List<ObjectHideHelperItem> ObjectHideHelperItems;
@@ -210,31 +210,31 @@ namespace Engine.MapSystem
 			}
 
 			/// <summary>
-			/// Adds one to this node and every ancestor, so GeneratorCounter counts the items in
+			/// Adds one to this node and every ancestor, so ItemCount counts the items in
 			/// the whole subtree. A zero means the subtree is empty and the walks may skip it.
 			/// </summary>
-			public void ChangeChilrenCount()
+			public void IncreaseItemCount()
 			{
 				ROctreeNode node = this;
 				do
 				{
-					node.GeneratorCounter++;
+					node.ItemCount++;
 					node = node.Parent;
 				}
 				while( node != null );
 			}
 
 			/// <summary>
-			/// This is the reverse of ChangeChilrenCount for the same chain. Every decrement must
+			/// This is the reverse of IncreaseItemCount for the same chain. Every decrement must
 			/// match an earlier increment, or a counter goes negative.
 			/// </summary>
-			public void WriteAfterSerializedData()
+			public void DecreaseItemCount()
 			{
 				ROctreeNode node = this;
 				do
 				{
-					node.GeneratorCounter--;
-					Trace.Assert( node.GeneratorCounter >= 0 );
+					node.ItemCount--;
+					Trace.Assert( node.ItemCount >= 0 );
 					node = node.Parent;
 				}
 				while( node != null );
@@ -269,7 +269,7 @@ namespace Engine.MapSystem
 						if( node == null )
 							continue;
 
-						if( node.GeneratorCounter == 0 && skipEmptyNodes )
+						if( node.ItemCount == 0 && skipEmptyNodes )
 							continue;
 
 						if( includeNode )
@@ -339,7 +339,7 @@ namespace Engine.MapSystem
 						if( node == null )
 							continue;
 
-						if( node.GeneratorCounter == 0 && skipEmptyNodes )
+						if( node.ItemCount == 0 && skipEmptyNodes )
 							continue;
 
 						//intersection test
@@ -385,7 +385,7 @@ namespace Engine.MapSystem
 						if( node == null )
 							continue;
 
-						if( node.GeneratorCounter == 0 && skipEmptyNodes )
+						if( node.ItemCount == 0 && skipEmptyNodes )
 							continue;
 
 						if( includeNode )
@@ -466,7 +466,7 @@ namespace Engine.MapSystem
 
 				StaticMeshes.Add( mesh );
 
-				ChangeChilrenCount();
+				IncreaseItemCount();
 			}
 
 			public void RemoveStaticMesh( StaticMeshObject mesh )
@@ -475,7 +475,7 @@ namespace Engine.MapSystem
 				bool removed = StaticMeshes.Remove( mesh );
 				Trace.Assert( removed );
 
-				WriteAfterSerializedData();
+				DecreaseItemCount();
 			}
 		}
 

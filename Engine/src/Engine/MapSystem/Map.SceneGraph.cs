@@ -390,7 +390,7 @@ namespace Engine.MapSystem
 				foreach( ROctreeNode leaf in obj.mapNodes )
 				{
 					leaf.Objects[ (int)FilterGroup.Default ].Remove( obj );
-					leaf.WriteAfterSerializedData();
+					leaf.DecreaseItemCount();
 				}
 				obj.mapNodes = null;
 			}
@@ -404,14 +404,14 @@ namespace Engine.MapSystem
 			foreach( ROctreeNode leaf in obj.mapNodes )
 			{
 				leaf.Objects[ (int)FilterGroup.Default ].Remove( obj );
-				leaf.WriteAfterSerializedData();
+				leaf.DecreaseItemCount();
 			}
 			obj.mapNodes.Clear();
 			GetNodes( obj.MapBounds, true, obj.mapNodes );
 			foreach( ROctreeNode leaf in obj.mapNodes )
 			{
 				leaf.Objects[ (int)FilterGroup.Default ].AddLast( obj );
-				leaf.ChangeChilrenCount();
+				leaf.IncreaseItemCount();
 			}
 		}
 
@@ -429,7 +429,7 @@ namespace Engine.MapSystem
 			foreach( ROctreeNode leaf in leaves )
 			{
 				leaf.SceneNodes.AddLast( sceneNode );
-				leaf.ChangeChilrenCount();
+				leaf.IncreaseItemCount();
 			}
 			sceneNode._MapData = leaves;
 		}
@@ -442,7 +442,7 @@ namespace Engine.MapSystem
 			foreach( ROctreeNode leaf in leaves )
 			{
 				leaf.SceneNodes.Remove( sceneNode );
-				leaf.WriteAfterSerializedData();
+				leaf.DecreaseItemCount();
 			}
 			sceneNode._MapData = null;
 		}
@@ -606,7 +606,7 @@ namespace Engine.MapSystem
 			foreach( ROctreeNode leaf in zoneOccluderNodes )
 			{
 				for( int n = 0; n < leaf.Zones.Count + leaf.Occluders.Count; n++ )
-					leaf.WriteAfterSerializedData();
+					leaf.DecreaseItemCount();
 				leaf.Zones.Clear();
 				leaf.Occluders.Clear();
 			}
@@ -627,7 +627,7 @@ namespace Engine.MapSystem
 				foreach( ROctreeNode leaf in zone.sceneGraphNodes )
 				{
 					leaf.Zones.Add( zone );
-					leaf.ChangeChilrenCount();
+					leaf.IncreaseItemCount();
 				}
 			}
 			foreach( Occluder occluder in occluders )
@@ -638,7 +638,7 @@ namespace Engine.MapSystem
 				{
 					AddToZoneOccluderNode( leaf );
 					leaf.Occluders.Add( occluder );
-					leaf.ChangeChilrenCount();
+					leaf.IncreaseItemCount();
 				}
 			}
 			foreach( Portal portal in portals )
