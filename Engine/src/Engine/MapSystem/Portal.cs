@@ -195,7 +195,7 @@ namespace Engine.MapSystem
                     dnpoint = gabaritePoints[ n ] + Rotation * new Vec3( .11f, 0, 0 );
                 }
 
-                pl3 = Plane.FromPoints( gabaritePoints2[ 0 ], gabaritePoints2[ 1 ], gabaritePoints2[ 2 ] );
+                outdoorPlane = Plane.FromPoints( gabaritePoints2[ 0 ], gabaritePoints2[ 1 ], gabaritePoints2[ 2 ] );
             }
 
 
@@ -389,7 +389,7 @@ namespace Engine.MapSystem
         [Browsable( false )]
         internal Plane Plane2
         {
-            get { return pl3; }
+            get { return outdoorPlane; }
         }
 
         [Browsable( false )]
@@ -407,7 +407,7 @@ namespace Engine.MapSystem
         internal bool IsUsedInAnyOcluder()
         {
             Helper helper = new Helper();
-            helper.thus = this;
+            helper.portal = this;
             helper.used = false;
 
             Map.Instance.GetAreas( MapBounds, helper.CallbackMethod );
@@ -418,7 +418,7 @@ namespace Engine.MapSystem
         private sealed class Helper
         {
             public bool used;
-            public Portal thus;
+            public Portal portal;
             public void CallbackMethod( Map.Area area )
             {
                 // Areas without occluders may have a null list.
@@ -429,7 +429,7 @@ namespace Engine.MapSystem
                 foreach( Occluder occluder in area.occluders )
                 {
                     containsPoints = true;
-                    foreach( Vec3 v in thus.GetGabaritePoints() )
+                    foreach( Vec3 v in portal.GetGabaritePoints() )
                     {
                         if( !occluder.worldBox.IsContainsPoint( v ) )
                         {
@@ -449,7 +449,7 @@ namespace Engine.MapSystem
         #region Physics
 
         Plane plane;
-        Plane pl3;
+        Plane outdoorPlane;
 
         #endregion Physics
 
