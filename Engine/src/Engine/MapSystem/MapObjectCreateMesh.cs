@@ -206,18 +206,18 @@ namespace Engine.MapSystem
 				if (string.IsNullOrEmpty(MeshName))
 					return null;
 
-				var ot = new MapObjectAttachedMesh();
-				ot.PositionOffset = Position;
-				ot.RotationOffset = Rotation;
-				ot.ScaleOffset = Scale;
-				ot.RemainingTime = LifeTime;
-				ot.SetMeshObject(MeshName);
-				ot.UseOwnerScale = UseOwnerScale;
+				var attachedMesh = new MapObjectAttachedMesh();
+				attachedMesh.PositionOffset = Position;
+				attachedMesh.RotationOffset = Rotation;
+				attachedMesh.ScaleOffset = Scale;
+				attachedMesh.RemainingTime = LifeTime;
+				attachedMesh.SetMeshObject(MeshName);
+				attachedMesh.UseOwnerScale = UseOwnerScale;
 
 
-				meshObject = ot.MeshObject;
-				owner.Attach(ot);
-				node = ot.SceneNode;
+				meshObject = attachedMesh.MeshObject;
+				owner.Attach(attachedMesh);
+				node = attachedMesh.SceneNode;
 			}
 
 			if (meshObject != null)

@@ -146,16 +146,16 @@ namespace Engine.MapSystem
 				if (string.IsNullOrEmpty(ParticleName))
 					return null;
 
-				var at = new MapObjectAttachedParticle();
-				at.PositionOffset = Position;
-				at.RotationOffset = Rotation;
-				at.ScaleOffset = Scale;
-				at.RemainingTime = LifeTime;
-				at.OwnerRotation = OwnerRotation;
-				at.SetParticleSystem(ParticleName);
-				owner.Attach(at);
+				var attachedParticle = new MapObjectAttachedParticle();
+				attachedParticle.PositionOffset = Position;
+				attachedParticle.RotationOffset = Rotation;
+				attachedParticle.ScaleOffset = Scale;
+				attachedParticle.RemainingTime = LifeTime;
+				attachedParticle.OwnerRotation = OwnerRotation;
+				attachedParticle.SetParticleSystem(ParticleName);
+				owner.Attach(attachedParticle);
 
-				node = at.SceneNode;
+				node = attachedParticle.SceneNode;
 			}
 
 			return node;
