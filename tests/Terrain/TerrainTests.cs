@@ -274,7 +274,7 @@ namespace Tests.Terrain
 				byte[][] mask = terrain.layers[ 1 ].maskData;
 				for( int y = 0; y < 4; y++ )
 					mask[ y ][ 63 - y ] = 255;
-				TerrainRun.Call( terrain, "clampCellArea", Vec2i.Zero, new Vec2i( 63, 63 ) );
+				TerrainRun.Call( terrain, "rebuildMaskTiles", Vec2i.Zero, new Vec2i( 63, 63 ) );
 				HeightmapTerrain.Cell[] cells = terrain.cells.SelectMany( row => row ).ToArray();
 				Assert.Equal( new int[] { 0, 0, 0, 1 }, cells.Select( cell => cell.Tiles.Count ).ToArray() );
 				Assert.Equal( 1, cells[ 3 ].Tiles[ 0 ].layer );

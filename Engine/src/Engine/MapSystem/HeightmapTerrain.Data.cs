@@ -119,7 +119,7 @@ namespace Engine.MapSystem
 			{
 				if( terrain.tilesPerPage == 0 )
 					terrain.calculateTileSize();
-				tilesPosition = terrain.MaskToCellIndex( lodBackIndex );
+				tilesPosition = terrain.CellToMaskIndex( lodBackIndex );
 				Vec2i inPage = new Vec2i( index.X % terrain.tilesPerPage, index.Y % terrain.tilesPerPage );
 				texturePosition = inPage * terrain.pageTileSize + new Vec2i( 1, 1 );
 			}
@@ -127,7 +127,7 @@ namespace Engine.MapSystem
 			/// <summary>The mask texels that the cell covers along each side.</summary>
 			internal void CalculateMaskTileSize()
 			{
-				maskTileSize = terrain.MaskToCellIndex( maxCellIndex ) - tilesPosition + new Vec2i( 1, 1 );
+				maskTileSize = terrain.CellToMaskIndex( maxCellIndex ) - tilesPosition + new Vec2i( 1, 1 );
 			}
 
 			internal Vec2i GetTexturePosition()
@@ -190,7 +190,7 @@ namespace Engine.MapSystem
 			}
 		}
 
-		delegate void clampCellArea_CellFunction( Cell cell );
+		delegate void CellFunction( Cell cell );
 
 		/// <summary>Return true to stop at this cell.</summary>
 		delegate bool CellRayDelegate( Cell cell );
@@ -533,7 +533,7 @@ namespace Engine.MapSystem
 		/// <summary>Gives each cell the cells beside it.</summary>
 		void rebuildNeighborCells()
 		{
-			rebuildChangedCells2( delegate( Cell cell )
+			forEachCell( delegate( Cell cell )
 			{
 				cell.neighbors.Clear();
 				foreach( Vec2i offset in new Vec2i[] { new Vec2i( -1, 0 ), new Vec2i( 1, 0 ), new Vec2i( 0, -1 ), new Vec2i( 0, 1 ) } )
@@ -547,7 +547,7 @@ namespace Engine.MapSystem
 
 		void rebuildAllCells()
 		{
-			rebuildChangedCells2( delegate( Cell cell )
+			forEachCell( delegate( Cell cell )
 			{
 				createGeometry( cell, true );
 			} );
@@ -555,7 +555,7 @@ namespace Engine.MapSystem
 
 		void updateCastShadows()
 		{
-			rebuildChangedCells2( delegate( Cell cell )
+			forEachCell( delegate( Cell cell )
 			{
 				cell.CellObject.CastShadows = castShadows;
 				if( cell.ShadowObject != null )
@@ -576,9 +576,9 @@ namespace Engine.MapSystem
 		/// Makes the mask tiles anew for the cells that cover part of the mask area from v0 to v1 (mask
 		/// texels, both included). It walks the cells: the mask has more texels than there are cells.
 		/// </summary>
-		void clampCellArea( Vec2i v0, Vec2i v1 )
+		void rebuildMaskTiles( Vec2i v0, Vec2i v1 )
 		{
-			rebuildChangedCells2( delegate( Cell cell )
+			forEachCell( delegate( Cell cell )
 			{
 				Vec2i min = cell.GetTilesPosition(), max = min + cell.maskTileSize - new Vec2i( 1, 1 );
 				if( max.X >= v0.X && min.X <= v1.X && max.Y >= v0.Y && min.Y <= v1.Y )
@@ -601,7 +601,7 @@ namespace Engine.MapSystem
 				float[] values = new float[ cell.Size.X * cell.Size.Y ];
 				for( int n = 0; n < values.Length; n++ )
 				{
-					Vec2i maskIndex = MaskToCellIndex( cell.LODBackIndex + new Vec2i( n % cell.Size.X, n / cell.Size.X ) );
+					Vec2i maskIndex = CellToMaskIndex( cell.LODBackIndex + new Vec2i( n % cell.Size.X, n / cell.Size.X ) );
 					ClampMaskIndex( ref maskIndex );
 					values[ n ] = mask[ maskSize - 1 - maskIndex.Y ][ maskIndex.X ] / 255.0f;
 				}

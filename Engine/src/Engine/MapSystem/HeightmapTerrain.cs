@@ -83,7 +83,7 @@ namespace Engine.MapSystem
 			return index * cellCount / maskSize;
 		}
 
-		Vec2i MaskToCellIndex( Vec2i index )
+		Vec2i CellToMaskIndex( Vec2i index )
 		{
 			return index * maskSize / heightmapSize;
 		}
@@ -101,7 +101,7 @@ namespace Engine.MapSystem
 			if( collisionBody != null )
 			{
 				ClearFromGridHeightCache();
-				rebuildChangedCells2( delegate ( Cell cell )
+				forEachCell( delegate ( Cell cell )
 				{
 					cell.UpdateVerticesGeometryBuffers( true, true );
 				} );
@@ -186,7 +186,7 @@ namespace Engine.MapSystem
 
 				updateCastShadows();
 
-				clampCellArea( Vec2i.Zero, new Vec2i( maskSize - 1, maskSize - 1 ) );
+				rebuildMaskTiles( Vec2i.Zero, new Vec2i( maskSize - 1, maskSize - 1 ) );
 				needUpdateCells = false;
 			}
 
@@ -241,7 +241,7 @@ namespace Engine.MapSystem
 			if( tilesPerPage == 0 )
 				calculateTileSize();
 
-			Vec2i tilePos = cell.GetTexturePosition() + ( MaskToCellIndex( index ) - cell.GetTilesPosition() );
+			Vec2i tilePos = cell.GetTexturePosition() + ( CellToMaskIndex( index ) - cell.GetTilesPosition() );
 			Vec2 pos = tilePos.ToVec2() + new Vec2( .5f, .5f );
 			return pos * pageSizeInv;
 		}
@@ -410,7 +410,7 @@ namespace Engine.MapSystem
 			return cells[ cell.Y ][ cell.X ];
 		}
 
-		bool getPageAabbIntersectRay( Ray ray, CellRayDelegate callback )
+		bool getCellsByRay( Ray ray, CellRayDelegate callback )
 		{
 			CellRayEnumer enumer = new CellRayEnumer();
 			enumer.ray = ray;
@@ -472,12 +472,12 @@ namespace Engine.MapSystem
 			enumer.pos = Vec3.Zero;
 			enumer.result = false;
 
-			getPageAabbIntersectRay( enumer.ray, enumer.Process );
+			getCellsByRay( enumer.ray, enumer.Process );
 			pos = enumer.pos;
 			return enumer.result;
 		}
 
-		void clampCellArea( Vec2i v0, Vec2i v1, clampCellArea_CellFunction callFunction )
+		void forEachCellInArea( Vec2i v0, Vec2i v1, CellFunction callFunction )
 		{
 			for( int y = v0.Y; y <= v1.Y; y++ )
 			{
@@ -490,12 +490,12 @@ namespace Engine.MapSystem
 			}
 		}
 
-		void rebuildChangedCells2( clampCellArea_CellFunction callFunction )
+		void forEachCell( CellFunction callFunction )
 		{
 			if( cells == null )
 				return;
 
-			clampCellArea( Vec2i.Zero, new Vec2i( cellCount - 1, cellCount - 1 ), callFunction );
+			forEachCellInArea( Vec2i.Zero, new Vec2i( cellCount - 1, cellCount - 1 ), callFunction );
 		}
 
 		/// <summary>
@@ -527,7 +527,7 @@ namespace Engine.MapSystem
 			Vec2i n2 = TilesInCellsIndex( tile1 );
 			ClampCellObjectIndex( ref n1 );
 			ClampCellObjectIndex( ref n2 );
-			clampCellArea( n1, n2, enumer.Process );
+			forEachCellInArea( n1, n2, enumer.Process );
 		}
 
 		/// <summary>
