@@ -459,7 +459,7 @@ namespace Engine.MapSystem
         PortalContainer PortalContainerClipByPortal( PortalContainer portalContainer, Plane portalPlane,
             Vec3[] portalPoints )
         {
-            PortalContainer sc = portalContainer;
+            PortalContainer result = portalContainer;
 
             // The eye can be on either side of the portal. Reversing the corner order in the
             // second branch flips each edge plane, so the kept half always faces the inside of the
@@ -470,10 +470,10 @@ namespace Engine.MapSystem
                 {
                     Plane plane = Plane.FromPoints( visibilityFrustumLocal.Origin, portalPoints[ n ],
                         portalPoints[ ( n + 1 ) % 4 ] );
-                    sc = PortalContainerMakeSplit( sc, plane );
+                    result = PortalContainerMakeSplit( result, plane );
                     // Stop as soon as one plane removes everything; further splits would only
                     // receive null.
-                    if( sc == null )
+                    if( result == null )
                         return null;
                 }
             }
@@ -483,13 +483,13 @@ namespace Engine.MapSystem
                 {
                     Plane plane = Plane.FromPoints( visibilityFrustumLocal.Origin, portalPoints[ ( n + 1 ) % 4 ],
                         portalPoints[ n ] );
-                    sc = PortalContainerMakeSplit( sc, plane );
-                    if( sc == null )
+                    result = PortalContainerMakeSplit( result, plane );
+                    if( result == null )
                         return null;
                 }
             }
 
-            return sc;
+            return result;
         }
 
         /// <summary>
@@ -497,10 +497,10 @@ namespace Engine.MapSystem
         /// containers hidden behind geometry still show. It is restored afterwards because
         /// DebugGeometry is shared.
         /// </summary>
-        void DrawPortalContainer( PortalContainer sp, ColorValue color )
+        void DrawPortalContainer( PortalContainer container, ColorValue color )
         {
-            List<int> indices = new List<int>( sp.points.Count * 3 );
-            for( int n = 0; n < sp.points.Count - 1; n++ )
+            List<int> indices = new List<int>( container.points.Count * 3 );
+            for( int n = 0; n < container.points.Count - 1; n++ )
             {
                 indices.Add( 0 );
                 indices.Add( n );
@@ -509,18 +509,18 @@ namespace Engine.MapSystem
 
             DebugGeometry.Instance.DepthTest = false;
             DebugGeometry.Instance.Color = color;
-            DebugGeometry.Instance.AddVertexIndexBuffer( sp.points, indices, Mat4.Identity, true, false );
+            DebugGeometry.Instance.AddVertexIndexBuffer( container.points, indices, Mat4.Identity, true, false );
             DebugGeometry.Instance.DepthTest = true;
         }
 
-        void DrawPortalContainerOutline( PortalContainer sp, ColorValue color )
+        void DrawPortalContainerOutline( PortalContainer container, ColorValue color )
         {
             DebugGeometry.Instance.DepthTest = false;
             DebugGeometry.Instance.Color = color;
 
-            for( int n = 0; n < sp.points.Count; n++ )
+            for( int n = 0; n < container.points.Count; n++ )
             {
-                DebugGeometry.Instance.AddLine( sp.points[ n ], sp.points[ ( n + 1 ) % sp.points.Count ] );
+                DebugGeometry.Instance.AddLine( container.points[ n ], container.points[ ( n + 1 ) % container.points.Count ] );
             }
             DebugGeometry.Instance.DepthTest = true;
         }
@@ -539,9 +539,9 @@ namespace Engine.MapSystem
             // CollectVisibleObjects.
             Plane nearPlane = Plane.FromPoints( frustumVertices[ 4 ], frustumVertices[ 5 ], frustumVertices[ 6 ] );
 
-            PortalContainer sp = portalContainerPool.Get();
+            PortalContainer viewContainer = portalContainerPool.Get();
             for( int n = 4; n < 8; n++ )
-                sp.points.Add( frustumVertices[ n ] );
+                viewContainer.points.Add( frustumVertices[ n ] );
 
             List<Zone> objs = new List<Zone>();
             GetObjects( new Bounds( visibilityFrustumLocal.Origin ), delegate( MapObject obj )
@@ -552,14 +552,14 @@ namespace Engine.MapSystem
             } );
 
             foreach( Zone zone in objs )
-                GetObjectsForFrustum_Zone( zone, null, sp );
+                GetObjectsForFrustum_Zone( zone, null, viewContainer );
 
             // If no zone was reached, the camera is treated as outdoors and the full near polygon
             // is used for the outdoor pass.
             if( visibleZones.Count == 0 )
             {
                 //no zones around frustum
-                GetObjectsForFrustum_Outdoor( sp, null );
+                GetObjectsForFrustum_Outdoor( viewContainer, null );
             }
 
             if( outdoorItems.Count != 0 )
@@ -694,8 +694,8 @@ namespace Engine.MapSystem
                         portalPoints = portal.GetGabaritePoints2();
                     }
 
-                    PortalContainer sc = PortalContainerClipByPortal( mapPortalContainer, plane, portalPoints );
-                    if( sc != null )
+                    PortalContainer clippedContainer = PortalContainerClipByPortal( mapPortalContainer, plane, portalPoints );
+                    if( clippedContainer != null )
                     {
                         // The push and pop around the recursion must stay paired, even when the
                         // checks below reject the portal.
@@ -710,17 +710,17 @@ namespace Engine.MapSystem
                             if( occluderContainers == null || IsBoxNotOccluded( occluderContainers, portal.CachedBox ) )
                             {
                                 if( frustumTest )
-                                    DrawPortalContainer( sc, new ColorValue( 0, 0, 1, 0.5f ) );
+                                    DrawPortalContainer( clippedContainer, new ColorValue( 0, 0, 1, 0.5f ) );
 
                                 if( !portal.Outdoor )
                                 {
                                     // The other zone is whichever side of the portal is not the
                                     // current zone.
                                     Zone otherZone = portal.Zone1 == zone ? portal.Zone2 : portal.Zone1;
-                                    GetObjectsForFrustum_Zone( otherZone, portal, sc );
+                                    GetObjectsForFrustum_Zone( otherZone, portal, clippedContainer );
                                 }
                                 else
-                                    GetObjectsForFrustum_Outdoor( sc, portal );
+                                    GetObjectsForFrustum_Outdoor( clippedContainer, portal );
                             }
                         }
 
