@@ -164,15 +164,15 @@ namespace Engine.MapSystem
 			//triangle intersect inline
 			Vec3 v10 = v2 - v0;
 			Vec3 v20 = v3 - v0;
-			Vec3 pvecdd = Vec3.Cross( ray.Direction, v20 );
-			float detddd = Vec3.Dot( v10, pvecdd );
+			Vec3 pvec = Vec3.Cross( ray.Direction, v20 );
+			float det = Vec3.Dot( v10, pvec );
 
-			Vec3 tvecdd = ray.Origin - v0;
-			Vec3 qvecdd = Vec3.Cross( tvecdd, v10 );
-			float recipdd = 1.0f / detddd;
-			float ddd = Vec3.Dot( v20, qvecdd ) * recipdd;
+			Vec3 tvec = ray.Origin - v0;
+			Vec3 qvec = Vec3.Cross( tvec, v10 );
+			float invDet = 1.0f / det;
+			float t = Vec3.Dot( v20, qvec ) * invDet;
 
-			return ray.Direction.Z *ddd + ray.Origin.Z;
+			return ray.Direction.Z *t + ray.Origin.Z;
 		}
 
 		protected internal override void OnRender( Camera camera )
