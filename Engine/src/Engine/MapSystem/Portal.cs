@@ -178,8 +178,7 @@ namespace Engine.MapSystem
             // winding as the quad, and plane is built from corners 0, 1 and 2.
             for( int n = 0; n < 4; n++ )
             {
-                ref Vec3 dnpoint = ref gabaritePoints[ n ];
-                dnpoint = GetTransform() * portalDebugRenderMeshVertices[ n ];
+                gabaritePoints[ n ] = GetTransform() * portalDebugRenderMeshVertices[ n ];
             }
 
             plane = Plane.FromPoints( gabaritePoints[ 0 ], gabaritePoints[ 1 ], gabaritePoints[ 2 ] );
@@ -188,11 +187,10 @@ namespace Engine.MapSystem
             {
                 for( int n = 0; n < 4; n++ )
                 {
-                    ref Vec3 dnpoint = ref gabaritePoints2[ n ];
                     // The second set of corners sits 0.11 along local X, just past the first set,
                     // so UpdateZones can test which side of a zone boundary the outdoor portal
                     // faces.
-                    dnpoint = gabaritePoints[ n ] + Rotation * new Vec3( .11f, 0, 0 );
+                    gabaritePoints2[ n ] = gabaritePoints[ n ] + Rotation * new Vec3( .11f, 0, 0 );
                 }
 
                 outdoorPlane = Plane.FromPoints( gabaritePoints2[ 0 ], gabaritePoints2[ 1 ], gabaritePoints2[ 2 ] );
@@ -230,10 +228,8 @@ namespace Engine.MapSystem
         /// </summary>
         internal void UpdateZones()
         {
-            Portal p = this;
             Zone z1 = null, z2 = null;
-            Bounds portalWAABB = MapBounds;
-            Map.Instance.GetObjects( portalWAABB,
+            Map.Instance.GetObjects( MapBounds,
                 delegate( MapObject r )
                 {
                     Zone z = r as Zone;
@@ -242,17 +238,17 @@ namespace Engine.MapSystem
 
                     Box zoneWAABB = z.worldBox;
 
-                    foreach( Vec3 v in p.gabaritePoints )
+                    foreach( Vec3 v in gabaritePoints )
                     {
                         if( !zoneWAABB.IsContainsPoint( v ) )
                             return;
                     }
 
-                    if( p.outdoor )
+                    if( outdoor )
                     {
                         // An outdoor portal belongs only to a zone it bounds from outside; if the
                         // offset corners are also inside, the zone is rejected.
-                        foreach( Vec3 v in p.gabaritePoints2 )
+                        foreach( Vec3 v in gabaritePoints2 )
                         {
                             if( zoneWAABB.IsContainsPoint( v ) )
                                 return;
@@ -272,7 +268,7 @@ namespace Engine.MapSystem
             zone1 = null;
             zone2 = null;
 
-            if( !p.outdoor )
+            if( !outdoor )
             {
                 if( z1 != null && z2 != null && z1 != z2 )
                 {
