@@ -13,7 +13,7 @@ namespace Engine.MapSystem
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destType)
 		{
 			if (destType == typeof(string) && value is MapObjectCreateObject)
-				return ((MapObjectCreateObject)value).ToString();
+				return value.ToString();
 			return base.ConvertTo(context, culture, value, destType);
 		}
 	}
