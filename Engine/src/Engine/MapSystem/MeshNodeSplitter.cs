@@ -228,19 +228,19 @@ namespace Engine.MapSystem
         }
         for (int index = 0; index < vertexCount; ++index)
           vertices.Add(new byte[vertexSize]);
-        for (int index1 = 0; index1 < sourceDeclaration.Elements.Length; ++index1)
+        for (int elementIndex = 0; elementIndex < sourceDeclaration.Elements.Length; ++elementIndex)
         {
-          VertexElement element = sourceDeclaration.Elements[index1];
+          VertexElement element = sourceDeclaration.Elements[elementIndex];
           HardwareVertexBuffer buffer = vertexData.VertexBufferBinding.GetBuffer(element.Source);
           buffer.Lock(HardwareBuffer.LockOptions.ReadOnly);
           int vertexSizeInBytes = sourceDeclaration.GetVertexSizeInBytes(element.Source);
           int sizeInBytes = element.GetSizeInBytes();
-          int offset = declaration.Elements[index1].Offset;
+          int offset = declaration.Elements[elementIndex].Offset;
           byte* unmanagedLockPointer = (byte*) buffer.GetUnmanagedLockPointer();
           byte* elementPointer = unmanagedLockPointer + element.Offset;
-          for (int index2 = 0; index2 < vertexCount; ++index2)
+          for (int vertexIndex = 0; vertexIndex < vertexCount; ++vertexIndex)
           {
-            byte[] destination = vertices[index2];
+            byte[] destination = vertices[vertexIndex];
             Marshal.Copy((IntPtr) elementPointer, destination, offset, sizeInBytes);
             // Steps by the source stream's stride, since each element may sit in a buffer with a
             // different vertex size.
