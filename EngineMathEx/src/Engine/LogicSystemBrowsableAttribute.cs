@@ -21,7 +21,3 @@ namespace Engine
 		}
 	}
 }
-
-// Degree.cs and Frustum.cs name these higher-assembly namespaces in using lines only.
-namespace Engine.Renderer { }
-namespace Engine.FileSystem { }

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
-using Engine.Renderer;
-using Engine.FileSystem;
 
 namespace Engine.MathEx
 {

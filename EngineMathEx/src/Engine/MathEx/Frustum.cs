@@ -1,7 +1,5 @@
 using System;
-using Engine.FileSystem;
 using System.Diagnostics;
-using Engine.Renderer;
 using Engine;
 
 namespace Engine.MathEx
