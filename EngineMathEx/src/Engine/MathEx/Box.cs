@@ -509,10 +509,10 @@ namespace Engine.MathEx
 			B0 = axis.Item0.X * b.axis.Item1.X + axis.Item0.Y * b.axis.Item1.Y + axis.Item0.Z * b.axis.Item1.Z;
 			C0 = axis.Item0.X * b.axis.Item2.X + axis.Item0.Y * b.axis.Item2.Y + axis.Item0.Z * b.axis.Item2.Z;
 			D.X = axis.Item0.X * tempTranslate.X + axis.Item0.Y * tempTranslate.Y + axis.Item0.Z * tempTranslate.Z;
-			float ar0 = (float)Math.Abs( A0 );
-			float ar1 = (float)Math.Abs( B0 );
-			float ar2 = (float)Math.Abs( C0 );
-			float AbsD = (float)Math.Abs( D.X );
+			float ar0 = Math.Abs( A0 );
+			float ar1 = Math.Abs( B0 );
+			float ar2 = Math.Abs( C0 );
+			float AbsD = Math.Abs( D.X );
 			float tempExt0 = extents.X;
 			float tempExt1 = b.extents.X * ar0 + b.extents.Y * ar1 + b.extents.Z * ar2;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -522,10 +522,10 @@ namespace Engine.MathEx
 			B1 = axis.Item1.X * b.axis.Item1.X + axis.Item1.Y * b.axis.Item1.Y + axis.Item1.Z * b.axis.Item1.Z;
 			C1 = axis.Item1.X * b.axis.Item2.X + axis.Item1.Y * b.axis.Item2.Y + axis.Item1.Z * b.axis.Item2.Z;
 			D.Y = axis.Item1.X * tempTranslate.X + axis.Item1.Y * tempTranslate.Y + axis.Item1.Z * tempTranslate.Z;
-			float ar3 = (float)Math.Abs( A1 );
-			float ar4 = (float)Math.Abs( B1 );
-			float ar5 = (float)Math.Abs( C1 );
-			AbsD = (float)Math.Abs( D.Y );
+			float ar3 = Math.Abs( A1 );
+			float ar4 = Math.Abs( B1 );
+			float ar5 = Math.Abs( C1 );
+			AbsD = Math.Abs( D.Y );
 			tempExt0 = extents.Y;
 			tempExt1 = b.extents.X * ar3 + b.extents.Y * ar4 + b.extents.Z * ar5;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -535,10 +535,10 @@ namespace Engine.MathEx
 			B2 = axis.Item2.X * b.axis.Item1.X + axis.Item2.Y * b.axis.Item1.Y + axis.Item2.Z * b.axis.Item1.Z;
 			C2 = axis.Item2.X * b.axis.Item2.X + axis.Item2.Y * b.axis.Item2.Y + axis.Item2.Z * b.axis.Item2.Z;
 			D.Z = axis.Item2.X * tempTranslate.X + axis.Item2.Y * tempTranslate.Y + axis.Item2.Z * tempTranslate.Z;
-			float ar6 = (float)Math.Abs( A2 );
-			float ar7 = (float)Math.Abs( B2 );
-			float ar8 = (float)Math.Abs( C2 );
-			AbsD = (float)Math.Abs( D.Z );
+			float ar6 = Math.Abs( A2 );
+			float ar7 = Math.Abs( B2 );
+			float ar8 = Math.Abs( C2 );
+			AbsD = Math.Abs( D.Z );
 			tempExt0 = extents.Z;
 			tempExt1 = b.extents.X * ar6 + b.extents.Y * ar7 + b.extents.Z * ar8;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -546,19 +546,19 @@ namespace Engine.MathEx
 
 			// These are b's own axes. The centre offset is projected directly, and this box's
 			// radius reuses the column of ar* terms.
-			AbsD = (float)Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item0 ) );
+			AbsD = Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item0 ) );
 			tempExt0 = extents.X * ar0 + extents.Y * ar3 + extents.Z * ar6;
 			tempExt1 = b.extents.X;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item1 ) );
+			AbsD = Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item1 ) );
 			tempExt0 = extents.X * ar1 + extents.Y * ar4 + extents.Z * ar7;
 			tempExt1 = b.extents.Y;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item2 ) );
+			AbsD = Math.Abs( Vec3.Dot( ref tempTranslate, ref b.axis.Item2 ) );
 			tempExt0 = extents.X * ar2 + extents.Y * ar5 + extents.Z * ar8;
 			tempExt1 = b.extents.Z;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -566,55 +566,55 @@ namespace Engine.MathEx
 
 			// Cross-product axes begin here. Each one is expressed through D (the offset in this
 			// box's frame) and the rotation terms, so no cross product is computed explicitly.
-			AbsD = (float)Math.Abs( D.Z * A1 - D.Y * A2 );
+			AbsD = Math.Abs( D.Z * A1 - D.Y * A2 );
 			tempExt0 = extents.Y * ar6 + extents.Z * ar3;
 			tempExt1 = b.extents.Y * ar2 + b.extents.Z * ar1;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Z * B1 - D.Y * B2 );
+			AbsD = Math.Abs( D.Z * B1 - D.Y * B2 );
 			tempExt0 = extents.Y * ar7 + extents.Z * ar4;
 			tempExt1 = b.extents.X * ar2 + b.extents.Z * ar0;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Z * C1 - D.Y * C2 );
+			AbsD = Math.Abs( D.Z * C1 - D.Y * C2 );
 			tempExt0 = extents.Y * ar8 + extents.Z * ar5;
 			tempExt1 = b.extents.X * ar1 + b.extents.Y * ar0;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * A2 - D.Z * A0 );
+			AbsD = Math.Abs( D.X * A2 - D.Z * A0 );
 			tempExt0 = extents.X * ar6 + extents.Z * ar0;
 			tempExt1 = b.extents.Y * ar5 + b.extents.Z * ar4;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * B2 - D.Z * B0 );
+			AbsD = Math.Abs( D.X * B2 - D.Z * B0 );
 			tempExt0 = extents.X * ar7 + extents.Z * ar1;
 			tempExt1 = b.extents.X * ar5 + b.extents.Z * ar3;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * C2 - D.Z * C0 );
+			AbsD = Math.Abs( D.X * C2 - D.Z * C0 );
 			tempExt0 = extents.X * ar8 + extents.Z * ar2;
 			tempExt1 = b.extents.X * ar4 + b.extents.Y * ar3;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * A0 - D.X * A1 );
+			AbsD = Math.Abs( D.Y * A0 - D.X * A1 );
 			tempExt0 = extents.X * ar3 + extents.Y * ar0;
 			tempExt1 = b.extents.Y * ar8 + b.extents.Z * ar7;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * B0 - D.X * B1 );
+			AbsD = Math.Abs( D.Y * B0 - D.X * B1 );
 			tempExt0 = extents.X * ar4 + extents.Y * ar1;
 			tempExt1 = b.extents.X * ar8 + b.extents.Z * ar6;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * C0 - D.X * C1 );
+			AbsD = Math.Abs( D.Y * C0 - D.X * C1 );
 			tempExt0 = extents.X * ar5 + extents.Y * ar2;
 			tempExt1 = b.extents.X * ar7 + b.extents.Y * ar6;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -647,10 +647,10 @@ namespace Engine.MathEx
 			A1 = axis.Item0.Y;
 			A2 = axis.Item0.Z;
 			D.X = Vec3.Dot( ref axis.Item0, ref tempTranslate );
-			float ar0 = (float)Math.Abs( A0 );
-			float ar1 = (float)Math.Abs( A1 );
-			float ar2 = (float)Math.Abs( A2 );
-			float AbsD = (float)Math.Abs( D.X );
+			float ar0 = Math.Abs( A0 );
+			float ar1 = Math.Abs( A1 );
+			float ar2 = Math.Abs( A2 );
+			float AbsD = Math.Abs( D.X );
 			float tempExt0 = extents.X;
 			float tempExt1 = boundsExtents.X * ar0 + boundsExtents.Y * ar1 + boundsExtents.Z * ar2;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -660,10 +660,10 @@ namespace Engine.MathEx
 			B4 = axis.Item1.Y;
 			B5 = axis.Item1.Z;
 			D.Y = Vec3.Dot( ref axis.Item1, ref tempTranslate );
-			float ar3 = (float)Math.Abs( B3 );
-			float ar4 = (float)Math.Abs( B4 );
-			float ar5 = (float)Math.Abs( B5 );
-			AbsD = (float)Math.Abs( D.Y );
+			float ar3 = Math.Abs( B3 );
+			float ar4 = Math.Abs( B4 );
+			float ar5 = Math.Abs( B5 );
+			AbsD = Math.Abs( D.Y );
 			tempExt0 = extents.Y;
 			tempExt1 = boundsExtents.X * ar3 + boundsExtents.Y * ar4 + boundsExtents.Z * ar5;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -673,82 +673,82 @@ namespace Engine.MathEx
 			B7 = axis.Item2.Y;
 			B8 = axis.Item2.Z;
 			D.Z = Vec3.Dot( ref axis.Item2, ref tempTranslate );
-			float ar6 = (float)Math.Abs( B6 );
-			float ar7 = (float)Math.Abs( B7 );
-			float ar8 = (float)Math.Abs( B8 );
-			AbsD = (float)Math.Abs( D.Z );
+			float ar6 = Math.Abs( B6 );
+			float ar7 = Math.Abs( B7 );
+			float ar8 = Math.Abs( B8 );
+			AbsD = Math.Abs( D.Z );
 			tempExt0 = extents.Z;
 			tempExt1 = boundsExtents.X * ar6 + boundsExtents.Y * ar7 + boundsExtents.Z * ar8;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( tempTranslate.X );
+			AbsD = Math.Abs( tempTranslate.X );
 			tempExt0 = extents.X * ar0 + extents.Y * ar3 + extents.Z * ar6;
 			tempExt1 = boundsExtents.X;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( tempTranslate.Y );
+			AbsD = Math.Abs( tempTranslate.Y );
 			tempExt0 = extents.X * ar1 + extents.Y * ar4 + extents.Z * ar7;
 			tempExt1 = boundsExtents.Y;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( tempTranslate.Z );
+			AbsD = Math.Abs( tempTranslate.Z );
 			tempExt0 = extents.X * ar2 + extents.Y * ar5 + extents.Z * ar8;
 			tempExt1 = boundsExtents.Z;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Z * B3 - D.Y * B6 );
+			AbsD = Math.Abs( D.Z * B3 - D.Y * B6 );
 			tempExt0 = extents.Y * ar6 + extents.Z * ar3;
 			tempExt1 = boundsExtents.Y * ar2 + boundsExtents.Z * ar1;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Z * B4 - D.Y * B7 );
+			AbsD = Math.Abs( D.Z * B4 - D.Y * B7 );
 			tempExt0 = extents.Y * ar7 + extents.Z * ar4;
 			tempExt1 = boundsExtents.X * ar2 + boundsExtents.Z * ar0;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Z * B5 - D.Y * B8 );
+			AbsD = Math.Abs( D.Z * B5 - D.Y * B8 );
 			tempExt0 = extents.Y * ar8 + extents.Z * ar5;
 			tempExt1 = boundsExtents.X * ar1 + boundsExtents.Y * ar0;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * B6 - D.Z * A0 );
+			AbsD = Math.Abs( D.X * B6 - D.Z * A0 );
 			tempExt0 = extents.X * ar6 + extents.Z * ar0;
 			tempExt1 = boundsExtents.Y * ar5 + boundsExtents.Z * ar4;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * B7 - D.Z * A1 );
+			AbsD = Math.Abs( D.X * B7 - D.Z * A1 );
 			tempExt0 = extents.X * ar7 + extents.Z * ar1;
 			tempExt1 = boundsExtents.X * ar5 + boundsExtents.Z * ar3;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.X * B8 - D.Z * A2 );
+			AbsD = Math.Abs( D.X * B8 - D.Z * A2 );
 			tempExt0 = extents.X * ar8 + extents.Z * ar2;
 			tempExt1 = boundsExtents.X * ar4 + boundsExtents.Y * ar3;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * A0 - D.X * B3 );
+			AbsD = Math.Abs( D.Y * A0 - D.X * B3 );
 			tempExt0 = extents.X * ar3 + extents.Y * ar0;
 			tempExt1 = boundsExtents.Y * ar8 + boundsExtents.Z * ar7;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * A1 - D.X * B4 );
+			AbsD = Math.Abs( D.Y * A1 - D.X * B4 );
 			tempExt0 = extents.X * ar4 + extents.Y * ar1;
 			tempExt1 = boundsExtents.X * ar8 + boundsExtents.Z * ar6;
 			if( AbsD > tempExt0 + tempExt1 )
 				return false;
 
-			AbsD = (float)Math.Abs( D.Y * A2 - D.X * B5 );
+			AbsD = Math.Abs( D.Y * A2 - D.X * B5 );
 			tempExt0 = extents.X * ar5 + extents.Y * ar2;
 			tempExt1 = boundsExtents.X * ar7 + boundsExtents.Y * ar6;
 			if( AbsD > tempExt0 + tempExt1 )
@@ -775,8 +775,8 @@ namespace Engine.MathEx
 			float sigma;
 			plane.GetDistance( ref center, out sigma );
 
-			float r = (float)( Math.Abs( extents.X * normalBoundsAxis.X ) + Math.Abs( extents.Y * normalBoundsAxis.Y )
-			   + Math.Abs( extents.Z * normalBoundsAxis.Z ) );
+			float r = Math.Abs( extents.X * normalBoundsAxis.X ) + Math.Abs( extents.Y * normalBoundsAxis.Y )
+			   + Math.Abs( extents.Z * normalBoundsAxis.Z );
 
 			// The box must clear the plane by more than r on one side. A box only touching the
 			// plane reports No.
@@ -805,8 +805,8 @@ namespace Engine.MathEx
 			float sigma;
 			plane.GetDistance( ref center, out sigma );
 
-			float r = (float)( Math.Abs( extents.X * normalBoundsAxis.X ) + Math.Abs( extents.Y * normalBoundsAxis.Y )
-			   + Math.Abs( extents.Z * normalBoundsAxis.Z ) );
+			float r = Math.Abs( extents.X * normalBoundsAxis.X ) + Math.Abs( extents.Y * normalBoundsAxis.Y )
+			   + Math.Abs( extents.Z * normalBoundsAxis.Z );
 
 			if( ( sigma - r ) > 0 )
 				return sigma - r;

@@ -30,7 +30,7 @@ namespace Engine.MathEx
 		/// </summary>
 		public Degree( int r )
 		{
-			value = (float)r;
+			value = r;
 		}
 
 		/// <summary>
@@ -62,7 +62,7 @@ namespace Engine.MathEx
 		/// </summary>
 		public Radian InRadians()
 		{
-			return (Radian)MathFunctions.DegToRad( value );
+			return MathFunctions.DegToRad( value );
 		}
 
 		/// <summary>

@@ -314,7 +314,7 @@ namespace Engine.MathEx
 		{
 			Trace.Assert( far > nearDistance, StringTransforms.DecodeBase64Unicode( "ZgBhAHIAIAA+ACAAdABoAGkAcwAuAG4AZQBhAHIARABpAHMAdABhAG4AYwBlAA==" ) );
 
-			float ratio = far / (float)farDistance;
+			float ratio = far / farDistance;
 			farDistance = far;
 
 			halfWidth *= ratio;
