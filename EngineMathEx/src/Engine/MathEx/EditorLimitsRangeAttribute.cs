@@ -5,16 +5,16 @@ namespace Engine.MathEx
 	[AttributeUsage( AttributeTargets.Property )]
 	public class EditorLimitsRangeAttribute : Attribute
 	{
-		Range rang;
+		Range range;
 
 		public EditorLimitsRangeAttribute( float minimum, float maximum )
 		{
-			this.rang = new Range( minimum, maximum );
+			this.range = new Range( minimum, maximum );
 		}
 
 		public Range LimitsRange
 		{
-			get { return rang; }
+			get { return range; }
 		}
 	}
 
