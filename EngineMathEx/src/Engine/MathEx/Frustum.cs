@@ -274,36 +274,36 @@ namespace Engine.MathEx
 			if( points == null || points.Length < 8 )
 				points = new Vec3[ 8 ];
 
-			Vec3 far, v1, v2;
+			Vec3 center, v1, v2;
 
 			// near face
 			// origin
-			far.x = origin.x + axis.Item0.x * nearDistance;
-			far.y = origin.y + axis.Item0.y * nearDistance;
-			far.z = origin.z + axis.Item0.z * nearDistance;
+			center.x = origin.x + axis.Item0.x * nearDistance;
+			center.y = origin.y + axis.Item0.y * nearDistance;
+			center.z = origin.z + axis.Item0.z * nearDistance;
 
 			// compute vectors
 			Vec3.Multiply( ref axis.Item1, halfWidth * nearDistance * farDistanceInv, out v1 );
 			Vec3.Multiply( ref axis.Item2, halfHeight * nearDistance * farDistanceInv, out v2 );
 
 			// setup points
-			points[ 0 ] = new Vec3( far.x + v1.x + v2.x, far.y + v1.y + v2.y, far.z + v1.z + v2.z );
-			points[ 1 ] = new Vec3( far.x - v1.x + v2.x, far.y - v1.y + v2.y, far.z - v1.z + v2.z );
-			points[ 2 ] = new Vec3( far.x - v1.x - v2.x, far.y - v1.y - v2.y, far.z - v1.z - v2.z );
-			points[ 3 ] = new Vec3( far.x + v1.x - v2.x, far.y + v1.y - v2.y, far.z + v1.z - v2.z );
+			points[ 0 ] = new Vec3( center.x + v1.x + v2.x, center.y + v1.y + v2.y, center.z + v1.z + v2.z );
+			points[ 1 ] = new Vec3( center.x - v1.x + v2.x, center.y - v1.y + v2.y, center.z - v1.z + v2.z );
+			points[ 2 ] = new Vec3( center.x - v1.x - v2.x, center.y - v1.y - v2.y, center.z - v1.z - v2.z );
+			points[ 3 ] = new Vec3( center.x + v1.x - v2.x, center.y + v1.y - v2.y, center.z + v1.z - v2.z );
 
 			// far face
-			far.x = origin.x + axis.Item0.x * farDistance;
-			far.y = origin.y + axis.Item0.y * farDistance;
-			far.z = origin.z + axis.Item0.z * farDistance;
+			center.x = origin.x + axis.Item0.x * farDistance;
+			center.y = origin.y + axis.Item0.y * farDistance;
+			center.z = origin.z + axis.Item0.z * farDistance;
 
 			Vec3.Multiply( ref axis.Item1, halfWidth, out v1 );
 			Vec3.Multiply( ref axis.Item2, halfHeight, out v2 );
 
-			points[ 4 ] = new Vec3( far.x + v1.x + v2.x, far.y + v1.y + v2.y, far.z + v1.z + v2.z );
-			points[ 5 ] = new Vec3( far.x - v1.x + v2.x, far.y - v1.y + v2.y, far.z - v1.z + v2.z );
-			points[ 6 ] = new Vec3( far.x - v1.x - v2.x, far.y - v1.y - v2.y, far.z - v1.z - v2.z );
-			points[ 7 ] = new Vec3( far.x + v1.x - v2.x, far.y + v1.y - v2.y, far.z + v1.z - v2.z );
+			points[ 4 ] = new Vec3( center.x + v1.x + v2.x, center.y + v1.y + v2.y, center.z + v1.z + v2.z );
+			points[ 5 ] = new Vec3( center.x - v1.x + v2.x, center.y - v1.y + v2.y, center.z - v1.z + v2.z );
+			points[ 6 ] = new Vec3( center.x - v1.x - v2.x, center.y - v1.y - v2.y, center.z - v1.z - v2.z );
+			points[ 7 ] = new Vec3( center.x + v1.x - v2.x, center.y + v1.y - v2.y, center.z + v1.z - v2.z );
 		}
 
 		/// <summary>
