@@ -20,17 +20,17 @@ namespace Engine.MathEx
 		/// <summary>
 		/// 用浮点数初始化的构造函数。
 		/// </summary>
-		public Degree( float r)
+		public Degree( float degrees )
 		{
-			value = r;
+			value = degrees;
 		}
 
 		/// <summary>
 		/// 用整数初始化的构造函数。
 		/// </summary>
-		public Degree( int r )
+		public Degree( int degrees )
 		{
-			value = r;
+			value = degrees;
 		}
 
 		/// <summary>
