@@ -401,8 +401,8 @@ namespace Engine.MathEx
 			float d1, d2, t1, t2, p;
 			int res = 1;
 
-			float t03 = halfWidth * farDistanceInv;
-			float t04 = halfHeight * farDistanceInv;
+			float halfWidthPerDistance = halfWidth * farDistanceInv;
+			float halfHeightPerDistance = halfHeight * farDistanceInv;
 
 			Vec3 dt;
 			Vec3.Subtract( ref p2, ref p1, out dt );
@@ -420,8 +420,8 @@ namespace Engine.MathEx
 					if( FloatLessThan( d1 ) ^ FloatLessThan( d2 ) )
 					{
 						t1 = d1 / (d1 - d2);
-						if( System.Math.Abs( p1.Y + t1 * dt.Y ) <= nearDistance * t03 &&
-							System.Math.Abs( p1.Z + t1 * dt.Z ) <= nearDistance * t04 )
+						if( System.Math.Abs( p1.Y + t1 * dt.Y ) <= nearDistance * halfWidthPerDistance &&
+							System.Math.Abs( p1.Z + t1 * dt.Z ) <= nearDistance * halfHeightPerDistance )
 							return true;
 					}
 				}
@@ -437,8 +437,8 @@ namespace Engine.MathEx
 				if( FloatLessThan( d1 ) ^ FloatLessThan( d2 ) )
 				{
 					t1 = d1 / (d1 - d2);
-					if( System.Math.Abs( p1.Y + t1 * dt.Y ) <= farDistance * t03 &&
-						System.Math.Abs( p1.Z + t1 * dt.Z ) <= farDistance * t04 )
+					if( System.Math.Abs( p1.Y + t1 * dt.Y ) <= farDistance * halfWidthPerDistance &&
+						System.Math.Abs( p1.Z + t1 * dt.Z ) <= farDistance * halfHeightPerDistance )
 						return true;
 				}
 			}
@@ -462,7 +462,7 @@ namespace Engine.MathEx
 					p = p1.X + t1 * dt.X;
 					if( p >= nearDistance &&
 						p <= farDistance &&
-						System.Math.Abs( p1.Z + t1 * dt.Z ) <= p * t04 )
+						System.Math.Abs( p1.Z + t1 * dt.Z ) <= p * halfHeightPerDistance )
 						return true;
 				}
 			}
@@ -481,7 +481,7 @@ namespace Engine.MathEx
 					p = p1.X + t1 * dt.X;
 					if( p >= nearDistance &&
 						p <= farDistance &&
-						System.Math.Abs( p1.Z + t1 * dt.Z ) <= p * t04 )
+						System.Math.Abs( p1.Z + t1 * dt.Z ) <= p * halfHeightPerDistance )
 						return true;
 				}
 			}
@@ -505,7 +505,7 @@ namespace Engine.MathEx
 					p = p1.X + t1 * dt.X;
 					if( p >= nearDistance &&
 						p <= farDistance &&
-						System.Math.Abs( p1.Y + t1 * dt.Y ) <= p * t03 )
+						System.Math.Abs( p1.Y + t1 * dt.Y ) <= p * halfWidthPerDistance )
 						return true;
 				}
 			}
@@ -524,7 +524,7 @@ namespace Engine.MathEx
 					p = p1.X + t1 * dt.X;
 					if( p >= nearDistance &&
 						p <= farDistance &&
-						System.Math.Abs( p1.Y + t1 * dt.Y ) <= p * t03 )
+						System.Math.Abs( p1.Y + t1 * dt.Y ) <= p * halfWidthPerDistance )
 						return true;
 				}
 			}
