@@ -42,8 +42,8 @@ namespace Engine.Renderer
 		/// </summary>
 		public void DisposeFonts()
 		{
-			foreach( Font i in fonts.Values )
-				i.Dispose();
+			foreach( Font font in fonts.Values )
+				font.Dispose();
 			fonts.Clear();
 		}
 

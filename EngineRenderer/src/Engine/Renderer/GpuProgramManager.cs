@@ -29,11 +29,11 @@ namespace Engine.Renderer
 		/// </summary>
 		public bool IsOneOfSyntaxesSupported( string syntaxCodes )
 		{
-			string[] ss = syntaxCodes.Split( ' ' );
-			for( int n = 0; n < ss.Length; n++ )
+			string[] syntaxes = syntaxCodes.Split( ' ' );
+			for( int n = 0; n < syntaxes.Length; n++ )
 			{
-				string s = ss[ n ];
-				if( IsSyntaxSupported( s ) )
+				string syntax = syntaxes[ n ];
+				if( IsSyntaxSupported( syntax ) )
 					return true;
 			}
 			return false;

@@ -36,8 +36,8 @@ namespace Engine.Renderer
 		{
 			// position is a byte offset from the start of the locked data, and the whole of buffer
 			// is copied from there.
-			IntPtr month = (IntPtr)( (byte*)realObject->data + position );
-			Marshal.Copy( buffer, 0, month, buffer.Length );
+			IntPtr destination = (IntPtr)( (byte*)realObject->data + position );
+			Marshal.Copy( buffer, 0, destination, buffer.Length );
 		}
 
 		internal unsafe PixelBox( Ogre.PixelBox* realObject )

@@ -229,20 +229,20 @@ namespace Engine.Renderer
 
 			if( type == HardwareIndexBuffer.IndexType._32Bit )
 			{
-				var type1 = hardwareBuffer.unmanagedLockPointer;
-				var tris1 = (int*)type1.ToPointer();
+				var lockPointer = hardwareBuffer.unmanagedLockPointer;
+				var destination = (int*)lockPointer.ToPointer();
 				foreach( int i in indices )
 				{
-					*tris1++ = i;
+					*destination++ = i;
 				}
 			}
 			else
 			{
-				var type1 = hardwareBuffer.unmanagedLockPointer;
-				var tris1 = (UInt16*)type1.ToPointer();
+				var lockPointer = hardwareBuffer.unmanagedLockPointer;
+				var destination = (UInt16*)lockPointer.ToPointer();
 				foreach( int i in indices )
 				{
-					*tris1++ = (UInt16)i;
+					*destination++ = (UInt16)i;
 				}
 			}
 
@@ -275,21 +275,21 @@ namespace Engine.Renderer
 
 			if( type == HardwareIndexBuffer.IndexType._32Bit )
 			{
-				var type1 = hardwareBuffer.unmanagedLockPointer;
-				var tris1 = (int*)type1.ToPointer();
+				var lockPointer = hardwareBuffer.unmanagedLockPointer;
+				var destination = (int*)lockPointer.ToPointer();
 
 				for( int n = startIndex, end = startIndex + length; n < end; n++ )
 				{
-					*tris1++ = indices[ n ];
+					*destination++ = indices[ n ];
 				}
 			}
 			else
 			{
-				var type1 = hardwareBuffer.unmanagedLockPointer;
-				var tris1 = (UInt16*)type1.ToPointer();
+				var lockPointer = hardwareBuffer.unmanagedLockPointer;
+				var destination = (UInt16*)lockPointer.ToPointer();
 				for( int n = startIndex, end = startIndex + length; n < end; n++ )
 				{
-					*tris1++ = (UInt16)indices[ n ];
+					*destination++ = (UInt16)indices[ n ];
 				}
 			}
 
@@ -315,8 +315,8 @@ namespace Engine.Renderer
 			if( buf == null )
 				return;
 
-			var ptr1 = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
-			var buf1ptr = (sbyte*)ptr1.ToPointer();
+			var lockPointer = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
+			var source = (sbyte*)lockPointer.ToPointer();
 
 			var rawIndexCount = realObject->indexCount;
 			int outCount = startIndex;
@@ -327,16 +327,16 @@ namespace Engine.Renderer
 				// 32-bit and 2 bytes for 16-bit.
 				for( uint i = (uint)rawIndexCount; i > 0; --i )
 				{
-					indices[ outCount++ ] = *(int*)buf1ptr + addIndexValue;
-					buf1ptr += 4;
+					indices[ outCount++ ] = *(int*)source + addIndexValue;
+					source += 4;
 				}
 			}
 			else
 			{
 				for( uint i = (uint)rawIndexCount;  i > 0; --i )
 				{
-					indices[ outCount++ ] = *(UInt16*)buf1ptr + addIndexValue;
-					buf1ptr += 2;
+					indices[ outCount++ ] = *(UInt16*)source + addIndexValue;
+					source += 2;
 				}
 			}
 
@@ -354,8 +354,8 @@ namespace Engine.Renderer
 			if( buf == null )
 				return;
 
-			var ptr1 = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
-			var buf1ptr = (sbyte*)ptr1.ToPointer();
+			var lockPointer = buf.Lock( HardwareBuffer.LockOptions.ReadOnly );
+			var source = (sbyte*)lockPointer.ToPointer();
 
 			var rawIndexCount = realObject->indexCount;
 
@@ -363,16 +363,16 @@ namespace Engine.Renderer
 			{
 				for( uint i = (uint)rawIndexCount; i > 0; --i )
 				{
-					indices.Add( *(int*)buf1ptr + addIndexValue );
-					buf1ptr += 4;
+					indices.Add( *(int*)source + addIndexValue );
+					source += 4;
 				}
 			}
 			else
 			{
 				for( uint i = (uint)rawIndexCount; i > 0; --i )
 				{
-					indices.Add( *(UInt16*)buf1ptr + addIndexValue );
-					buf1ptr += 2;
+					indices.Add( *(UInt16*)source + addIndexValue );
+					source += 2;
 				}
 			}
 

@@ -163,11 +163,11 @@ namespace Engine.Renderer
 
 				Vec3 min, max;
 
-				Ogre.Vector3* max2 = box->getMaximum();
-				max = new Vec3( max2->x, max2->y, max2->z );
+				Ogre.Vector3* nativeMax = box->getMaximum();
+				max = new Vec3( nativeMax->x, nativeMax->y, nativeMax->z );
 
-				Ogre.Vector3* min2 = box->getMinimum();
-				min = new Vec3( min2->x, min2->y, min2->z );
+				Ogre.Vector3* nativeMin = box->getMinimum();
+				min = new Vec3( nativeMin->x, nativeMin->y, nativeMin->z );
 
 				return new Bounds( min, max );
 			}
