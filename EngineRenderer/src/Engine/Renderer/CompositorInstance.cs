@@ -88,12 +88,12 @@ namespace Engine.Renderer
 				// exists.
 				if( technique == null )
 				{
-					Ogre.CompositionTechnique* pTechnique = ( Ogre.CompositionTechnique* )Ogre.CompositorInstanceMethods.getTechnique( realObject );
+					Ogre.CompositionTechnique* pTechnique = Ogre.CompositorInstanceMethods.getTechnique( realObject );
 					if( pTechnique != null )
 					{
 						foreach( CompositionTechnique t in compositor.Techniques )
 						{
-							if( (Ogre.CompositionTechnique*)t.realObject != pTechnique )
+							if( t.realObject != pTechnique )
 								continue;
 							technique = t;
 							break;

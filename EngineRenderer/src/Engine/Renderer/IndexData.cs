@@ -36,7 +36,7 @@ namespace Engine.Renderer
 		
         unsafe public IndexData()
         {
-			realObject = (Ogre.IndexData*)IndexData_new1();
+			realObject = IndexData_new1();
 			shouldDelete = true;
         }
 
