@@ -391,8 +391,7 @@ namespace Engine.Renderer
 			// larger than the 0..1 space.
 			if( clipRectangle.IsCleared() )
 			{
-				Rect rect = new Rect( -1000, -1000, 1000, 1000 );
-				clipRectangle = rect;
+				clipRectangle = new Rect( -1000, -1000, 1000, 1000 );
 			}
 
 			if( isScreen )
@@ -403,8 +402,7 @@ namespace Engine.Renderer
 					// border on every side.
 					if( rectangle == new Rect( 0, 0, 1, 1 ) && clipRectangle == new Rect( 0, 0, 1, 1 ) )
 					{
-						Rect rect = new Rect( -0.1f, -0.1f, 1.1f, 1.1f );
-						rectangle = rect;
+						rectangle = new Rect( -0.1f, -0.1f, 1.1f, 1.1f );
 					}
 				}
 
@@ -493,8 +491,7 @@ namespace Engine.Renderer
 
 			if( clipRectangle.IsCleared() )
 			{
-				Rect rect = new Rect( -1000, -1000, 1000, 1000 );
-				clipRectangle = rect;
+				clipRectangle = new Rect( -1000, -1000, 1000, 1000 );
 			}
 
 			Font fnt = font;
@@ -600,8 +597,7 @@ namespace Engine.Renderer
 
 			if( clipRectangle.IsCleared() )
 			{
-				Rect rect = new Rect( -1000, -1000, 1000, 1000 );
-				clipRectangle = rect;
+				clipRectangle = new Rect( -1000, -1000, 1000, 1000 );
 			}
 
 			//transform to vertex normalized coordinates
@@ -682,9 +678,7 @@ namespace Engine.Renderer
 			AddLine( rightTop, rightBottom, color, clipRectangle, correctAspectRatio );
 			Vec2 leftBottom = rectangle.LeftBottom;
 			AddLine( rightBottom, leftBottom, color, clipRectangle, correctAspectRatio );
-			Vec2 p4 = rectangle.LeftTop;
-			Vec2 p5 = rectangle.LeftBottom;
-			AddLine( p5, p4, color, clipRectangle, correctAspectRatio );
+			AddLine( leftBottom, leftTop, color, clipRectangle, correctAspectRatio );
 		}
 
 		public void AddTriangles( List<TriangleVertex> vertices )

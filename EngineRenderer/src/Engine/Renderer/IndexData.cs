@@ -197,8 +197,7 @@ namespace Engine.Renderer
 		{
 			if( indices == null )
 			{
-				var indexCount2 = realObject->indexCount;
-				indices = new List<int>( indexCount2 );
+				indices = new List<int>( realObject->indexCount );
 			}
 
 			// Any existing contents are discarded; capacity is only grown, never shrunk.
@@ -220,8 +219,7 @@ namespace Engine.Renderer
 			// 16-bit indices, 2 bytes each, only when every value fits in 16 bits.
 			var type = indices.TrueForAll( i => i <= ushort.MaxValue ) ? HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
 
-			var indexCount = indices.Count;
-			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indexCount,
+			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indices.Count,
 			   HardwareBuffer.Usage.StaticWriteOnly, false );
 			// Ownership passes to data, so disposing data also disposes this buffer.
 			data.SetIndexBuffer( hardwareBuffer, true );
@@ -267,8 +265,7 @@ namespace Engine.Renderer
 			var type = Array.FindIndex( indices, startIndex, length, i => i > ushort.MaxValue ) == -1 ?
 				HardwareIndexBuffer.IndexType._16Bit : HardwareIndexBuffer.IndexType._32Bit;
 
-			var indexCount = length;
-			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, indexCount,
+			HardwareIndexBuffer hardwareBuffer = HardwareBufferManager.Instance.CreateIndexBuffer( type, length,
 			   HardwareBuffer.Usage.StaticWriteOnly, false );
 			data.SetIndexBuffer( hardwareBuffer, true );
 			hardwareBuffer.Lock( HardwareBuffer.LockOptions.Normal );

@@ -24,13 +24,9 @@ namespace Engine.Renderer
 		/// </summary>
 		public string GetUniqueName( string prefix )
 		{
-			int c = 0;
 			int number = 0;
 			while( Exists( prefix + number.ToString() ) )
-			{
-				c++;
-				number = c;
-			}
+				number++;
 			return prefix + number.ToString();
 		}
 
