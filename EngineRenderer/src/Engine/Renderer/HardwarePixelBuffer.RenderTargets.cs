@@ -13,7 +13,7 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>Drops the link to the native buffer and the render targets made on it.</summary>
-		void DisposeGCHandle()
+		void ReleaseRenderTargets()
 		{
 			foreach( RenderTexture target in renderTargets.Values )
 				target.Dispose();

@@ -59,11 +59,11 @@ namespace Engine.Renderer
 
 		private void Destroy()
 		{
-			DisposeGCHandle();
+			ReleaseRenderTargets();
 		}
 
 		/// <summary>
-		/// Both paths release the GC handle first; the base Dispose runs in finally so it still
+		/// Both paths release the render targets first; the base Dispose runs in finally so it still
 		/// happens if releasing throws.
 		/// </summary>
 		protected override void Dispose( bool disposing )
@@ -83,7 +83,7 @@ namespace Engine.Renderer
 			{
 				try
 				{
-					DisposeGCHandle();
+					ReleaseRenderTargets();
 				}
 				finally
 				{
