@@ -46,8 +46,8 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// Draws the queued items of the screen renderer at the overlay group; the stand-in
-		/// renderer draws nothing, so only the frame is noted.
+		/// Called for the screen renderer at the overlay render queue group; notes whether this
+		/// frame had queued items to draw.
 		/// </summary>
 		internal void ScreenRenderFromListener()
 		{
