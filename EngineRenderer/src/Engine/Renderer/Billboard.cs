@@ -12,10 +12,8 @@ namespace Engine.Renderer
 		{
 			get
 			{
-				Radian result = default(Radian);
-				Ogre.Radian* d = Module1.GetBillboardRotation(realObject);
-				result = new Radian(Module1.GetRadianValue(d));
-				return result;
+				Ogre.Radian* rotation = Module1.GetBillboardRotation(realObject);
+				return new Radian(Module1.GetRadianValue(rotation));
 			}
 		}
 
