@@ -1,4 +1,4 @@
-// Stands in for the C++ runtime start-up members that only EngineRenderer's Module1 glue (Module1.2.cs)
+// Stands in for the C++ runtime start-up members that only EngineRenderer's Module1 glue (Module1.Startup.cs)
 // names (MSVC CRT / msvcmrt: start-up flags, the domain helpers, the exit list). Nothing calls
 // that glue in a managed build; these only let it compile.
 
