@@ -547,7 +547,7 @@ namespace Ogre
 		/// <summary>One interleaved buffer at source 0: position, then normal and texture coordinates when present.</summary>
 		static VertexData* ReadGeometry( XmlElement geometry, Mesh* mesh )
 		{
-			VertexData* data = Module1.bma( (VertexData*)Module1.@new( sizeof( VertexData ) ) );
+			VertexData* data = Module1.ConstructVertexData( (VertexData*)Module1.@new( sizeof( VertexData ) ) );
 			XmlNodeList vertices = geometry.SelectNodes( "vertexbuffer/vertex" );
 			data->vertexCount = vertices.Count;
 			XmlElement first = (XmlElement)vertices[ 0 ];
@@ -618,11 +618,11 @@ namespace Ogre
 					NativeHeap.Delete( subMesh->indexData );
 				}
 				if( subMesh->vertexData != null && NativeHeap.FindState<Owned>( subMesh->vertexData ) != null )
-					Module1.bml( subMesh->vertexData, 1 );
+					Module1.DestroyVertexData( subMesh->vertexData, 1 );
 				NativeHeap.Delete( subMesh );
 			}
 			if( mesh->sharedVertexData != null )
-				Module1.bml( mesh->sharedVertexData, 1 );
+				Module1.DestroyVertexData( mesh->sharedVertexData, 1 );
 			foreach( IntPtr animation in state.animations )
 				NativeHeap.Delete( (void*)animation );
 			NativeHeap.Delete( mesh );

@@ -17,7 +17,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Constructs vertex data in place: an empty declaration and binding.</summary>
-	internal static Ogre.VertexData* bma( Ogre.VertexData* p )
+	internal static Ogre.VertexData* ConstructVertexData( Ogre.VertexData* p )
 	{
 		p->vertexDeclaration = Ogre.NativeHeap.New<Ogre.VertexDeclaration>();
 		p->vertexBufferBinding = Ogre.NativeHeap.New<Ogre.VertexBufferBinding>();
@@ -27,9 +27,9 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>A copy with the same elements; buffers are shared, or copied byte for byte when copyData is set.</summary>
-	internal static Ogre.VertexData* bpk( Ogre.VertexData* p, bool copyData )
+	internal static Ogre.VertexData* CloneVertexData( Ogre.VertexData* p, bool copyData )
 	{
-		Ogre.VertexData* c = bma( (Ogre.VertexData*)@new( sizeof( Ogre.VertexData ) ) );
+		Ogre.VertexData* c = ConstructVertexData( (Ogre.VertexData*)@new( sizeof( Ogre.VertexData ) ) );
 		c->vertexStart = p->vertexStart;
 		c->vertexCount = p->vertexCount;
 		for( ushort n = 0; n < p->vertexDeclaration->getElementCount(); n++ )
@@ -53,7 +53,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Renumbers the bound sources 0, 1, 2... and the elements with them.</summary>
-	internal static void bpj( Ogre.VertexData* p )
+	internal static void CloseGapsInBindings( Ogre.VertexData* p )
 	{
 		ushort next = 0;
 		foreach( ushort index in p->vertexBufferBinding->getIndexes() )
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>Unbinds the buffers that no element reads, then closes the gaps.</summary>
-	internal static void chz( Ogre.VertexData* p )
+	internal static void RemoveUnusedBuffers( Ogre.VertexData* p )
 	{
 		HashSet<ushort> used = new HashSet<ushort>();
 		for( ushort n = 0; n < p->vertexDeclaration->getElementCount(); n++ )
@@ -83,11 +83,11 @@ internal unsafe partial class Module1
 			if( !used.Contains( index ) )
 				p->vertexBufferBinding->unsetBinding( index );
 		}
-		bpj( p );
+		CloseGapsInBindings( p );
 	}
 
 	/// <summary>The destructor; bit 1 of flags also frees the block.</summary>
-	internal static void* bml( Ogre.VertexData* p, uint flags )
+	internal static void* DestroyVertexData( Ogre.VertexData* p, uint flags )
 	{
 		p->vertexDeclaration->destroy();
 		p->vertexBufferBinding->destroy();
@@ -96,17 +96,17 @@ internal unsafe partial class Module1
 		return p;
 	}
 
-	internal static Ogre.HardwareVertexBuffer* blf( NativeBufferHandle* handle )
+	internal static Ogre.HardwareVertexBuffer* GetVertexBufferPointer( NativeBufferHandle* handle )
 	{
 		return handle->pointer;
 	}
 
-	internal static uint bpt( Ogre.HardwareVertexBuffer* buffer )
+	internal static uint GetVertexBufferNumVertices( Ogre.HardwareVertexBuffer* buffer )
 	{
 		return buffer->numVertices;
 	}
 
-	internal static uint bps( Ogre.HardwareVertexBuffer* buffer )
+	internal static uint GetVertexBufferVertexSize( Ogre.HardwareVertexBuffer* buffer )
 	{
 		return buffer->vertexSize;
 	}

@@ -164,7 +164,7 @@ namespace Ogre
 
 		public static void VertexData_Delete( VertexData* data )
 		{
-			Module1.bml( data, 1 );
+			Module1.DestroyVertexData( data, 1 );
 		}
 
 		public static Light.LightTypes Light_getType( Light* light ) { return light->type; }

@@ -120,7 +120,7 @@ namespace Engine.Renderer
 			try
 			{
 				if( ogreVertexData != null )
-					result = Module1.bma( ogreVertexData );
+					result = Module1.ConstructVertexData( ogreVertexData );
 				else
 					result = null;
 			}
@@ -189,11 +189,11 @@ namespace Engine.Renderer
 		{
 			// The clone is always owned (shouldDelete true) and copies the data, whatever the
 			// source's ownership.
-			return new VertexData( ( Module1.bpk( realObject, true ) ), true );
+			return new VertexData( Module1.CloneVertexData( realObject, true ), true );
 		}
 		public unsafe VertexData Clone( bool copyData )
 		{
-			return new VertexData( ( Module1.bpk( realObject, copyData ) ), true );
+			return new VertexData( Module1.CloneVertexData( realObject, copyData ), true );
 		}
 
 		/// <summary>
@@ -229,12 +229,12 @@ namespace Engine.Renderer
 
 		public unsafe void CloseGapsInBindings()
 		{
-			Module1.bpj( realObject );
+			Module1.CloseGapsInBindings( realObject );
 		}
 
 		public unsafe void RemoveUnusedBuffers()
 		{
-			Module1.chz( realObject );
+			Module1.RemoveUnusedBuffers( realObject );
 
 			if( vertexBufferBinding != null )
 			{
@@ -280,8 +280,8 @@ namespace Engine.Renderer
 					// address.
 					byte* positionPtrParsing = (byte*)bufferLockPtr.ToPointer() + element.offset;
 
-					int vertexCount = (int)Module1.bpt( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
-					int vertexSize = (int)Module1.bps( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexCount = (int)Module1.GetVertexBufferNumVertices( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexSize = (int)Module1.GetVertexBufferVertexSize( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
 
 					int index2 = startIndex;
 					// The loop bound comes from the bound buffer, not from this object's
@@ -315,8 +315,8 @@ namespace Engine.Renderer
 					var bufferLockPtr = buffer.unmanagedLockPointer;
 					byte* normalPtrParsing = (byte*)bufferLockPtr.ToPointer() + element.offset;
 
-					int vertexCount = (int)Module1.bpt( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
-					int vertexSize = (int)Module1.bps( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexCount = (int)Module1.GetVertexBufferNumVertices( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexSize = (int)Module1.GetVertexBufferVertexSize( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
 
 					int index2 = startIndex;
 					for( int n = 0; n < vertexCount; n++ )
@@ -357,8 +357,8 @@ namespace Engine.Renderer
 					var bufferLockPtr = buffer.unmanagedLockPointer;
 					byte* positionPtrParsing = (byte*)bufferLockPtr.ToPointer() + element.offset;
 
-					int vertexCount = (int)Module1.bpt( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
-					int vertexSize = (int)Module1.bps( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexCount = (int)Module1.GetVertexBufferNumVertices( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexSize = (int)Module1.GetVertexBufferVertexSize( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
 
 					for( int n = 0; n < vertexCount; n++ )
 					{
@@ -388,8 +388,8 @@ namespace Engine.Renderer
 					var bufferLockPtr = buffer.unmanagedLockPointer;
 					byte* normalPtrParsing = (byte*)bufferLockPtr.ToPointer() + element.offset;
 
-					int vertexCount = (int)Module1.bpt( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
-					int vertexSize = (int)Module1.bps( Module1.blf( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexCount = (int)Module1.GetVertexBufferNumVertices( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
+					int vertexSize = (int)Module1.GetVertexBufferVertexSize( Module1.GetVertexBufferPointer( (NativeBufferHandle*)buffer.pRealObjectPtr ) );
 
 					for( int n = 0; n < vertexCount; n++ )
 					{
@@ -457,7 +457,7 @@ namespace Engine.Renderer
 					{
 						var ptr = realObject;
 						if( ptr != null )
-							Module1.bml( ptr, 1 );
+							Module1.DestroyVertexData( ptr, 1 );
 					}
 					// Nulling the pointer makes repeated Dispose calls do nothing.
 					realObject = null;
