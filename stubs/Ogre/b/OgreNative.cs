@@ -198,7 +198,7 @@ namespace Engine.Renderer
 	internal static unsafe class CxxUtils
 	{
 		/// <summary>Sets whether the movable object casts shadows.</summary>
-		public static void bgu( Ogre.MovableObject* movable, bool castShadows )
+		public static void SetCastShadows( Ogre.MovableObject* movable, bool castShadows )
 		{
 			Ogre.NativeHeap.GetState<Ogre.MovableState>( movable ).castShadows = castShadows;
 		}

@@ -75,7 +75,7 @@ namespace Engine.Renderer
 			{
 				unsafe
 				{
-					CxxUtils.bgu( realObject, value );
+					CxxUtils.SetCastShadows( realObject, value );
 				}
 			}
 		}

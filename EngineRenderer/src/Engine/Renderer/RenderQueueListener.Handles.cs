@@ -50,7 +50,7 @@ namespace Engine.Renderer
 			realObject->owner = handle->ptr;
 		}
 
-		unsafe void cmq()
+		unsafe void DestroyRealObject()
 		{
 			if( realObject == null )
 				return;

@@ -9,7 +9,7 @@ namespace Engine.Renderer
 
 		private void Release()
 		{
-			cmq();
+			DestroyRealObject();
 		}
 
 		public virtual void OnPreRenderTargetUpdate(RenderTargetEvent evt)
@@ -42,11 +42,11 @@ namespace Engine.Renderer
 		{
 			if (disposeManagedResources)
 			{
-				cmq();
+				DestroyRealObject();
 			}
 			else
 			{
-				cmq();
+				DestroyRealObject();
 			}
 		}
 
