@@ -41,44 +41,44 @@ internal partial class Module1
 	internal static unsafe delegate*<void>* __onexitend_app_domain;
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool IsNullHandle(Ogre.NativeMaterialRef* p0)
+	public static unsafe bool IsNullHandle(Ogre.NativeMaterialRef* reference)
 	{
-		return p0->pointer == null;
+		return reference->pointer == null;
 	}
 
-	public static unsafe Ogre.Material* GetMaterial(Ogre.NativeMaterialRef* p0)
+	public static unsafe Ogre.Material* GetMaterial(Ogre.NativeMaterialRef* reference)
 	{
-		return p0->pointer;
+		return reference->pointer;
 	}
 
-	public static unsafe Ogre.Technique* GetTechnique(Ogre.Material* p0, ushort p1)
+	public static unsafe Ogre.Technique* GetTechnique(Ogre.Material* material, ushort index)
 	{
-		return p0->getTechnique(p1);
+		return material->getTechnique(index);
 	}
 
-	public static unsafe std.NativeOperationRef* GetRenderOperationHandle(Ogre.Renderable* p0)
+	public static unsafe std.NativeOperationRef* GetRenderOperationHandle(Ogre.Renderable* renderable)
 	{
-		return Ogre.OgreNative.GetRenderOperationHandle(p0);
+		return Ogre.OgreNative.GetRenderOperationHandle(renderable);
 	}
 
-	public static void LogError(string p0, Exception p1)
+	public static void LogError(string message, Exception exception)
 	{
-		Engine.Log.Fatal(p1 != null ? p0 + p1.Message : p0);
+		Engine.Log.Fatal(exception != null ? message + exception.Message : message);
 	}
 
-	public static void LogMessage(string p0)
+	public static void LogMessage(string message)
 	{
-		Engine.Log.Fatal(p0);
+		Engine.Log.Fatal(message);
 	}
 
-	public static void LogInnerError(Exception p0, Exception p1)
+	public static void LogInnerError(Exception exception, Exception innerException)
 	{
-		Engine.Log.Fatal(p1 != null ? p0.Message + "\n" + p1.Message : p0.Message);
+		Engine.Log.Fatal(innerException != null ? exception.Message + "\n" + innerException.Message : exception.Message);
 	}
 
-	public static void RegisterUnloadHandler(EventHandler p0)
+	public static void RegisterUnloadHandler(EventHandler handler)
 	{
-		AppDomain.CurrentDomain.DomainUnload += p0;
+		AppDomain.CurrentDomain.DomainUnload += handler;
 	}
 
 	public static void _cexit()
@@ -89,137 +89,137 @@ internal partial class Module1
 	/// The first field of the native event is the render target pointer, used as the key into
 	/// RendererWorld.Instance.renderTargets; an unregistered target makes the indexer lookup fail.
 	/// </summary>
-	internal unsafe static void DispatchPostRenderTargetUpdate(WrapperRenderTargetListener* c, Ogre.RenderTargetEvent* evt)
+	internal unsafe static void DispatchPostRenderTargetUpdate(WrapperRenderTargetListener* thisPtr, Ogre.RenderTargetEvent* evt)
 	{
-		IntPtr d;
-		IntPtr s;
-		RenderTargetEvent t = default(RenderTargetEvent);
-		s = new IntPtr(evt->source);
-		t.source = RendererWorld.Instance.renderTargets[s];
+		IntPtr ownerPointer;
+		IntPtr sourcePointer;
+		RenderTargetEvent renderTargetEvent = default(RenderTargetEvent);
+		sourcePointer = new IntPtr(evt->source);
+		renderTargetEvent.source = RendererWorld.Instance.renderTargets[sourcePointer];
 		// The owner field of the native listener holds a GCHandle to the managed listener;
 		// the handle must stay allocated for as long as the native object can raise events.
-		d = new IntPtr(c->owner);
-		GCHandle v = (GCHandle)d;
-		((RenderTargetListener)v.Target).OnPostRenderTargetUpdate(t);
+		ownerPointer = new IntPtr(thisPtr->owner);
+		GCHandle handle = (GCHandle)ownerPointer;
+		((RenderTargetListener)handle.Target).OnPostRenderTargetUpdate(renderTargetEvent);
 	}
 
 	/// <summary>
 	/// Same layout as DispatchPostRenderTargetUpdate, but the event's first field is a viewport
 	/// pointer looked up in RendererWorld.Instance.viewports.
 	/// </summary>
-	internal unsafe static void DispatchPreViewportUpdate(WrapperRenderTargetListener* c, Ogre.RenderTargetViewportEvent* evt)
+	internal unsafe static void DispatchPreViewportUpdate(WrapperRenderTargetListener* thisPtr, Ogre.RenderTargetViewportEvent* evt)
 	{
-		IntPtr d;
-		IntPtr s;
-		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(evt->source);
-		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(c->owner);
-		GCHandle v = (GCHandle)d;
-		((RenderTargetListener)v.Target).OnPreViewportUpdate(t);
+		IntPtr ownerPointer;
+		IntPtr sourcePointer;
+		RenderTargetViewportEvent viewportEvent = default(RenderTargetViewportEvent);
+		sourcePointer = new IntPtr(evt->source);
+		viewportEvent.source = RendererWorld.Instance.viewports[sourcePointer];
+		ownerPointer = new IntPtr(thisPtr->owner);
+		GCHandle handle = (GCHandle)ownerPointer;
+		((RenderTargetListener)handle.Target).OnPreViewportUpdate(viewportEvent);
 	}
 
-	internal unsafe static void DispatchPostViewportUpdate(WrapperRenderTargetListener* c, Ogre.RenderTargetViewportEvent* evt)
+	internal unsafe static void DispatchPostViewportUpdate(WrapperRenderTargetListener* thisPtr, Ogre.RenderTargetViewportEvent* evt)
 	{
-		IntPtr d;
-		IntPtr s;
-		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(evt->source);
-		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(c->owner);
-		GCHandle v = (GCHandle)d;
-		((RenderTargetListener)v.Target).OnPostViewportUpdate(t);
+		IntPtr ownerPointer;
+		IntPtr sourcePointer;
+		RenderTargetViewportEvent viewportEvent = default(RenderTargetViewportEvent);
+		sourcePointer = new IntPtr(evt->source);
+		viewportEvent.source = RendererWorld.Instance.viewports[sourcePointer];
+		ownerPointer = new IntPtr(thisPtr->owner);
+		GCHandle handle = (GCHandle)ownerPointer;
+		((RenderTargetListener)handle.Target).OnPostViewportUpdate(viewportEvent);
 	}
 
-	internal unsafe static void DispatchViewportAdded(WrapperRenderTargetListener* c, Ogre.RenderTargetViewportEvent* evt)
+	internal unsafe static void DispatchViewportAdded(WrapperRenderTargetListener* thisPtr, Ogre.RenderTargetViewportEvent* evt)
 	{
-		IntPtr d;
-		IntPtr s;
-		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(evt->source);
-		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(c->owner);
-		GCHandle v = (GCHandle)d;
-		((RenderTargetListener)v.Target).OnViewportAdded(t);
+		IntPtr ownerPointer;
+		IntPtr sourcePointer;
+		RenderTargetViewportEvent viewportEvent = default(RenderTargetViewportEvent);
+		sourcePointer = new IntPtr(evt->source);
+		viewportEvent.source = RendererWorld.Instance.viewports[sourcePointer];
+		ownerPointer = new IntPtr(thisPtr->owner);
+		GCHandle handle = (GCHandle)ownerPointer;
+		((RenderTargetListener)handle.Target).OnViewportAdded(viewportEvent);
 	}
 
-	internal unsafe static void DispatchViewportRemoved(WrapperRenderTargetListener* c, Ogre.RenderTargetViewportEvent* evt)
+	internal unsafe static void DispatchViewportRemoved(WrapperRenderTargetListener* thisPtr, Ogre.RenderTargetViewportEvent* evt)
 	{
-		IntPtr d;
-		IntPtr s;
-		RenderTargetViewportEvent t = default(RenderTargetViewportEvent);
-		s = new IntPtr(evt->source);
-		t.source = RendererWorld.Instance.viewports[s];
-		d = new IntPtr(c->owner);
-		GCHandle v = (GCHandle)d;
-		((RenderTargetListener)v.Target).OnViewportRemoved(t);
+		IntPtr ownerPointer;
+		IntPtr sourcePointer;
+		RenderTargetViewportEvent viewportEvent = default(RenderTargetViewportEvent);
+		sourcePointer = new IntPtr(evt->source);
+		viewportEvent.source = RendererWorld.Instance.viewports[sourcePointer];
+		ownerPointer = new IntPtr(thisPtr->owner);
+		GCHandle handle = (GCHandle)ownerPointer;
+		((RenderTargetListener)handle.Target).OnViewportRemoved(viewportEvent);
 	}
 
 	/// <summary>
 	/// The first word of the native handle is a GCHandle; a freed or zero handle makes the cast
 	/// throw.
 	/// </summary>
-	internal unsafe static RenderTargetListener GetRenderTargetListener(NativeRenderTargetHandle* c)
+	internal unsafe static RenderTargetListener GetRenderTargetListener(NativeRenderTargetHandle* thisPtr)
 	{
-		IntPtr d = new IntPtr(c->ptr);
-		GCHandle s = (GCHandle)d;
-		return (RenderTargetListener)s.Target;
+		IntPtr pointer = new IntPtr(thisPtr->ptr);
+		GCHandle handle = (GCHandle)pointer;
+		return (RenderTargetListener)handle.Target;
 	}
 
 	/// <summary>
 	/// Writes straight into the native window's full-screen flag.
 	/// </summary>
-	internal unsafe static void SetFullScreen(HackOgreRenderWindow* c, [MarshalAs(UnmanagedType.U1)] bool fullScreen)
+	internal unsafe static void SetFullScreen(HackOgreRenderWindow* thisPtr, [MarshalAs(UnmanagedType.U1)] bool fullScreen)
 	{
-		c->target.isFullScreen = fullScreen;
+		thisPtr->target.isFullScreen = fullScreen;
 	}
 
 	/// <summary>
 	/// Returns an interior pointer, not a copy; it is valid only while the native object lives.
 	/// </summary>
-	internal unsafe static Ogre.AxisAlignedBox* GetBoundingBoxPtr(OgreDummyMovableObject* c)
+	internal unsafe static Ogre.AxisAlignedBox* GetBoundingBoxPtr(OgreDummyMovableObject* thisPtr)
 	{
-		return (Ogre.AxisAlignedBox*)((IntPtr)c + 192);
+		return (Ogre.AxisAlignedBox*)((IntPtr)thisPtr + 192);
 	}
 
-	internal unsafe static float GetBoundingRadius(OgreDummyMovableObject* c)
+	internal unsafe static float GetBoundingRadius(OgreDummyMovableObject* thisPtr)
 	{
-		return *(float*)((IntPtr)c + 224);
+		return *(float*)((IntPtr)thisPtr + 224);
 	}
 
 	/// <summary>
 	/// Intentionally adds nothing to the render queue.
 	/// </summary>
-	internal unsafe static void UpdateRenderQueue(OgreDummyMovableObject* c, Ogre.RenderQueue* queue)
+	internal unsafe static void UpdateRenderQueue(OgreDummyMovableObject* thisPtr, Ogre.RenderQueue* queue)
 	{
 	}
 
-	internal unsafe static MovableObject GetMovableObject(NativeMovableHandle* c)
+	internal unsafe static MovableObject GetMovableObject(NativeMovableHandle* thisPtr)
 	{
-		IntPtr d = new IntPtr(c->ptr);
-		GCHandle s = (GCHandle)d;
-		return (MovableObject)s.Target;
+		IntPtr pointer = new IntPtr(thisPtr->ptr);
+		GCHandle handle = (GCHandle)pointer;
+		return (MovableObject)handle.Target;
 	}
 
-	internal unsafe static Ogre.MaterialPtr* GetMaterialPtr(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static Ogre.MaterialPtr* GetMaterialPtr(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		return &c->material;
+		return &thisPtr->material;
 	}
 
 	/// <summary>
 	/// Returns null when the material reference is null; otherwise a forced technique wins, and
 	/// only if there is none is technique 0 of the material used.
 	/// </summary>
-	internal unsafe static Ogre.Technique* GetTechniquePtr(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static Ogre.Technique* GetTechniquePtr(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		Ogre.MaterialPtr* s = &c->material;
-		if (!Module1.IsNullHandle((Ogre.NativeMaterialRef*)s))
+		Ogre.MaterialPtr* material = &thisPtr->material;
+		if (!Module1.IsNullHandle((Ogre.NativeMaterialRef*)material))
 		{
-			if (c->forceTechniqueObject != null)
+			if (thisPtr->forceTechniqueObject != null)
 			{
-				return c->forceTechniqueObject;
+				return thisPtr->forceTechniqueObject;
 			}
-			return Module1.GetTechnique(Module1.GetMaterial((Ogre.NativeMaterialRef*)s), 0);
+			return Module1.GetTechnique(Module1.GetMaterial((Ogre.NativeMaterialRef*)material), 0);
 		}
 		return null;
 	}
@@ -228,46 +228,46 @@ internal partial class Module1
 	/// Copies the vertex data, index data and operation type fields from the renderable and turns
 	/// on the use of indexes.
 	/// </summary>
-	internal unsafe static void FillRenderOperation(OgreStaticMeshObjectRenderable* c, Ogre.RenderOperation* op)
+	internal unsafe static void FillRenderOperation(OgreStaticMeshObjectRenderable* thisPtr, Ogre.RenderOperation* op)
 	{
 		op->useIndexes = true;
-		op->operationType = c->operationType;
-		op->vertexData = c->vertexDataObject;
-		op->indexData = c->indexDataObject;
+		op->operationType = thisPtr->operationType;
+		op->vertexData = thisPtr->vertexDataObject;
+		op->indexData = thisPtr->indexDataObject;
 	}
 
-	internal unsafe static Ogre.Quaternion* GetOrientationPtr(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static Ogre.Quaternion* GetOrientationPtr(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		return &c->orientation;
+		return &thisPtr->orientation;
 	}
 
-	internal unsafe static Ogre.Vector3* GetPositionPtr(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static Ogre.Vector3* GetPositionPtr(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		return &c->position;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsCastShadowsFlag(OgreStaticMeshObjectRenderable* c)
-	{
-		return c->castShadows;
+		return &thisPtr->position;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsSecondaryFlagSet(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static bool IsCastShadowsFlag(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		return c->useStaticLighting;
+		return thisPtr->castShadows;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsSecondaryFlagSet(OgreStaticMeshObjectRenderable* thisPtr)
+	{
+		return thisPtr->useStaticLighting;
 	}
 
 	/// <summary>
 	/// A cached operation pointer is preferred; null falls back to the native lookup.
 	/// </summary>
-	internal unsafe static std.NativeOperationRef* GetRenderableHandle(OgreStaticMeshObjectRenderable* c)
+	internal unsafe static std.NativeOperationRef* GetRenderableHandle(OgreStaticMeshObjectRenderable* thisPtr)
 	{
-		if (c->operationRef != null)
+		if (thisPtr->operationRef != null)
 		{
-			return c->operationRef;
+			return thisPtr->operationRef;
 		}
-		return Module1.GetRenderOperationHandle((Ogre.Renderable*)c);
+		return Module1.GetRenderOperationHandle((Ogre.Renderable*)thisPtr);
 	}
 
 	/// <summary>
