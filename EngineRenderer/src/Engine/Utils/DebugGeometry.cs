@@ -35,8 +35,9 @@ namespace Engine.Utils
 			public Sphere sphere;
 			public int segments;
 			public float headSize;
-			public bool flag1;
-			public bool flag2;
+			/// <summary>A solid arrow, or triangles drawn from both sides.</summary>
+			public bool solidOrDoubleSided;
+			public bool wireframe;
 		}
 
 		internal readonly List<Item> items = new List<Item>();
@@ -106,7 +107,7 @@ namespace Engine.Utils
 		{
 			Item item = Add( ItemType.Arrow, start, end );
 			item.headSize = headSize;
-			item.flag1 = solid;
+			item.solidOrDoubleSided = solid;
 		}
 
 		/// <summary>
@@ -120,8 +121,8 @@ namespace Engine.Utils
 				points[ n ] = transform * vertices[ n ];
 			Item item = Add( ItemType.Triangles, points );
 			item.indices = new List<int>( indices ).ToArray();
-			item.flag1 = doubleSided;
-			item.flag2 = wireframe;
+			item.solidOrDoubleSided = doubleSided;
+			item.wireframe = wireframe;
 		}
 
 		internal void Clear()
