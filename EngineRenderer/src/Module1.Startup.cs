@@ -253,7 +253,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsSecondaryFlagSet(OgreStaticMeshObjectRenderable* thisPtr)
+	internal unsafe static bool IsUseStaticLightingFlag(OgreStaticMeshObjectRenderable* thisPtr)
 	{
 		return thisPtr->useStaticLighting;
 	}

@@ -28,12 +28,12 @@ namespace Engine.Renderer
 			finally { if( !ok ) base.Dispose( true ); }
 		}
 
-		void DisposeHelper1()
+		void DisposeHelperWithoutDispose()
 		{
-			DisposeHelperPlatform();
+			DisposeHelper();
 		}
 
-		unsafe void DisposeHelperPlatform()
+		unsafe void DisposeHelper()
 		{
 			if( realObject != null )
 			{
@@ -56,7 +56,7 @@ namespace Engine.Renderer
 			{
 				try
 				{
-					DisposeHelper1();
+					DisposeHelperWithoutDispose();
 				}
 				finally
 				{
@@ -67,7 +67,7 @@ namespace Engine.Renderer
 			{
 				try
 				{
-					DisposeHelperPlatform();
+					DisposeHelper();
 				}
 				finally
 				{

@@ -284,10 +284,10 @@ namespace Engine.Renderer
 			remove { _rendererInternalLogMessage -= value; }
 		}
 
-		protected void raise__InternalLogMessage( string value0 )
+		protected void raise__InternalLogMessage( string message )
 		{
 			if( _rendererInternalLogMessage != null )
-				_rendererInternalLogMessage( value0 );
+				_rendererInternalLogMessage( message );
 		}
 
 		/////////////////////////////////////////
