@@ -1,4 +1,4 @@
-// Stands in for the native renderer (Ogre): the part of the stand-in that both halves share.
+// Stands in for the native renderer (Ogre): the base that the rest of the stand-in shares.
 // Native objects are zeroed unmanaged blocks; managed state (names, lists, child objects) hangs
 // off a block by its address, so it is found whatever native type the pointer is cast to.
 // Plain value types keep the layouts that the wrappers read at fixed offsets.

@@ -1,5 +1,5 @@
-// Stands in for the native renderer (Ogre): the Module1 natives that the wrappers of files A…L
-// call (animations, key frames, billboards, std copy helpers), working on the stand-in's blocks.
+// Stands in for the native renderer (Ogre): the Module1 natives of animations, key frames and
+// billboards and the std copy helpers, working on the stand-in's blocks.
 using System;
 using System.Collections.Generic;
 

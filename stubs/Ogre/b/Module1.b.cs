@@ -1,5 +1,5 @@
-// Stands in for the native renderer (Ogre): the Module1 natives that the M…Z wrappers call
-// (vertex data construction, cloning and destruction, buffer handles, listener destructors).
+// Stands in for the native renderer (Ogre): the Module1 natives of vertex data
+// (construction, cloning and destruction), vertex buffer handles and listener destructors.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -1,5 +1,5 @@
 // Stands in for the native renderer (Ogre): the flat native entry points the wrappers call
-// (OgreNative, CxxUtils, Renderer, the class-local statics of the M…Z wrappers).
+// (OgreNative, CxxUtils, Renderer, the wrappers' class-local statics).
 using System;
 using System.Collections.Generic;
 using Engine.Renderer;
