@@ -47,15 +47,13 @@ namespace Engine.Renderer
 		public string GetUniqueName( string prefix )
 		{
 			int counter = 0;
-			int counterI = 0;
-			string name = prefix + counterI.ToString();
+			string name = prefix + counter.ToString();
 			if( Exists( name ) )
 			{
 				while( true )
 				{
 					counter++;
-					counterI = counter;
-					name = prefix + counterI.ToString();
+					name = prefix + counter.ToString();
 					if( !Exists( name ) )
 						break;
 				}

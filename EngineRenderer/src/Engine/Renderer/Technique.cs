@@ -108,10 +108,9 @@ namespace Engine.Renderer
 
 				// Only the pass wrappers are disposed; the native technique itself is not deleted
 				// here.
-				var pc = passes;
-				if( pc != null )
+				if( passes != null )
 				{
-					foreach( var pass in pc )
+					foreach( var pass in passes )
 						pass.Dispose();
 					passes = null;
 					passesReadOnly = null;

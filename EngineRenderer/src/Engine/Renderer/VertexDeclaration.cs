@@ -70,8 +70,7 @@ namespace Engine.Renderer
 		public int GetSizeInBytes()
 		{
 			// Size comes from the native engine, e.g. Float3 gives 12 bytes.
-			VertexElementType _type = this.type;
-			return (int)OgreNativeApi.OgreVertexElement_getTypeSize( (Ogre.VertexElementType)_type );
+			return (int)OgreNativeApi.OgreVertexElement_getTypeSize( (Ogre.VertexElementType)type );
 		}
 		/// <summary>
 		/// Gets the size of the given type in bytes.
@@ -91,7 +90,7 @@ namespace Engine.Renderer
 		public static ushort GetTypeCount( VertexElementType type )
 		{
 			// Element count of a type, e.g. Float3 gives 3 and Color gives 1.
-			return (ushort)OgreNativeApi.OgreVertexElement_getTypeCount( (Ogre.VertexElementType)type );
+			return OgreNativeApi.OgreVertexElement_getTypeCount( (Ogre.VertexElementType)type );
 		}
 		/// <summary>
 		/// Multiples the type count by the supplied scalar.
@@ -103,7 +102,7 @@ namespace Engine.Renderer
 		{
 			// Combines a base type with a count, e.g. Float1 with 3 gives Float3.
 			return (VertexElementType)OgreNativeApi.OgreVertexElement_multiplyTypeCount(
-				(Ogre.VertexElementType)baseType, (ushort)count );
+				(Ogre.VertexElementType)baseType, count );
 		}
 		/// <summary>
 		/// Utility method for extracting the base element type from a multi-element type.
@@ -139,9 +138,8 @@ namespace Engine.Renderer
 		/// </summary>
 		public override string ToString()
 		{
-			ushort _index = this.index;
 			return string.Format( "Semantic: {0}; Type: {1}; Index: {2}",
-				(VertexElementSemantic)semantic, (VertexElementType)type, _index );
+				semantic, type, index );
 		}
 
 		/// <summary>
@@ -208,8 +206,7 @@ namespace Engine.Renderer
 						newElement.offset = (int)OgreNativeApi.OgreVertexElement_getOffset( realElement );
 						// Native enum values are cast directly, so the managed and native enums
 						// must stay numbered the same.
-						VertexElementType realElementType = (VertexElementType)OgreNativeApi.OgreVertexElement_getType( realElement );
-						newElement.type = realElementType;
+						newElement.type = (VertexElementType)OgreNativeApi.OgreVertexElement_getType( realElement );
 						newElement.semantic = (VertexElementSemantic)OgreNativeApi.OgreVertexElement_getSemantic( realElement );
 						newElement.index = OgreNativeApi.OgreVertexElement_getIndex( realElement );
 
