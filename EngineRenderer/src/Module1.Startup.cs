@@ -277,43 +277,43 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsDllMainReasonSet()
 	{
-		int c;
+		int result;
 		if (Module1.__native_dllmain_reason == uint.MaxValue)
 		{
-			c = 0;
+			result = 0;
 		}
 		else
 		{
-			c = 1;
+			result = 1;
 		}
-		return (byte)c != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsProcessAttach()
 	{
-		return (byte)((Module1.__native_dllmain_reason == 1u) ? 1 : 0) != 0;
+		return Module1.__native_dllmain_reason == 1u;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsProcessDetach()
 	{
-		return (byte)((Module1.__native_dllmain_reason == 0u) ? 1 : 0) != 0;
+		return Module1.__native_dllmain_reason == 0u;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsVcclritReasonSet()
 	{
-		int c;
+		int result;
 		if (Module1.__native_vcclrit_reason == uint.MaxValue)
 		{
-			c = 0;
+			result = 0;
 		}
 		else
 		{
-			c = 1;
+			result = 1;
 		}
-		return (byte)c != 0;
+		return result != 0;
 	}
 
 	/// <summary>
@@ -347,16 +347,16 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ShouldRunExitCallbacks()
 	{
-		int c;
+		int result;
 		if ((Module1.IsNativeStartPending() && !Module1.nativeStageDone) || (Module1.IsProcessStartPending() && !Module1.processStageDone && Module1.__native_startup_state == __enative_startup_state.__uninitialized))
 		{
-			c = 1;
+			result = 1;
 		}
 		else
 		{
-			c = 0;
+			result = 0;
 		}
-		return (byte)c != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -400,16 +400,16 @@ internal partial class Module1
 		Module1.progressStateA = Progress.State.Uninitialized;
 	}
 
-	internal unsafe static void OnDefaultAppDomainInitFailed(LanguageSupport* c)
+	internal unsafe static void OnDefaultAppDomainInitFailed(LanguageSupport* languageSupport)
 	{
-		Module1.SetHandleTarget((NativeStringHandle*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		Module1.SetHandleTarget((NativeStringHandle*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		Module1.InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void OnUnloadRegistrationFailed(LanguageSupport* c)
+	internal unsafe static void OnUnloadRegistrationFailed(LanguageSupport* languageSupport)
 	{
-		Module1.SetHandleTarget((NativeStringHandle*)c, "The C++ module failed to load during registration for the unload events.\n");
+		Module1.SetHandleTarget((NativeStringHandle*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
 		Module1.RegisterUnloadHandler(new EventHandler(Module1.OnAppDomainUnload));
 	}
 
@@ -446,9 +446,9 @@ internal partial class Module1
 	{
 		if (exitRegistered != 0 && Interlocked.Exchange(ref Module1.shutdownSignaled, 1) == 0)
 		{
-			bool c = Interlocked.Decrement(ref activeDomainCount) == 0;
+			bool isLastDomain = Interlocked.Decrement(ref activeDomainCount) == 0;
 			Module1._app_exit_callback();
-			if (c)
+			if (isLastDomain)
 			{
 				Module1.UninitializeDefaultDomain();
 			}
@@ -461,13 +461,13 @@ internal partial class Module1
 	/// </summary>
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void HandleUnloadException(LanguageSupport* c, Exception innerException)
+	internal unsafe static void HandleUnloadException(LanguageSupport* languageSupport, Exception innerException)
 	{
 		try
 		{
-			bool s = Interlocked.Decrement(ref Module1.activeDomainCount) == 0;
+			bool isLastDomain = Interlocked.Decrement(ref Module1.activeDomainCount) == 0;
 			Module1.RunAppExitCallback();
-			if (s)
+			if (isLastDomain)
 			{
 				Module1.UninitializeDefaultDomain();
 			}
@@ -484,20 +484,20 @@ internal partial class Module1
 
 	/// <summary>
 	/// The increment sits in an empty try's finally so it cannot be interrupted by a thread abort,
-	/// and d records whether it happened, so cleanup decrements only a count that was actually
-	/// raised.
+	/// and countRaised records whether it happened, so cleanup decrements only a count that was
+	/// actually raised.
 	/// </summary>
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void InitializeNative(LanguageSupport* c)
+	internal unsafe static void InitializeNative(LanguageSupport* languageSupport)
 	{
-		bool d = false;
+		bool countRaised = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
 			// The handle's message is set first so a failure in InitializeModule is logged with
 			// this text.
-			Module1.SetHandleTarget((NativeStringHandle*)c, "The C++ module failed to load.\n");
+			Module1.SetHandleTarget((NativeStringHandle*)languageSupport, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -505,73 +505,73 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref activeDomainCount);
-				d = true;
+				countRaised = true;
 			}
-			Module1.InitializeModule(c);
+			Module1.InitializeModule(languageSupport);
 		}
 		catch (Exception exception)
 		{
-			if (d)
+			if (countRaised)
 			{
-				Module1.HandleUnloadException(c, exception);
+				Module1.HandleUnloadException(languageSupport, exception);
 			}
-			Module1.LogError(Module1.GetHandleTarget((NativeStringHandle*)c), exception);
+			Module1.LogError(Module1.GetHandleTarget((NativeStringHandle*)languageSupport), exception);
 		}
 		catch
 		{
-			if (d)
+			if (countRaised)
 			{
-				Module1.HandleUnloadException(c, null);
+				Module1.HandleUnloadException(languageSupport, null);
 			}
-			Module1.LogError(Module1.GetHandleTarget((NativeStringHandle*)c), null);
+			Module1.LogError(Module1.GetHandleTarget((NativeStringHandle*)languageSupport), null);
 		}
 	}
 
-	internal unsafe static LanguageSupport* CreateNativeHandle(LanguageSupport* c)
+	internal unsafe static LanguageSupport* CreateNativeHandle(LanguageSupport* languageSupport)
 	{
-		Module1.AllocGCHandle((NativeStringHandle*)c);
-		return c;
+		Module1.AllocGCHandle((NativeStringHandle*)languageSupport);
+		return languageSupport;
 	}
 
-	internal unsafe static void FreeNativeHandle(LanguageSupport* c)
+	internal unsafe static void FreeNativeHandle(LanguageSupport* languageSupport)
 	{
-		Module1.FreeGCHandle((NativeStringHandle*)c);
+		Module1.FreeGCHandle((NativeStringHandle*)languageSupport);
 	}
 
 	/// <summary>
 	/// Allocates an empty GCHandle and stores it in the handle's pointer field.
 	/// </summary>
 	[DebuggerStepThrough]
-	internal static unsafe NativeStringHandle* AllocGCHandle(NativeStringHandle* c)
+	internal static unsafe NativeStringHandle* AllocGCHandle(NativeStringHandle* thisPtr)
 	{
-		IntPtr d = (IntPtr)GCHandle.Alloc(null);
-		c->ptr = d.ToPointer();
-		return c;
+		IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
+		thisPtr->ptr = pointer.ToPointer();
+		return thisPtr;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void FreeGCHandle(NativeStringHandle* c)
+	internal unsafe static void FreeGCHandle(NativeStringHandle* thisPtr)
 	{
-		IntPtr d = new IntPtr(c->ptr);
-		GCHandle s = (GCHandle)d;
-		s.Free();
-		c->ptr = null;
+		IntPtr pointer = new IntPtr(thisPtr->ptr);
+		GCHandle handle = (GCHandle)pointer;
+		handle.Free();
+		thisPtr->ptr = null;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static NativeStringHandle* SetHandleTarget(NativeStringHandle* c, string t)
+	internal unsafe static NativeStringHandle* SetHandleTarget(NativeStringHandle* thisPtr, string target)
 	{
-		IntPtr d = new IntPtr(c->ptr);
-		GCHandle s = (GCHandle)d;
-		s.Target = t;
-		return c;
+		IntPtr pointer = new IntPtr(thisPtr->ptr);
+		GCHandle handle = (GCHandle)pointer;
+		handle.Target = target;
+		return thisPtr;
 	}
 
-	internal unsafe static string GetHandleTarget(NativeStringHandle* c)
+	internal unsafe static string GetHandleTarget(NativeStringHandle* thisPtr)
 	{
-		IntPtr d = new IntPtr(c->ptr);
-		GCHandle s = (GCHandle)d;
-		return (string)s.Target;
+		IntPtr pointer = new IntPtr(thisPtr->ptr);
+		GCHandle handle = (GCHandle)pointer;
+		return (string)handle.Target;
 	}
 
 	internal unsafe static void RegisterAtexitCallback()
@@ -601,8 +601,8 @@ internal partial class Module1
 		int result = 0;
 		if (Module1.EnsureExitListInitialized() == (flag != 0))
 		{
-			IntPtr c = Marshal.AllocHGlobal(128);
-			Module1.exitListBegin = (delegate*<void>*)c.ToPointer();
+			IntPtr memory = Marshal.AllocHGlobal(128);
+			Module1.exitListBegin = (delegate*<void>*)memory.ToPointer();
 			Module1.exitListEnd = Module1.exitListBegin;
 			Module1.exitListSize = 32u;
 			result = 1;
@@ -619,8 +619,8 @@ internal partial class Module1
 		int flag = 1;
 		if (Module1.EnsureExitListInitialized() == (flag != 0))
 		{
-			IntPtr c = Marshal.AllocHGlobal(128);
-			Module1.__onexitbegin_app_domain = (delegate*<void>*)c.ToPointer();
+			IntPtr memory = Marshal.AllocHGlobal(128);
+			Module1.__onexitbegin_app_domain = (delegate*<void>*)memory.ToPointer();
 			Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
 			Module1.__exit_list_size_app_domain = 32u;
 		}
@@ -628,22 +628,22 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void SetHandleValue(NativeBoxHandle* c, object value)
+	internal unsafe static void SetHandleValue(NativeBoxHandle* thisPtr, object value)
 	{
-		c->ptr = null;
-		Module1.StoreHandleValue(c, value);
+		thisPtr->ptr = null;
+		Module1.StoreHandleValue(thisPtr, value);
 	}
 
 	/// <summary>
 	/// A zero slot yields null; otherwise the value that the stored GCHandle refers to.
 	/// </summary>
 	[DebuggerStepThrough]
-	internal unsafe static ValueType GetHandleValue(NativeBoxHandle* c)
+	internal unsafe static ValueType GetHandleValue(NativeBoxHandle* thisPtr)
 	{
-		if (c->ptr != null)
+		if (thisPtr->ptr != null)
 		{
-			IntPtr s = new IntPtr(c->ptr);
-			return (ValueType)GCHandle.FromIntPtr(s).Target;
+			IntPtr pointer = new IntPtr(thisPtr->ptr);
+			return (ValueType)GCHandle.FromIntPtr(pointer).Target;
 		}
 		return null;
 	}
@@ -660,11 +660,11 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
 	{
-		IntPtr c;
-		RuntimeMethodHandle d;
-		ModuleHandle s = Module1.GetThisModuleHandle();
-		d = s.ResolveMethodHandle((int)methodToken);
-		c = d.GetFunctionPointer();
-		return (delegate*<void*>)c.ToPointer();
+		IntPtr functionPointer;
+		RuntimeMethodHandle methodHandle;
+		ModuleHandle moduleHandle = Module1.GetThisModuleHandle();
+		methodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
+		functionPointer = methodHandle.GetFunctionPointer();
+		return (delegate*<void*>)functionPointer.ToPointer();
 	}
 }
