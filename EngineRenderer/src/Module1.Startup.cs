@@ -345,7 +345,7 @@ internal partial class Module1
 	/// native start-up to still be uninitialized.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ShouldRunExitCallbacks()
+	internal static bool NeedsInitialization()
 	{
 		int result;
 		if ((Module1.IsNativeStartPending() && !Module1.nativeStageDone) || (Module1.IsProcessStartPending() && !Module1.processStageDone && Module1.__native_startup_state == __enative_startup_state.__uninitialized))

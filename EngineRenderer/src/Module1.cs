@@ -314,7 +314,7 @@ internal unsafe partial class Module1
 	}
 
 	//Entity
-	internal static ushort GetEntityFlags( HackOgreEntity* thisPtr )
+	internal static ushort GetEntityMeshLodIndex( HackOgreEntity* thisPtr )
 	{
 		return thisPtr->mMeshLodIndex;
 	}
