@@ -9,9 +9,9 @@ namespace std
 	internal struct NativeRefA
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefA* c, NativeRefA* d)
+		public unsafe static void Copy(NativeRefA* destination, NativeRefA* source)
 		{
-			Module1.CopyNativeRefA(c, d);
+			Module1.CopyNativeRefA(destination, source);
 		}
 	}
 
@@ -21,9 +21,9 @@ namespace std
 	internal struct NativeRefB
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefB* c, NativeRefB* d)
+		public unsafe static void Copy(NativeRefB* destination, NativeRefB* source)
 		{
-			Module1.CopyNativeRefB(c, d);
+			Module1.CopyNativeRefB(destination, source);
 		}
 	}
 
@@ -33,9 +33,9 @@ namespace std
 	internal struct NativeRefC
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefC* c, NativeRefC* d)
+		public unsafe static void Copy(NativeRefC* destination, NativeRefC* source)
 		{
-			Module1.CopyNativeRefC(c, d);
+			Module1.CopyNativeRefC(destination, source);
 		}
 	}
 
@@ -45,9 +45,9 @@ namespace std
 	internal struct NativeRefD
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefD* c, NativeRefD* d)
+		public unsafe static void Copy(NativeRefD* destination, NativeRefD* source)
 		{
-			Module1.CopyNativeRefD(c, d);
+			Module1.CopyNativeRefD(destination, source);
 		}
 	}
 
@@ -57,9 +57,9 @@ namespace std
 	internal struct NativeRefE
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefE* c, NativeRefE* d)
+		public unsafe static void Copy(NativeRefE* destination, NativeRefE* source)
 		{
-			Module1.CopyNativeRefE(c, d);
+			Module1.CopyNativeRefE(destination, source);
 		}
 	}
 
@@ -69,9 +69,9 @@ namespace std
 	internal struct NativeRefF
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefF* c, NativeRefF* d)
+		public unsafe static void Copy(NativeRefF* destination, NativeRefF* source)
 		{
-			Module1.CopyNativeRefF(c, d);
+			Module1.CopyNativeRefF(destination, source);
 		}
 	}
 
@@ -81,9 +81,9 @@ namespace std
 	internal struct NativeRefG
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefG* c, NativeRefG* d)
+		public unsafe static void Copy(NativeRefG* destination, NativeRefG* source)
 		{
-			Module1.CopyNativeRefG(c, d);
+			Module1.CopyNativeRefG(destination, source);
 		}
 	}
 
@@ -93,9 +93,9 @@ namespace std
 	internal struct NativeRefH
 	{
 		[SpecialName]
-		public unsafe static void Copy(NativeRefH* c, NativeRefH* d)
+		public unsafe static void Copy(NativeRefH* destination, NativeRefH* source)
 		{
-			Module1.CopyNativeRefH(c, d);
+			Module1.CopyNativeRefH(destination, source);
 		}
 	}
 }

@@ -8,14 +8,14 @@ internal unsafe partial class Module1
 	/// <summary>Set when the renderer has shut down; every "Dispose after Shutdown" check reads it.</summary>
 	internal static bool rendererShutdowned;
 
-	internal static void CopyNativeRefA( std.NativeRefA* c, std.NativeRefA* d ) { *c = *d; }
-	internal static void CopyNativeRefB( std.NativeRefB* c, std.NativeRefB* d ) { *c = *d; }
-	internal static void CopyNativeRefC( std.NativeRefC* c, std.NativeRefC* d ) { *c = *d; }
-	internal static void CopyNativeRefD( std.NativeRefD* c, std.NativeRefD* d ) { *c = *d; }
-	internal static void CopyNativeRefE( std.NativeRefE* c, std.NativeRefE* d ) { *c = *d; }
-	internal static void CopyNativeRefF( std.NativeRefF* c, std.NativeRefF* d ) { *c = *d; }
-	internal static void CopyNativeRefG( std.NativeRefG* c, std.NativeRefG* d ) { *c = *d; }
-	internal static void CopyNativeRefH( std.NativeRefH* c, std.NativeRefH* d ) { *c = *d; }
+	internal static void CopyNativeRefA( std.NativeRefA* destination, std.NativeRefA* source ) { *destination = *source; }
+	internal static void CopyNativeRefB( std.NativeRefB* destination, std.NativeRefB* source ) { *destination = *source; }
+	internal static void CopyNativeRefC( std.NativeRefC* destination, std.NativeRefC* source ) { *destination = *source; }
+	internal static void CopyNativeRefD( std.NativeRefD* destination, std.NativeRefD* source ) { *destination = *source; }
+	internal static void CopyNativeRefE( std.NativeRefE* destination, std.NativeRefE* source ) { *destination = *source; }
+	internal static void CopyNativeRefF( std.NativeRefF* destination, std.NativeRefF* source ) { *destination = *source; }
+	internal static void CopyNativeRefG( std.NativeRefG* destination, std.NativeRefG* source ) { *destination = *source; }
+	internal static void CopyNativeRefH( std.NativeRefH* destination, std.NativeRefH* source ) { *destination = *source; }
 
 	//Animation
 
