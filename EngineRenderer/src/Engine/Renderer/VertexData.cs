@@ -455,9 +455,8 @@ namespace Engine.Renderer
 					// are not deleted here.
 					if( shouldDelete )
 					{
-						var ptr = realObject;
-						if( ptr != null )
-							Module1.DestroyVertexData( ptr, 1 );
+						if( realObject != null )
+							Module1.DestroyVertexData( realObject, 1 );
 					}
 					// Nulling the pointer makes repeated Dispose calls do nothing.
 					realObject = null;
