@@ -5,7 +5,6 @@ using Engine.FileSystem;
 using OggVorbisTheora;
 using ogg = OggVorbisTheora.ogg;
 using TheoraPlayback;
-using VorbisPlayback;
 namespace Audio.OggPlayback {
     internal sealed class OggStreamPlayer : IDisposable {
         internal VirtualFileStream SourceStream;

@@ -17,8 +17,3 @@ namespace Audio.OggPlayback
 		}
 	}
 }
-
-// OggStreamPlayer names this namespace in a using directive; nothing else is in it.
-namespace VorbisPlayback
-{
-}
