@@ -86,7 +86,7 @@ namespace TheoraVideo
 			int X = e.X;
 			int Y = e.Y;
 			int num = X * Y * 4;
-			pixels = (byte*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( num ) );
+			pixels = (byte*)Marshal.AllocHGlobal( num );
 			int i = 0;
 			for( int j = 0; j < e.X * e.Y; j++ )
 			{
@@ -119,9 +119,9 @@ namespace TheoraVideo
 				width = size.X;
 			int yStride = GetFrameBuffer().y_stride;
 			int uvStride = GetFrameBuffer().uv_stride;
-			byte* yRow = (byte*)( (void*)(System.IntPtr)GetFrameBuffer().y );
-			byte* uRow = (byte*)( (void*)(System.IntPtr)GetFrameBuffer().u );
-			byte* vRow = (byte*)( (void*)(System.IntPtr)GetFrameBuffer().v );
+			byte* yRow = (byte*)GetFrameBuffer().y;
+			byte* uRow = (byte*)GetFrameBuffer().u;
+			byte* vRow = (byte*)GetFrameBuffer().v;
 			byte* yRow2 = yRow + yStride;
 
 			int rowSkip = size.X * 4;
@@ -211,7 +211,7 @@ namespace TheoraVideo
 					for( int i = 0; i < size.Y; i++ )
 					{
 						pixelBox.WriteDataUnmanaged( ( i * pixelBox.RowPitch * 4 ),
-							new System.IntPtr( ( void* )ptr ), size.X * 4 );
+							new System.IntPtr( ptr ), size.X * 4 );
 						ptr = (byte*)( (int*)ptr + size.X );
 					}
 
@@ -231,11 +231,11 @@ namespace TheoraVideo
 		{
 			if( yTable == null )
 			{
-				yTable = (int*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( 1024 ) );
-				uToB = (int*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( 1024 ) );
-				uToG = (int*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( 1024 ) );
-				vToG = (int*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( 1024 ) );
-				vToR = (int*)( (void*)(System.IntPtr)System.Runtime.InteropServices.Marshal.AllocHGlobal( 1024 ) );
+				yTable = (int*)Marshal.AllocHGlobal( 1024 );
+				uToB = (int*)Marshal.AllocHGlobal( 1024 );
+				uToG = (int*)Marshal.AllocHGlobal( 1024 );
+				vToG = (int*)Marshal.AllocHGlobal( 1024 );
+				vToR = (int*)Marshal.AllocHGlobal( 1024 );
 
 				int num = 1 << 13;
 				for( int i = 0; i < 256; i++ )
