@@ -193,7 +193,7 @@ namespace Engine.UISystem
         void BtPage_Pressed( object sender )
         {
             for( int n = 0; n < pageButtons.Length; n++ )
-                if( (object)pageButtons[ n ] == (object)sender )
+                if( pageButtons[ n ] == sender )
                 {
                     SelectedIndex = n;
                     break;
