@@ -85,7 +85,7 @@ namespace TheoraVideo
 
 			int X = e.X;
 			int Y = e.Y;
-			int num = X * Y * 4;
+			int num = X * Y * BytesPerPixel;
 			pixels = (byte*)Marshal.AllocHGlobal( num );
 			int i = 0;
 			for( int j = 0; j < e.X * e.Y; j++ )
@@ -94,7 +94,7 @@ namespace TheoraVideo
 				pixels[i + 1] = 0;
 				pixels[i + 2] = 0;
 				pixels[i + 3] = 255;
-				i += 4;
+				i += BytesPerPixel;
 			}
 
 			UpdateTexture();
@@ -111,7 +111,7 @@ namespace TheoraVideo
 			InitializeTables();
 
 			int offset = 0;
-			int offset2 = 4 * size.X;
+			int offset2 = BytesPerPixel * size.X;
 
 			int width = GetFrameBuffer().y_width;
 			int height = GetFrameBuffer().y_height;
@@ -124,7 +124,7 @@ namespace TheoraVideo
 			byte* vRow = (byte*)GetFrameBuffer().v;
 			byte* yRow2 = yRow + yStride;
 
-			int rowSkip = size.X * 4;
+			int rowSkip = size.X * BytesPerPixel;
 			int yAdvance = yStride * 2 - width;
 			if( height < 0 )
 			{
@@ -164,9 +164,9 @@ namespace TheoraVideo
 					pixels[ offset ] = Clamp( ( lum + blue ) >> 13 );
 
 					lum = yTable[ *yRow ];
-					pixels[ offset + 4 + 2 ] = Clamp( ( lum + red ) >> 13 );
-					pixels[ offset + 4 + 1 ] = Clamp( ( lum - green ) >> 13 );
-					pixels[ offset + 4 ] = Clamp( ( lum + blue ) >> 13 );
+					pixels[ offset + BytesPerPixel + 2 ] = Clamp( ( lum + red ) >> 13 );
+					pixels[ offset + BytesPerPixel + 1 ] = Clamp( ( lum - green ) >> 13 );
+					pixels[ offset + BytesPerPixel ] = Clamp( ( lum + blue ) >> 13 );
 					yRow++;
 
 					lum = yTable[ *yRow2 ];
@@ -176,9 +176,9 @@ namespace TheoraVideo
 					yRow2++;
 
 					lum = yTable[ *yRow2 ];
-					pixels[ offset2 + 4 + 2 ] = Clamp( ( lum + red ) >> 13 );
-					pixels[ offset2 + 4 + 1 ] = Clamp( ( lum - green ) >> 13 );
-					pixels[ offset2 + 4 ] = Clamp( ( lum + blue ) >> 13 );
+					pixels[ offset2 + BytesPerPixel + 2 ] = Clamp( ( lum + red ) >> 13 );
+					pixels[ offset2 + BytesPerPixel + 1 ] = Clamp( ( lum - green ) >> 13 );
+					pixels[ offset2 + BytesPerPixel ] = Clamp( ( lum + blue ) >> 13 );
 					yRow2++;
 
 					offset += 8;
@@ -210,8 +210,8 @@ namespace TheoraVideo
 					byte* ptr = pixels;
 					for( int i = 0; i < size.Y; i++ )
 					{
-						pixelBox.WriteDataUnmanaged( ( i * pixelBox.RowPitch * 4 ),
-							new System.IntPtr( ptr ), size.X * 4 );
+						pixelBox.WriteDataUnmanaged( ( i * pixelBox.RowPitch * BytesPerPixel ),
+							new System.IntPtr( ptr ), size.X * BytesPerPixel );
 						ptr = (byte*)( (int*)ptr + size.X );
 					}
 
