@@ -65,9 +65,7 @@ namespace TheoraVideo
 		protected sealed override unsafe void OnInit( Vec2i e )
 		{
 			size = e;
-			int p = NextPowerOfTwo( e.X );
-			int p2 = NextPowerOfTwo( e.Y );
-			Vec2i v2i = new Vec2i( p, p2 );
+			Vec2i v2i = new Vec2i( NextPowerOfTwo( e.X ), NextPowerOfTwo( e.Y ) );
 
 			texture = TextureManager.Instance.Create( TextureManager.Instance.GetUniqueName( StringHelpers.DecodeBase64Unicode( @"VgBpAGQAZQBvAEIAbwB4AFQAZQB4AHQAdQByAGUA" ) ), Texture.Type.Type2D,
 				v2i, 1, 0, PixelFormat.A8R8G8B8, Texture.Usage.DynamicWriteOnly );
@@ -83,9 +81,7 @@ namespace TheoraVideo
 				Log.Warning( StringHelpers.DecodeBase64Unicode( @"TwBnAGcAVgBpAGQAZQBvAEQAcgBpAHYAZQByADoAIABsAG8AYwBrACAAdABlAHgAdAB1AHIAZQAgAGYAbwByAG0AYQB0ACAAIQA9ACAAUABpAHgAZQBsAEYAbwByAG0AYQB0AC4AQQA4AFIAOABHADgAQgA4ACAAKAB7ADAAfQApAA==" ), textureFormat.ToString() );
 			}
 
-			int X = e.X;
-			int Y = e.Y;
-			int num = X * Y * BytesPerPixel;
+			int num = e.X * e.Y * BytesPerPixel;
 			pixels = (byte*)Marshal.AllocHGlobal( num );
 			int i = 0;
 			for( int j = 0; j < e.X * e.Y; j++ )

@@ -70,10 +70,8 @@ namespace Audio.OggPlayback
 
 		internal void InitializeSynthesis()
 		{
-			DspState state;
-			dspState = (state = new DspState());
-			int num;
-			num = state.synthesis_init(StreamInfo);
+			dspState = new DspState();
+			dspState.synthesis_init(StreamInfo);
 			block = new Block();
 			block.init(dspState);
 		}
@@ -151,8 +149,7 @@ namespace Audio.OggPlayback
 					int @as;
 					if (playing)
 					{
-						int length = pcmBuffer.Length;
-						int num = length - BufferWritePosition;
+						int num = pcmBuffer.Length - BufferWritePosition;
 						// Frames that still fit. With stereo, each frame takes 4 bytes, so 100
 						// free bytes hold 25 frames.
 						int num2 = num / (StreamInfo.channels * 2);
