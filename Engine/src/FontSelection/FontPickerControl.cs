@@ -109,16 +109,15 @@ namespace FontSelection
 			{
 				return null;
 			}
-			float num = EngineApp.Instance.ScreenGuiRenderer.DefaultFont.Height;
+			float height = EngineApp.Instance.ScreenGuiRenderer.DefaultFont.Height;
 			try
 			{
-				num = float.Parse(this.textBox.Text);
+				height = float.Parse(this.textBox.Text);
 			}
 			catch
 			{
 			}
 			string name = (string)this.comboBox.SelectedItem;
-			float height = num;
 			return FontManager.Instance.LoadFont(name, height);
 		}
 

@@ -292,11 +292,7 @@ namespace Engine.UISystem
 		/// </summary>
 		public void LostManagerFocus()
 		{
-			float X = 0.5f;
-			float Y = 0.5f;
-
-			Vec2 pos = new Vec2(X, Y);
-			DoMouseMove(pos);
+			DoMouseMove(new Vec2(0.5f, 0.5f));
 			DoMouseUp(MouseButtons.Left);
 			DoMouseUp(MouseButtons.Right);
 

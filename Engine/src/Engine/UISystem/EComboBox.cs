@@ -70,8 +70,7 @@ namespace Engine.UISystem
 			{
 				// An item that is not in the list gives -1, which clears the selection and still
 				// raises the change event.
-				int index = items.IndexOf( value );
-				selectedIndex = index;
+				selectedIndex = items.IndexOf( value );
 				OnSelectedIndexChange();
 			}
 		}
@@ -286,14 +285,13 @@ namespace Engine.UISystem
 				// The selection is moved before the item is removed, so the SelectedIndex range
 				// check still runs against the old count. Removing the selected item at index 0
 				// leaves no selection (-1); at index 3 it moves the selection to 2.
-				int index2 = index;
-				if( owner.SelectedIndex == index2 )
+				if( owner.SelectedIndex == index )
 					owner.SelectedIndex = index - 1;
 				// A selection after the removed item follows its item.
-				else if( owner.selectedIndex > index2 )
+				else if( owner.selectedIndex > index )
 					owner.selectedIndex--;
 
-				items.RemoveAt( index2 );
+				items.RemoveAt( index );
 
 				// The drop-down is rebuilt from the items when it opens, so an open list is closed
 				// whenever the items change rather than left showing stale entries.

@@ -100,8 +100,7 @@ namespace Engine.UISystem
 			get { return base.Enable; }
 			set
 			{
-				bool value2 = value;
-				base.Enable = value2;
+				base.Enable = value;
 				EControl control = BarControl;
 				if( control != null )
 				{

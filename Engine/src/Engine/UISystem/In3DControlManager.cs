@@ -48,8 +48,7 @@ namespace Engine.UISystem
 
 		public bool IsRenderedAtLastFrame()
 		{
-			var last = renderIndex;
-			if( last == RendererWorld.Instance.LastRenderTime )
+			if( renderIndex == RendererWorld.Instance.LastRenderTime )
 				return true;
 			return renderIndex == RendererWorld.Instance.LastButOneRenderTime;
 		}
