@@ -113,9 +113,9 @@ namespace TheoraPlayback {
 				return false;
 		}
 
-		internal bool ProcessPacket( Packet packet, ref bool success )
+		internal bool ProcessPacket( Packet packet, ref bool needMoreData )
 		{
-			success = false;
+			needMoreData = false;
 
 			// Stage 3 means every header has arrived, so the picture size is final and the
 			// subclass is initialised exactly once before the stage moves to 4.
@@ -153,7 +153,7 @@ namespace TheoraPlayback {
 
 			// Result 0 means the stream needs more pages before the next header packet, so the
 			// caller should feed data and retry.
-			success = true;
+			needMoreData = true;
 			return true;
 		}
 
