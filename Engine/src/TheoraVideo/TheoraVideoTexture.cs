@@ -55,20 +55,20 @@ namespace TheoraVideo
 			base.Dispose();
 		}
 
-		int NextPowerOfTwo( int e )
+		int NextPowerOfTwo( int value )
 		{
 			int p = 1;
-			for( ; e > p; p *= 2 ) ;
+			for( ; value > p; p *= 2 ) ;
 			return p;
 		}
 
-		protected sealed override unsafe void OnInit( Vec2i e )
+		protected sealed override unsafe void OnInit( Vec2i frameSize )
 		{
-			size = e;
-			Vec2i v2i = new Vec2i( NextPowerOfTwo( e.X ), NextPowerOfTwo( e.Y ) );
+			size = frameSize;
+			Vec2i textureSize = new Vec2i( NextPowerOfTwo( frameSize.X ), NextPowerOfTwo( frameSize.Y ) );
 
 			texture = TextureManager.Instance.Create( TextureManager.Instance.GetUniqueName( StringHelpers.DecodeBase64Unicode( @"VgBpAGQAZQBvAEIAbwB4AFQAZQB4AHQAdQByAGUA" ) ), Texture.Type.Type2D,
-				v2i, 1, 0, PixelFormat.A8R8G8B8, Texture.Usage.DynamicWriteOnly );
+				textureSize, 1, 0, PixelFormat.A8R8G8B8, Texture.Usage.DynamicWriteOnly );
 			HardwarePixelBuffer hardwarePixelBuffer = texture.GetBuffer();
 			hardwarePixelBuffer.Lock( HardwareBuffer.LockOptions.Discard );
 			PixelBox pixelBox = hardwarePixelBuffer.GetCurrentLock();
@@ -81,10 +81,10 @@ namespace TheoraVideo
 				Log.Warning( StringHelpers.DecodeBase64Unicode( @"TwBnAGcAVgBpAGQAZQBvAEQAcgBpAHYAZQByADoAIABsAG8AYwBrACAAdABlAHgAdAB1AHIAZQAgAGYAbwByAG0AYQB0ACAAIQA9ACAAUABpAHgAZQBsAEYAbwByAG0AYQB0AC4AQQA4AFIAOABHADgAQgA4ACAAKAB7ADAAfQApAA==" ), textureFormat.ToString() );
 			}
 
-			int num = e.X * e.Y * BytesPerPixel;
-			pixels = (byte*)Marshal.AllocHGlobal( num );
+			int byteCount = frameSize.X * frameSize.Y * BytesPerPixel;
+			pixels = (byte*)Marshal.AllocHGlobal( byteCount );
 			int i = 0;
-			for( int j = 0; j < e.X * e.Y; j++ )
+			for( int j = 0; j < frameSize.X * frameSize.Y; j++ )
 			{
 				pixels[i] = 0;
 				pixels[i + 1] = 0;
@@ -216,11 +216,11 @@ namespace TheoraVideo
 			}
 		}
 
-		byte Clamp( int e )
+		byte Clamp( int value )
 		{
-			e -= 255;
-			e = -( 255 + ( e >> 31 & e ) );
-			return (byte)( -( e >> 31 & e ) );
+			value -= 255;
+			value = -( 255 + ( value >> 31 & value ) );
+			return (byte)( -( value >> 31 & value ) );
 		}
 
 		unsafe void InitializeTables()
@@ -233,15 +233,15 @@ namespace TheoraVideo
 				vToG = (int*)Marshal.AllocHGlobal( 1024 );
 				vToR = (int*)Marshal.AllocHGlobal( 1024 );
 
-				int num = 1 << 13;
+				int scale = 1 << 13;
 				for( int i = 0; i < 256; i++ )
 				{
-					int num2 = i - 128;
-					yTable[ i ] = (int)( ( 1.164 * num + 0.5 ) * ( i - 16 ) );
-					vToR[ i ] = (int)( ( 1.596 * num + 0.5 ) * num2 );
-					uToG[ i ] = (int)( ( 0.391 * num + 0.5 ) * num2 );
-					vToG[ i ] = (int)( ( 0.813 * num + 0.5 ) * num2 );
-					uToB[ i ] = (int)( ( 2.018 * num + 0.5 ) * num2 );
+					int chroma = i - 128;
+					yTable[ i ] = (int)( ( 1.164 * scale + 0.5 ) * ( i - 16 ) );
+					vToR[ i ] = (int)( ( 1.596 * scale + 0.5 ) * chroma );
+					uToG[ i ] = (int)( ( 0.391 * scale + 0.5 ) * chroma );
+					vToG[ i ] = (int)( ( 0.813 * scale + 0.5 ) * chroma );
+					uToB[ i ] = (int)( ( 2.018 * scale + 0.5 ) * chroma );
 				}
 			}
 		}

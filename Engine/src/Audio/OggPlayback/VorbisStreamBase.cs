@@ -86,8 +86,8 @@ namespace Audio.OggPlayback
 		/// </summary>
 		internal bool ReadStreamHeader(Packet headerPacket, StreamState state)
 		{
-			int num = StreamInfo.synthesis_headerin(comment, headerPacket);
-			if (num >= 0)
+			int result = StreamInfo.synthesis_headerin(comment, headerPacket);
+			if (result >= 0)
 			{
 				streamState = state;
 				headerCount = 1;
@@ -107,25 +107,25 @@ namespace Audio.OggPlayback
 			{
 				return false;
 			}
-			int num = streamState.packetout(headerPacket);
-			if (num == 1)
+			int result = streamState.packetout(headerPacket);
+			if (result == 1)
 			{
-				int num2 = StreamInfo.synthesis_headerin(comment, headerPacket);
-				if (num2 != 0)
+				int headerResult = StreamInfo.synthesis_headerin(comment, headerPacket);
+				if (headerResult != 0)
 				{
-					string @as = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
-					throw new Exception(@as);
+					string headerError = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
+					throw new Exception(headerError);
 				}
 				headerCount++;
 				return true;
 			}
-			if (num >= 0)
+			if (result >= 0)
 			{
 				needMoreData = true;
 				return true;
 			}
-			string string2 = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
-			throw new Exception(string2);
+			string packetError = StringHelpers.DecodeBase64Unicode("SQBuAHYAYQBsAGkAZAAgAHMAdAByAGUAYQBtAA==");
+			throw new Exception(packetError);
 		}
 
 		/// <summary>
@@ -142,59 +142,59 @@ namespace Audio.OggPlayback
 			// The buffer counts as full at 32768 bytes, a quarter of its capacity.
 			while (!IsBufferFull())
 			{
-				float** p;
-				int r = dspState.synthesis_pcmout(out p);
-				if (r > 0 && BufferWritePosition < pcmBuffer.Length)
+				float** pcm;
+				int frames = dspState.synthesis_pcmout(out pcm);
+				if (frames > 0 && BufferWritePosition < pcmBuffer.Length)
 				{
-					int @as;
+					int framesRead;
 					if (playing)
 					{
-						int num = pcmBuffer.Length - BufferWritePosition;
+						int freeBytes = pcmBuffer.Length - BufferWritePosition;
 						// Frames that still fit. With stereo, each frame takes 4 bytes, so 100
 						// free bytes hold 25 frames.
-						int num2 = num / (StreamInfo.channels * 2);
-						for (@as = 0; @as < r && @as < num2; @as++)
+						int framesFree = freeBytes / (StreamInfo.channels * 2);
+						for (framesRead = 0; framesRead < frames && framesRead < framesFree; framesRead++)
 						{
 							for (int channel = 0; channel < StreamInfo.channels; channel++)
 							{
 								// Samples are stored as interleaved 16-bit little-endian values,
 								// clamped to the short range.
-								int num3 = (int)(p[channel][@as] * 32767f);
-								if (num3 < -32768)
+								int sample = (int)(pcm[channel][framesRead] * 32767f);
+								if (sample < -32768)
 								{
-									num3 = -32768;
+									sample = -32768;
 								}
-								if (num3 > 32767)
+								if (sample > 32767)
 								{
-									num3 = 32767;
+									sample = 32767;
 								}
-								if (num3 < 0)
+								if (sample < 0)
 								{
-									num3 |= SignBit;
+									sample |= SignBit;
 								}
-								pcmBuffer[BufferWritePosition++] = (byte)num3;
-								pcmBuffer[BufferWritePosition++] = (byte)(num3 >> 8);
+								pcmBuffer[BufferWritePosition++] = (byte)sample;
+								pcmBuffer[BufferWritePosition++] = (byte)(sample >> 8);
 							}
 						}
 					}
 					else
 					{
-						@as = r;
+						framesRead = frames;
 					}
 					// Only the frames actually copied are released, so the rest are returned again
 					// on the next call.
-					dspState.synthesis_read(@as);
+					dspState.synthesis_read(framesRead);
 				}
 				else
 				{
-					int num5 = streamState.packetout(packet);
-					if (num5 <= 0)
+					int packetResult = streamState.packetout(packet);
+					if (packetResult <= 0)
 					{
 						// No packet is ready, so the caller must submit another page.
 						return false;
 					}
-					int num6 = block.synthesis(packet);
-					if (num6 == 0)
+					int blockResult = block.synthesis(packet);
+					if (blockResult == 0)
 					{
 						dspState.synthesis_blockin(block);
 					}
