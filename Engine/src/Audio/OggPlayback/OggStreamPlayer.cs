@@ -16,18 +16,18 @@ namespace Audio.OggPlayback {
         internal float CurrentTime;
         bool endOfStream;
         bool paused;
-        bool repeat;
+        bool in3D;
         Vec3 soundPosition;
         float lastUpdateTime;
         internal object syncLock = new object();
 
         public void Initialize( VirtualFileStream stream,
             TheoraDecoderBase decoder, VorbisStreamBase output,
-            bool repeat ) {
+            bool in3D ) {
             this.SourceStream = stream;
             this.output = output;
             this.decoder = decoder;
-            this.repeat = repeat;
+            this.in3D = in3D;
             // The back references are set before the headers are read, because the decoder and the
             // output are used during header parsing.
             if( decoder != null )
@@ -251,7 +251,7 @@ namespace Audio.OggPlayback {
             }
         }
 
-        public bool Repeat { get { return repeat; } }
+        public bool In3D { get { return in3D; } }
 
         public Vec3 SoundPosition { get { return soundPosition; } }
 
