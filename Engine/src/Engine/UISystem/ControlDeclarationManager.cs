@@ -90,15 +90,15 @@ namespace Engine.UISystem
 		{
 			// Forward slashes become backslashes before lookup, so "a/b" and "a\b" resolve to the
 			// same cache entry.
-			string newOverridenFileName = declarationFileName.Replace( '/', '\\' );
+			string fileName = declarationFileName.Replace( '/', '\\' );
 
-			TextBlock declaration = GetDeclarationTextBlock( newOverridenFileName );
+			TextBlock declaration = GetDeclarationTextBlock( fileName );
 			if( declaration == null )
 				return null;
 
-			EControl control = CreateControlFromDeclaration( declaration, newOverridenFileName, newOverridenFileName );
+			EControl control = CreateControlFromDeclaration( declaration, fileName, fileName );
 			if( control != null )
-				control.FileNameDeclared = newOverridenFileName;
+				control.FileNameDeclared = fileName;
 			return control;
 		}
 

@@ -20,9 +20,9 @@ namespace Engine.UISystem
 		OggStreamPlayer playingInstance = null;
 		Engine.Renderer.Texture texture;
 
-		bool displayErrorOnlyOneTimeAtLoading;
+		bool noLogErrorAtLoading;
 
-		bool skipSetFileName = true;
+		bool firstTick = true;
 
 		/////////////////////////////////////////
 
@@ -107,13 +107,13 @@ namespace Engine.UISystem
 		protected override void OnDetach()
 		{
 			// Disposes the player so detached controls hold no stream or sound.
-			Unuse3dSound();
+			DisposePlayer();
 			base.OnDetach();
 		}
 
 		void InternalLoad()
 		{
-			Unuse3dSound();
+			DisposePlayer();
 			if( string.IsNullOrEmpty( FileName ) )
 				return;
 
@@ -129,7 +129,7 @@ namespace Engine.UISystem
 			catch( Exception e )
 			{
 				// NoLogErrorAtLoading set to true suppresses this warning.
-				if( !displayErrorOnlyOneTimeAtLoading )
+				if( !noLogErrorAtLoading )
 				{
 					Log.Warning( string.Format( StringHelpers.DecodeBase64Unicode( "VgBpAGQAZQBvAEIAbwB4ADoAIABFAHIAcgBvAHIAOgAgAHsAMAB9ACAAKAB7ADEAfQApAA==" ), e.Message, FileName ) );
 				}
@@ -164,7 +164,7 @@ namespace Engine.UISystem
 			}
 		}
 
-		void Unuse3dSound()
+		void DisposePlayer()
 		{
 			if( playingInstance != null )
 			{
@@ -186,11 +186,11 @@ namespace Engine.UISystem
 			// First tick after creation loads the file if nothing is loaded yet, covering a
 			// FileName that was set while no control manager existed; the flag is cleared so this
 			// runs only once.
-			if( skipSetFileName )
+			if( firstTick )
 			{
 				if( playingInstance == null )
 					InternalLoad();
-				skipSetFileName = false;
+				firstTick = false;
 			}
 
 			if( playingInstance != null && !Pause )
@@ -297,6 +297,6 @@ namespace Engine.UISystem
 			return global::UISystem.Properties.Resources.GetBitmapTen();
 		}
 
-		public bool NoLogErrorAtLoading { get { return displayErrorOnlyOneTimeAtLoading; } set { displayErrorOnlyOneTimeAtLoading = value; } }
+		public bool NoLogErrorAtLoading { get { return noLogErrorAtLoading; } set { noLogErrorAtLoading = value; } }
 	}
 }

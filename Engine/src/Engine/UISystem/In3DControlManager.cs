@@ -13,7 +13,7 @@ namespace Engine.UISystem
 		Quat rotation3d;
 		Vec3 scale3d;
 		Vec3 velocity3d;
-		float renderIndex;
+		float lastRenderTime;
 
 		static In3dControlManager()
 		{
@@ -48,9 +48,9 @@ namespace Engine.UISystem
 
 		public bool IsRenderedAtLastFrame()
 		{
-			if( renderIndex == RendererWorld.Instance.LastRenderTime )
+			if( lastRenderTime == RendererWorld.Instance.LastRenderTime )
 				return true;
-			return renderIndex == RendererWorld.Instance.LastButOneRenderTime;
+			return lastRenderTime == RendererWorld.Instance.LastButOneRenderTime;
 		}
 
 		/// <summary>
@@ -61,7 +61,7 @@ namespace Engine.UISystem
 		{
 			base.OnRenderUI( renderer );
 
-			renderIndex = RendererWorld.Instance.LastRenderTime;
+			lastRenderTime = RendererWorld.Instance.LastRenderTime;
 		}
 
 		/// <summary>
