@@ -24,8 +24,8 @@ namespace FontSelection
 		public FontPickerControl(Engine.Renderer.Font font)
 		{
 			this.InitializeComponent();
-			string text = StringHelpers.DecodeBase64Unicode("");
-			this.comboBox.Items.Add(text);
+			string noFont = StringHelpers.DecodeBase64Unicode("");
+			this.comboBox.Items.Add(noFont);
 			foreach (string item in this.GetFontNames())
 			{
 				this.comboBox.Items.Add(item);
@@ -35,8 +35,8 @@ namespace FontSelection
 			{
 				for (int index = 0; index < this.comboBox.Items.Count; index++)
 				{
-					string text2 = (string)this.comboBox.Items[index];
-					if (text2 == font.Name)
+					string name = (string)this.comboBox.Items[index];
+					if (name == font.Name)
 					{
 						this.comboBox.SelectedIndex = index;
 					}
@@ -65,28 +65,28 @@ namespace FontSelection
 		private List<string> GetFontNames()
 		{
 			List<string> list = new List<string>();
-			string text = StringHelpers.DecodeBase64Unicode("RgBvAG4AdABzAA==");
-			string text2 = StringHelpers.DecodeBase64Unicode("KgAuAGYAbwBuAHQAZABlAGYA");
-			string[] array = VirtualDirectory.GetFiles(text, text2, SearchOption.AllDirectories);
-			foreach (string path in array)
+			string folder = StringHelpers.DecodeBase64Unicode("RgBvAG4AdABzAA==");
+			string pattern = StringHelpers.DecodeBase64Unicode("KgAuAGYAbwBuAHQAZABlAGYA");
+			string[] files = VirtualDirectory.GetFiles(folder, pattern, SearchOption.AllDirectories);
+			foreach (string path in files)
 			{
-				string text3 = "";
+				string line = "";
 				try
 				{
 					Stream stream = VirtualFile.Open(path);
 					StreamReader streamReader = new StreamReader(stream);
-					while (text3 != null)
+					while (line != null)
 					{
-						if (text3.Trim() == "")
+						if (line.Trim() == "")
 						{
-							text3 = streamReader.ReadLine();
+							line = streamReader.ReadLine();
 							continue;
 						}
-						if (!text3.Trim().StartsWith(StringHelpers.DecodeBase64Unicode("LwAvAA==")))
+						if (!line.Trim().StartsWith(StringHelpers.DecodeBase64Unicode("LwAvAA==")))
 						{
 							break;
 						}
-						text3 = streamReader.ReadLine();
+						line = streamReader.ReadLine();
 					}
 					streamReader.Dispose();
 					stream.Close();
@@ -95,9 +95,9 @@ namespace FontSelection
 				{
 					Engine.Log.Warning(ex.Message);
 				}
-				if (!string.IsNullOrEmpty(text3))
+				if (!string.IsNullOrEmpty(line))
 				{
-					list.Add(text3);
+					list.Add(line);
 				}
 			}
 			return list;
