@@ -33,7 +33,7 @@ namespace Audio.OggPlayback {
             if( decoder != null )
                 decoder.Host = this;
             if( output != null )
-                output.Sound = this;
+                output.Player = this;
             syncState = ( new ogg.SyncState() );
             page = ( new ogg.Page() );
             ReadStreamHeaders();

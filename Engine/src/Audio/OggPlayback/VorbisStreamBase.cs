@@ -11,7 +11,7 @@ namespace Audio.OggPlayback
 	internal abstract class VorbisStreamBase : IDisposable
 	{
 		protected const int SignBit = 32768;
-		internal OggStreamPlayer Sound;
+		internal OggStreamPlayer Player;
 		internal Info StreamInfo;
 		private Comment comment;
 		private DspState dspState;
