@@ -158,12 +158,12 @@ namespace Engine.UISystem
 				return;
 
 			// With no font set, the size is measured with the renderer's default font.
-			Font font2 = font;
-			if( font2 == null )
-				font2 = renderer.DefaultFont;
+			Font usedFont = font;
+			if( usedFont == null )
+				usedFont = renderer.DefaultFont;
 
-			float width = font2.GetLength( Text );
-			float height = font2.Height;
+			float width = usedFont.GetLength( Text );
+			float height = usedFont.Height;
 
 			// The size is set in local units to the measured width of the text and one line of
 			// font height.
@@ -211,29 +211,29 @@ namespace Engine.UISystem
 			//shadow
 			if( shadow )
 			{
-				ColorValue shadowColor2 = shadowColor;
+				ColorValue finalShadowColor = shadowColor;
 				// Multiplying by the inherited colour multiplier can push channels above 1, so the
 				// result is clamped to the 0..1 range. Example: 0.8 times a multiplier of 1.5
 				// gives 1.2, which becomes 1.
-				shadowColor2 *= GetTotalColorMultiplier();
-				shadowColor2.Clamp( new ColorValue( 0, 0, 0, 0 ),
+				finalShadowColor *= GetTotalColorMultiplier();
+				finalShadowColor.Clamp( new ColorValue( 0, 0, 0, 0 ),
 					new ColorValue( 1, 1, 1, 1 ) );
 
 				// The shadow is drawn before the main text so the main text lands on top; both use
 				// the same clip rectangle and alignment, shifted only by ShadowOffset.
 				renderer.AddText( font, Text,
 					LocalToScreen( offset + GetLocalOffsetByValue( ShadowOffset ) ),
-					TextHorizontalAlign, TextVerticalAlign, shadowColor2,
+					TextHorizontalAlign, TextVerticalAlign, finalShadowColor,
 					clipRect );
 			}
 
 			//main text
-			ColorValue textColor2 = textColor;
-			textColor2 *= GetTotalColorMultiplier();
-			textColor2.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
+			ColorValue finalTextColor = textColor;
+			finalTextColor *= GetTotalColorMultiplier();
+			finalTextColor.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
 
 			renderer.AddText( font, Text, LocalToScreen( offset ),
-				TextHorizontalAlign, TextVerticalAlign, textColor2, clipRect );
+				TextHorizontalAlign, TextVerticalAlign, finalTextColor, clipRect );
 		}
 
 		protected override Image OnGetEditorIcon()

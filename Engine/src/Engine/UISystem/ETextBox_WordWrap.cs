@@ -15,7 +15,7 @@ namespace Engine.UISystem
 		/// </summary>
 		void RenderWordWrapText( GuiRenderer renderer )
 		{
-			Font font2 = font != null ? font : renderer.DefaultFont;
+			Font usedFont = font != null ? font : renderer.DefaultFont;
 			Rect rect = GetScreenRectangle();
 
 			List<string> lines = new List<string>();
@@ -25,7 +25,7 @@ namespace Engine.UISystem
 				foreach( string word in paragraph.Split( ' ' ) )
 				{
 					string longer = line == "" ? word : line + " " + word;
-					if( line != "" && font2.GetLength( longer ) > rect.Size.X )
+					if( line != "" && usedFont.GetLength( longer ) > rect.Size.X )
 					{
 						lines.Add( line );
 						line = word;
@@ -36,7 +36,7 @@ namespace Engine.UISystem
 				lines.Add( line );
 			}
 
-			float step = font2.Height + verticalTextIndention;
+			float step = usedFont.Height + verticalTextIndention;
 			float height = lines.Count * step - verticalTextIndention;
 			Vec2 position = LocalToScreen( GetLocalOffsetByValue( TextOffset ) );
 			if( TextHorizontalAlign == HorizontalAlign.Center )
@@ -50,18 +50,18 @@ namespace Engine.UISystem
 
 			Rect clipRect = new Rect( 0, 0, 1, 1 );
 			GetScreenRectangleRecursive( ref clipRect );
-			ColorValue textColor2 = textColor * GetTotalColorMultiplier();
-			textColor2.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
-			ColorValue shadowColor2 = shadowColor * GetTotalColorMultiplier();
-			shadowColor2.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
+			ColorValue finalTextColor = textColor * GetTotalColorMultiplier();
+			finalTextColor.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
+			ColorValue finalShadowColor = shadowColor * GetTotalColorMultiplier();
+			finalShadowColor.Clamp( new ColorValue( 0, 0, 0, 0 ), new ColorValue( 1, 1, 1, 1 ) );
 			Vec2 shadowShift = GetLocalOffsetByValue( ShadowOffset ) * GetScreenSize();
 
 			foreach( string line in lines )
 			{
 				if( shadow )
-					renderer.AddText( font, line, position + shadowShift, TextHorizontalAlign, VerticalAlign.Top, shadowColor2,
+					renderer.AddText( font, line, position + shadowShift, TextHorizontalAlign, VerticalAlign.Top, finalShadowColor,
 						clipRect );
-				renderer.AddText( font, line, position, TextHorizontalAlign, VerticalAlign.Top, textColor2, clipRect );
+				renderer.AddText( font, line, position, TextHorizontalAlign, VerticalAlign.Top, finalTextColor, clipRect );
 				position.Y += step;
 			}
 		}
