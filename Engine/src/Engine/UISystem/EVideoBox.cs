@@ -122,8 +122,7 @@ namespace Engine.UISystem
 			{
 				stream = VirtualFile.Open( FileName );
 				playingInstance = new OggStreamPlayer();
-				var control = GetControlManager;
-				bool in3d = control is In3dControlManager;
+				bool in3d = GetControlManager is In3dControlManager;
 				playingInstance.Initialize( stream, new TheoraVideo.TheoraVideoTexture(), new VideoLoadOptions(), in3d );
 			}
 			catch( Exception e )
