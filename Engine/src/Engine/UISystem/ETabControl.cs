@@ -169,7 +169,7 @@ namespace Engine.UISystem
                     if( pageButtons[ n ] != null )
                     {
                         pageButtons[ n ].Position = new ScaleValue(
-                            default( ScaleType ), tempPos );
+                            ScaleType.Local, tempPos );
                     }
 
                     // The step advances for empty slots too, so a button keeps the place of its
