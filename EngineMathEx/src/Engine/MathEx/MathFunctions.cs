@@ -119,13 +119,6 @@ namespace Engine.MathEx
 	}
 
 	/// <summary>
-	/// Named by FontManager.cs's using alias only.
-	/// </summary>
-	public static class MathEx
-	{
-	}
-
-	/// <summary>
 	/// Property grid editors named in [Editor] attributes; they keep the grid's default text editing.
 	/// </summary>
 	public class SingleValueEditor : UITypeEditor { }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using MathEx = Engine.MathEx.MathEx;
 
 namespace Engine.Renderer
 {
